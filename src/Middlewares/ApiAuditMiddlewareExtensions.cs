@@ -1,0 +1,12 @@
+namespace Master.Middlewares;
+
+public static class ApiAuditMiddlewareExtensions
+{
+    /// <summary>
+    /// Adds ApiAuditMiddleware to the pipeline.
+    /// </summary>
+    public static IApplicationBuilder UseApiAudit(this IApplicationBuilder builder)
+    {
+        return builder.UseMiddleware<ApiAuditMiddleware>();
+    }
+}

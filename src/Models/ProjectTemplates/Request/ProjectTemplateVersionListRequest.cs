@@ -1,0 +1,11 @@
+using Master.Models.Common;
+using EVVIVIO.Master.Common.Filters.Models.Filters;
+
+namespace Master.Models.ProjectTemplates.Request;
+
+/// <summary>
+/// Paging and filtering come from the base request, with the template version filter.
+/// </summary>
+public sealed class ProjectTemplateVersionListRequest : ListRequestBase<ProjectTemplateVersionListFilter>
+{
+}

@@ -1,0 +1,12 @@
+using Master.Models.Common;
+using EVVIVIO.Master.Common.Filters.Models.Filters;
+
+namespace Master.Models.Projects.Request
+{
+    /// <summary>
+    /// Empty subclass binding the shared list request to the project filter.
+    /// </summary>
+    public sealed class ProjectListRequest : ListRequestBase<ProjectListFilter>
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace Master.Pages.Common.Elements;
+
+/// <summary>
+/// Visual styles for buttons.
+/// </summary>
+public enum ButtonVariant
+{
+    Primary,
+    Secondary,
+    Ghost,
+    Danger,
+    Filled
+}

@@ -1,0 +1,11 @@
+namespace Master.Pages.Common.ModalDialog.Parametrs
+{
+    /// <summary>
+    /// Sets which buttons the modal dialog shows.
+    /// </summary>
+    public enum ModalDialogType
+    {
+        OneCloseButton,
+        SubmitCancelButtons
+    }
+}

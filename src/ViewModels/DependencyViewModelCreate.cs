@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+using Master.Resources;
+using EVVIVIO.Master.Common.Attributes;
+
+namespace Master.ViewModels;
+
+/// <summary>
+/// Adds the first version, so a dependency and its version are submitted together.
+/// </summary>
+public record DependencyViewModelCreate : DependencyViewModel
+{
+    public DependencyVersionViewModelCreate Version { get; set; } = null!;
+}

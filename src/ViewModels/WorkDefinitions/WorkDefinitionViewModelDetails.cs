@@ -1,0 +1,6 @@
+namespace Master.ViewModels.WorkDefinitions;
+
+/// <summary>
+/// Defines the model for the details of a workdefinition
+/// </summary>
+public record WorkDefinitionViewModelDetails : WorkDefinitionViewModel { }

@@ -1,0 +1,6 @@
+namespace Master.ViewModels.WorkDefinitions;
+
+/// <summary>
+/// Defines the model for editing a workdefinition
+/// </summary>
+public record WorkDefinitionViewModelEdit : WorkDefinitionViewModel { }

@@ -1,0 +1,2 @@
+using Master.HtmlHelpers;
+using Microsoft.AspNetCore.Mvc.TagHelpers;
