@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Auth;
+
+public interface ITokenRevocationService
+{
+    Task RevokeRefreshTokenAsync(string refreshToken, string reason, CancellationToken cancellationToken);
+}

@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.MasterLicenses;
+
+public class MasterLicenseModel
+{
+    public string LicFile { get; set; } = string.Empty;
+}

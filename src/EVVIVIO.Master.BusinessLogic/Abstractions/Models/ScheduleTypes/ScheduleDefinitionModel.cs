@@ -1,0 +1,39 @@
+using EVVIVIO.Master.Common.Models.Enums;
+
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.ScheduleTypes;
+
+/// <summary>
+/// A schedule definition (schedule type): a cron expression, or calendar dates with start times.
+/// </summary>
+public class ScheduleDefinitionModel
+{
+    public long Id { get; set; }
+
+    public string Name { get; set; } = null!;
+
+    public ScheduleMode ScheduleMode { get; set; }
+
+    public string? CronExpression { get; set; }
+
+    /// <summary>
+    /// The calendar dates, separated by ';'.
+    /// </summary>
+    public string? CalendarData { get; set; }
+
+    /// <summary>
+    /// The start times of each calendar date, separated by ',', e.g. "08:00,17:30".
+    /// </summary>
+    public string? CalendarStartTimes { get; set; }
+
+    /// <summary>
+    /// <see cref="CalendarData"/> as dates in ascending order; empty when there is none.
+    /// </summary>
+    public List<DateOnly> CalendarDates =>
+        string.IsNullOrEmpty(CalendarData)
+            ? []
+            : CalendarData
+                .Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                .Select(DateOnly.Parse)
+                .OrderBy(d => d)
+                .ToList();
+}

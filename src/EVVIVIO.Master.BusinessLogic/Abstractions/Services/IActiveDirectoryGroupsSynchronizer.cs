@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+
+public interface IActiveDirectoryGroupsSynchronizer
+{
+    Task SynchronizeGroupsAsync();
+}

@@ -1,0 +1,19 @@
+using EVVIVIO.Master.Common.Models.Entities;
+
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+
+/// <summary>
+/// Locks that keep an agent to one work item at a time.
+/// </summary>
+public interface IAgentLocker
+{
+    /// <summary>
+    /// Ids of the agents currently locked.
+    /// </summary>
+    IReadOnlyCollection<long> GetStatus();
+
+    /// <summary>
+    /// Releases the agent's lock; false when it held none.
+    /// </summary>
+    bool ManualRelease(Agent agent);
+}

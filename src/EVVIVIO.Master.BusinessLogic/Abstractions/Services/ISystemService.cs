@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+
+public interface ISystemService
+{
+    void RequestGCCollect();
+}

@@ -1,0 +1,8 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Models.MasterLicenses;
+
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services.License;
+
+public interface IMasterLicenseManager
+{
+    Task<LicenseViewModel> GetMasterLicenseValidationResultAsync(string? license);
+}

@@ -1,0 +1,9 @@
+namespace EVVIVIO.Master.Common.Enums;
+
+/// <summary>
+/// How an element screen is loaded.
+/// </summary>
+public enum ElementLoadType
+{
+    Wizard,
+}

@@ -1,0 +1,9 @@
+namespace EVVIVIO.Master.Common.Enums;
+
+/// <summary>
+/// State of an IDP process.
+/// No caller names a member yet.
+/// </summary>
+public enum IdpProcessStatus
+{
+}

@@ -1,0 +1,10 @@
+namespace EVVIVIO.Master.Common.Enums;
+
+/// <summary>
+/// Scopes of a personal access token.
+/// </summary>
+public enum PatScope
+{
+    Mcp,
+    Nuget,
+}

@@ -1,0 +1,53 @@
+namespace EVVIVIO.Master.Common.Enums;
+
+/// <summary>
+/// Permission objects for the role editor: the object name plus Create, Read, Update, Delete
+/// or Execute names a PermissionEnum member.
+/// </summary>
+public enum PermissionObjectEnum
+{
+    AccessGroups_,
+    ActionIdpProcesses,
+    AdminExport,
+    AdministrationOneWay,
+    AdminUsers,
+    AdminUsersRoles,
+    Agents,
+    AllowProjects,
+    ApiV2RpaParameter,
+    ApiV2SchedulerDefinition,
+    DataQueueDetails,
+    DataQueue,
+    Dependencies,
+    DependenciesVersions,
+    DesignerWorkflow,
+    Edit,
+    EventTypes,
+    Hosts,
+    MailAccount_,
+    MasterLicense,
+    NugetDependency,
+    NugetDependencyVersion,
+    Pat,
+    Projects,
+    ProjectTemplate,
+    ProjectTemplateVersion,
+    ProjectVersion,
+    Queue,
+    RobotLicense,
+    RobotLicenses_,
+    RolePermissions,
+    RpaParameter,
+    SchedulersOld,
+    Tables,
+    TaskQueueItems,
+    TaskQueues,
+    Tasks,
+    UserGroupsFacade,
+    Users_,
+    WarehouseSetting,
+    WorkDefinition,
+    Workflow,
+    WorkflowSchema,
+    Workflows,
+}

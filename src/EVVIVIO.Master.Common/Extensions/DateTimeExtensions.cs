@@ -1,0 +1,17 @@
+namespace EVVIVIO.Master.Common.Extensions;
+
+public static class DateTimeExtensions
+{
+    /// <summary>
+    /// The UTC time shifted by the client's offset in hours, as date and time text in the current
+    /// culture.
+    /// </summary>
+    public static string ToDateTimeString(this DateTime utcTime, double timeZoneOffsetHours = 0)
+        => utcTime.AddHours(timeZoneOffsetHours).ToString("G");
+
+    /// <summary>
+    /// As above; null for no time.
+    /// </summary>
+    public static string? ToDateTimeString(this DateTime? utcTime, double timeZoneOffsetHours = 0)
+        => utcTime?.ToDateTimeString(timeZoneOffsetHours);
+}

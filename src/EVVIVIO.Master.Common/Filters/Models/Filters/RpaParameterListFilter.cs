@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.Common.Filters.Models.Filters;
+
+/// <summary>
+/// Filter set of the list of RPA parameters.
+/// </summary>
+public class RpaParameterListFilter : ListFilterBase;

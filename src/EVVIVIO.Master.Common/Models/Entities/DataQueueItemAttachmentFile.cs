@@ -1,0 +1,15 @@
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class DataQueueItemAttachmentFile : IEntity
+{
+    public long Id { get; set; }
+    public long DataQueueItemId { get; set; }
+    public DataQueueItem DataQueueItem { get; set; } = null!;
+    public string Name { get; set; } = null!;
+    public string? FileExtension { get; set; }
+    public long Size { get; set; }
+
+    public string NameWithExtension => string.IsNullOrEmpty(FileExtension) ? Name : $"{Name}.{FileExtension}";
+}

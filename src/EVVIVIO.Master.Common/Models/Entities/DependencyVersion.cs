@@ -1,0 +1,14 @@
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class DependencyVersion : IEntity
+{
+    public long Id { get; set; }
+    public long DependencyId { get; set; }
+    public Dependency Dependency { get; set; } = null!;
+    public string Version { get; set; } = null!;
+    public long? LicenseId { get; set; }
+    public DependencyLicense? License { get; set; }
+    public ICollection<DependencyVersionAuthor> DependencyVersionsAuthors { get; set; } = new List<DependencyVersionAuthor>();
+}

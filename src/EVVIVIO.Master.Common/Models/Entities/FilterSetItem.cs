@@ -1,0 +1,10 @@
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class FilterSetItem : IEntity
+{
+    public long Id { get; set; }
+    public long FilterSetId { get; set; }
+    public FilterSet FilterSet { get; set; } = null!;
+}

@@ -1,0 +1,18 @@
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class RobotLicense : IRestrictedEntity
+{
+    public long Id { get; set; }
+    public string? Name { get; set; }
+    public string LicenseUid { get; set; } = null!;
+    public DateTime ExpirationDateStart { get; set; }
+    public DateTime ExpirationDateEnd { get; set; }
+    public long? AccessGroupId { get; set; }
+
+    /// <summary>
+    /// The name, or the UID when no name is set.
+    /// </summary>
+    public string DisplayName => !string.IsNullOrEmpty(Name) ? Name : LicenseUid;
+}

@@ -1,0 +1,17 @@
+using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class RpaProjectTemplate : IRestrictedEntity
+{
+    public long Id { get; set; }
+    public string Name { get; set; } = null!;
+    public string? Description { get; set; }
+    public ProjectTemplateType TemplateType { get; set; }
+    public long? AccessGroupId { get; set; }
+    public AccessGroup? AccessGroup { get; set; }
+    public long? ActiveVersionId { get; set; }
+    public RpaProjectTemplateVersion? ActiveVersion { get; set; }
+    public ICollection<RpaProjectTemplateVersion> TemplateVersions { get; set; } = new List<RpaProjectTemplateVersion>();
+}

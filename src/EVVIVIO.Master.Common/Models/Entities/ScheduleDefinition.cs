@@ -1,0 +1,15 @@
+using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class ScheduleDefinition : IEntity
+{
+    public long Id { get; set; }
+    public string Name { get; set; } = null!;
+    public ScheduleMode ScheduleMode { get; set; }
+    public string? CronExpression { get; set; }
+    public string? CalendarData { get; set; }
+    public string CalendarStartTimes { get; set; } = null!;
+    public ICollection<Scheduler> Schedulers { get; set; } = new List<Scheduler>();
+}

@@ -1,0 +1,15 @@
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class Scheduler : IEntity
+{
+    public long Id { get; set; }
+    public bool IsActive { get; set; }
+    public string? JobId { get; set; }
+    public int AuthorTimeZoneOffset { get; set; }
+    public long ScheduleDefinitionId { get; set; }
+    public ScheduleDefinition ScheduleDefinition { get; set; } = null!;
+    public long? WorkDefinitionId { get; set; }
+    public WorkDefinition? WorkDefinition { get; set; }
+}

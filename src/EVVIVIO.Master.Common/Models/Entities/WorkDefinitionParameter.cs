@@ -1,0 +1,14 @@
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class WorkDefinitionParameter : IEntity
+{
+    public long Id { get; set; }
+    public long WorkDefinitionId { get; set; }
+    public WorkDefinition WorkDefinition { get; set; } = null!;
+    public string Name { get; set; } = null!;
+    public string? ParameterValue { get; set; }
+    public long? RpaParameterId { get; set; }
+    public RpaParameter? RpaParameter { get; set; }
+}

@@ -1,0 +1,21 @@
+using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class WorkItem : IEntity
+{
+    public long Id { get; set; }
+    public long WorkDefinitionId { get; set; }
+    public WorkDefinition WorkDefinition { get; set; } = null!;
+    public long WorkQueueId { get; set; }
+    public WorkQueue WorkQueue { get; set; } = null!;
+    public WorkStatus WorkStatus { get; set; }
+    public DateTime CreationTime { get; set; }
+    public DateTime? ExecutionStartTime { get; set; }
+    public DateTime? ExecutionEndTime { get; set; }
+    public string? ExecutionResult { get; set; }
+    public bool SoftStopFlag { get; set; }
+
+    public bool InProgress => WorkStatus == WorkStatus.InWork;
+}

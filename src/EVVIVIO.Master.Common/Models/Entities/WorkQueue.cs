@@ -1,0 +1,12 @@
+using EVVIVIO.Master.Common.Models.Interfaces;
+
+namespace EVVIVIO.Master.Common.Models.Entities;
+
+public class WorkQueue : IRestrictedEntity
+{
+    public long Id { get; set; }
+    public string Name { get; set; } = null!;
+    public long? AccessGroupId { get; set; }
+    public AccessGroup? AccessGroup { get; set; }
+    public ICollection<WorkQueueRobotLicense> WorkQueueRobotLicenses { get; set; } = new List<WorkQueueRobotLicense>();
+}

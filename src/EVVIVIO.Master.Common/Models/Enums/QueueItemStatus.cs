@@ -1,0 +1,12 @@
+namespace EVVIVIO.Master.Common.Models.Enums;
+
+/// <summary>
+/// State of a data queue item.
+/// </summary>
+public enum QueueItemStatus
+{
+    New,
+    Ready,
+    Draft,
+    Postponed,
+}

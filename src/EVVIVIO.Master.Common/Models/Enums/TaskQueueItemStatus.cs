@@ -1,0 +1,10 @@
+namespace EVVIVIO.Master.Common.Models.Enums;
+
+/// <summary>
+/// State of a work queue item.
+/// </summary>
+public enum TaskQueueItemStatus
+{
+    Pending,
+    Processing,
+}

@@ -1,0 +1,11 @@
+namespace EVVIVIO.Master.Common.Models.Enums;
+
+/// <summary>
+/// State of a user account.
+/// </summary>
+public enum UserStatus
+{
+    Active,
+    Blocked,
+    Locked,
+}

@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.Common.Services.Abstractions;
+
+public interface IMasterPreferencesService
+{
+    string MasterVersion { get; }
+}

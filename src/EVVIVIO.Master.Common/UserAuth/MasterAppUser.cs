@@ -1,0 +1,7 @@
+using Microsoft.AspNetCore.Identity;
+
+namespace EVVIVIO.Master.Common.UserAuth;
+
+public class MasterAppUser : IdentityUser
+{
+}

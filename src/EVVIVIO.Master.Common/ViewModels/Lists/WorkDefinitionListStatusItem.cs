@@ -1,0 +1,11 @@
+using EVVIVIO.Master.Common.Models.Enums;
+
+namespace EVVIVIO.Master.Common.ViewModels.Lists;
+
+/// <summary>
+/// The status of the last run of a work definition row.
+/// </summary>
+public class WorkDefinitionListStatusItem
+{
+    public WorkStatus? Status { get; set; }
+}

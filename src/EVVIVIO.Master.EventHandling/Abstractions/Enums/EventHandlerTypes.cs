@@ -1,0 +1,11 @@
+namespace EVVIVIO.Master.EventHandling.Abstractions.Enums;
+
+/// <summary>
+/// Kinds of event handlers.
+/// </summary>
+public enum EventHandlerTypes
+{
+    Workflow,
+    Http,
+    Procedure,
+}

@@ -1,0 +1,33 @@
+using EVVIVIO.Master.EventHandling.Abstractions.Enums;
+
+namespace EVVIVIO.Master.EventHandling.Abstractions.Models;
+
+/// <summary>
+/// A stored event subscription as it is shown and edited.
+/// </summary>
+public class EventSubscriptionModelEdit
+{
+    public long Id { get; set; }
+
+    public string Name { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Name of the internal event message the subscription listens to.
+    /// </summary>
+    public string InternalEventMessageName { get; set; } = string.Empty;
+
+    public EventHandlerTypes HandlerType { get; set; }
+
+    /// <summary>
+    /// Settings of the handler, by name.
+    /// </summary>
+    public Dictionary<string, object> HandlerConfiguration { get; set; } = new();
+
+    public bool IsActive { get; set; }
+
+    public long? AccessGroupId { get; set; }
+
+    public string? AccessGroupName { get; set; }
+
+    public string? EventFilter { get; set; }
+}

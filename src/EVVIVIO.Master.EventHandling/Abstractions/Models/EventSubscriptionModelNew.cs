@@ -1,0 +1,27 @@
+using EVVIVIO.Master.EventHandling.Abstractions.Enums;
+
+namespace EVVIVIO.Master.EventHandling.Abstractions.Models;
+
+/// <summary>
+/// An event subscription to create.
+/// </summary>
+public class EventSubscriptionModelNew
+{
+    public string Name { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Name of the internal event message the subscription listens to.
+    /// </summary>
+    public string InternalEventMessageName { get; set; } = string.Empty;
+
+    public EventHandlerTypes HandlerType { get; set; }
+
+    /// <summary>
+    /// Settings of the handler, by name.
+    /// </summary>
+    public Dictionary<string, object> HandlerConfiguration { get; set; } = new();
+
+    public bool IsActive { get; set; }
+
+    public long? AccessGroupId { get; set; }
+}

@@ -1,0 +1,12 @@
+namespace EVVIVIO.Master.EventHandling.Abstractions.Services;
+
+/// <summary>
+/// Delivers internal events to the event subscriptions listening to them.
+/// </summary>
+public interface IEventBus
+{
+    /// <summary>
+    /// Reloads the active subscriptions to internal events.
+    /// </summary>
+    Task RefreshInternalSubscriptionsAsync(CancellationToken cancellationToken);
+}

@@ -1,0 +1,9 @@
+namespace EVVIVIO.Master.NuGetServer.Core.Services.Indexing;
+
+/// <summary>
+/// Outcome of indexing an uploaded package.
+/// </summary>
+public enum PackageIndexingResult
+{
+    PackageAlreadyExists,
+}
