@@ -1,0 +1,21 @@
+// Copies the front-end libraries from node_modules into wwwroot/lib, under the paths the pages link.
+import { cpSync } from 'node:fs';
+
+const copies = {
+  '@popperjs/core/dist': 'popper/dist',
+  'bootstrap/dist': 'bootstrap5/dist',
+  'bootstrap-icons/font': 'bootstrap-icons/font',
+  'htmx.org/dist': 'htmx/dist',
+  'jquery/dist': 'jquery/dist',
+  'jquery-ui/dist/jquery-ui.min.js': 'jqueryui/jquery-ui.min.js',
+  'jquery-ui/dist/themes': 'jqueryui/themes',
+  'quill/dist': 'quill/dist',
+  'quill-mention/dist': 'quill-mention/dist',
+  'quill-mention/dist/quill.mention.min.js': 'quill-mention/dist/quill.mention.js',
+  'select2/dist': 'select2/dist',
+  'tabulator-tables/dist': 'tabulator',
+};
+
+for (const [from, to] of Object.entries(copies)) {
+  cpSync(`node_modules/${from}`, `wwwroot/lib/${to}`, { recursive: true });
+}
