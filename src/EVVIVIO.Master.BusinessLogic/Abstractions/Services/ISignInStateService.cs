@@ -5,6 +5,11 @@ namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 /// </summary>
 public interface ISignInStateService
 {
+    /// <summary>
+    /// Marks the user signed in; the sign-in page calls it.
+    /// </summary>
+    Task RegisterLogin(string userId);
+
     Task RegisterLogout(string? userId);
 
     /// <summary>
