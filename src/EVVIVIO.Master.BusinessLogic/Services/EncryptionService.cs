@@ -1,0 +1,17 @@
+using EVVIVIO.Master.Common.Services.Abstractions;
+
+namespace EVVIVIO.Master.BusinessLogic.Services;
+
+public class EncryptionService : IEncryptionService
+{
+    private readonly SecretCipher _cipher;
+
+    public EncryptionService(SecretCipher cipher)
+    {
+        _cipher = cipher;
+    }
+
+    public Task<bool> CredentialInfoIsUpToDate() => throw new NotImplementedException();
+
+    public Task<string> DecryptValue(string value) => Task.FromResult(_cipher.Decrypt(value));
+}
