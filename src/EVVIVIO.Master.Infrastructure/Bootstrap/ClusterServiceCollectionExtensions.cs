@@ -1,3 +1,5 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.Common.Extensions;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -35,10 +37,12 @@ public static class ClusterServiceCollectionExtensions
     }
 
     /// <summary>
-    /// The registry of agent hub connections: in Redis for a cluster, in memory on a single node.
+    /// The registry of agent hub connections (in Redis for a cluster, in memory on a single node)
+    /// and the start-up release of what a previous run of a single node left taken.
     /// </summary>
     public static IServiceCollection AddAppClusterServices(this IServiceCollection services, IConfiguration configuration)
     {
+        services.AddScoped<IFreeResourcesService, FreeResourcesService>();
         if (configuration.IsCluster())
         {
             services.AddSingleton<IAgentHubConnectionService<long>, RedisAgentHubConnectionService<long>>();
