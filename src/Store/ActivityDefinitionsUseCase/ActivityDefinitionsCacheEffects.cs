@@ -42,7 +42,7 @@ public class ActivityDefinitionsCacheEffects
             // exception.
             dispatcher.Dispatch(new WorkflowFormUseCase.WorkflowFormActions.CriticalErrorAction());
             dispatcher.Dispatch(
-                new WorkflowCanvasUseCase.WorkflowCanvasActions.ErrorOccurredAction(errorMessage: "Could not load custom activity definitions", errorException: e));
+                new WorkflowCanvasUseCase.WorkflowCanvasActions.ErrorOccurredAction(null, null, null, e, "Could not load custom activity definitions"));
         }
     }
 }

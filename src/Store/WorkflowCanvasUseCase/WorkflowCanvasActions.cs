@@ -1,5 +1,4 @@
 using Master.Services.WorkflowsUI.Diagram;
-using Master.Services.WorkflowsUI.Diagram.Nodes;
 using Master.Store.Enums;
 using Master.Store.WorkflowCanvasUseCase.Models;
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions;
@@ -23,11 +22,11 @@ public class WorkflowCanvasActions
 	public record AddActivityAction(ActivityState NewActivity);
 
 	/// <summary>
-	/// The history id is taken from ActivityCreationResult.Activity.Guid, so a null Activity fails
+	/// The history id is taken from ActivityCreationResult.Activity.Id, so a null Activity fails
 	/// inside the base constructor call.
 	/// </summary>
-	public record AddActivityFromDefinitionAction(ActivityState.ActivityCreationResult ActivityCreationResult) : RestorableAction(DiagramAction.AddNode, ActivityCreationResult.Activity.Guid);
-	public record CascadeRemoveActivityAction(ActivityState Activity) : RestorableAction(DiagramAction.RemoveNode, Activity.Guid);
+	public record AddActivityFromDefinitionAction(ActivityState.ActivityCreationResult ActivityCreationResult) : RestorableAction(DiagramAction.AddNode, ActivityCreationResult.Activity.Id);
+	public record CascadeRemoveActivityAction(ActivityState Activity) : RestorableAction(DiagramAction.RemoveNode, Activity.Id);
 
 	/// <summary>
 	/// Takes only an id, so a caller can remove an activity with PushToHistory false.
@@ -36,7 +35,7 @@ public class WorkflowCanvasActions
 
 	public record BulkRemoveActivityByIdAction(List<Guid> ActivityIds);
 
-	public record FullUpdateActivityAction(ActivityState Activity, bool PushToHistory = true) : RestorableAction(DiagramAction.UpdateNode, Activity.Guid, PushToHistory);
+	public record FullUpdateActivityAction(ActivityState Activity, bool PushToHistory = true) : RestorableAction(DiagramAction.UpdateNode, Activity.Id, PushToHistory);
 
 	public record UpdateActivityPositionAction(Guid ActivityId, BlockPosition NewPosition) : RestorableAction(DiagramAction.UpdateNodePosition, ActivityId);
 
@@ -48,13 +47,13 @@ public class WorkflowCanvasActions
 	public record UpdatedActivityStatus(ActivityStatuses Status, bool IsCurrent);
 
 	/// <summary>
-	/// The history entry is keyed by the parameter's Guid, not by ParentActivityId.
+	/// The history entry is keyed by the parameter's Id, not by ParentActivityId.
 	/// </summary>
 	public record AddParameterAction(Guid ParentActivityId, ActivityParameterState Parameter) : RestorableAction(
-		DiagramAction.AddParameter, Parameter.Guid);
+		DiagramAction.AddNodeParameter, Parameter.Id);
 
 	public record RemoveParameterAction(Guid ParentActivityId, ActivityParameterState Parameter) : RestorableAction(
-		DiagramAction.RemoveParameter, Parameter.Guid);
+		DiagramAction.RemoveNodeParameter, Parameter.Id);
 
 	public record BulkAddParametersAction(
 		Guid ParentActivityId,

@@ -59,10 +59,10 @@ public class WorkflowCanvasEffects
             catch (AutoMapperMappingException autoMapperException)
             {
                 dispatcher.Dispatch(new WorkflowCanvasActions.ErrorOccurredAction(
-                    workflowId: action.Id,
-                    activityId: null,
-                    parameterId: null,
-                    exception: autoMapperException));
+                    WorkflowSchemaId: action.Id,
+                    WorkflowInstanceId: null,
+                    ActivityId: null,
+                    Exception: autoMapperException));
                 // No start block is added here, unlike a brand-new process, so a failed load is
                 // not shown as a fresh draft.
                 diagramSchema = CreateEmptySchema(addStartBlock: false);
@@ -70,10 +70,10 @@ public class WorkflowCanvasEffects
             catch (Exception e)
             {
                 dispatcher.Dispatch(new WorkflowCanvasActions.ErrorOccurredAction(
-                    workflowId: action.Id,
-                    activityId: null,
-                    parameterId: null,
-                    exception: e));
+                    WorkflowSchemaId: action.Id,
+                    WorkflowInstanceId: null,
+                    ActivityId: null,
+                    Exception: e));
                 diagramSchema = CreateEmptySchema(addStartBlock: false);
             }
         }
@@ -102,10 +102,10 @@ public class WorkflowCanvasEffects
 
             dispatcher.Dispatch(new WorkflowFormActions.CriticalErrorAction());
             dispatcher.Dispatch(new WorkflowCanvasActions.ErrorOccurredAction(
-                workflowId: action.Id,
-                activityId: null,
-                parameterId: null,
-                exception: ex));
+                WorkflowSchemaId: action.Id,
+                WorkflowInstanceId: null,
+                ActivityId: null,
+                Exception: ex));
         }
 
         // The result is dispatched before diagram initialization, so the store already holds the
@@ -354,19 +354,19 @@ public class WorkflowCanvasEffects
             ActivityParameterState.Condition => new DropdownDataLookupSource.BlockResults(activity.Id),
             ActivityParameterState.MultipleSourcesPicker mspVariableName => mspVariableName.MultiSourceValue.SourceType switch
             {
-                EVVIVIO.Master.Workflows.Contracts.Models.Parameters.ParameterSourceTypes.Rpa => new DropdownDataLookupSource.RpaParameter(),
-                EVVIVIO.Master.Workflows.Contracts.Models.Parameters.ParameterSourceTypes.Workflow => new DropdownDataLookupSource.WorkflowParameter(),
-                EVVIVIO.Master.Workflows.Contracts.Models.Parameters.ParameterSourceTypes.ActivityResult => new DropdownDataLookupSource.BlockResults(activity.Id),
-                EVVIVIO.Master.Workflows.Contracts.Models.Parameters.ParameterSourceTypes.Undefined => new DropdownDataLookupSource.Empty(),
+                EVVIVIO.Master.Workflows.Contracts.Models.Parameters.ParameterSourceTypes.RpaParameter => new DropdownDataLookupSource.RpaParameter(),
+                EVVIVIO.Master.Workflows.Contracts.Models.Parameters.ParameterSourceTypes.WorkflowParameter => new DropdownDataLookupSource.WorkflowParameter(),
+                EVVIVIO.Master.Workflows.Contracts.Models.Parameters.ParameterSourceTypes.ResultOfPreviousBlock => new DropdownDataLookupSource.BlockResults(activity.Id),
+                EVVIVIO.Master.Workflows.Contracts.Models.Parameters.ParameterSourceTypes.UserInput => new DropdownDataLookupSource.Empty(),
                 _ => throw new ArgumentOutOfRangeException(nameof(mspVariableName.MultiSourceValue.SourceType))
             },
             _ => new DropdownDataLookupSource.Undefined()
         };
 
         var dropdownEntries = await _lookupService.FetchDropdownValuesAsync(
-            lookupSource: lookupSource,
-            refresh: false,
-            customTreeDefinitions: new Dictionary<string, ActivityDefinition>(),
+            source: lookupSource,
+            addSourceName: false,
+            activitiyDefinitions: new Dictionary<string, ActivityDefinition>(),
             cancellationToken: CancellationToken.None);
 
         return dropdownEntries;

@@ -7,7 +7,7 @@ using EVVIVIO.Master.BusinessLogic.Exceptions;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Enums;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
-using EVVIVIO.Master.Workflows.Contracts.Models.Parameters.SelectorData;
+using static EVVIVIO.Master.Workflows.Contracts.Models.Parameters.SelectorData;
 using EVVIVIO.Master.Workflows.Contracts.Models.Presentation;
 
 namespace Master.Store.WorkflowCanvasUseCase;

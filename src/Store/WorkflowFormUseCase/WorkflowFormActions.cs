@@ -1,5 +1,4 @@
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions;
-using EVVIVIO.Master.Common.Models.RPA;
 
 namespace Master.Store.WorkflowFormUseCase;
 

@@ -1,7 +1,7 @@
 using AutoMapper;
 using Fluxor.Blazor.Web.Components;
 using Master.Store.WorkflowGridUseCase;
-using Master.Store.WorkflowGridUseCase.WorkflowGridActions;
+using static Master.Store.WorkflowGridUseCase.WorkflowGridActions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.QuickGrid;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;

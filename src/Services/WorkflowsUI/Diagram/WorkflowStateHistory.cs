@@ -1,7 +1,7 @@
 using Fluxor;
 
 using Master.Services.WorkflowsUI.Diagram;
-using Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
+using static Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
 
 using Microsoft.Extensions.Logging;
 

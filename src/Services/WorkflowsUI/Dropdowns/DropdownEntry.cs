@@ -32,7 +32,7 @@ namespace Master.Services.WorkflowsUI.Dropdowns
         /// <summary>
         /// Dropdown entry with GUID identifier and qualified name.
         /// </summary>
-        public sealed record GuidQualifiedTitle(Guid ActivityId, IQualifiedName QualifiedTitle) : DropdownEntry(QualifiedTitle.Name);
+        public sealed record GuidQualifiedTitle(Guid ActivityId, IQualifiedName QualifiedTitle) : DropdownEntry(QualifiedTitle.ShortName);
 
         /// <summary>
         /// Dropdown entry with string identifier.

@@ -4,14 +4,12 @@ using Master.Services.WorkflowsUI.Diagram;
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Open.Linq.AsyncExtensions;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
-using EVVIVIO.Master.Common.Models.Http;
 using EVVIVIO.Master.Common.Models.Interfaces;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 

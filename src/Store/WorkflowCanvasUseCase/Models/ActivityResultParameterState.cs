@@ -1,5 +1,4 @@
 using System.Text;
-using EVVIVIO.Master.Infrastructure.Extensions;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 
 namespace Master.Store.WorkflowCanvasUseCase.Models;

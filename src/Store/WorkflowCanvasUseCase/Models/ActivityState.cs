@@ -114,7 +114,7 @@ public sealed record ActivityState : FluxorEntity<Guid>
             uniqueName: "Undefined",
             description: "Undefined",
             executionStatus: ActivityStatuses.Unknown,
-            activityUiGroup: ActivityUiGroup.Undefinded,
+            activityUiGroup: ActivityUiGroup.Undefined,
             blockType: PortCompositions.Undefined,
             position: new BlockPosition(0, 0),
             parameterIds: [],

@@ -1,5 +1,4 @@
 using Fluxor;
-using EVVIVIO.Master.Commands.Activities;
 
 namespace Master.Store.WorkflowCanvasUseCase.Reducers;
 

@@ -1,7 +1,6 @@
 using Fluxor;
 using Master.Store.Models;
 using Master.Store.WorkflowCanvasUseCase.Models;
-using EVVIVIO.Master.Commands.Activities;
 
 namespace Master.Store.WorkflowCanvasUseCase.Reducers;
 

@@ -1,6 +1,5 @@
 using Fluxor;
 using Master.Services.WorkflowsUI.Diagram;
-using Master.Services.WorkflowsUI.Diagram.History;
 
 namespace Master.Store.WorkflowCanvasUseCase.Reducers;
 

@@ -5,7 +5,7 @@ using Blazor.Diagrams.Core.Models.Base;
 using Fluxor;
 using Master.Models.Workflows.Diagrams.Models;
 using Master.Store.WorkflowCanvasUseCase;
-using Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
+using static Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
 using EVVIVIO.Master.Workflows.Activities;
 using System;
 

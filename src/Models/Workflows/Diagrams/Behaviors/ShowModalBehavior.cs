@@ -5,7 +5,7 @@ using Blazor.Diagrams.Core.Models.Base;
 using Fluxor;
 using Master.Models.Workflows.Diagrams.Models;
 using Master.Pages.Workflows.Components.Modal;
-using Master.Store.ModalUseCase.ActivitySettingsModalActions;
+using static Master.Store.ModalUseCase.ActivitySettingsModalActions;
 using Master.Store.WorkflowCanvasUseCase;
 using EVVIVIO.Master.Workflows.Activities;
 using System;

@@ -1,7 +1,7 @@
 using Blazor.Diagrams.Core;
 using Blazor.Diagrams.Core.Behaviors;
 using Fluxor;
-using Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
+using static Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
 using System;
 
 namespace Master.Models.Workflows.Diagrams.Behaviors;

@@ -1,7 +1,7 @@
 using Fluxor;
 using Fluxor.Blazor.Web.Components;
 using Master.Store.ActivityDefinitionsUseCase;
-using Master.Store.ActivityDefinitionsUseCase.ActivityDefinitionsCacheActions;
+using static Master.Store.ActivityDefinitionsUseCase.ActivityDefinitionsCacheActions;
 using Master.Store.WorkflowCanvasUseCase.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;

@@ -15,7 +15,7 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using EVVIVIO.Master.Workflows.Services.Contracts;
 using Microsoft.Extensions.Localization;
 using EVVIVIO.Master.Workflows.Contracts.Models.Enums;
-using EVVIVIO.Master.Workflows.Contracts.Models.Parameters.SelectorData;
+using static EVVIVIO.Master.Workflows.Contracts.Models.Parameters.SelectorData;
 using EVVIVIO.Master.Workflows.Contracts.Services;
 using EVVIVIO.Master.Workflows.Services;
 using System.Diagnostics.CodeAnalysis;

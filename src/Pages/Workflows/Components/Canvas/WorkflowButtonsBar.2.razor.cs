@@ -2,7 +2,7 @@ using Blazored.LocalStorage;
 using Fluxor;
 using Fluxor.Blazor.Web.Components;
 using Master.HtmlHelpers;
-using Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
+using static Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -2,7 +2,7 @@ using System.Globalization;
 using Fluxor;
 using Master.Services.WorkflowsUI.DragAndDrop;
 using Master.Store.WorkflowCanvasUseCase.Models;
-using Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
+using static Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

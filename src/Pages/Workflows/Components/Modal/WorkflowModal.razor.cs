@@ -5,7 +5,7 @@ using AutoMapper;
 using DevExpress.Blazor;
 using Master.Services.WorkflowsUI.Diagram;
 using Master.Services.WorkflowsUI.Dropdowns;
-using Master.Store.ModalUseCase.ActivitySettingsModalActions;
+using static Master.Store.ModalUseCase.ActivitySettingsModalActions;
 using Master.Store.WorkflowCanvasUseCase;
 using Master.Store.WorkflowCanvasUseCase.Models;
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions;
@@ -32,7 +32,7 @@ using System.Collections.Immutable;
 using System.Linq.Expressions;
 
 using ActivityResult = Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.MultiSourceValue.ActivityResult;
-using Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
+using static Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
 
 using static EVVIVIO.Master.Workflows.Contracts.Models.Parameters.SelectorData;
 using static Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using System.Text.RegularExpressions;
-using DevExpress.Blazor;
 using Master.Services.WorkflowsUI.Dropdowns;
 using Master.Store.Models;
 using EVVIVIO.Master.Common.Enums;
@@ -131,14 +130,14 @@ public abstract record ActivityParameterState(
             {
                 ParameterSourceTypes.UndefinedSource => new DropdownDataLookupSource.Undefined(),
                 ParameterSourceTypes.UserInput => new DropdownDataLookupSource.Empty(),
-                ParameterSourceTypes.ResultOfPreviousBlock => new DropdownDataLookupSource.BlockResults(),
+                ParameterSourceTypes.ResultOfPreviousBlock => new DropdownDataLookupSource.BlockResults(null),
                 ParameterSourceTypes.NotSpecifiedSource => new DropdownDataLookupSource.Undefined(),
                 ParameterSourceTypes.RpaParameter => new DropdownDataLookupSource.RpaParameter(),
                 ParameterSourceTypes.NotInheritWorkParameter => new DropdownDataLookupSource.WorkDefinitions(),
                 ParameterSourceTypes.SchedulerWorkItem => new DropdownDataLookupSource.Schedulers(),
                 ParameterSourceTypes.ScheduleDefinition => new DropdownDataLookupSource.ScheduleDefinitions(),
                 ParameterSourceTypes.Queues => new DropdownDataLookupSource.WorkQueues(),
-                ParameterSourceTypes.RolesPermission => new DropdownDataLookupSource.AccessGroups(),
+                ParameterSourceTypes.RolesPermission => new DropdownDataLookupSource.AccessGroups(PermissionEnum.ModifyEntity),
                 ParameterSourceTypes.DataQueues => new DropdownDataLookupSource.DataQueues(),
                 ParameterSourceTypes.QueueItemStatusProcessing => new DropdownDataLookupSource.QueueItemStatusProcessing(),
                 ParameterSourceTypes.QueueItemPriority => new DropdownDataLookupSource.QueueItemPriority(),
@@ -146,7 +145,7 @@ public abstract record ActivityParameterState(
                 ParameterSourceTypes.HttpRequestMethod => new DropdownDataLookupSource.HttpRequestMethod(),
                 ParameterSourceTypes.HttpContentType => new DropdownDataLookupSource.HttpRequestContentType(),
                 ParameterSourceTypes.Activities => new DropdownDataLookupSource.Activities(typeof(global::EVVIVIO.Master.Workflows.Activities.CounterActivity).FullName!),
-                ParameterSourceTypes.PostServerFolders => new DropdownDataLookupSource.PostServerFolders(),
+                ParameterSourceTypes.PostServerFolders => new DropdownDataLookupSource.PostServerFolders(null),
                 ParameterSourceTypes.WorkflowParameter => new DropdownDataLookupSource.WorkflowParameter(),
                 ParameterSourceTypes.MailAccounts => new DropdownDataLookupSource.MailAccounts(),
                 ParameterSourceTypes.SmtpMailAccounts => new DropdownDataLookupSource.SmtpMailAccounts(),
@@ -522,7 +521,7 @@ public abstract record ActivityParameterState(
 
     public record ChildTaskInfo : ActivityParameterState
     {
-        public ChildTaskInfo(ActivityParameter.ChildRunWorkActivityParameter parameter) : this(new(typeof(ChildTaskInfo), parameter.Name, parameter.DisplayOnBlock,
+        public ChildTaskInfo(ActivityParameter.ChildRunWorkActivityParameter parameter) : this(new ParameterDisplayMetadata(typeof(ChildTaskInfo), parameter.Name, parameter.DisplayOnBlock,
                     parameter.IsRequired))
         {
             Id = parameter.Id;
@@ -638,7 +637,7 @@ public abstract record ActivityParameterState(
         {
             ParameterSourceTypes.UserInput => new DropdownDataLookupSource.Empty(),
             ParameterSourceTypes.RpaParameter => new DropdownDataLookupSource.RpaParameter(),
-            ParameterSourceTypes.ResultOfPreviousBlock => new DropdownDataLookupSource.BlockResults(),
+            ParameterSourceTypes.ResultOfPreviousBlock => new DropdownDataLookupSource.BlockResults(null),
             ParameterSourceTypes.WorkflowParameter => new DropdownDataLookupSource.WorkflowParameter(),
             _ => throw new ArgumentOutOfRangeException(nameof(MultiSourceValue.SourceType), MultiSourceValue.SourceType, null)
         };

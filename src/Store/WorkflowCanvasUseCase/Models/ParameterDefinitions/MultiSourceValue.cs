@@ -16,18 +16,18 @@ public abstract record MultiSourceValue(ParameterSourceTypes SourceType)
     /// </summary>
     public static MultiSourceValue CreateEmpty(ParameterSourceTypes sourceType) => sourceType switch
     {
-        ParameterSourceTypes.RpaDesignerParameter => new RpaParameter(null),
-        ParameterSourceTypes.ActivityResult => new ActivityResult(null),
-        ParameterSourceTypes.UserParameter => new Value(null),
+        ParameterSourceTypes.RpaParameter => new RpaParameter(null),
+        ParameterSourceTypes.ResultOfPreviousBlock => new ActivityResult(null),
+        ParameterSourceTypes.UserInput => new Value(null),
         ParameterSourceTypes.WorkflowParameter => new WorkflowParameter(null),
         _ => throw new ArgumentOutOfRangeException(nameof(sourceType), sourceType, null)
     };
 
-    public record RpaParameter(long? RpaParameterId) : MultiSourceValue(ParameterSourceTypes.RpaDesignerParameter);
+    public record RpaParameter(long? RpaParameterId) : MultiSourceValue(ParameterSourceTypes.RpaParameter);
 
-    public record Value(string? UserInput) : MultiSourceValue(ParameterSourceTypes.UserParameter);
+    public record Value(string? UserInput) : MultiSourceValue(ParameterSourceTypes.UserInput);
 
     public record WorkflowParameter(Guid? ParameterId) : MultiSourceValue(ParameterSourceTypes.WorkflowParameter);
 
-    public record ActivityResult(ActivityResultParameterState? ResultReference) : MultiSourceValue(ParameterSourceTypes.ActivityResult);
+    public record ActivityResult(ActivityResultParameterState? ResultReference) : MultiSourceValue(ParameterSourceTypes.ResultOfPreviousBlock);
 }

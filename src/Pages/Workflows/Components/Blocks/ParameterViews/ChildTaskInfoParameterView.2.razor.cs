@@ -9,8 +9,8 @@ using Master.Models.Workflows;
 using Master.Pages.Workflows.Components.Modal;
 using Master.Shared;
 
-using Master.Store.ModalUseCase.ActivitySettingsModalActions;
-using Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
+using static Master.Store.ModalUseCase.ActivitySettingsModalActions;
+using static Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
 using Master.HtmlHelpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;

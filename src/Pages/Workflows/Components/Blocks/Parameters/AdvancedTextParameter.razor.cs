@@ -2,7 +2,7 @@ using System.Linq.Expressions;
 using Master.Pages.Workflows.Components.QuillTextEditor;
 using Master.Shared;
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions;
-using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
+using static Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.DisplayMetadata;
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.PlaceholderMetadata;
 using Microsoft.AspNetCore.Components;

@@ -1,6 +1,6 @@
 using System.Linq.Expressions;
 using Master.Pages.Shared;
-using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
+using static Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.DisplayMetadata;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

@@ -8,7 +8,7 @@ using Master.Pages.Workflows.Components.Modal;
 using Master.Services.WorkflowsUI.Dropdowns;
 using Master.Services.WorkflowsUI.Utils;
 using Master.Store.WorkflowCanvasUseCase.Models;
-using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
+using static Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;

@@ -10,7 +10,7 @@ using Master.Services.WorkflowsUI.Dropdowns;
 using Master.Store.ActivityDefinitionsUseCase;
 using Master.Store.WorkflowCanvasUseCase.Models;
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions;
-using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
+using static Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

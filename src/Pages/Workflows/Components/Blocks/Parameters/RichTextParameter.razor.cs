@@ -1,6 +1,6 @@
 using Master.Pages.Workflows.Components.QuillTextEditor;
 using Master.Shared;
-using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
+using static Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
 using Master.Services.WorkflowsUI.Dropdowns;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

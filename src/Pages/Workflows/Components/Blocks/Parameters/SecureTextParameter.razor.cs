@@ -1,5 +1,5 @@
 using System.Linq.Expressions;
-using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
+using static Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
 using Master.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

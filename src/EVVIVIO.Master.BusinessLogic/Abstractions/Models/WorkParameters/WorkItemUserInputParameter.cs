@@ -1,0 +1,3 @@
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.WorkParameters;
+
+public class WorkItemUserInputParameter : WorkItemParameter;

@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
+
+public record WorkflowModelEdit : WorkflowModel
+{
+    public long Id { get; init; }
+}

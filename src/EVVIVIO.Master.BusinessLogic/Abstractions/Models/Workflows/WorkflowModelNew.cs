@@ -1,0 +1,3 @@
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
+
+public record WorkflowModelNew : WorkflowModel;

@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.Workflows.Activities.Gateways;
+
+/// <summary>
+/// Names the merge gateway type; the designer keys activities by this type's full name.
+/// </summary>
+public sealed class MergeGateway;

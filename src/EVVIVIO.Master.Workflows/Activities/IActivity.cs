@@ -1,0 +1,9 @@
+namespace EVVIVIO.Master.Workflows.Activities;
+
+public interface IActivity
+{
+    public enum Status
+    {
+        Undefined
+    }
+}

@@ -1,0 +1,5 @@
+using EVVIVIO.Master.Workflows.Contracts.Models.Presentation;
+
+namespace EVVIVIO.Master.Workflows.Contracts.Models;
+
+public record ActivityPort(ActivityPortAlignment Allignment, PortOutcomes Outcome);

@@ -1,0 +1,12 @@
+namespace EVVIVIO.Master.Workflows.Contracts.Models;
+
+public enum ActivityStatuses
+{
+    Unknown,
+    Ready,
+    InProgress,
+    Blocked,
+    Failed,
+    Succeeded,
+    Success,
+}

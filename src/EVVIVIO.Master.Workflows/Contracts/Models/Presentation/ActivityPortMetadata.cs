@@ -1,0 +1,7 @@
+namespace EVVIVIO.Master.Workflows.Contracts.Models.Presentation;
+
+public class ActivityPortMetadata
+{
+    public Guid Id { get; set; }
+    public ActivityPortAlignment Alignment { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.Workflows.Contracts.Models.Presentation;
+
+public class ConnectionMetadata
+{
+    public ConnectionCanvasMetadata Link { get; set; }
+}
