@@ -74,8 +74,8 @@ public static class WorkflowSequenceActivitiesReducers
         var activityLinksToRemove = new List<ActivityLinkState>();
         var linksToRemove = new List<LinkState>();
         
-        // Only join entries whose key names this activity are collected. Join entries that other
-        // activities hold for the same links are not touched here.
+        // Join entries whose key names this activity are collected, then those that the other
+        // ends hold for the same links.
         foreach (var activityLink in state.ActivityLinksContainer.ById.Where(activityLink => 
                      activityLink.Key.ActivityId == action.Activity.Id))
         {
@@ -85,6 +85,7 @@ public static class WorkflowSequenceActivitiesReducers
             linksToRemove.Add(state.LinksContainer.ById[activityLink.Key.LinkId]);
         }
         
+        activityLinksToRemove.AddRange(state.ActivityLinksContainer.ById.Values.Where(al => al.ActivityId != action.Activity.Id && linksToRemove.Any(l => l.Id == al.LinkId)));
         var updatedActivityLinksContainer = state.ActivityLinksContainer.RemoveRange(activityLinksToRemove.ToArray());
         var updatedLinksContainer = state.LinksContainer.RemoveRange(linksToRemove.ToArray());
 

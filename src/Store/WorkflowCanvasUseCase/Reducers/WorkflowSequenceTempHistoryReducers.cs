@@ -9,10 +9,12 @@ public static class WorkflowSequenceTempHistoryReducers
     public static WorkflowSequenceState ReduceWorkflowCanvasStateUpdateAction(WorkflowSequenceState state,
         WorkflowCanvasActions.WorkflowCanvasStateUpdateAction action)
     {
-        // Only AddNode, AddLink and UpdateNode replace the whole state with the snapshot carried
-        // by the action; every other diagram action leaves the state unchanged.
+        // Undo and redo replace the whole state with the snapshot carried by the action.
         switch (action.Action)
         {
+            case DiagramAction.RemoveNode:
+            case DiagramAction.RemoveLink:
+            case DiagramAction.UpdateNodePosition:
             case DiagramAction.AddNode:
                 return action.State;
             case DiagramAction.AddLink:
