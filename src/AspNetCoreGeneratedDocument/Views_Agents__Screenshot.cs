@@ -9,7 +9,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.Localization;
     using System.Text.Json;
     using Master;
-    using Master.BusinessLogic;
     using Master.Workflows;
     using Microsoft.AspNetCore.Html;
 #nullable restore

@@ -50,7 +50,7 @@ public sealed class ActiveDirectorySettingsController : Controller
         _activeDirectoryProvider = activeDirectoryProvider;
     }
     
-    [PermissionAuthorize(Permissions.ViewActiveDirectorySettings)]
+    [PermissionAuthorize(PermissionEnum.ViewActiveDirectorySettings)]
     public async Task<IActionResult> Index()
     {
         // Every view is audited, even when settings fail to decrypt later on the page.
@@ -81,11 +81,11 @@ public sealed class ActiveDirectorySettingsController : Controller
         
         // The view is still shown to users without edit rights, but in read-only form. Posting
         // changes requires the edit permission.
-        ViewBag.IsDisabled = !await _user.HasPermissionAsync(Permissions.EditActiveDirectorySettings);
+        ViewBag.IsDisabled = !await _user.HasPermissionAsync(PermissionEnum.EditActiveDirectorySettings);
         return View(new ActiveDirectorySettingsViewModel(settings));
     }
 
-    [PermissionAuthorize(Permissions.EditActiveDirectorySettings)]
+    [PermissionAuthorize(PermissionEnum.EditActiveDirectorySettings)]
     [HttpPost]
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> Index(ActiveDirectorySettingsViewModel adSettings)
@@ -130,7 +130,7 @@ public sealed class ActiveDirectorySettingsController : Controller
             ViewBag.Message = _localizer["SettingsSuccessfullySavedMessage"].Value;
         }
         
-        ViewBag.IsDisabled = !await _user.HasPermissionAsync(Permissions.EditActiveDirectorySettings);
+        ViewBag.IsDisabled = !await _user.HasPermissionAsync(PermissionEnum.EditActiveDirectorySettings);
         // The posted model is returned as it was submitted, so the user's input and errors are
         // shown again even when nothing was saved.
         return View(adSettings);

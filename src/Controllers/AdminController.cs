@@ -22,7 +22,6 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Cache;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.MasterUser;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Infrastructure.UserAuth;
-using EVVIVIO.Master.Common.Converters;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Extensions;
 using EVVIVIO.Master.Common.Filters;
@@ -38,7 +37,6 @@ using Master.Models.Tasks.Request;
 using Master.Models.Tasks.Response;
 using Master.UserAuth.Permissions;
 using EVVIVIO.Master.Common.Models.Entities;
-using EVVIVIO.Master.Common.Services.Abstractions.AccountState;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Auth;
 using EVVIVIO.Master.BusinessLogic.Services.Extensions;
 

@@ -3,7 +3,6 @@ using Master.Services;
 using Master.Shared;
 using Master.UserAuth.Permissions;
 using Master.ViewModels;
-using Master.ViewModels.Base;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Localization;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;

@@ -21,11 +21,8 @@ using Microsoft.FeatureManagement.Mvc;
 
 using Master.Models.Projects.Request;
 using Master.Models.IdpTemplates.Response;
-using Master.Helpers;
 using EVVIVIO.Master.Common.Extensions;
 using EVVIVIO.Master.BusinessLogic;
-using EVVIVIO.Master.BusinessLogic.Authorization;
-using EVVIVIO.Master.Common.Models.Exceptions;
 using EVVIVIO.Master.IDP.Core.Models.Entities;
 
 namespace Master.Controllers;

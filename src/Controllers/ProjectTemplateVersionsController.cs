@@ -25,10 +25,8 @@ using EVVIVIO.Master.Common.Exceptions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Services;
-using EVVIVIO.Master.Common.Utilities;
 using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
-using EVVIVIO.Master.Infrastructure.Services;
 using Master.Shared;
 
 namespace Master.Controllers

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Master.Extensions;
 using Master.Filters;
-using Master.Models.Common.Response;
 using Master.Models.ProjectTemplates.Request;
 using Master.Models.ProjectTemplates.Response;
 using Master.Services;

@@ -6,7 +6,6 @@ using Master.Extensions;
 using Master.Filters;
 using Master.Models.Projects.Request;
 using Master.Models.Projects.Response;
-using Master.Models.Schedulable;
 using Master.Services;
 using Master.Services.Presentation;
 using Master.Shared;
@@ -33,7 +32,6 @@ using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
-using EVVIVIO.Master.Common.ViewModels.Tabulator;
 
 namespace Master.Controllers;
 

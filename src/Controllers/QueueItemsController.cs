@@ -1,13 +1,10 @@
 using System.Text.Json;
 using AutoMapper;
 using Master.ApiModels;
-using Master.Attributes.FeatureManagement;
-using Master.Controllers.Base;
 using Master.Extensions;
 using Master.Filters;
 using Master.Models.Data.Request;
 using Master.Models.Data.Response;
-using Master.Services.Auth;
 using Master.Services.Presentation;
 using Master.UserAuth.Permissions;
 using Master.ViewModels.DataQueueItems;

@@ -6,7 +6,6 @@ using Master.Models.Tasks.Request;
 using Master.Models.Tasks.Response;
 using Master.Services.Presentation;
 using Master.UserAuth.Permissions;
-using Master.ViewModels.Filters;
 using Master.ViewModels.RobotLicense;
 using Master.ViewModels.RobotLicenses;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -110,7 +109,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_ViewList)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_ViewList)]
     [HttpPost]
     public async Task<RobotListResponse> List(RobotListRequest request, bool showAllLicenses)
     {
@@ -127,7 +126,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return new RobotListResponse(operatorGroups.Items, operatorGroups.Total, request.Size, false);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_ReadSecrets)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_ReadSecrets)]
     public async Task<IActionResult> Index()
     {
         ViewBag.CanCreate = await CurrentUserHasPermissionAsync(PermissionEnum.RobotLicenses_Create);
@@ -137,7 +136,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return View(model);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_ViewList)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_ViewList)]
     [HttpPost]
     public async Task<RobotListResponse> AllList(
         RobotListRequest request = null,
@@ -151,7 +150,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return new RobotListResponse(licenses.Items, licenses.Total, request.Size, false);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_ReadSecrets)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_ReadSecrets)]
     [HttpPost]
     public async Task<IActionResult> ExportToCsv(
         RobotListRequest request,
@@ -189,7 +188,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return new EmptyResult();
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_Create)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_Create)]
     [HttpGet]
     public async Task<IActionResult> Create()
     {
@@ -200,7 +199,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return View(robotLicenseInput);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_Create)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_Create)]
     [HttpPost]
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> Create(RobotLicenseCreateModel robotLicenseInput)
@@ -248,7 +247,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return View(robotLicenseInput);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_Create)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_Create)]
     [HttpGet]
     public async Task<IActionResult> UploadBatch()
     {
@@ -259,7 +258,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return View(robotLicenseInput);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_Create)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_Create)]
     [HttpPost]
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> UploadBatch(RobotLicenseBatchInputModel robotLicenseInput)
@@ -404,7 +403,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
             new RobotLicenseModel(licenseInfo, licenseBase64String));
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_ReadSecrets)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_ReadSecrets)]
     [HttpGet]
     public async Task<IActionResult> Edit(int id)
     {
@@ -429,7 +428,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return View(robotLicenseInput);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_Edit)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_Edit)]
     [HttpPost]
     [ValidateAntiForgeryToken]
     public async Task<IActionResult> Edit(int id, RobotLicenseEditModel robotLicenseInput)
@@ -472,7 +471,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return View(robotLicenseInput);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_Delete)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_Delete)]
     [HttpGet]
     public async Task<ActionResult> Delete(int id, string message = null)
     {
@@ -486,7 +485,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         return View(result);
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_Delete)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_Delete)]
     [HttpPost]
     [ActionName("Delete")]
     public async Task<ActionResult> DeleteLicense(int id)
@@ -518,7 +517,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         }
     }
 
-    [PermissionAuthorize((int)PermissionEnum.RobotLicenses_Delete)]
+    [PermissionAuthorize(PermissionEnum.RobotLicenses_Delete)]
     [HttpPost]
     public async Task<IActionResult> DeleteMultipleLicenses([FromBody] int[] ids)
     {

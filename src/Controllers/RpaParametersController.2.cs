@@ -7,8 +7,6 @@ using AutoMapper;
 using FluentValidation;
 using FluentValidation.AspNetCore;
 using Master.Filters;
-using Master.Infrastructure.UserIdentification;
-using Master.ModelValidation;
 using Master.Models.Data;
 using Master.Models.Data.Request;
 using Master.Models.Data.Response;

@@ -11,7 +11,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Localization;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.ScheduleTypes;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
-using EVVIVIO.Master.BusinessLogic.Extensions.Sheduler;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Exceptions;
 using EVVIVIO.Master.Common.Filters.Models.Filters;

@@ -20,7 +20,6 @@ using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Services.Abstractions;
 using EVVIVIO.Master.Common.ViewModels;
-using EVVIVIO.Master.Common.ViewModels.In;
 using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.BusinessLogic;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Schedulers;

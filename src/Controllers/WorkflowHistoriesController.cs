@@ -1,6 +1,5 @@
 using AutoMapper;
 using Master.Models.Processes.Request;
-using Master.Models.Workflows.Request;
 using Master.Models.Workflows.Response;
 using Master.Services.Presentation;
 using Master.UserAuth.Permissions;
@@ -18,11 +17,6 @@ using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Services.Abstractions;
 using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
-using EVVIVIO.Master.Common.ViewModels.Renderable;
-using EVVIVIO.Master.Common.Views.Columns;
-using EVVIVIO.Master.Common.Views.Requests;
-using EVVIVIO.Master.Common.Views.Results;
-using EVVIVIO.Master.Common.Views.Searchable;
 using System.Globalization;
 
 namespace Master.Controllers

@@ -1,7 +1,5 @@
 using AutoMapper;
 using Master.Models.Processes.Request;
-using Master.Models.Processes.Response;
-using Master.Models.Workflows.Request;
 using Master.Models.Workflows.Response;
 using Master.Services.Presentation;
 using Master.UserAuth.Permissions;

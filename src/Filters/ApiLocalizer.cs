@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Resources;
 using System.Text.RegularExpressions;
-using Master.Resources.Api;
 using Microsoft.AspNetCore.Http;
 using Microsoft.OpenApi.Models;
 

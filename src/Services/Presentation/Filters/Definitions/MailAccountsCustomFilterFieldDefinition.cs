@@ -3,7 +3,6 @@ using Microsoft.Extensions.Localization;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels;
-using EVVIVIO.Master.IDP.Core.Entities;
 using Master.Shared;
 
 namespace Master.Services.Presentation.Filters.Definitions;

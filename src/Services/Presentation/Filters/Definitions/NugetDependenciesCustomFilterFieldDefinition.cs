@@ -4,7 +4,6 @@ using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels;
-using EVVIVIO.Master.IDP.Core.Entities;
 using Master.Shared;
 
 namespace Master.Services.Presentation.Filters.Definitions;

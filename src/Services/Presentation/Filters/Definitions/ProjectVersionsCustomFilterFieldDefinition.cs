@@ -7,7 +7,6 @@ using DevExpress.Blazor;
 
 using Microsoft.Extensions.Localization;
 
-using Group = EVVIVIO.Master.IDP.Core.Entities.Group;
 using Master.Controllers;
 using EVVIVIO.Master.Common.Models;
 

@@ -4,7 +4,6 @@ using EVVIVIO.Master.Common.ViewModels;
 
 using Microsoft.Extensions.Localization;
 
-using Group = EVVIVIO.Master.IDP.Core.Entities.Group;
 using Master.Controllers;
 
 namespace Master.Services.Presentation.Filters.Definitions;
