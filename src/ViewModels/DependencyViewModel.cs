@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using EVVIVIO.Master.Common.Attributes;
 using EVVIVIO.Master.Common.Enums;
 using Master.Resources;
 

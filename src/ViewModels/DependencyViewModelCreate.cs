@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using Master.Resources;
-using EVVIVIO.Master.Common.Attributes;
 
 namespace Master.ViewModels;
 

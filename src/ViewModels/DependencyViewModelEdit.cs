@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using EVVIVIO.Master.Common.Attributes;
 
 namespace Master.ViewModels;
 

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc.Rendering;
-using EVVIVIO.Master.Common.Attributes;
 using EVVIVIO.Master.Common.Models.Entities;
 
 namespace Master.ViewModels

@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using EVVIVIO.Master.Common.ViewModels.Abstractions;
-using EVVIVIO.Master.Common.Attributes;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.Entities;
 

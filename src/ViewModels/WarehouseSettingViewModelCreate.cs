@@ -1,4 +1,5 @@
 using EVVIVIO.Master.Common.Enums;
+using WarehouseStatic = EVVIVIO.Master.Common.Enums.WarehouseStatic;
 using Master.Resources;
 using Microsoft.AspNetCore.Mvc;
 using System.ComponentModel.DataAnnotations;

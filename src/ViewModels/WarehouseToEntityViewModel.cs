@@ -1,4 +1,5 @@
 using EVVIVIO.Master.Common.Enums;
+using WarehouseStatic = EVVIVIO.Master.Common.Enums.WarehouseStatic;
 using EVVIVIO.Master.Common.Models.Entities;
 
 namespace Master.ViewModels;

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Mvc;
 using EVVIVIO.Master.Common.Models.Entities;
 
 namespace Master.ViewModels.UserGroupsFacade;
