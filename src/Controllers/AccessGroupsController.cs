@@ -106,7 +106,7 @@ public class AccessGroupsController : AbstractTabulatorController
         var rs = HttpContext.GetRequestSettings();
         // Applies the default order by Id ascending when the request carries no sorting of its
         // own.
-        SetDefaultSorting(ref rs, nameof(AccessGroupListItem.Id), SortType.Asc);
+        SetDefaultSorting(ref rs, nameof(AccessGroupListItem.Id), SortType.Ascending);
 
         // The grid starts empty and loads rows through the List POST action.
         var vm = base.PrepareVM(new List<AccessGroupListItem>().AsQueryable());
@@ -118,7 +118,7 @@ public class AccessGroupsController : AbstractTabulatorController
     public async Task<IActionResult> ExportToCsv(AccessGroupListRequest request, CancellationToken cancellationToken)
     {
         var auditMessage = "AccessGroup - export to CSV";
-        await AddAuditRecord(LoggableAction.Read, message: auditMessage);
+        await AddAuditRecord(LoggableAction.Read, comment: auditMessage);
 
         // Rows beyond this limit are not written to the file.
         var csvExportLimit = await GetEffectiveCsvExportLimitAsync();
@@ -156,7 +156,7 @@ public class AccessGroupsController : AbstractTabulatorController
         if (!ModelState.IsValid)
         {
             var error = GetModelStateErrors();
-            await AddAuditRecord(LoggableAction.Create, message: error);
+            await AddAuditRecord(LoggableAction.Create, comment: error);
 
             return View(accessGroup);
         }
@@ -395,7 +395,7 @@ public class AccessGroupsController : AbstractTabulatorController
         {
             await _accessGroupsService.EditUserGroupAsync(model.AccessGroupId, model.UserGroupId, model.RoleId);
 
-            await AddAuditRecord(LoggableAction.Edit, model.AccessGroupId, message: string.Empty, model.Name);
+            await AddAuditRecord(LoggableAction.Edit, model.AccessGroupId, string.Empty, model.Name);
 
             return RedirectToAction(nameof(EditUserGroups), new { id = model.AccessGroupId });
         }

@@ -158,7 +158,7 @@ namespace Master.Controllers
         [HttpPost]
         public async Task<IActionResult> ExportToCsv(AgentListRequest request, CancellationToken cancellationToken)
         {
-            await AddAuditRecord(LoggableAction.IndexPageAccess, additionalFirstMessage: "Agents - export to CSV");
+            await AddAuditRecord(LoggableAction.IndexPageAccess, comment: "Agents - export to CSV");
             
             var defaultExportLimit = await GetEffectiveCsvExportLimitAsync();
             

@@ -114,8 +114,8 @@ public class EventLogsController : AbstractTabulatorController
         }
 
         await AddAuditRecord(LoggableAction.View, 
-            recordId: id, 
-            description: "View event log details");
+            changedObjectId: id,
+            comment: "View event log details");
 
         var model = new EventLogDetailsViewModel
         {
@@ -172,8 +172,8 @@ public class EventLogsController : AbstractTabulatorController
         await _eventLogService.RetryAsync(id);
 
         await AddAuditRecord(LoggableAction.UpdateRecord,
-            recordId: id,
-            description: $"Event log #{id} retry initiated");
+            changedObjectId: id,
+            comment: $"Event log #{id} retry initiated");
 
         return Ok(new { success = true, message = _localizer["EventRetryInitiated"] });
     }

@@ -289,7 +289,7 @@ public class QueuesController : AbstractTabulatorController, IPresentationContro
 		ViewBag.IsDisabled = await IsDisableEditViewModelAsync(queue.AccessGroupId, PermissionEnum.UpdateQueue);
 		ViewData["CanSetAccessGroups"] = await _currentUser.CanSetAccessGroupsAsync(PermissionEnum.UpdateQueue);
 
-		await AddAuditRecord(LoggableAction.Read, queue.Id, "Queue \"" + queue.Name + "\" was read", details: queue.Name);
+		await AddAuditRecord(LoggableAction.Read, queue.Id, "Queue \"" + queue.Name + "\" was read", queue.Name);
 		return View(queueInput);
 	}
 
@@ -360,7 +360,7 @@ public class QueuesController : AbstractTabulatorController, IPresentationContro
 				string auditMessage = await PrepareAuditData(queueRealySource, sourceQueue, e => queueRealySource.AccessGroupId, v => sourceQueue.AccessGroupId, "Queue");
 
 				await _dataQueueListService.UpdateAsync(sourceQueue);
-				await AddAuditRecord(LoggableAction.Update, queue.Id, auditMessage, details: sourceQueue.Name);
+				await AddAuditRecord(LoggableAction.Update, queue.Id, auditMessage, sourceQueue.Name);
 			}
 			catch (ConcurrentUpdateException ex)
 			{

@@ -172,7 +172,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
         Response.Headers.Append("Content-Type", "text/csv");
 
         await StreamCsvResponseAsync(
-            stream: _robotService.StreamAsync(showAllLicenses, request.FiltersSet, request.Sorters),
+            _robotService.StreamAsync(showAllLicenses, request.FiltersSet, request.Sorters),
             cancellationToken,
             exportCsvLimit,
             l => l.LicenseUID,

@@ -131,7 +131,7 @@ namespace Master.Controllers
                 var warehouseSetting = await _settingsProvider.CreateAsync(create);
                 // The audit record uses the Id returned by CreateAsync, since the posted model has
                 // no Id yet.
-                await AddAuditRecord(LoggableAction.Add, entityId: warehouseSetting.Id);
+                await AddAuditRecord(LoggableAction.Add, changedObjectId: warehouseSetting.Id);
 
                 return RedirectToAction(nameof(Index));
             }
@@ -185,7 +185,7 @@ namespace Master.Controllers
             {
                 var update = Mapper.Map<WarehouseSettingsModelEdit>(model);
                 var warehouseSetting = await _settingsProvider.UpdateAsync(update);
-                await AddAuditRecord(LoggableAction.Modify, entityId: warehouseSetting.Id);
+                await AddAuditRecord(LoggableAction.Modify, changedObjectId: warehouseSetting.Id);
 
                 return RedirectToAction("Index");
             }
@@ -222,7 +222,7 @@ namespace Master.Controllers
             try
             {
                 await _settingsProvider.DeleteAsync(model.Id);
-                await AddAuditRecord(LoggableAction.Delete, entityId: model.Id);
+                await AddAuditRecord(LoggableAction.Delete, changedObjectId: model.Id);
 
                 return RedirectToAction("Index");
             }
