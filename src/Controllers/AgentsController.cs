@@ -4,14 +4,11 @@ using AutoMapper;
 using FluentValidation;
 using Master.Extensions;
 using Master.Filters;
-using Master.Helpers;
 using Master.Models.Agents.Request;
 using Master.Models.Agents.Response;
-using Master.Models.Enums;
 using Master.Services.Presentation;
 using Master.UserAuth.Permissions;
 using Master.ViewModels.Agents;
-using Master.ViewModels.Lists;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -28,8 +25,6 @@ using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Services.Abstractions;
-using EVVIVIO.Master.Common.Services.Internal;
-using EVVIVIO.Master.Common.Utilities;
 using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
 using Master.Shared;
@@ -163,7 +158,7 @@ namespace Master.Controllers
         [HttpPost]
         public async Task<IActionResult> ExportToCsv(AgentListRequest request, CancellationToken cancellationToken)
         {
-            await AddAuditRecord(LoggableAction.IndexPageAccess, additionalFirstMessage: "Agents - export to CSV");
+            await AddAuditRecord(LoggableAction.IndexPageAccess, comment: "Agents - export to CSV");
             
             var defaultExportLimit = await GetEffectiveCsvExportLimitAsync();
             

@@ -14,7 +14,6 @@ using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
-using EVVIVIO.Master.Common.ViewModels.Utils;
 using EVVIVIO.Master.BusinessLogic.Services.Extensions;
 using Master.Filters;
 using Master.Models.Data.Request;
@@ -24,7 +23,6 @@ using Master.Services.Presentation;
 using Master.Shared;
 using Master.UserAuth.Permissions;
 using Master.ViewModels.DataQueues;
-using Master.ViewModels.Shared;
 using EVVIVIO.Master.EventHandling.Abstractions.Enums;
 using EVVIVIO.Master.EventHandling.Abstractions.Services;
 using System.Globalization;
@@ -291,7 +289,7 @@ public class QueuesController : AbstractTabulatorController, IPresentationContro
 		ViewBag.IsDisabled = await IsDisableEditViewModelAsync(queue.AccessGroupId, PermissionEnum.UpdateQueue);
 		ViewData["CanSetAccessGroups"] = await _currentUser.CanSetAccessGroupsAsync(PermissionEnum.UpdateQueue);
 
-		await AddAuditRecord(LoggableAction.Read, queue.Id, "Queue \"" + queue.Name + "\" was read", details: queue.Name);
+		await AddAuditRecord(LoggableAction.Read, queue.Id, "Queue \"" + queue.Name + "\" was read", queue.Name);
 		return View(queueInput);
 	}
 
@@ -362,7 +360,7 @@ public class QueuesController : AbstractTabulatorController, IPresentationContro
 				string auditMessage = await PrepareAuditData(queueRealySource, sourceQueue, e => queueRealySource.AccessGroupId, v => sourceQueue.AccessGroupId, "Queue");
 
 				await _dataQueueListService.UpdateAsync(sourceQueue);
-				await AddAuditRecord(LoggableAction.Update, queue.Id, auditMessage, details: sourceQueue.Name);
+				await AddAuditRecord(LoggableAction.Update, queue.Id, auditMessage, sourceQueue.Name);
 			}
 			catch (ConcurrentUpdateException ex)
 			{
