@@ -1,3 +1,4 @@
+using System.Linq.Dynamic.Core;
 using System.Linq.Dynamic.Core.CustomTypeProviders;
 
 namespace Master.Attributes.ApiAudit.Templates;
@@ -8,6 +9,8 @@ namespace Master.Attributes.ApiAudit.Templates;
 internal sealed class TemplateCompilerTypeProvider : DefaultDynamicLinqCustomTypeProvider
 {
     private static readonly Type[] _additionalTypes = [];
+
+    public TemplateCompilerTypeProvider(ParsingConfig config) : base(config, GetTypes(typeof(ApiAuditContext)).ToList(), true) { }
 
     private static HashSet<Type> GetTypes(Type contextType, int depth = 16)
     {
