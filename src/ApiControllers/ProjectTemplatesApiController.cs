@@ -80,7 +80,7 @@ namespace Master.ApiControllers
 		{
 			string userName = User.Identity?.Name;
 			const LoggableAction Action = LoggableAction.Read;
-			await AddAuditRecord(Action, description: $"GetTemplates was called by user '{userName}'");
+			await AddAuditRecord(Action, comment: $"GetTemplates was called by user '{userName}'");
             _logger.LogInformation("GetTemplates was called by user '{UserName}'", userName);
             var templates = await _templatesService.GetAllAsync(templateType);
 
@@ -181,7 +181,7 @@ namespace Master.ApiControllers
 				}
 				else
 				{
-                    await AddAuditRecord(LoggableAction.Read, description: ex.Message);
+                    await AddAuditRecord(LoggableAction.Read, comment: ex.Message);
                     return StatusCode(403, $"You don't have access to the project template: {templateName}");
 				}
 			}
@@ -234,7 +234,7 @@ namespace Master.ApiControllers
                 }
                 else
                 {
-                    await AddAuditRecord(LoggableAction.Read, description: ex.Message);
+                    await AddAuditRecord(LoggableAction.Read, comment: ex.Message);
                     return StatusCode(403, $"You don't have access to the project template: {inputData.TemplateName}");
                 }
             }
@@ -545,7 +545,7 @@ namespace Master.ApiControllers
 			    return Ok();
 			}
 
-            await AddAuditRecord(LoggableAction.Upload, description: string.Join(";", uploadVersionValidationResult.Errors.Select(x => x.ErrorMessage)));
+            await AddAuditRecord(LoggableAction.Upload, comment: string.Join(";", uploadVersionValidationResult.Errors.Select(x => x.ErrorMessage)));
 
             return BadRequest(string.Join(";", uploadVersionValidationResult.Errors.Select(x => x.ErrorMessage)));
         }
@@ -607,7 +607,7 @@ namespace Master.ApiControllers
 			// The permission check on the template itself runs only after the archive has been
 			// read and the template loaded; a failure here surfaces as an exception rather than an
 			// action result.
-			await ThrowExceptionIfAuthorizationIsfailedAsync(entity: template, permission: PermissionEnum.EditProjectTemplate);
+			await ThrowExceptionIfAuthorizationIsfailedAsync(resource: template, permission: PermissionEnum.EditProjectTemplate);
 
             // First() requires at least one stored version; a template with no versions makes this
             // throw, and the exception is not caught here. Versions are compared as NuGet
@@ -674,7 +674,7 @@ namespace Master.ApiControllers
             }
             catch (EVVIVIO.Master.Common.Infrastructure.Exceptions.ItemNotFoundException ex)
             {
-                await AddAuditRecord(LoggableAction.Download, description: ex.Message);
+                await AddAuditRecord(LoggableAction.Download, comment: ex.Message);
                 return NotFound(ex.Message);
             }
             catch (InvalidOperationException ex)
@@ -684,7 +684,7 @@ namespace Master.ApiControllers
                 // 404 with an empty message and an empty audit description.
                 var exceptionMessage = ex.Message == "Sequence contains no elements." ? "Template version not found" : string.Empty;
 
-                await AddAuditRecord(LoggableAction.Download, description: exceptionMessage);
+                await AddAuditRecord(LoggableAction.Download, comment: exceptionMessage);
                 return NotFound(exceptionMessage);
             }
             

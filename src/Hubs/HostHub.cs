@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.SignalR;
 using EVVIVIO.Master.Common.Models.Enums;
+using Host = EVVIVIO.Master.Common.Models.Entities.Host;
 using EVVIVIO.RPA.Contracts.SignalR.Hubs;
 
 namespace Master.Hubs;

@@ -83,7 +83,7 @@ public class HostsApiNewController : AbstractApiController
 
     [HttpPost]
     [PermissionAuthorize(PermissionEnum.Create)]
-    [ApiAudit(ObjId: "{Locals[\"createdId\"]}")]
+    [ApiAudit(changedObjectTemplate: "{Locals[\"createdId\"]}")]
     public async Task<IActionResult> Create([FromBody] HostCreateRequest request, string? fields)
     {
         await BaseRequestValidationAsync(PermissionEnum.Create, LoggableAction.Create, request.AccessGroupId);
@@ -107,7 +107,7 @@ public class HostsApiNewController : AbstractApiController
 
     [HttpPut("{id}")]
     [PermissionAuthorize(PermissionEnum.Edit)]
-    [ApiAudit(UserDisplay: "User {UserDisplay}{IpDisplay} updated {ObjectDisplayFull}{SectionDisplay}.{\n        (Locals[\"agentsLimitChanged\"] != null ? \" AgentsLimit changed from \" + Locals[\"oldAgentsLimit\"] + \" to \" + Locals[\"newAgentsLimit\"] + \".\" : \"\")\n    }")]
+    [ApiAudit(successCommentTemplate: "User {UserDisplay}{IpDisplay} updated {ObjectDisplayFull}{SectionDisplay}.{\n        (Locals[\"agentsLimitChanged\"] != null ? \" AgentsLimit changed from \" + Locals[\"oldAgentsLimit\"] + \" to \" + Locals[\"newAgentsLimit\"] + \".\" : \"\")\n    }")]
     public async Task<IActionResult> Update([BindRequired] long id, [FromBody] HostUpdateRequest request)
     {
         await BaseRequestValidationAsync(PermissionEnum.Edit, LoggableAction.Edit, request.AccessGroupId);
@@ -134,7 +134,7 @@ public class HostsApiNewController : AbstractApiController
 
     [HttpDelete("{id}")]
     [PermissionAuthorize(PermissionEnum.Delete)]
-    [ApiAudit(ObjName: "{Locals[\"objName\"]}")]
+    [ApiAudit(changedObjectNameTemplate: "{Locals[\"objName\"]}")]
     public async Task<IActionResult> Delete([BindRequired] long id)
     {
         this.AuditVar(await GetObjectNameByIdAsync(id.ToString()), "objName");

@@ -109,7 +109,7 @@ public class MailAccountsApiController : AbstractApiController
 
     [HttpPost]
     [PermissionAuthorize(PermissionEnum.MailAccount_Create)]
-    [ApiAudit(ObjId: "{Locals[\"createdId\"]}")]
+    [ApiAudit(changedObjectTemplate: "{Locals[\"createdId\"]}")]
     public async Task<IActionResult> Create([FromBody] MailAccountCreateRequest request, string? fields)
     {
         var validationResult = await _validator.ValidateAsync(request);
@@ -135,7 +135,7 @@ public class MailAccountsApiController : AbstractApiController
     [HttpPut("{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [PermissionAuthorize(PermissionEnum.MailAccount_Edit)]
-    [ApiAudit(LogAction: LoggableAction.Edit)]
+    [ApiAudit(action: LoggableAction.Edit)]
     public async Task<IActionResult> Update([BindRequired] long id, [FromBody] MailAccountUpdateRequest request)
     {
         var validationResult = await _validator.ValidateAsync(request);
@@ -157,7 +157,7 @@ public class MailAccountsApiController : AbstractApiController
     [HttpDelete("{id}")]
     [ProducesResponseType(StatusCodes.Status200OK)]
     [PermissionAuthorize(PermissionEnum.MailAccount_Delete)]
-    [ApiAudit(LogAction: LoggableAction.Delete, ObjName: "{Locals[\"objName\"]}")]
+    [ApiAudit(action: LoggableAction.Delete, changedObjectNameTemplate: "{Locals[\"objName\"]}")]
     public async Task<IActionResult> Delete([BindRequired] long id)
     {
         var dependentProcesses = await _mailAccountListService.ListDependentProcessesAsync(id);

@@ -164,7 +164,7 @@ public class ProjectsApiNewController : AbstractApiController
     [HttpPost]
     [DisableRequestSizeLimit]
     [PermissionAuthorize(PermissionEnum.ProjectsCreate)]
-    [ApiAudit(false, createdLocals: "{Locals[\"createdId\"]}")]
+    [ApiAudit(false, changedObjectTemplate: "{Locals[\"createdId\"]}")]
     public async Task<IActionResult> Create([FromForm] ProjectCreateRequest request, string? fields)
     {
         await BaseRequestValidationAsync(PermissionEnum.ProjectsCreate, LoggableAction.Creating, request.AccessGroupId);
@@ -245,7 +245,7 @@ public class ProjectsApiNewController : AbstractApiController
     /// <response code="200">Project deleted</response>
     [HttpDelete("{id}")]
     [PermissionAuthorize(PermissionEnum.ProjectsDelete)]
-    [ApiAudit(false, objExp: "{Locals[\"objName\"]}")]
+    [ApiAudit(false, changedObjectNameTemplate: "{Locals[\"objName\"]}")]
     public async Task<IActionResult> Delete([BindRequired] long id)
     {
         AuditVar(await GetObjectNameByIdAsync(id.ToString()), "objName");
@@ -299,11 +299,11 @@ public class ProjectsApiNewController : AbstractApiController
     [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(ProjectVersionDetailsResponse))]
     [PermissionAuthorize(PermissionEnum.ProjectVersionGet)]
     [ApiAudit(Sections.ProjectVersions,
-        objExp: "{Parameters[\"id\"]}",
-        aom: LoggableAction.ViewingDevelopmentVersion,
+        changedObjectTemplate: "{Parameters[\"id\"]}",
+        action: LoggableAction.ViewingDevelopmentVersion,
         canceledCommentTemplate: versionsCanceledCommentTemplate,
         successCommentTemplate: versionsSuccessCommentTemplate,
-        exceptionCommentTemplate: versionsExceptionCommentTemplate)]
+        errorCommentTemplate: versionsExceptionCommentTemplate)]
     public async Task<IActionResult> GetVersionById([BindRequired] long projectId, [BindRequired] int id)
     {
         await CheckPermissionsAsync(projectId, PermissionEnum.ProjectsGet);
@@ -341,8 +341,8 @@ public class ProjectsApiNewController : AbstractApiController
     [DisableRequestSizeLimit]
     [PermissionAuthorize(PermissionEnum.ProjectVersionAdd)]
     [ApiAudit(Sections.ProjectVersions,
-        objExp: "{Parameters[\"projectId\"]}",
-        aom: LoggableAction.CreatingDevelopmentVersion,
+        changedObjectTemplate: "{Parameters[\"projectId\"]}",
+        action: LoggableAction.CreatingDevelopmentVersion,
         canceledCommentTemplate: "Cancelled: {ActionDisplay} for {ObjectDisplayFull}{\n" +
                                  "                                   ( Locals[\"id\"] != null || Locals[\"versionName\"] != null ? \" with version\" : \"\" ) +\n" +
                                  "                                   ( Locals[\"versionName\"] == null ? \"\" : \" {Locals[\"versionName\"]}\" ) +\n" +
@@ -351,7 +351,7 @@ public class ProjectsApiNewController : AbstractApiController
                                 "                                  ( Locals[\"id\"] != null || Locals[\"versionName\"] != null ? \" with version\" : \"\" ) +\n" +
                                 "                                  ( Locals[\"versionName\"] == null ? \"\" : \" {Locals[\"versionName\"]}\" ) +\n" +
                                 "                                  ( Locals[\"id\"] == null ? \"\" : \" (id={Locals[\"id\"]})\" ) }{SectionDisplay}.",
-        exceptionCommentTemplate: "Error performing {ActionDisplay} on {ObjectDisplayFull}{\n" +
+        errorCommentTemplate: "Error performing {ActionDisplay} on {ObjectDisplayFull}{\n" +
                                   "                                ( Locals[\"id\"] != null || Locals[\"versionName\"] != null ? \" with version\" : \"\" ) +\n" +
                                   "                                ( Locals[\"versionName\"] == null ? \"\" : \" {Locals[\"versionName\"]}\" ) +\n" +
                                   "                                ( Locals[\"id\"] == null ? \"\" : \" (id={Locals[\"id\"]})\" ) }{SectionDisplay} by {UserDisplay}{IpDisplay}: {ExceptionDisplay}.")]
@@ -417,11 +417,11 @@ public class ProjectsApiNewController : AbstractApiController
     [DisableRequestSizeLimit]
     [PermissionAuthorize(PermissionEnum.ProjectVersionEdit)]
     [ApiAudit(Sections.ProjectVersions,
-        objExp: "{Parameters[\"id\"]}",
-        aom: LoggableAction.EditingDevelopmentVersion,
+        changedObjectTemplate: "{Parameters[\"id\"]}",
+        action: LoggableAction.EditingDevelopmentVersion,
         canceledCommentTemplate: versionsCanceledCommentTemplate,
         successCommentTemplate: versionsSuccessCommentTemplate,
-        exceptionCommentTemplate: versionsExceptionCommentTemplate)]
+        errorCommentTemplate: versionsExceptionCommentTemplate)]
     public async Task<IActionResult> UpdateVersion([BindRequired] long projectId, [BindRequired] long id, [FromBody] ProjectVersionUpdateRequest request)
     {
         if (!ModelState.IsValid)
@@ -447,11 +447,11 @@ public class ProjectsApiNewController : AbstractApiController
     [HttpDelete("{projectId}/versions/{id}")]
     [PermissionAuthorize(PermissionEnum.ProjectVersionDelete)]
     [ApiAudit(Sections.ProjectVersions,
-        objExp: "{Parameters[\"id\"]}",
-        aom: LoggableAction.DeletingDevelopmentVersion,
+        changedObjectTemplate: "{Parameters[\"id\"]}",
+        action: LoggableAction.DeletingDevelopmentVersion,
         canceledCommentTemplate: versionsCanceledCommentTemplate,
         successCommentTemplate: versionsSuccessCommentTemplate,
-        exceptionCommentTemplate: versionsExceptionCommentTemplate)]
+        errorCommentTemplate: versionsExceptionCommentTemplate)]
     public async Task<IActionResult> DeleteVersion([BindRequired] long projectId, [BindRequired] long id)
     {
         await CheckPermissionsAsync(projectId, PermissionEnum.ProjectsDelete);

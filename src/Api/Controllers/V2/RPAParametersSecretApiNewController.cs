@@ -24,7 +24,7 @@ namespace Master.Api.Controllers.V2;
 [Authorize(AuthenticationSchemes = "Bearer", Policy = "ApiTargetToken")]
 [ServiceFilter(typeof(ApiExceptionFilterAttribute<RpaParametersSecretApiNewController>))]
 [ApiController]
-[ApiAudit(Section = Sections.ApiCall)]
+[ApiAudit(Sections.ApiCall)]
 [Route("api/v{version:apiVersion}/secretparameters")]
 public class RpaParametersSecretApiNewController : AbstractAuditableApiController
 {

@@ -26,7 +26,7 @@ namespace Master.Api.Controllers.V2;
 [Authorize(AuthenticationSchemes = "Bearer", Policy = "ApiTargetToken")]
 [ServiceFilter(typeof(ApiExceptionFilterAttribute<RpaParametersApiNewController>))]
 [ApiController]
-[ApiAudit(Section = Sections.ApiCall)]
+[ApiAudit(Sections.ApiCall)]
 [Route("api/v{version:apiVersion}/parameters")]
 public class RpaParametersApiNewController : AbstractApiController
 {
@@ -95,7 +95,7 @@ public class RpaParametersApiNewController : AbstractApiController
 
     [HttpPost]
     [PermissionAuthorize(PermissionEnum.ApiV2RpaParameterCreate)]
-    [ApiAudit(IncludeResponse = false, ObjectId = "{Locals[\"createdId\"]}")]
+    [ApiAudit(changedObjectTemplate: "{Locals[\"createdId\"]}")]
     public async Task<IActionResult> Create([FromBody] RpaParameterCreateRequest request, string? fields)
     {
         // Permission and access-group checks run before the request body is validated. A caller
@@ -150,7 +150,7 @@ public class RpaParametersApiNewController : AbstractApiController
 
     [HttpDelete("{id}")]
     [PermissionAuthorize(PermissionEnum.ApiV2RpaParameterDelete)]
-    [ApiAudit(IncludeResponse = false, ObjectName = "{Locals[\"objName\"]}")]
+    [ApiAudit(changedObjectNameTemplate: "{Locals[\"objName\"]}")]
     public async Task<IActionResult> Delete([BindRequired] long id)
     {
         // The name is looked up before deletion because the record can no longer be found

@@ -27,7 +27,7 @@ namespace Master.Api.Controllers.V2;
 [Authorize(AuthenticationSchemes = "Bearer", Policy = "ApiTargetToken")]
 [ServiceFilter(typeof(ApiExceptionFilterAttribute<ScheduleDefinitionsApiNewController>))]
 [ApiController]
-[ApiAudit(Section = Sections.ScheduleTypes)]
+[ApiAudit(Sections.ScheduleTypes)]
 [Route("api/v{version:apiVersion}/scheduleDefinitions")]
 public class ScheduleDefinitionsApiNewController: AbstractApiController
 {
@@ -85,7 +85,7 @@ public class ScheduleDefinitionsApiNewController: AbstractApiController
 
     [HttpPost]
     [PermissionAuthorize(PermissionEnum.ApiV2SchedulerDefinitionCreate)]
-    [ApiAudit(IncludeResponse = false, ObjectId = "{Locals[\"createdId\"]}")]
+    [ApiAudit(changedObjectTemplate: "{Locals[\"createdId\"]}")]
     public async Task<IActionResult> Create([FromBody] ScheduleDefinitionCreateRequest request, string? fields)
     {
         // No access group is passed here, unlike the parameter endpoints, so only the permission
@@ -117,7 +117,7 @@ public class ScheduleDefinitionsApiNewController: AbstractApiController
     /// </summary>
     [HttpPut("{id}")]
     [PermissionAuthorize(PermissionEnum.ApiV2SchedulerDefinitionEdit)]
-    [ApiAudit(AuditMessage = """
+    [ApiAudit(successCommentTemplate: """
                              User {UserDisplay}{IpDisplay} updated {ObjectDisplayFull}{SectionDisplay}.{
                                      (Locals["cronExpressionChanged"] != null ? " CronExpression changed from '" + Locals["oldCronExpression"] + "' to '" + Locals["newCronExpression"] + "'." : "")
                                  }{
@@ -169,7 +169,7 @@ public class ScheduleDefinitionsApiNewController: AbstractApiController
     
     [HttpDelete("{id}")]
     [PermissionAuthorize(PermissionEnum.ApiV2SchedulerDefinitionDelete)]
-    [ApiAudit(IncludeResponse = false, ObjectName = "{Locals[\"objName\"]}")]
+    [ApiAudit(changedObjectNameTemplate: "{Locals[\"objName\"]}")]
     public async Task<IActionResult> Delete([BindRequired] long id)
     {
         // The schedule name is captured for the audit entry before the record is deleted.

@@ -31,7 +31,7 @@ namespace Master.Api.Controllers.V2
     [Authorize(AuthenticationSchemes = "Bearer", Policy = "ApiTargetToken")]
     [ServiceFilter(typeof(ApiExceptionFilterAttribute<SchedulersApiNewController>))]
     [ApiController]
-    [ApiAudit(Section = Sections.Schedulers)]
+    [ApiAudit(Sections.Schedulers)]
     public class SchedulersApiNewController : AbstractApiController
     {
         private readonly ISchedulerListService _schedulerService;
@@ -107,7 +107,7 @@ namespace Master.Api.Controllers.V2
         /// <returns>Created scheduler</returns>
         [HttpPost]
         [PermissionAuthorize(PermissionEnum.SchedulersOldAdd)]
-        [ApiAudit(CreatedObjectJsonPath = "{Locals[\"createdId\"]}")]
+        [ApiAudit(changedObjectTemplate: "{Locals[\"createdId\"]}")]
         public async Task<IActionResult> Create([FromBody] SchedulerCreateRequest request, string? fields)
         {
             await BaseRequestValidationAsync(PermissionEnum.SchedulersOldAdd, LoggableAction.New, request.AccessGroupId);
@@ -188,7 +188,7 @@ namespace Master.Api.Controllers.V2
         /// <param name="id">Scheduler Id</param>
         [HttpDelete("{id}")]
         [PermissionAuthorize(PermissionEnum.SchedulersOldDelete)]
-        [ApiAudit(ObjectNameJsonPath = "{Locals[\"objName\"]}")]
+        [ApiAudit(changedObjectNameTemplate: "{Locals[\"objName\"]}")]
         public async Task<IActionResult> Delete([BindRequired] long id)
         {
             // The name is read before deletion, while the scheduler still exists, and stored under

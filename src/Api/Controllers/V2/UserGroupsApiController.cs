@@ -95,7 +95,7 @@ public class UserGroupsApiController : AbstractApiController
     [HttpPost]
     [ProducesResponseType(200, Type = typeof(UserGroupListResponseItem))]
     [PermissionAuthorize(PermissionEnum.CreateUserGroup)]
-    [ApiAudit("{Parameters[\"id\"]}", LoggableAction.Create)]
+    [ApiAudit(changedObjectTemplate: "{Parameters[\"id\"]}", action: LoggableAction.Create)]
     public async Task<IActionResult> Create([FromBody] UserGroupCreateRequest request, string? fields)
     {
         if (!ModelState.IsValid)
@@ -147,7 +147,7 @@ public class UserGroupsApiController : AbstractApiController
     [ProducesResponseType(404, Type = typeof(string))]
     [ProducesResponseType(400)]
     [PermissionAuthorize(PermissionEnum.UpdateUserGroup)]
-    [ApiAudit("{Parameters[\"id\"]}", LoggableAction.Update)]
+    [ApiAudit(changedObjectTemplate: "{Parameters[\"id\"]}", action: LoggableAction.Update)]
     public async Task<IActionResult> Update([BindRequired] long id, [FromBody] UserGroupUpdateRequest request)
     {
         if (!ModelState.IsValid)
@@ -198,7 +198,7 @@ public class UserGroupsApiController : AbstractApiController
     [ProducesResponseType(200)]
     [ProducesResponseType(404, Type = typeof(string))]
     [PermissionAuthorize(PermissionEnum.DeleteUserGroup)]
-    [ApiAudit("{Parameters[\"id\"]}", LoggableAction.Delete)]
+    [ApiAudit(changedObjectTemplate: "{Parameters[\"id\"]}", action: LoggableAction.Delete)]
     public async Task<IActionResult> Delete([BindRequired] long id)
     {
         // No existence check is done here; what happens for an unknown id depends on DeleteAsync.

@@ -123,7 +123,7 @@ public class UsersApiController : AbstractApiController
         return Ok(new UserListResponse(items));
     }
 
-    [HttpGet("{userId:guid}")]
+    [HttpGet("{changedObjectTemplate:guid}")]
     [ProducesResponseType(200)]
     [PermissionAuthorize(PermissionEnum.Users)]
     public async Task<IActionResult> GetById([BindRequired] Guid userId)
@@ -134,10 +134,10 @@ public class UsersApiController : AbstractApiController
         return Ok(response);
     }
 
-    [HttpPatch("{userId:guid}/status")]
+    [HttpPatch("{changedObjectTemplate:guid}/status")]
     [ProducesResponseType(200)]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
-    [ApiAudit(status: LoggableAction.EditUserStatus, userId: "{Parameters[\"userId\"]}")]
+    [ApiAudit(action: LoggableAction.EditUserStatus, changedObjectTemplate: "{Parameters[\"userId\"]}")]
     public async Task<IActionResult> UpdateUserStatus(
         Guid userId,
         [FromBody] LockUserRequest request)
@@ -187,10 +187,10 @@ public class UsersApiController : AbstractApiController
         };
     }
 
-    [HttpPut("{userId:guid}/password")]
+    [HttpPut("{changedObjectTemplate:guid}/password")]
     [ProducesResponseType(200)]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
-    [ApiAudit(status: LoggableAction.EditUserPassword, userId: "{Parameters[\"userId\"]}", saveRequest: false)]
+    [ApiAudit(action: LoggableAction.EditUserPassword, changedObjectTemplate: "{Parameters[\"userId\"]}")]
     public async Task<IActionResult> UpdateUserPassword(
         Guid userId,
         [FromBody] ChangeUserPasswordRequest request)
@@ -220,7 +220,7 @@ public class UsersApiController : AbstractApiController
     [HttpPost]
     [ProducesResponseType(typeof(MasterUserOperationResult), 200)]
     [PermissionAuthorize(PermissionEnum.Users_Create)]
-    [ApiAudit(userId: "{Locals[\"result.User.Id\"]}", saveRequest: false)]
+    [ApiAudit(changedObjectTemplate: "{Locals[\"result.User.Id\"]}")]
     public async Task<IActionResult> CreateUser(
         [FromBody] CreateUserRequest request,
         string? fields)
@@ -275,9 +275,9 @@ public class UsersApiController : AbstractApiController
         };
     }
 
-    [HttpPost("{userId:guid}/auth")]
+    [HttpPost("{changedObjectTemplate:guid}/auth")]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
-    [ApiAudit(status: LoggableAction.AddUserAuth, userId: "{Parameters[\"userId\"]}", saveRequest: false)]
+    [ApiAudit(action: LoggableAction.AddUserAuth, changedObjectTemplate: "{Parameters[\"userId\"]}")]
     public async Task<IActionResult> AddExternalAuthentication(
         Guid userId,
         [FromBody] AddExternalAuthenticationRequest request)
@@ -307,9 +307,9 @@ public class UsersApiController : AbstractApiController
         };
     }
 
-    [HttpDelete("{userId:guid}/auth")]
+    [HttpDelete("{changedObjectTemplate:guid}/auth")]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
-    [ApiAudit(status: LoggableAction.RemoveUserAuth, userId: "{Parameters[\"userId\"]}", saveRequest: false)]
+    [ApiAudit(action: LoggableAction.RemoveUserAuth, changedObjectTemplate: "{Parameters[\"userId\"]}")]
     public async Task<IActionResult> RemoveActiveDirectoryAuthentication(
         [BindRequired] Guid userId,
         [FromBody] RemoveAuthenticationRequest request)
@@ -330,9 +330,9 @@ public class UsersApiController : AbstractApiController
         };
     }
 
-    [HttpPut("{userId:guid}")]
+    [HttpPut("{changedObjectTemplate:guid}")]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
-    [ApiAudit(status: LoggableAction.EditUser, userId: "{Parameters[\"userId\"]}")]
+    [ApiAudit(action: LoggableAction.EditUser, changedObjectTemplate: "{Parameters[\"userId\"]}")]
     public async Task<IActionResult> UpdateUser(Guid userId, [BindRequired] UpdateMasterUserRequest request)
     {
         var availableRoleNames = (await _roleReadService.GetAllAsync())

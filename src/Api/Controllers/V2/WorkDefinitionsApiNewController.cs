@@ -122,7 +122,7 @@ public class WorkDefinitionsApiNewController : AbstractApiController, IMasterTas
     /// </summary>
     [HttpPost]
     [PermissionAuthorize(PermissionEnum.CreateWorks)]
-    [ApiAudit(idTemplate: "{Locals[\"createdId\"]}")]
+    [ApiAudit(changedObjectTemplate: "{Locals[\"createdId\"]}")]
     public async Task<IActionResult> Create([FromBody] WorkDefinitionCreateRequest request, string? fields)
     {
         // This runs before any body check, so a caller without CreateWorks rights for the given
@@ -194,7 +194,7 @@ public class WorkDefinitionsApiNewController : AbstractApiController, IMasterTas
     /// </summary>
     [HttpDelete("{id}")]
     [PermissionAuthorize(PermissionEnum.DeleteWorks)]
-    [ApiAudit(nameTemplate: "{Locals[\"objName\"]}")]
+    [ApiAudit(changedObjectNameTemplate: "{Locals[\"objName\"]}")]
     public async Task<IActionResult> Delete([BindRequired] long id)
     {
         // The name is read and stored before the delete runs, because after deletion the lookup
@@ -214,7 +214,7 @@ public class WorkDefinitionsApiNewController : AbstractApiController, IMasterTas
     [HttpPost("start/{id}")]
     [ProducesResponseType(typeof(StartTaskResponse), 200)]
     [PermissionAuthorize(PermissionEnum.DispatcherStartWork)]
-    [ApiAudit(loggableAction: LoggableAction.Start)]
+    [ApiAudit(action: LoggableAction.Start)]
     public async Task<IActionResult> Start([BindRequired] long id)
     {
         await CheckExecutePermissionsAsync(id);
@@ -244,7 +244,7 @@ public class WorkDefinitionsApiNewController : AbstractApiController, IMasterTas
     [ProducesResponseType(404)] // When WorkDefinition not found
     [ProducesResponseType(400)] // When validation fails
     [PermissionAuthorize(PermissionEnum.DispatcherStartWork)]
-    [ApiAudit(loggableAction: LoggableAction.Start)]
+    [ApiAudit(action: LoggableAction.Start)]
     public async Task<IActionResult> StartWithParameters(
         [BindRequired] long id,
         [FromBody] TaskParametersRequest request,
@@ -313,7 +313,7 @@ public class WorkDefinitionsApiNewController : AbstractApiController, IMasterTas
     [HttpPost("stop/{id}")]
     [ProducesResponseType(typeof(StartTaskResponse), 200)]
     [PermissionAuthorize(PermissionEnum.DispatcherStartWork)]
-    [ApiAudit(loggableAction: LoggableAction.Stop)]
+    [ApiAudit(action: LoggableAction.Stop)]
     public async Task<IActionResult> Stop([BindRequired] long id)
     {
         await CheckExecutePermissionsAsync(id);

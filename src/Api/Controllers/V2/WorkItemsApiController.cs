@@ -70,7 +70,7 @@ public class WorkItemsApiController : AbstractApiController
     [ProducesResponseType(400)]
     [ProducesResponseType(403)]
     [PermissionAuthorize(PermissionEnum.AdminECM)]
-    [ApiAudit(LoggableAction.ActionView)]
+    [ApiAudit(action: LoggableAction.ActionView)]
     public async Task<IActionResult> List([FromQuery] WorkItemListRequest request)
     {
         // An invalid query is answered with 400 through the audited helper, so rejected requests
@@ -106,7 +106,7 @@ public class WorkItemsApiController : AbstractApiController
     [ProducesResponseType(403)]
     [ProducesResponseType(404)]
     [PermissionAuthorize(PermissionEnum.AdminECM)]
-    [ApiAudit(LoggableAction.ActionView)]
+    [ApiAudit(action: LoggableAction.ActionView)]
     public async Task<IActionResult> GetById([FromRoute] long id)
     {
         var workItemResult = await _workItemsListService.GetByIdAsync(id);
@@ -137,7 +137,7 @@ public class WorkItemsApiController : AbstractApiController
     [ProducesResponseType(403)]
     [ProducesResponseType(404)]
     [PermissionAuthorize(PermissionEnum.WorkflowActiondCanel)]
-    [ApiAudit(LoggableAction.Stop)]
+    [ApiAudit(action: LoggableAction.Stop)]
     public async Task<IActionResult> CancelWorkItem([FromRoute] long id)
     {
         // This throws on a missing item, a missing definition or a failed permission check, so the
@@ -188,7 +188,7 @@ public class WorkItemsApiController : AbstractApiController
     [ProducesResponseType(403)]
     [ProducesResponseType(404)]
     [PermissionAuthorize(PermissionEnum.WorkflowActiondCanel)]
-    [ApiAudit(LoggableAction.AdminAction)]
+    [ApiAudit(action: LoggableAction.AdminAction)]
     public async Task<IActionResult> Stop([FromRoute] long id)
     {
         var queueItem = await GetWorkItemWithPermissionCheckAsync(id);
@@ -233,7 +233,7 @@ public class WorkItemsApiController : AbstractApiController
     [ProducesResponseType(403)]
     [ProducesResponseType(404)]
     [PermissionAuthorize(PermissionEnum.WorkflowActiondCanel)]
-    [ApiAudit(LoggableAction.DebugProcesStoped)]
+    [ApiAudit(action: LoggableAction.DebugProcesStoped)]
     public async Task<IActionResult> SoftStop([FromRoute] long id)
     {
         var queueItem = await GetWorkItemWithPermissionCheckAsync(id);

@@ -112,7 +112,7 @@ public class WorkflowsApiNewController : AbstractApiController
 
     [PermissionAuthorize(PermissionEnum.WorkflowsCreate)]
     [HttpPost]
-    [ApiAudit(objectIdVariableName: "{Locals[\"createdId\"]}")]
+    [ApiAudit(changedObjectTemplate: "{Locals[\"createdId\"]}")]
     public async Task<IActionResult> Create([FromBody] WorkflowCreateRequest request, string? fields)
     {
         // The create request check access to the access group.
@@ -160,7 +160,7 @@ public class WorkflowsApiNewController : AbstractApiController
 
     [PermissionAuthorize(PermissionEnum.WorkflowsDelete)]
     [HttpDelete("{id}")]
-    [ApiAudit(objectNameVariableName: "{Locals[\"obj.Name\"]}")]
+    [ApiAudit(changedObjectNameTemplate: "{Locals[\"obj.Name\"]}")]
     public async Task<IActionResult> Delete([BindRequired] long id)
     {
         var workflow = await _workflowListService.GetByIdAsync(id);
@@ -181,7 +181,7 @@ public class WorkflowsApiNewController : AbstractApiController
 
     [PermissionAuthorize(PermissionEnum.WorkflowsRun)]
     [HttpPost("start/{id}")]
-    [ApiAudit(loggableAction: LoggableAction.Run)]
+    [ApiAudit(action: LoggableAction.Run)]
     [ProducesResponseType((int)HttpStatusCode.OK)]
     [ProducesResponseType((int)HttpStatusCode.BadRequest)]
     public async Task<IActionResult> Start([BindRequired] long id, [FromBody] WorkflowRunParameterRequest request, CancellationToken cancellationToken)
@@ -260,7 +260,7 @@ public class WorkflowsApiNewController : AbstractApiController
     [PermissionAuthorize(PermissionEnum.WorkflowsRun)]
     [HttpPost("stop/{id}")]
     [ProducesResponseType((int)HttpStatusCode.OK)]
-    [ApiAudit(loggableAction: LoggableAction.Stop)]
+    [ApiAudit(action: LoggableAction.Stop)]
     public async Task<IActionResult> Stop([BindRequired] long id)
     {
         var workflow = await _workflowListService.GetByIdAsync(id);
