@@ -6,4 +6,5 @@ namespace EVVIVIO.Master.Common.Enums;
 public enum ArchiveType
 {
     Unknown,
+    Zip,
 }

@@ -6,6 +6,10 @@ public class RpaProject : IRestrictedEntity
 {
     public long Id { get; set; }
     public string Name { get; set; } = null!;
+    public string? Description { get; set; }
+    public bool IsPrivate { get; set; }
+    public DateTime CreatedOn { get; set; }
+    public DateTime? ModifiedOn { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
     public long? ActiveVersionId { get; set; }
