@@ -9,6 +9,9 @@ public class RpaProjectTemplate : IRestrictedEntity
     public string Name { get; set; } = null!;
     public string? Description { get; set; }
     public ProjectTemplateType TemplateType { get; set; }
+    public string? CreatedBy { get; set; }
+    public DateTime CreatedOn { get; set; }
+    public DateTime? ModifiedOn { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
     public long? ActiveVersionId { get; set; }

@@ -1,3 +1,4 @@
+using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Models.Interfaces;
 
 namespace EVVIVIO.Master.Common.Models.Entities;
@@ -10,7 +11,14 @@ public class RpaProjectTemplateVersion : IEntity
     public string Version { get; set; } = null!;
     public string? Description { get; set; }
     public string FileName { get; set; } = null!;
+    public bool HasDependencies { get; set; }
+    public FileType FileType { get; set; }
+    /// <summary>
+    /// The id of the stored file of the version (<see cref="StoredFile"/>).
+    /// </summary>
+    public Guid FileId { get; set; }
     public long Size { get; set; }
     public string? CreatedBy { get; set; }
     public DateTime CreatedOn { get; set; }
+    public string DownloadFileName => FileName;
 }
