@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
+using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels.Lists;
 using Microsoft.EntityFrameworkCore;
@@ -15,6 +16,13 @@ namespace EVVIVIO.Master.BusinessLogic.Services;
 /// </summary>
 public static class ListQueryExtensions
 {
+    /// <summary>
+    /// The access groups whose records the user may see besides the records of no group, for
+    /// records that take their group from another entity; null for an administrator (every group).
+    /// </summary>
+    public static async Task<List<long?>?> VisibleGroupIdsAsync(this IMasterUser user) =>
+        user.IsAdmin ? null : (await user.GetAccessGroupIdsAsync()).Select(id => (long?)id).ToList();
+
     /// <summary>
     /// Keeps the rows where one of the fields contains the search term (case-insensitive).
     /// </summary>

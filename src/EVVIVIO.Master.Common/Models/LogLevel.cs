@@ -2,8 +2,13 @@ namespace EVVIVIO.Master.Common.Models;
 
 /// <summary>
 /// Level of a work item log line.
-/// No caller names a member yet.
 /// </summary>
 public enum LogLevel
 {
+    Trace,
+    Debug,
+    Information,
+    Warning,
+    Error,
+    Critical,
 }

@@ -18,6 +18,7 @@ public class DataQueueItem : IEntity
     public DateTime? PostponeDate { get; set; }
     public DateTime? DeadlineDate { get; set; }
     public string? Comment { get; set; }
+    public DateTime? UpdateTime { get; set; }
     public string? Reference { get; set; }
     public QueueItemErrorType? ErrorType { get; set; }
     public string? ErrorComment { get; set; }

@@ -10,7 +10,16 @@ public class WorkItem : IEntity
     public WorkDefinition WorkDefinition { get; set; } = null!;
     public long WorkQueueId { get; set; }
     public WorkQueue WorkQueue { get; set; } = null!;
+    public long? AgentId { get; set; }
+    public Agent? Agent { get; set; }
+    public string? AgentVersion { get; set; }
     public WorkStatus WorkStatus { get; set; }
+    public StartType StartType { get; set; }
+    /// <summary>
+    /// The user who started the work item, if a user did.
+    /// </summary>
+    public string? UserLaunchId { get; set; }
+    public string? UserLaunchName { get; set; }
     public DateTime CreationTime { get; set; }
     public DateTime? ExecutionStartTime { get; set; }
     public DateTime? ExecutionEndTime { get; set; }

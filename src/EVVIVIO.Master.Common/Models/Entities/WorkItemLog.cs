@@ -7,4 +7,7 @@ public class WorkItemLog : IEntity
     public long Id { get; set; }
     public long WorkItemId { get; set; }
     public WorkItem WorkItem { get; set; } = null!;
+    public DateTime Time { get; set; }
+    public LogLevel Level { get; set; }
+    public string Message { get; set; } = string.Empty;
 }

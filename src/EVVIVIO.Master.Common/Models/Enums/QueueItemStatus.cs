@@ -9,4 +9,10 @@ public enum QueueItemStatus
     Ready,
     Draft,
     Postponed,
+    Processing,
+    Processed,
+    Failed,
+    Canceled,
+    TimedOut,
+    Retried,
 }
