@@ -95,18 +95,24 @@ public class ProjectListService : IProjectListService
             CreatedBy = string.IsNullOrEmpty(model.CreatedBy) ? _user.Login : model.CreatedBy,
             CreatedOn = DateTime.UtcNow,
         };
+        RpaProjectVersion? version = null;
         await _factory.RunInTransactionAsync(async db =>
         {
             db.Insert(project);
             if (model.FileStream != null)
             {
-                var version = await NewVersionAsync(db, model.Version, model.Description, model.EntryPoint, model.HasDependencies, model.FileType, model.FileStream);
+                version = await NewVersionAsync(db, model.Version, model.Description, model.EntryPoint, model.HasDependencies, model.FileType, model.FileStream);
                 project.ProjectVersions.Add(version);
-                project.ActiveVersion = version;
             }
 
             await db.CommitAsync();
         });
+        if (version != null)
+        {
+            // A new project and its active version are saved one after the other: each refers to the other.
+            await SetActiveVersionAsync(project.Id, version.Id);
+        }
+
         return project.Id;
     }
 

@@ -92,29 +92,44 @@ public class ProjectTemplateListService : IProjectTemplateListService
     public async Task<long?> CreateAsync(ProjectTemplateModelNew model)
     {
         var template = NewTemplate(model.TemplateName, model.Description, model.TemplateType, model.AccessGroupId);
+        RpaProjectTemplateVersion? version = null;
         await _factory.RunInTransactionAsync(async db =>
         {
             db.Insert(template);
             if (model.FileStream != null)
             {
-                template.ActiveVersion = await AddVersionAsync(db, template, model.Version, model.Description, model.FileName, false, model.FileType, model.FileStream);
+                version = await AddVersionAsync(db, template, model.Version, model.Description, model.FileName, false, model.FileType, model.FileStream);
             }
 
             await db.CommitAsync();
         });
-        return template.Id;
+        return await ActivateFirstVersionAsync(template, version);
     }
 
     public async Task<long?> CreateAsync(ProjectTemplateVersionModel model)
     {
         var template = NewTemplate(model.TemplateName ?? string.Empty, model.Description, model.TemplateType, model.AccessGroupId);
+        RpaProjectTemplateVersion? version = null;
         await _factory.RunInTransactionAsync(async db =>
         {
             db.Insert(template);
-            template.ActiveVersion = await AddVersionAsync(db, template, model.Version ?? "1.0.0", model.Description, model.FileName, model.HasDependencies,
+            version = await AddVersionAsync(db, template, model.Version ?? "1.0.0", model.Description, model.FileName, model.HasDependencies,
                 model.FileType, model.FileStream ?? throw new ArgumentException("The version has no file", nameof(model)));
             await db.CommitAsync();
         });
+        return await ActivateFirstVersionAsync(template, version);
+    }
+
+    /// <summary>
+    /// A new template and its active version are saved one after the other: each refers to the other.
+    /// </summary>
+    private async Task<long?> ActivateFirstVersionAsync(RpaProjectTemplate template, RpaProjectTemplateVersion? version)
+    {
+        if (version != null)
+        {
+            await SetActiveVersionAsync(template.Id, version.Id);
+        }
+
         return template.Id;
     }
 
