@@ -10,5 +10,29 @@ public class Host : IEntity, IRestrictedEntity
     public int MaxAgentsCount { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
+    /// <summary>
+    /// The machine key the host service signs in with.
+    /// </summary>
+    public Guid Key { get; set; }
+
+    public DateTime CreatedOn { get; set; }
+
+    public DateTime? ModifiedOn { get; set; }
+
+    /// <summary>
+    /// The host hub connection of the host service; null when it is not connected.
+    /// </summary>
+    public string? ConnectionId { get; set; }
+
+    /// <summary>
+    /// The version the host service reported.
+    /// </summary>
+    public string? Version { get; set; }
+
+    /// <summary>
+    /// When the host last connected or pinged (UTC).
+    /// </summary>
+    public DateTime? LastPing { get; set; }
+
     public ICollection<Agent> Agents { get; set; } = new List<Agent>();
 }

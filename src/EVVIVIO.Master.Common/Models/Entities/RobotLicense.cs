@@ -1,4 +1,5 @@
 using EVVIVIO.Master.Common.Models.Interfaces;
+using EVVIVIO.Utilities.QLicenseCore;
 
 namespace EVVIVIO.Master.Common.Models.Entities;
 
@@ -10,6 +11,12 @@ public class RobotLicense : IRestrictedEntity
     public DateTime ExpirationDateStart { get; set; }
     public DateTime ExpirationDateEnd { get; set; }
     public long? AccessGroupId { get; set; }
+    public LicenseTypes LicenseType { get; set; }
+    /// <summary>
+    /// The licence text (base64) as uploaded.
+    /// </summary>
+    public string? License { get; set; }
+    public ICollection<LicenseUtilization> Utilizations { get; set; } = new List<LicenseUtilization>();
 
     /// <summary>
     /// The name, or the UID when no name is set.

@@ -6,4 +6,14 @@ namespace EVVIVIO.Master.Common.Services.Abstractions;
 public interface IAgentHubService
 {
     Task DisconnectAsync(string agentName);
+
+    /// <summary>
+    /// A screenshot of the agent's screen; empty when the agent does not answer.
+    /// </summary>
+    Task<byte[]> RequestScreenAsync(long agentId);
+
+    /// <summary>
+    /// The agent's diagnostic data as JSON; empty when the agent does not answer.
+    /// </summary>
+    Task<string> RequestDiagnosticDataAsync(long agentId, int processCount, int logCount);
 }
