@@ -13,6 +13,11 @@ public interface IAgentLocker
     IReadOnlyCollection<long> GetStatus();
 
     /// <summary>
+    /// Locks the agent for a work item; false when it is locked already.
+    /// </summary>
+    bool TryLock(Agent agent);
+
+    /// <summary>
     /// Releases the agent's lock; false when it held none.
     /// </summary>
     bool ManualRelease(Agent agent);
