@@ -19,5 +19,7 @@ public interface IMasterUnitOfWork
 
     void Update<TEntity>(TEntity entity) where TEntity : class;
 
+    void Delete<TEntity>(TEntity entity) where TEntity : class;
+
     Task CommitAsync(CancellationToken cancellationToken = default);
 }

@@ -43,6 +43,8 @@ public class MasterDbContext : IdentityDbContext<MasterAppUser, MasterAppRole, s
             }
         }
 
+        // The role of a link is a value of it, not part of its key.
+        builder.Entity<AccessGroupToUserGroup>().HasKey(l => new { l.AccessGroupId, l.UserGroupId });
         builder.Entity<MailAccountSettings>().OwnsOne(m => m.ExtendedSettings, b => b.ToJson().OwnsMany(e => e.Settings));
         // The details of an agent share its id.
         builder.Entity<Agent>().HasOne(a => a.Detailed).WithOne(d => d.Agent).HasForeignKey<DetailedAgent>(d => d.Id);

@@ -28,6 +28,8 @@ public class MasterUnitOfWork : IMasterUnitOfWork
 
     public void Update<TEntity>(TEntity entity) where TEntity : class => _context.Update(entity);
 
+    public void Delete<TEntity>(TEntity entity) where TEntity : class => _context.Remove(entity);
+
     public async Task CommitAsync(CancellationToken cancellationToken = default)
     {
         await _context.SaveChangesAsync(cancellationToken);

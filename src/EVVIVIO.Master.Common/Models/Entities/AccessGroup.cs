@@ -7,6 +7,13 @@ public class AccessGroup : IEntity
     public long Id { get; set; }
     public string Name { get; set; } = null!;
     public string? Description { get; set; }
+    public DateTime CreatedOn { get; set; }
+    public DateTime? ModifiedOn { get; set; }
     public ICollection<AgentGroup> AgentGroups { get; set; } = new List<AgentGroup>();
-    public ICollection<AccessGroupToUserGroup> AccessGroupToUserGroups { get; set; } = new List<AccessGroupToUserGroup>();
+    public List<AccessGroupToUserGroup> AccessGroupToUserGroups { get; set; } = [];
+
+    /// <summary>
+    /// The linked user groups (loaded with <see cref="AccessGroupToUserGroups"/> and their user groups).
+    /// </summary>
+    public List<UserGroup> UserGroups => AccessGroupToUserGroups.Select(l => l.UserGroup).ToList();
 }

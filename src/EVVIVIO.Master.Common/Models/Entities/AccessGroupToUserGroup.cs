@@ -6,4 +6,10 @@ public class AccessGroupToUserGroup
     public AccessGroup AccessGroup { get; set; } = null!;
     public long UserGroupId { get; set; }
     public UserGroup UserGroup { get; set; } = null!;
+
+    /// <summary>
+    /// The role whose permissions the user group's members have in the access group; empty when
+    /// links carry no role.
+    /// </summary>
+    public Guid RoleId { get; set; }
 }
