@@ -1,4 +1,4 @@
-using EVVIVIO.Master.BusinessLogic.Abstractions.Models;
+using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.ViewModels.Lists;
@@ -15,7 +15,7 @@ public interface IUserGroupsFacadeListService
 
     IAsyncEnumerable<UserGroupFacadesListItem> StreamAsync(UserGroupsFacadeListFilter? filters, ListSortingModel[] sorters, int timeZoneOffset);
 
-    Task<UserGroupDetailsModel?> GetByIdAsync(long id, CancellationToken cancellationToken = default);
+    Task<UserGroup?> GetByIdAsync(long id, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Replaces the members of the user group.
