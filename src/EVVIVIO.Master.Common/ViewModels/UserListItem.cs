@@ -9,6 +9,10 @@ public class UserListItem
 
     public string Name { get; set; }
 
+    public string UserName { get; set; }
+
+    public bool IsActive { get; set; }
+
     public string Email { get; set; }
 
     public List<string> UserRoleNames { get; set; }
