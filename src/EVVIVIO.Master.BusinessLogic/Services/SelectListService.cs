@@ -3,6 +3,7 @@ using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.EntityFrameworkCore;
+using Host = EVVIVIO.Master.Common.Models.Entities.Host;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
