@@ -1,0 +1,49 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Work;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.Common.Enums;
+using EVVIVIO.Master.Common.Exceptions;
+using EVVIVIO.Master.Common.Identity;
+using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Models.Entities;
+
+namespace EVVIVIO.Master.BusinessLogic.Services;
+
+/// <summary>
+/// Work started and stopped by users: the user must be allowed to run the work definition and see
+/// its access group. Starting and stopping run on agents and come with the work engine.
+/// </summary>
+public class UserWorksService : IUserWorksService
+{
+    private readonly IMasterDatabaseFactory _databaseFactory;
+    private readonly IMasterUser _user;
+    private readonly IWorkService _workService;
+
+    public UserWorksService(IMasterDatabaseFactory databaseFactory, IMasterUser user, IWorkService workService)
+    {
+        _databaseFactory = databaseFactory;
+        _user = user;
+        _workService = workService;
+    }
+
+    public Task<WorkStartResult> StartWorkAsync(WorkLaunchModel launchModel, CancellationToken cancellationToken = default) => throw new NotImplementedException();
+
+    public Task StopAsync(long workDefinitionId) => throw new NotImplementedException();
+
+    public async Task SoftStopWorkAsync(long workDefinitionId)
+    {
+        var workDefinition = await _databaseFactory.GetByIdAsync<WorkDefinition>(workDefinitionId, user: _user);
+        if (workDefinition == null || !await _user.HasPermissionAsync(PermissionEnum.WorkDefinitionExecute)
+            || !await _user.CheckAccessGroupAsync(workDefinition.AccessGroupId, PermissionEnum.WorkDefinitionExecute))
+        {
+            throw new NotAuthorizedException($"The user may not stop work definition {workDefinitionId}.");
+        }
+
+        await _workService.SoftStopWorkAsync(workDefinitionId);
+    }
+
+    public Task StopWorkItemAsync(long workItemId) => throw new NotImplementedException();
+
+    public Task SoftStopWorkItemAsync(long workItemId) => throw new NotImplementedException();
+
+    public Task CancelWorkItemAsync(long workItemId) => throw new NotImplementedException();
+}
