@@ -115,18 +115,20 @@ public static class ListQueryExtensions
     }
 
     /// <summary>
-    /// The page of rows and the count of all rows; a take of zero or less takes every row.
+    /// The page of rows and the count of all rows, from the database or from rows in memory; a take
+    /// of zero or less takes every row.
     /// </summary>
     public static async Task<ListItemsResult<T>> ToPageAsync<T>(this IQueryable<T> query, int skip, int take)
     {
-        var total = await query.CountAsync();
+        var inMemory = query.Provider is not Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider;
+        var total = inMemory ? query.Count() : await query.CountAsync();
         var page = query.Skip(Math.Max(skip, 0));
         if (take > 0 && take < int.MaxValue)
         {
             page = page.Take(take);
         }
 
-        return new ListItemsResult<T> { Items = await page.ToListAsync(), Total = total };
+        return new ListItemsResult<T> { Items = inMemory ? page.ToList() : await page.ToListAsync(), Total = total };
     }
 
     private static PropertyInfo? FindProperty(Type type, string? name) =>

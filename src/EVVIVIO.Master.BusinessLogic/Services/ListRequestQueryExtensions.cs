@@ -59,17 +59,6 @@ internal static class ListRequestQueryExtensions
         return ordering.Count == 0 ? query : query.OrderBy(string.Join(", ", ordering));
     }
 
-    public static async Task<ListItemsResult<T>> ToPageAsync<T>(this IQueryable<T> query, int skip, int take)
-    {
-        if (query.Provider is not IAsyncQueryProvider)
-        {
-            return new ListItemsResult<T> { Total = query.Count(), Items = query.Skip(skip).Take(take).ToList() };
-        }
-
-        var total = await query.CountAsync();
-        return new ListItemsResult<T> { Total = total, Items = await query.Skip(skip).Take(take).ToListAsync() };
-    }
-
     private static PropertyInfo? FindProperty<T>(string? name) => string.IsNullOrEmpty(name)
         ? null
         : typeof(T).GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
