@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using EVVIVIO.Master.Common.Models.Enums;
+using DataType = System.ComponentModel.DataAnnotations.DataType;
 
 namespace Master.Models.InputModels;
 

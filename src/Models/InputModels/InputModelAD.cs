@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using EVVIVIO.Master.Common.Models.Enums;
+using DataType = System.ComponentModel.DataAnnotations.DataType;
 
 namespace Master.Models.InputModels;
 
