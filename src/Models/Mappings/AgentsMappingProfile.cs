@@ -6,7 +6,7 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
-using Master.Models.Enums;
+using EVVIVIO.Master.Common.Models.Enums;
 
 namespace Master.Models.Mappings;
 

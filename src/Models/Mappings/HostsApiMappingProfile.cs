@@ -1,7 +1,7 @@
 using AutoMapper;
 using Master.Models.Hosts.Response;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.HostAgents;
-using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Hosts;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Host;
 
 namespace Master.Models.Mappings;
 

@@ -1,0 +1,8 @@
+namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.FilterSets;
+
+/// <summary>
+/// One quick filter of a saved filter set (FilterSetMappingProfile). No caller reads a member yet.
+/// </summary>
+public class FilterSetFastItemModel
+{
+}
