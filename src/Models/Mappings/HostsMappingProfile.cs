@@ -2,6 +2,7 @@ using AutoMapper;
 using Master.ViewModels.Hosts;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Host;
 using EVVIVIO.Master.Common.Models.Entities;
+using Host = EVVIVIO.Master.Common.Models.Entities.Host;
 
 namespace Master.Models.Mappings;
 

@@ -2,6 +2,7 @@ using System;
 using AutoMapper;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Logs;
 using EVVIVIO.Master.Common.Models;
+using LogLevel = EVVIVIO.Master.Common.Models.LogLevel;
 
 namespace Master.Models.Mappings;
 

@@ -155,7 +155,7 @@ public class RpaParameterMappingProfile : Profile
             // The stored value is decrypted and deserialized only to read the login; the password
             // inside it never reaches the result, so the form always gets AuthPassword empty for
             // credential parameters.
-            case DataType.AuthCredentials:
+            case DataType.Credential:
                 // The decryption is asynchronous but the mapping runs synchronously, so the call
                 // blocks until it completes.
                 var credValueStr = encryptionService.DecryptValue(incomingValue).GetAwaiter().GetResult();
@@ -186,8 +186,8 @@ public class RpaParameterMappingProfile : Profile
         {
             Value = parameterType switch
             {
-                DataType.Checkbox => string.IsNullOrEmpty(value) ? "false" : value,
-                DataType.AuthCredentials => SerializeCredValue(authLogin, authPassword),
+                DataType.Boolean => string.IsNullOrEmpty(value) ? "false" : value,
+                DataType.Credential => SerializeCredValue(authLogin, authPassword),
                 _ => value
             },
             AuthLogin = authLogin,

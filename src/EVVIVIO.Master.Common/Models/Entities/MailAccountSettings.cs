@@ -20,6 +20,11 @@ public class MailAccountSettings : IRestrictedEntity
     public ICollection<MailAccountSettingsProtocol> Protocols { get; set; } = new List<MailAccountSettingsProtocol>();
 
     /// <summary>
+    /// The account's own settings for one protocol; null when it has none.
+    /// </summary>
+    public MailAccountSettingsProtocol? this[MailProtocols protocol] => Protocols.FirstOrDefault(p => p.Protocol == protocol);
+
+    /// <summary>
     /// The account's user name as shown in audit records.
     /// </summary>
     public string? Username => Login;

@@ -9,6 +9,8 @@ public class HostModelEdit
 
     public string Name { get; set; } = null!;
 
+    public Guid Key { get; set; }
+
     public string? Description { get; set; }
 
     public int AgentsLimit { get; set; }

@@ -7,6 +7,8 @@ public class HostModelNew
 {
     public string Name { get; set; } = null!;
 
+    public Guid Key { get; set; }
+
     public string? Description { get; set; }
 
     public int AgentsLimit { get; set; }
