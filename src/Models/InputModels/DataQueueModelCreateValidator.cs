@@ -29,7 +29,7 @@ public class DataQueueModelCreateValidator : AbstractValidator<DataQueueModelCre
         // the database. MustAsync rules need ValidateAsync, because synchronous Validate throws
         // for them.
         RuleFor(x => x.Name)
-            .MustAsync((x, _) => DataQueueNameIsUnique(x))
+            .MustAsync((x, _, _) => DataQueueNameIsUnique(x))
             .WithMessage(localizer["NameAlreadyExistsMessage", localizer["Queue"]!]);
 
         RuleFor(x => x.MaxProcessingTime)

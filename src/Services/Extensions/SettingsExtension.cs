@@ -1,4 +1,5 @@
 using Master.Models;
+using EVVIVIO.Master.Common.Models.Entities;
 
 namespace Master.Services.Extensions
 {
