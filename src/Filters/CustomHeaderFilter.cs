@@ -14,7 +14,7 @@ public class CustomHeaderFilter : IOperationFilter
     {
         var apiDescription = context.ApiDescription;
 
-        if (apiDescription.IsDeprecated())
+        if (apiDescription.IsDeprecated)
         {
             operation.Deprecated = true;
         }

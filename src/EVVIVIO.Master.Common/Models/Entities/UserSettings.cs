@@ -8,4 +8,5 @@ public class UserSettings
     public bool ShowTaskSubmenu { get; set; }
     public bool ShowBpmSubmenu { get; set; }
     public bool ShowRobotLicenseSubmenu { get; set; }
+    public bool NavBarCollapsed { get; set; }
 }
