@@ -5,7 +5,6 @@ namespace EVVIVIO.Master.Common.Models.Entities;
 public class Host : IEntity, IRestrictedEntity
 {
     public long Id { get; set; }
-    public Guid Key { get; set; }
     public string Name { get; set; } = null!;
     public string? Description { get; set; }
     public int MaxAgentsCount { get; set; }
