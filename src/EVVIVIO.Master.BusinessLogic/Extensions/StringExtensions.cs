@@ -20,4 +20,10 @@ public static class StringExtensions
         => string.IsNullOrEmpty(value) || char.IsLower(value[0])
             ? value
             : char.ToLowerInvariant(value[0]) + value[1..];
+
+    /// <summary>
+    /// A cron as stored, trimmed and with its fields separated by single spaces.
+    /// </summary>
+    public static string NormalizeCronExpression(this string? cron)
+        => string.Join(' ', (cron ?? string.Empty).Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
 }
