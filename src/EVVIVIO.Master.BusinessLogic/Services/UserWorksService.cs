@@ -10,7 +10,7 @@ namespace EVVIVIO.Master.BusinessLogic.Services;
 
 /// <summary>
 /// Work started and stopped by users: the user must be allowed to run the work definition and see
-/// its access group. Starting and stopping run on agents and come with the work engine.
+/// its access group. Starting queues a work item; stopping runs on agents and comes with the dispatch.
 /// </summary>
 public class UserWorksService : IUserWorksService
 {
@@ -25,20 +25,29 @@ public class UserWorksService : IUserWorksService
         _workService = workService;
     }
 
-    public Task<WorkStartResult> StartWorkAsync(WorkLaunchModel launchModel, CancellationToken cancellationToken = default) => throw new NotImplementedException();
+    public async Task<WorkStartResult> StartWorkAsync(WorkLaunchModel launchModel, CancellationToken cancellationToken = default)
+    {
+        await CheckCanRunAsync(launchModel.WorkDefinitionId);
+        launchModel.User ??= _user;
+        return await _workService.StartAsync(launchModel, cancellationToken);
+    }
 
     public Task StopAsync(long workDefinitionId) => throw new NotImplementedException();
 
     public async Task SoftStopWorkAsync(long workDefinitionId)
     {
+        await CheckCanRunAsync(workDefinitionId);
+        await _workService.SoftStopWorkAsync(workDefinitionId);
+    }
+
+    private async Task CheckCanRunAsync(long workDefinitionId)
+    {
         var workDefinition = await _databaseFactory.GetByIdAsync<WorkDefinition>(workDefinitionId, user: _user);
         if (workDefinition == null || !await _user.HasPermissionAsync(PermissionEnum.WorkDefinitionExecute)
             || !await _user.CheckAccessGroupAsync(workDefinition.AccessGroupId, PermissionEnum.WorkDefinitionExecute))
         {
-            throw new NotAuthorizedException($"The user may not stop work definition {workDefinitionId}.");
+            throw new NotAuthorizedException($"The user may not run or stop work definition {workDefinitionId}.");
         }
-
-        await _workService.SoftStopWorkAsync(workDefinitionId);
     }
 
     public Task StopWorkItemAsync(long workItemId) => throw new NotImplementedException();

@@ -9,6 +9,11 @@ public interface IWorkService
 {
     Task HandleWorkStartAsync(WorkLaunchModel launchModel, CancellationToken cancellationToken);
 
+    /// <summary>
+    /// Queues a work item of the work definition for dispatch, unless a check refuses the start.
+    /// </summary>
+    Task<WorkStartResult> StartAsync(WorkLaunchModel launchModel, CancellationToken cancellationToken = default);
+
     Task<List<long>> GetAllExecutingWorkDefinitionIds();
 
     Task SoftStopWorkAsync(long workDefinitionId);

@@ -26,5 +26,11 @@ public class WorkItem : IEntity
     public string? ExecutionResult { get; set; }
     public bool SoftStopFlag { get; set; }
 
+    /// <summary>
+    /// The parameters sent with the start (a ParamsForSend as JSON), used in place of the work
+    /// definition's own values; null when none were sent.
+    /// </summary>
+    public string? SentParameters { get; set; }
+
     public bool InProgress => WorkStatus == WorkStatus.InWork;
 }

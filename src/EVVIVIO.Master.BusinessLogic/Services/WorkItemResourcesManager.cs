@@ -1,0 +1,74 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.Common.Common;
+using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Models.Entities;
+using Master.Common;
+using Microsoft.EntityFrameworkCore;
+
+namespace EVVIVIO.Master.BusinessLogic.Services;
+
+/// <summary>
+/// A running work item holds its agent (the agent's current work item and its lock) and a robot
+/// licence (an open licence utilization requested by the agent's name).
+/// </summary>
+public class WorkItemResourcesManager : IWorkItemResourcesManager
+{
+    private readonly IMasterDatabaseFactory _databaseFactory;
+    private readonly IAgentLocker _agentLocker;
+    private readonly IDateTimeProvider _dateTimeProvider;
+
+    public WorkItemResourcesManager(IMasterDatabaseFactory databaseFactory, IAgentLocker agentLocker, IDateTimeProvider dateTimeProvider)
+    {
+        _databaseFactory = databaseFactory;
+        _agentLocker = agentLocker;
+        _dateTimeProvider = dateTimeProvider;
+    }
+
+    public async Task ReleaseAsync(WorkItem workItem)
+    {
+        if (workItem?.AgentId == null)
+        {
+            return;
+        }
+
+        Agent? agent = null;
+        await _databaseFactory.RunInTransactionAsync(async db =>
+        {
+            agent = await db.FindAsync<Agent>(a => a.Id == workItem.AgentId);
+            if (agent == null)
+            {
+                return;
+            }
+
+            if (agent.CurrentWorkItemId == workItem.Id)
+            {
+                agent.CurrentWorkItemId = null;
+            }
+
+            var agentName = agent.Name;
+            var openIds = await _databaseFactory.QueryAsync<LicenseUtilization, List<long>>(q => q
+                .Where(u => u.UtilizeEndTime == null && u.LicenseRequester == agentName && u.WorkDefinitionId == workItem.WorkDefinitionId)
+                .Select(u => u.Id)
+                .ToListAsync(), user: SystemMasterUser.Create());
+            foreach (var id in openIds)
+            {
+                var utilization = await db.FindAsync<LicenseUtilization>(u => u.Id == id);
+                utilization!.UtilizeEndTime = _dateTimeProvider.Now;
+            }
+
+            await db.CommitAsync();
+        });
+
+        if (agent != null)
+        {
+            _agentLocker.ManualRelease(agent);
+        }
+    }
+
+    public async Task<RobotLicense?> GetLockedLicenseAsync(Agent agent) =>
+        await _databaseFactory.QueryAsync<LicenseUtilization, RobotLicense?>(q => q
+            .Where(u => u.UtilizeEndTime == null && u.LicenseRequester == agent.Name && u.WorkDefinitionId != null)
+            .OrderByDescending(u => u.UtilizeStartTime)
+            .Select(u => u.RobotLicense)
+            .FirstOrDefaultAsync(), user: SystemMasterUser.Create());
+}
