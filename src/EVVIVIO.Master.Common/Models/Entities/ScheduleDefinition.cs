@@ -11,5 +11,9 @@ public class ScheduleDefinition : IEntity
     public string? CronExpression { get; set; }
     public string? CalendarData { get; set; }
     public string CalendarStartTimes { get; set; } = null!;
+
+    public DateTime CreatedOn { get; set; }
+
+    public DateTime? ModifiedOn { get; set; }
     public ICollection<Scheduler> Schedulers { get; set; } = new List<Scheduler>();
 }

@@ -1,0 +1,155 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Models.ScheduleTypes;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Schedulers;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
+using EVVIVIO.Master.Common.Identity;
+using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Infrastructure.Exceptions;
+using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.ViewModels.Lists;
+using Master.Common;
+using Microsoft.EntityFrameworkCore;
+
+namespace EVVIVIO.Master.BusinessLogic.Services;
+
+/// <summary>
+/// Schedulers the user's access groups allow. Their Quartz jobs are added and removed by the
+/// scheduler service, which the screens call beside this one.
+/// </summary>
+public class SchedulerListService : ISchedulerListService
+{
+    private readonly IMasterDatabaseFactory _databaseFactory;
+    private readonly IMasterUser _user;
+    private readonly IDateTimeProvider _dateTimeProvider;
+
+    public SchedulerListService(IMasterDatabaseFactory databaseFactory, IMasterUser user, IDateTimeProvider dateTimeProvider)
+    {
+        _databaseFactory = databaseFactory;
+        _user = user;
+        _dateTimeProvider = dateTimeProvider;
+    }
+
+    /// <remarks>The next execution time is the Quartz job's and is not read here.</remarks>
+    public Task<ListItemsResult<SchedulerListItem>> ListAsync(SchedulerListFilter? filters, ListSortingModel[]? sorters = null, int skip = 0, int take = int.MaxValue) =>
+        _databaseFactory.QueryAsync<Scheduler, ListItemsResult<SchedulerListItem>>(q => q
+            .Where(s => filters == null || filters.AccessGroup == null || s.AccessGroupId == filters.AccessGroup)
+            .Select(s => new SchedulerListItem
+            {
+                Id = s.Id,
+                WorkDefinition = s.WorkDefinition == null ? null : new IdNameItem(s.WorkDefinition.Id, s.WorkDefinition.Name),
+                WorkflowDefinition = s.WorkflowSchemaId == null ? null : new IdNameItem(s.WorkflowSchemaId, null),
+                ScheduleDefinition = new IdNameItem(s.ScheduleDefinition.Id, s.ScheduleDefinition.Name),
+                IsActive = s.IsActive,
+                AuthorTimeZoneOffset = s.AuthorTimeZoneOffset.ToString(),
+                AccessGroup = s.AccessGroup == null ? null : new IdNameItem(s.AccessGroup.Id, s.AccessGroup.Name),
+                CreatedOn = s.CreatedOn,
+                ModifiedOn = s.ModifiedOn,
+            })
+            .Search(filters?.SearchTerm, s => s.WorkDefinition.Name, s => s.ScheduleDefinition.Name)
+            .Filter(filters, new Dictionary<string, string>
+            {
+                ["WorkDefinition"] = "WorkDefinition.Id",
+                ["ScheduleDefinition"] = "ScheduleDefinition.Id",
+            })
+            .Sort(sorters, nameof(SchedulerListItem.Id), true, new Dictionary<string, string>
+            {
+                ["WorkDefinition"] = "WorkDefinition.Name",
+                ["ScheduleDefinition"] = "ScheduleDefinition.Name",
+                ["AccessGroup"] = "AccessGroup.Name",
+            })
+            .ToPageAsync(skip, take), user: _user);
+
+    public async Task<SchedulerModelEdit> GetByIdAsync(long id)
+    {
+        var scheduler = await _databaseFactory.GetByIdAsync<Scheduler>(id, q => q.Include(s => s.ScheduleDefinition), _user)
+                        ?? throw new ItemNotFoundException($"Scheduler {id} not found");
+        var d = scheduler.ScheduleDefinition;
+        return new SchedulerModelEdit
+        {
+            Id = scheduler.Id,
+            ScheduleDefinitionId = scheduler.ScheduleDefinitionId,
+            ScheduleType = new ScheduleDefinitionModel
+            {
+                Id = d.Id, Name = d.Name, ScheduleMode = d.ScheduleMode, CronExpression = d.CronExpression,
+                CalendarData = d.CalendarData, CalendarStartTimes = d.CalendarStartTimes,
+            },
+            AuthorTimeZoneOffset = scheduler.AuthorTimeZoneOffset,
+            WorkDefinitionId = scheduler.WorkDefinitionId,
+            WorkflowSchemaId = scheduler.WorkflowSchemaId,
+            IsActive = scheduler.IsActive,
+            AccessGroupId = scheduler.AccessGroupId,
+        };
+    }
+
+    public async Task<long> CreateAsync(SchedulerModelCreate model)
+    {
+        await CheckAccessGroupAsync(model.AccessGroupId);
+        var scheduler = new Scheduler
+        {
+            ScheduleDefinitionId = model.ScheduleDefinitionId,
+            WorkDefinitionId = model.WorkDefinitionId,
+            WorkflowSchemaId = model.WorkDefinitionId == null ? model.WorkflowSchemaId : null,
+            AuthorTimeZoneOffset = model.AuthorTimeZoneOffset,
+            IsActive = model.IsActive,
+            AccessGroupId = model.AccessGroupId,
+            CreatedOn = _dateTimeProvider.Now,
+        };
+        await _databaseFactory.RunInTransactionAsync(async db =>
+        {
+            db.Insert(scheduler);
+            await db.CommitAsync();
+        });
+        return scheduler.Id;
+    }
+
+    public async Task UpdateAsync(SchedulerModelEdit model)
+    {
+        await CheckAccessGroupAsync(model.AccessGroupId);
+        await ChangeAsync(model.Id, s =>
+        {
+            s.ScheduleDefinitionId = model.ScheduleDefinitionId;
+            s.WorkDefinitionId = model.WorkDefinitionId;
+            s.WorkflowSchemaId = model.WorkDefinitionId == null ? model.WorkflowSchemaId : null;
+            s.AuthorTimeZoneOffset = model.AuthorTimeZoneOffset;
+            s.IsActive = model.IsActive;
+            s.AccessGroupId = model.AccessGroupId;
+        });
+    }
+
+    public async Task<SchedulerModelEdit> UpdateSchedulerStatusAsync(long id, bool isActive)
+    {
+        await ChangeAsync(id, s => s.IsActive = isActive);
+        return await GetByIdAsync(id);
+    }
+
+    public async Task DeleteAsync(long id)
+    {
+        await GetByIdAsync(id);
+        await _databaseFactory.RunInTransactionAsync(async db =>
+        {
+            db.Delete((await db.FindAsync<Scheduler>(s => s.Id == id))!);
+            await db.CommitAsync();
+        });
+    }
+
+    private async Task ChangeAsync(long id, Action<Scheduler> change)
+    {
+        await GetByIdAsync(id);
+        await _databaseFactory.RunInTransactionAsync(async db =>
+        {
+            var scheduler = (await db.FindAsync<Scheduler>(s => s.Id == id))!;
+            change(scheduler);
+            scheduler.ModifiedOn = _dateTimeProvider.Now;
+            await db.CommitAsync();
+        });
+    }
+
+    private async Task CheckAccessGroupAsync(long? accessGroupId)
+    {
+        if (!await _user.CheckAccessGroupAsync(accessGroupId))
+        {
+            throw new Common.Exceptions.NotAuthorizedException($"The user may not use access group {accessGroupId}.");
+        }
+    }
+}
