@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Cache;
 using EVVIVIO.Master.BusinessLogic.Abstractions.UserAuth;
 using EVVIVIO.Master.BusinessLogic.Services;
@@ -19,6 +20,12 @@ public class MasterUserCacheService : IMasterUserCacheService
     /// A cached entry is rebuilt after this time even when nothing asked for an update.
     /// </summary>
     private static readonly TimeSpan Lifetime = TimeSpan.FromMinutes(10);
+
+    /// <summary>
+    /// The cancellation tokens of the running workflows, by schema id: one run of a schema at a
+    /// time in this server process (the service is scoped, the runs outlive the requests).
+    /// </summary>
+    private static readonly ConcurrentDictionary<long, CancellationTokenSource> WorkflowTokens = new();
 
     private readonly IMemoryCacheService<MasterUserCache> _cache;
     private readonly IMasterDatabaseFactory _databaseFactory;
@@ -52,9 +59,36 @@ public class MasterUserCacheService : IMasterUserCacheService
         }
     }
 
-    public Task<CancellationTokenSource?> TryToAddWorkflowCancellationTokenAsync(long workflowSchemaId) => throw new NotImplementedException();
+    public Task<CancellationTokenSource?> TryToAddWorkflowCancellationTokenAsync(long workflowSchemaId)
+    {
+        var source = new CancellationTokenSource();
+        if (WorkflowTokens.TryAdd(workflowSchemaId, source))
+        {
+            return Task.FromResult<CancellationTokenSource?>(source);
+        }
 
-    public void RemoveWorkflowCancellationToken(long workflowSchemaId) => throw new NotImplementedException();
+        source.Dispose();
+        return Task.FromResult<CancellationTokenSource?>(null);
+    }
+
+    public void RemoveWorkflowCancellationToken(long workflowSchemaId)
+    {
+        if (WorkflowTokens.TryRemove(workflowSchemaId, out var source))
+        {
+            source.Dispose();
+        }
+    }
+
+    public bool CancelWorkflow(long workflowSchemaId)
+    {
+        if (!WorkflowTokens.TryGetValue(workflowSchemaId, out var source))
+        {
+            return false;
+        }
+
+        source.Cancel();
+        return true;
+    }
 
     private async Task<MasterUserCache> BuildAndStoreAsync(string userId)
     {

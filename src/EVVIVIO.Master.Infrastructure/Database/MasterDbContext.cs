@@ -1,5 +1,6 @@
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.UserAuth;
+using EVVIVIO.Master.Workflows.Core.Data.Models;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 
@@ -10,7 +11,7 @@ namespace EVVIVIO.Master.Infrastructure.Database;
 /// </summary>
 public class MasterDbContext : IdentityDbContext<MasterAppUser, MasterAppRole, string>
 {
-    private static readonly string[] EntityNamespaces = [typeof(Agent).Namespace!];
+    private static readonly string[] EntityNamespaces = [typeof(Agent).Namespace!, typeof(WorkflowSchema).Namespace!];
 
     public MasterDbContext(DbContextOptions<MasterDbContext> options) : base(options)
     {

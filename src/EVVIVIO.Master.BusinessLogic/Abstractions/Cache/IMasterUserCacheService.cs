@@ -18,4 +18,9 @@ public interface IMasterUserCacheService
     Task<CancellationTokenSource?> TryToAddWorkflowCancellationTokenAsync(long workflowSchemaId);
 
     void RemoveWorkflowCancellationToken(long workflowSchemaId);
+
+    /// <summary>
+    /// Cancels the workflow's token, if it has one; false when it has none (it does not run).
+    /// </summary>
+    bool CancelWorkflow(long workflowSchemaId);
 }

@@ -1,0 +1,27 @@
+using EVVIVIO.Master.Workflows.Core.Engine;
+using EVVIVIO.Master.Workflows.Services;
+using EVVIVIO.Master.Workflows.Services.Contracts;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace EVVIVIO.Master.Infrastructure.Bootstrap;
+
+public static class WorkflowServiceCollectionExtensions
+{
+    /// <summary>
+    /// The workflow engine (activities, runner, progress streams) and the workflow services.
+    /// </summary>
+    public static IServiceCollection AddElsaProcess(this IServiceCollection services, IConfiguration configuration)
+    {
+        services.AddSingleton<ActivityRegistry>();
+        services.AddSingleton<WorkflowNotificationService>();
+        services.AddSingleton<IWorkflowNotificationService>(p => p.GetRequiredService<WorkflowNotificationService>());
+        services.AddSingleton<WorkflowRunner>();
+        services.AddScoped<IWorkflowSchemaService, WorkflowSchemaService>();
+        services.AddScoped<IWorkflowService, WorkflowService>();
+        services.AddSingleton<ITagService, TagService>();
+        services.AddScoped<IWorkflowResourcesCleaner, WorkflowResourcesCleaner>();
+        services.AddHttpClient();
+        return services;
+    }
+}
