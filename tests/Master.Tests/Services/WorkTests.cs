@@ -116,6 +116,7 @@ public class WorkTests(DatabaseFixture fixture)
         protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
         {
             "get_IsAdmin" => _admin,
+            "get_Id" => "tester-id",
             "get_Login" => "tester",
             "GetAccessGroupIdsAsync" => Task.FromResult(_groups),
             "CheckAccessGroupAsync" => Task.FromResult(_admin || args![0] == null || _groups.Contains((long)args[0]!)),

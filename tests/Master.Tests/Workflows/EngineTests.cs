@@ -1,0 +1,113 @@
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
+using EVVIVIO.Master.BusinessLogic.Abstractions.UserAuth;
+using EVVIVIO.Master.BusinessLogic.Cache;
+using EVVIVIO.Master.BusinessLogic.Services;
+using EVVIVIO.Master.BusinessLogic.Services.Presentation;
+using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Infrastructure.Bootstrap;
+using EVVIVIO.Master.Workflows.Activities;
+using EVVIVIO.Master.Workflows.Contracts.Models;
+using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
+using EVVIVIO.Master.Workflows.Core.Data.Models;
+using EVVIVIO.Master.Workflows.Core.Engine;
+using EVVIVIO.Master.Workflows.Services.Contracts;
+using Master.Tests.Services;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Master.Tests.Workflows;
+
+[Collection("Database")]
+public class EngineTests(DatabaseFixture fixture)
+{
+    private IMasterDatabaseFactory Factory => fixture.Services.GetRequiredService<IMasterDatabaseFactory>();
+
+    private async Task<(WorkflowListService Service, MasterUserCacheService Cache, IWorkflowNotificationService Notifications)> CreateAsync()
+    {
+        using (var scope = fixture.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<IDbInitializer>().InitializeAsync();
+        }
+
+        var provider = new ServiceCollection().AddLogging().AddSingleton(Factory)
+            .AddElsaProcess(new ConfigurationBuilder().Build()).BuildServiceProvider();
+        var cache = new MasterUserCacheService(new MemoryCacheService<MasterUserCache>(new MemoryCache(new MemoryCacheOptions())), Factory);
+        var service = new WorkflowListService(Factory, WorkTests.TestUser.Create(true), provider.GetRequiredService<ActivityRegistry>(),
+            provider.GetRequiredService<WorkflowRunner>(), cache);
+        return (service, cache, provider.GetRequiredService<IWorkflowNotificationService>());
+    }
+
+    private static ActivityModel Activity<T>(params ActivityParameter[] parameters) =>
+        new() { Id = Guid.NewGuid(), Name = typeof(T).Name, UniqueName = typeof(T).FullName, Parameters = [.. parameters] };
+
+    private static ActivityConnectionModel Link(ActivityModel from, ActivityModel to, PortOutcomes port) =>
+        new() { Id = Guid.NewGuid(), SourceId = from.Id, TargetId = to.Id, SourcePort = port.ToValidString(), TargetPort = PortOutcomes.Completed.ToValidString() };
+
+    private static Task<WorkflowStateChangedNotification> EndOf(IWorkflowNotificationService notifications, long schemaId) =>
+        notifications.WorkflowStateChangedStream.Where(n => n.WorkflowSchemaId == schemaId && n.Status != WorkflowStatuses.Running)
+            .FirstAsync().Timeout(TimeSpan.FromSeconds(30)).ToTask();
+
+    [Fact]
+    public async Task ASavedSchemaRunsAlongTheBranchItsConditionChoosesAndRecordsItsHistory()
+    {
+        var (service, cache, notifications) = await CreateAsync();
+        var start = Activity<StartActivity>();
+        var condition = Activity<ConditionActivity>(new ActivityParameter.ConditionParameter("Condition", true,
+            new ActivityResultParameter { ActivityId = start.Id, ResultName = "Mode" }, ComparisonOperators.Equal) { ComparisonValue = "fast" });
+        var yes = Activity<WaitActivity>(new ActivityParameter.PlainNumberParameter("Seconds") { Value = 0 });
+        var no = Activity<WaitActivity>(new ActivityParameter.PlainNumberParameter("Seconds") { Value = 0 });
+        var id = (await service.CreateAsync(new WorkflowModelNew
+        {
+            Name = "engine-branch",
+            ActivitySequence = new ActivitySequenceModel
+            {
+                Activities = [start, condition, yes, no],
+                Connections = [Link(start, condition, PortOutcomes.Success), Link(condition, yes, PortOutcomes.Success), Link(condition, no, PortOutcomes.Failure)],
+                Parameters = [new ActivityParameter.PlainTextParameter("Mode") { Value = "fast" }],
+            },
+        }))!.Value;
+
+        var end = EndOf(notifications, id);
+        var token = await cache.TryToAddWorkflowCancellationTokenAsync(id);
+        await service.RunWorkflowAsync(id, WorkflowStartTypes.Manual, [], token!.Token);
+
+        Assert.Equal(WorkflowStatuses.Success, (await end).Status);
+        var history = await Factory.QueryAsync<WorkflowHistory, WorkflowHistory>(q => q.Include(h => h.Logs).SingleAsync(h => h.WorkflowSchemaId == id));
+        Assert.Equal((WorkflowStatuses.Success, WorkflowStartTypes.Manual), (history.Status, history.StartType));
+        Assert.NotNull(history.EndTime);
+        Assert.Equal(new[] { start.Id, condition.Id, yes.Id }.Order(), history.Logs.Select(l => l.ActivityId).Order());
+        Assert.Equal(WorkflowStatuses.Success, (await service.GetByIdAsync(id)).LastStatus);
+        Assert.NotNull(await cache.TryToAddWorkflowCancellationTokenAsync(id));
+    }
+
+    [Fact]
+    public async Task ARunStopsOnRequest()
+    {
+        var (service, cache, notifications) = await CreateAsync();
+        var start = Activity<StartActivity>();
+        var wait = Activity<WaitActivity>(new ActivityParameter.PlainNumberParameter("Seconds") { Value = 600 });
+        var id = (await service.CreateAsync(new WorkflowModelNew
+        {
+            Name = "engine-stop",
+            ActivitySequence = new ActivitySequenceModel { Activities = [start, wait], Connections = [Link(start, wait, PortOutcomes.Success)] },
+        }))!.Value;
+        var waiting = notifications.ActivityNotificationsStream
+            .Where(n => n.WorkflowSchemaId == id && n.ActivityStates.Any(s => s.ActivityId == wait.Id && s.IsCurrent))
+            .FirstAsync().Timeout(TimeSpan.FromSeconds(30)).ToTask();
+        var end = EndOf(notifications, id);
+
+        var token = await cache.TryToAddWorkflowCancellationTokenAsync(id);
+        await service.RunWorkflowAsync(id, WorkflowStartTypes.Manual, [], token!.Token);
+        await waiting;
+        await service.StopWorkflowAsync(id, true);
+
+        Assert.Equal(WorkflowStatuses.Stopped, (await end).Status);
+        var history = await Factory.QueryAsync<WorkflowHistory, WorkflowHistory>(q => q.SingleAsync(h => h.WorkflowSchemaId == id));
+        Assert.Equal(WorkflowStatuses.Stopped, history.Status);
+    }
+}
