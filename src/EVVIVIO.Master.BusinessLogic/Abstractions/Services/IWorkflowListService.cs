@@ -1,4 +1,5 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
+using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 
@@ -16,6 +17,11 @@ public interface IWorkflowListService
     Task<long?> UpdateAsync(WorkflowModelEdit model);
 
     Task<List<ActivityDefinition>> ListActivityDefinitionsAsync();
+
+    /// <summary>
+    /// Id and name of every workflow the user sees, or of those of the given access group.
+    /// </summary>
+    Task<List<IdTitlePair>> ListAllWorkflowsAsync(long? accessGroupId = null);
 
     Task RunWorkflowAsync(long id, WorkflowStartTypes startType, List<ActivityParameter> parameters, CancellationToken cancellationToken);
 

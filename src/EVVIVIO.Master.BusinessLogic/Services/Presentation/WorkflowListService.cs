@@ -105,9 +105,6 @@ public class WorkflowListService : IWorkflowListService
     public Task<List<ActivityDefinition>> ListActivityDefinitionsAsync() =>
         Task.FromResult(_registry.Activities.Select(a => a.Definition).ToList());
 
-    /// <summary>
-    /// Id and name of every workflow the user sees, or of those of the given access group.
-    /// </summary>
     public Task<List<IdTitlePair>> ListAllWorkflowsAsync(long? accessGroupId = null) =>
         _database.QueryAsync<WorkflowSchema, List<IdTitlePair>>(q => q
             .Where(s => !s.IsDeleted && (accessGroupId == null || s.AccessGroupId == accessGroupId))
