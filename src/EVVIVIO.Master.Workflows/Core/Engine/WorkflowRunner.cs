@@ -129,11 +129,14 @@ public sealed class WorkflowRunner
             : stopToken.IsCancellationRequested ? WorkflowStatuses.Stopped
             : WorkflowStatuses.Success;
         comment = run.Failure ?? comment ?? (status == WorkflowStatuses.Stopped ? "Stopped on request" : null);
-        await EndAsync(run, status, comment);
-        ended?.Invoke();
+        await EndAsync(run, status, comment, ended);
     }
 
-    private async Task EndAsync(WorkflowRun run, WorkflowStatuses status, string? comment)
+    /// <summary>
+    /// Stores the end of the run, releases the run (<paramref name="ended"/>), then tells the
+    /// listeners, so that a listener may start the schema again at once.
+    /// </summary>
+    private async Task EndAsync(WorkflowRun run, WorkflowStatuses status, string? comment, Action? ended)
     {
         var now = DateTime.UtcNow;
         try
@@ -159,6 +162,7 @@ public sealed class WorkflowRunner
             _logger.LogError(e, "The end of workflow run {InstanceId} was not stored", run.InstanceId);
         }
 
+        ended?.Invoke();
         _notifications.Publish(new WorkflowStateChangedNotification(run.SchemaId, run.InstanceId, status, now));
     }
 
