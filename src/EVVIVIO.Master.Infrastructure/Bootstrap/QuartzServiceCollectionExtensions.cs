@@ -1,4 +1,5 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.QuartzJobs.BackgroundJobs;
 using Master.Common;
 using Master.Services;
 using Microsoft.Extensions.Configuration;
@@ -11,7 +12,8 @@ public static class QuartzServiceCollectionExtensions
 {
     /// <summary>
     /// Quartz in memory (jobs are built by the container in a scope of their own run), its hosted
-    /// service, the scheduling wrapper and the clock the jobs and schedules read. Options of the
+    /// service, the scheduling wrapper, the clock the jobs and schedules read, and the agent
+    /// disconnection the agent jobs share. Options of the
     /// "Quartz" section (e.g. "quartz.threadPool.maxConcurrency") are passed to Quartz.
     /// </summary>
     public static IServiceCollection AddAppQuartz(this IServiceCollection services, IConfiguration configuration)
@@ -21,6 +23,7 @@ public static class QuartzServiceCollectionExtensions
         services.AddQuartz();
         services.AddQuartzHostedService(options => options.WaitForJobsToComplete = true);
         services.AddSingleton<IQuartzService, QuartzService>();
+        services.AddScoped<AgentDisconnection>();
         return services;
     }
 }

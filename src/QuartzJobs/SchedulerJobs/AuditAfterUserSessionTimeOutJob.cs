@@ -1,5 +1,4 @@
 using Master.QuartzJobs.SchedulerJobs;
-using EVVIVIO.Master.BusinessLogic.Abstractions.Enums;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.BusinessLogic.Abstractions.QuartzAbstractions;
 using EVVIVIO.Master.BusinessLogic.Services.QuartzJobs;

@@ -1,7 +1,7 @@
 using System.Text.Json;
 using Quartz;
 
-namespace EVVIVIO.Master.BusinessLogic.Services.Extensions;
+namespace EVVIVIO.Master.BusinessLogic.Services.QuartzJobs;
 
 public static class JobExecutionContextExtensions
 {
