@@ -110,6 +110,7 @@ public abstract class AbstractTabulatorController : AbstractTableController
 
         return $"Selected group: \"{group.Name}\".";
     }
+    [System.Runtime.CompilerServices.OverloadResolutionPriority(1)] // a null id picks this overload, not the text-id one
     protected async Task AddAuditRecord(
             LoggableAction action,
             long? changedObjectId = null,

@@ -96,7 +96,7 @@ public class AccessGroupsController : AbstractTabulatorController
         // Skip and Take come from the request, so paging happens in the service query, and Size is
         // passed back for the grid's page count.
         var users = await _accessGroupsService.ListAllAsync(request.FiltersSet, request.Sorters, timeZoneOffset, request.Skip, request.Take);
-        return new AccessGroupListResponse(users, request.Size);
+        return new AccessGroupListResponse(users, request.Size, false);
     }
 
     [PermissionAuthorize(PermissionEnum.AccessGroups_Read)]

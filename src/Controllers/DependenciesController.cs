@@ -64,7 +64,7 @@ public class DependenciesController : AbstractTabulatorController, IPresentation
     [PermissionAuthorize(PermissionEnum.DependenciesList)]
     public async Task<IActionResult> Index()
     {
-        await AddAuditRecord(Common.Models.Enums.LoggableAction.Index);
+        await AddAuditRecord(EVVIVIO.Master.Common.Models.Enums.LoggableAction.Index);
 
         var vm = PrepareVM(new List<DependencyListItem>().AsQueryable());
 
@@ -97,8 +97,8 @@ public class DependenciesController : AbstractTabulatorController, IPresentation
     public async Task<IActionResult> ExportToCsv(DependencyListRequest request, CancellationToken cancellationToken)
     {
         await AddAuditRecord(
-            Common.Models.Enums.LoggableAction.Index,
-            customRecord: "Dependencies - export to CSV");
+            EVVIVIO.Master.Common.Models.Enums.LoggableAction.Index,
+            comment: "Dependencies - export to CSV");
 
         var maxItemsLimit = await GetEffectiveCsvExportLimitAsync();
 
@@ -175,7 +175,7 @@ public class DependenciesController : AbstractTabulatorController, IPresentation
                 return View(model);
             }
 
-            await AddAuditRecord(Common.Models.Enums.LoggableAction.Create);
+            await AddAuditRecord(EVVIVIO.Master.Common.Models.Enums.LoggableAction.Create);
             return RedirectToAction(nameof(Index));
         }
         finally
@@ -205,7 +205,7 @@ public class DependenciesController : AbstractTabulatorController, IPresentation
         {
             var dependency = Mapper.Map<DependencyModelEdit>(model);
             await _dependenciesService.UpdateAsync(dependency);
-            await AddAuditRecord(Common.Models.Enums.LoggableAction.Edit, dependency.Id, string.Empty, dependency.Name);
+            await AddAuditRecord(EVVIVIO.Master.Common.Models.Enums.LoggableAction.Edit, dependency.Id, string.Empty, dependency.Name);
             return RedirectToAction(nameof(Index));
         }
 

@@ -108,7 +108,7 @@ namespace Master.Controllers
         [HttpPost]
         public async Task<IActionResult> ExportToCsv(EventSubscriptionListRequest request, CancellationToken cancellationToken)
         {
-            await AddAuditRecord(LoggableAction.READ, recordName: "Event Subscriptions - export to CSV");
+            await AddAuditRecord(LoggableAction.READ, comment: "Event Subscriptions - export to CSV");
 
             var maxCount = await GetEffectiveCsvExportLimitAsync();
 
@@ -157,7 +157,7 @@ namespace Master.Controllers
         [PermissionAuthorize(PermissionEnum.EVENT_SUBSCRIPTIONS_CREATE)]
         public async Task<IActionResult> Create()
         {
-            await AddAuditRecord(LoggableAction.READ, recordName: "Open create page");
+            await AddAuditRecord(LoggableAction.READ, comment: "Open create page");
             var viewModel = new EventSubscriptionCreateViewModel
             {
                 Data = new EventSubscriptionCreateRequest { },
@@ -651,8 +651,8 @@ namespace Master.Controllers
                         var (dataType, value) = parameter switch
                         {
                             ActivityParameter.PlainTextParameter { Value: var stringValue } => (DataType.String, stringValue),
-                            ActivityParameter.PlainNumberParameter { Value: var intValue } => (DataType.Int, intValue?.ToString()),
-                            ActivityParameter.BooleanParameter { Value: var boolValue } => (DataType.Bool, boolValue?.ToString() ?? "false"),
+                            ActivityParameter.PlainNumberParameter { Value: var intValue } => (DataType.Integer, intValue?.ToString()),
+                            ActivityParameter.BooleanParameter { Value: var boolValue } => (DataType.Boolean, boolValue?.ToString() ?? "false"),
                             ActivityParameter.DateTimeParameter { Value: var dateValue } => (DataType.String, dateValue?.ToString("yyyy-MM-ddTHH:mm:ss")),
                             _ => (DataType.String, string.Empty)
                         };

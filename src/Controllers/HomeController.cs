@@ -1,3 +1,4 @@
+using Master.Models;
 using Master.UserAuth.Permissions;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Localization;

@@ -113,7 +113,7 @@ namespace Master.Controllers
         [HttpPost]
         public async Task<IActionResult> ExportToCsv(HostFacadeListRequest request, CancellationToken cancellationToken)
         {
-            await AddAuditRecord(LoggableAction.Read, description: "Hosts - export to CSV");
+            await AddAuditRecord(LoggableAction.Read, comment: "Hosts - export to CSV");
 
             // Apply CSV export limit guardrail
             var csvExportLimit = await GetEffectiveCsvExportLimitAsync();

@@ -25,6 +25,7 @@ using Master.Services.Presentation;
 using Master.Shared;
 using Master.UserAuth.Permissions;
 using Master.ViewModels.Hosts;
+using Host = EVVIVIO.Master.Common.Models.Entities.Host;
 
 namespace Master.Controllers
 {

@@ -139,7 +139,7 @@ namespace Master.Controllers
             }
             
             var packageIndexingResult = await _packageIndexingService.IndexAsync(fileReceiver.Stream, HttpContext.RequestAborted);
-            if (packageIndexingResult == PackageIndexingResult.PackageIsAlreadIndexed)
+            if (packageIndexingResult == PackageIndexingResult.PackageAlreadyExists)
             {
                 ModelState.AddModelError(string.Empty,
                     Localizer["NameAlreadyExistsMessage", new[] { Localizer["Dependency"] }]);

@@ -142,7 +142,7 @@ namespace Master.Controllers
         [HttpPost]
         public async Task<IActionResult> ExportToCsv(ProjectTemplateListRequest request, CancellationToken cancellationToken)
         {
-            await AddAuditRecord(LoggableAction.Read, description: "Project templates - export to CSV");
+            await AddAuditRecord(LoggableAction.Read, comment: "Project templates - export to CSV");
 
             // Null means no row cap for the export; the cap is passed through to the streaming
             // writer.
@@ -255,7 +255,7 @@ namespace Master.Controllers
                     }
                 }
 
-                await AddAuditRecord(LoggableAction.Create, description: sb.ToString());
+                await AddAuditRecord(LoggableAction.Create, comment: sb.ToString());
                 // Re-rendering the form needs this flag again, since ViewData does not survive the
                 // POST.
                 ViewData["CanSetAccessGroups"] = await _currentUser.CanSetAccessGroupsAsync(PermissionEnum.ProjectTemplateCreate);
@@ -285,7 +285,7 @@ namespace Master.Controllers
             // are disabled per access group instead.
             result.IsUpdateDisabled = await IsDisableEditViewModelAsync(template.AccessGroupId, PermissionEnum.ProjectTemplateUpdate);
             result.IsCreateVersionDisabled = await IsDisableEditViewModelAsync(template.AccessGroupId, PermissionEnum.ProjectTemplateVersionCreate);
-            await AddAuditRecord(LoggableAction.Read, template.Id, $"Template \"{template.Name}\" was read", itemName: template.Name);
+            await AddAuditRecord(LoggableAction.Read, template.Id, $"Template \"{template.Name}\" was read", changedObjectName: template.Name);
 
             ViewData["CanSetAccessGroups"] = await _currentUser.CanSetAccessGroupsAsync(PermissionEnum.ProjectTemplateUpdate);
             ViewData["RequestSetings"] = HttpContext.GetRequestSettings();

@@ -201,7 +201,7 @@ public class RpaParametersController : AbstractTabulatorController
             {
                 // Only secret types are blocked while encryption is stale; plain parameters stay
                 // editable. The view then gets a null model, so it must cope with no data.
-                if (parameter.Type == DataType.Credential || parameter.Type == DataType.SecureText)
+                if (parameter.Type == DataType.Credential || parameter.Type == DataType.Password)
                 {
                     this.ModelState.AddModelError(string.Empty, _localizer["CredentialInfoIsNotUpToDate"]!);
                     return View(parameterModel);

@@ -62,7 +62,7 @@ public class ScheduleTypesController : AbstractTabulatorController
 
         // The page is rendered with no rows. The grid loads its data afterwards through the List
         // action.
-        var vm = PrepareVM(new List<ScheduleTypeViewModel>().AsQueryable());
+        var vm = PrepareVM(new List<ScheduleDefinitionListItem>().AsQueryable());
         return View(vm);
     }
 
@@ -180,7 +180,7 @@ public class ScheduleTypesController : AbstractTabulatorController
 
             // The view is shown read-only to users without the modify permission, since viewing
             // needs only the listing permission.
-            ViewBag.IsDisabled = await IsDisableEditViewModelAsync(permissionEnum: PermissionEnum.ModifyScheduleType);
+            ViewBag.IsDisabled = await IsDisableEditViewModelAsync(null, permissionEnum: PermissionEnum.ModifyScheduleType);
             await AddAuditRecord(LoggableAction.Read, scheduleType.Id, $"Schedule type \"{scheduleType.Name}\" was read", scheduleType.Name);
 
             return View(scheduleTypeInput);
@@ -277,7 +277,7 @@ public class ScheduleTypesController : AbstractTabulatorController
             return RedirectToAction(nameof(Index));
         }
 
-        ViewBag.IsDisabled = await IsDisableEditViewModelAsync(permissionEnum: PermissionEnum.ModifyScheduleType);
+        ViewBag.IsDisabled = await IsDisableEditViewModelAsync(null, permissionEnum: PermissionEnum.ModifyScheduleType);
 
         await AddAuditRecord(LoggableAction.Modify, scheduleTypeInput.Id, CollectStateErrorMessages(), scheduleTypeInput.Name);
         return View(scheduleTypeInput);

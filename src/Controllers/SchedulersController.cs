@@ -110,7 +110,7 @@ public class SchedulersController(IAuditService auditService,
     [HttpPost]
     public async Task<IActionResult> ExportToCsv(SchedulerListRequest request)
     {
-        await AddAuditRecord(LoggableAction.Export, description: "Schedulers - export to CSV");
+        await AddAuditRecord(LoggableAction.Export, comment: "Schedulers - export to CSV");
 
         var csvExportLimit = await GetEffectiveCsvExportLimitAsync();
 
@@ -162,7 +162,7 @@ public class SchedulersController(IAuditService auditService,
             return RedirectToAction(nameof(Index));
         }
 
-        await AddAuditRecord(LoggableAction.Create, description: CollectStateErrorMessages());
+        await AddAuditRecord(LoggableAction.Create, comment: CollectStateErrorMessages());
 
         await FillViewDataAsync(model);
 
@@ -270,7 +270,7 @@ public class SchedulersController(IAuditService auditService,
 
             ViewBag.IsDisabled = !(await CurrentUserHasPermissionAsync(PermissionEnum.EditScheduler) && hasAccessGroupPermission);
 
-            await AddAuditRecord(LoggableAction.Modify, model.Id, description: CollectStateErrorMessages(), $"Scheduler: {model.Id}");
+            await AddAuditRecord(LoggableAction.Modify, model.Id, comment: CollectStateErrorMessages(), $"Scheduler: {model.Id}");
         }
 
         // No schedule is passed, so the drop-downs are not preselected on redisplay; the posted
@@ -319,7 +319,7 @@ public class SchedulersController(IAuditService auditService,
         var message = $"Scheduler id: {scheduler.Id}, \"IsActive\" status was changed to {scheduler.IsActive} by {user}";
 
         _logger.LogInformation(message);
-        await AddAuditRecord(LoggableAction.Modify, id, description: message);
+        await AddAuditRecord(LoggableAction.Modify, id, comment: message);
 
         return Ok(responseData);
     }

@@ -19,6 +19,7 @@ using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 
 namespace Master.Controllers
 {
@@ -84,7 +85,8 @@ namespace Master.Controllers
             return new SettingsListResponse(
                 settings.Items,
                 settings.Total,
-                request.Size);
+                request.Size,
+                false);
         }
 
         [PermissionAuthorize(PermissionEnum.WarehouseSettingAdd)]

@@ -6,6 +6,7 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.BusinessLogic.Extensions;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Extensions;
+using Master.Services.Extensions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Services.Abstractions;
@@ -82,7 +83,7 @@ public class WorkItemLogsController : AbstractTabulatorController, IPresentation
         // fails or is cancelled.
         await AddAuditRecord(
             LoggableAction.Read,
-            action: "WorkItemLogs - export to CSV"
+            comment: "WorkItemLogs - export to CSV"
         );
 
         request.FiltersSet.WorkItemId = workItemId;

@@ -95,7 +95,7 @@ namespace Master.Controllers;
         {
             await AddAuditRecord(
                 LoggableAction.Read,
-                action: "WorkItems - export to CSV"
+                comment: "WorkItems - export to CSV"
             );
 
             request.FiltersSet.WorkDefinitionId = workDefinitionId;

@@ -81,7 +81,7 @@ namespace Master.Controllers
         [HttpPost]
         public async Task<IActionResult> ExportToCsv(WorkQueueRequest request, CancellationToken cancellationToken)
         {
-            await AddAuditRecord(LoggableAction.Read, description: "WorkQueues - export to CSV");
+            await AddAuditRecord(LoggableAction.Read, comment: "WorkQueues - export to CSV");
 
             // Export stops at the effective CSV limit, so a large filter can give a truncated file
             // without an error.
@@ -144,7 +144,7 @@ namespace Master.Controllers
                 var id = await _workQueuesService.CreateAsync(newWorkQueue);
                 // The audit record is written only after the create succeeds, using the id
                 // returned by the service.
-                await AddAuditRecord(LoggableAction.Create, id, null, name: newWorkQueue.Name);
+                await AddAuditRecord(LoggableAction.Create, id, null, changedObjectName: newWorkQueue.Name);
                 return RedirectToAction(nameof(Index));
             }
             // The select lists aren't posted back, so they must be rebuilt before the form is
@@ -196,13 +196,13 @@ namespace Master.Controllers
                     WorkQueueModelEdit updatedWorkQueue = Mapper.Map<WorkQueueModelEdit>(model);
 
                     await _workQueuesService.UpdateAsync(updatedWorkQueue);
-                    await AddAuditRecord(LoggableAction.Update, model.Id, modificationResult: "Modified successfully", name: updatedWorkQueue.Name);
+                    await AddAuditRecord(LoggableAction.Update, model.Id, comment: "Modified successfully", changedObjectName: updatedWorkQueue.Name);
                     return RedirectToAction(nameof(Index));
                 }
                 catch (ConcurrentUpdateException e)
                 {
                     _logger.LogError(e, "Attempt to edit queue has failed");
-                    await AddAuditRecord(LoggableAction.Update, model.Id, modificationResult: e.Message, name: model.Name);
+                    await AddAuditRecord(LoggableAction.Update, model.Id, comment: e.Message, changedObjectName: model.Name);
                     throw;
                 }
             }
@@ -214,7 +214,7 @@ namespace Master.Controllers
             ViewBag.IsDisabled = await IsDisableEditViewModelAsync(workQueue.AccessGroupId, PermissionEnum.EditWorkQueue);
             ViewData["CanSetAccessGroups"] = await _currentUser.CanSetAccessGroupsAsync(PermissionEnum.EditWorkQueue);
             // A failed edit attempt is audited with the ModelState errors as its result.
-            await AddAuditRecord(LoggableAction.Update, model.Id, modificationResult: GetModelStateErrors(), name: model.Name);
+            await AddAuditRecord(LoggableAction.Update, model.Id, comment: GetModelStateErrors(), changedObjectName: model.Name);
             return View(model);
         }
 
@@ -241,7 +241,7 @@ namespace Master.Controllers
             try
             {
                 await _workQueuesService.DeleteAsync(model.Id);
-                await AddAuditRecord(LoggableAction.Delete, model.Id, modificationResult: "Deleted successfully", name: model.Name);
+                await AddAuditRecord(LoggableAction.Delete, model.Id, comment: "Deleted successfully", changedObjectName: model.Name);
                 return RedirectToAction(nameof(Index));
             }
             catch (ReferencesFoundException e)
@@ -263,7 +263,7 @@ namespace Master.Controllers
             catch (Exception e)
             {
                 _logger.LogError(e, "Attempt to delete queue has failed");
-                await AddAuditRecord(LoggableAction.Delete, model.Id, modificationResult: e.Message, name: model.Name);
+                await AddAuditRecord(LoggableAction.Delete, model.Id, comment: e.Message, changedObjectName: model.Name);
             }
 
             return RedirectToAction(nameof(Index));

@@ -55,7 +55,7 @@ namespace Master.Controllers
 		public async Task<IActionResult> Index(int filterSetId = 0, int processHistoryId = 0)
 		{
 			// Each view of the page is written to the audit trail before anything is rendered.
-			await AddAuditRecord();
+			await AddAuditRecord(LoggableAction.List);
 
 			var requestSettings = HttpContext.GetRequestSettings();
 
@@ -73,7 +73,7 @@ namespace Master.Controllers
 			// The route value overrides any schema id posted inside the filter set, so a null here
 			// clears that filter.
 			request.FiltersSet.WorkflowSchemaId = workflowSchemaId;
-			await AddAuditRecord();
+			await AddAuditRecord(LoggableAction.List);
 
 			var result = await _workflowHistoryListService.ListAsync(request.FiltersSet, request.Sorters, request.Skip, request.Take);
 

@@ -45,7 +45,7 @@ namespace Master.Controllers
 		[PermissionAuthorize(PermissionEnum.Workflow_Log_Index)]
 		public async Task<IActionResult> Index()
 		{
-			await AddAuditRecord();
+			await AddAuditRecord(LoggableAction.List);
 
 			var requestSettings = HttpContext.GetRequestSettings();
 
@@ -62,7 +62,7 @@ namespace Master.Controllers
 			// The route value replaces any instance id sent in the filter set; when it is absent
 			// the filter is cleared to null.
 			request.FiltersSet.WorkflowInstanceId = workflowInstanceId;
-			await AddAuditRecord();
+			await AddAuditRecord(LoggableAction.List);
 
 			var result = await _workflowLogListService.ListAsync(request.FiltersSet, request.Sorters, request.Skip, request.Take);
 

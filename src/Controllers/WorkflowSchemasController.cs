@@ -86,7 +86,7 @@ public class WorkflowSchemasController : AbstractTabulatorController
     [HttpPost]
     public async Task<IActionResult> ExportToCsv(WorkflowListRequest request, CancellationToken cancellationToken)
     {
-        await AddAuditRecord(LoggableAction.Index, message: "Workflow - export to CSV");
+        await AddAuditRecord(LoggableAction.Index, comment: "Workflow - export to CSV");
 
         var maxRowsConfiguredLimit = await GetEffectiveCsvExportLimitAsync();
 

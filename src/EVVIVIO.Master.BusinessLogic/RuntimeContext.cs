@@ -5,4 +5,8 @@ namespace EVVIVIO.Master.BusinessLogic;
 /// </summary>
 public class RuntimeContext
 {
+    /// <summary>
+    /// The server's offset from UTC in whole hours, the offset a request without a client offset gets.
+    /// </summary>
+    public static int TimeZoneOffset => TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).Hours;
 }

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using EVVIVIO.Master.Common.ViewModels.Abstractions;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.Entities;
+using DataType = System.ComponentModel.DataAnnotations.DataType;
 
 namespace Master.ViewModels
 {

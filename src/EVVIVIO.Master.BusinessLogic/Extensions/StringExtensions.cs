@@ -14,6 +14,12 @@ public static class StringExtensions
             : values.Split(ValueSeparators, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).ToList();
 
     /// <summary>
+    /// The values as one text, "a, b, c", that ParseValuesString reads back.
+    /// </summary>
+    public static string CreateValuesString(this IEnumerable<string>? values)
+        => values == null ? string.Empty : string.Join(", ", values);
+
+    /// <summary>
     /// "WorkItems" becomes "workItems": the first letter is lowered.
     /// </summary>
     public static string ToCamelCase(this string value)

@@ -14,4 +14,16 @@ public static class DateTimeExtensions
     /// </summary>
     public static string? ToDateTimeString(this DateTime? utcTime, double timeZoneOffsetHours = 0)
         => utcTime?.ToDateTimeString(timeZoneOffsetHours);
+
+    /// <summary>
+    /// The UTC time shifted by the client's offset in hours.
+    /// </summary>
+    public static DateTime ToClientTime(this DateTime utcTime, double timeZoneOffsetHours)
+        => utcTime.AddHours(timeZoneOffsetHours);
+
+    /// <summary>
+    /// A client's time given back in UTC.
+    /// </summary>
+    public static DateTime ToUtcTime(this DateTime clientTime, double timeZoneOffsetHours)
+        => clientTime.AddHours(-timeZoneOffsetHours);
 }

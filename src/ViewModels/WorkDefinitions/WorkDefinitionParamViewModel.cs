@@ -78,7 +78,7 @@ public record WorkDefinitionParamViewModel
                 if (Data != null)
                 {
                     // Credential types show a fixed mask instead of their stored value.
-                    var value = Data.Type is DataType.PasswordCredential or DataType.UsernamePassword
+                    var value = Data.Type is DataType.Password or DataType.Credential
                                     ? "******"
                                     : Data.Value;
                     result = $"\"{value}\"\t({Data.Type})";

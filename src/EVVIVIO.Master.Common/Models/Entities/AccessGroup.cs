@@ -8,5 +8,11 @@ public class AccessGroup : IEntity
     public string Name { get; set; } = null!;
     public string? Description { get; set; }
     public ICollection<AgentGroup> AgentGroups { get; set; } = new List<AgentGroup>();
-    public ICollection<AccessGroupToUserGroup> AccessGroupToUserGroups { get; set; } = new List<AccessGroupToUserGroup>();
+    public List<AccessGroupToUserGroup> AccessGroupToUserGroups { get; set; } = new List<AccessGroupToUserGroup>();
+
+    /// <summary>
+    /// The linked user groups, read through the loaded links.
+    /// </summary>
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public List<UserGroup> UserGroups => AccessGroupToUserGroups.Select(l => l.UserGroup).ToList();
 }

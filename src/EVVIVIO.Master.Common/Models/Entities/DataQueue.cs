@@ -1,3 +1,4 @@
+using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.Interfaces;
 
 namespace EVVIVIO.Master.Common.Models.Entities;
@@ -13,6 +14,14 @@ public class DataQueue : IRestrictedEntity
     public int MaxRetries { get; set; }
     public int RetryDelay { get; set; }
     public int? SlaTotal { get; set; }
+    public bool PutRetriedElementsAtTheEnd { get; set; }
+    public bool UseUniqueStrategy { get; set; }
+
+    /// <summary>
+    /// The item status numbers, comma separated, among which a reference must be unique.
+    /// </summary>
+    public string? UniqueStatuses { get; set; }
+    public QueueItemErrorType? FailedQueueItemErrorType { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
     public ICollection<DataQueueItem> Items { get; set; } = new List<DataQueueItem>();

@@ -8,6 +8,11 @@ public class HostDeleteResult
     public bool HasAnyDependencies { get; set; }
 
     /// <summary>
+    /// The deleted host's name.
+    /// </summary>
+    public string Name { get; set; }
+
+    /// <summary>
     /// The agents bound to the host, id to name.
     /// </summary>
     public Dictionary<long, string> DependentAgents { get; set; } = new();
