@@ -10,10 +10,11 @@ public class AccessGroup : IEntity
     public DateTime CreatedOn { get; set; }
     public DateTime? ModifiedOn { get; set; }
     public ICollection<AgentGroup> AgentGroups { get; set; } = new List<AgentGroup>();
-    public List<AccessGroupToUserGroup> AccessGroupToUserGroups { get; set; } = [];
+    public List<AccessGroupToUserGroup> AccessGroupToUserGroups { get; set; } = new List<AccessGroupToUserGroup>();
 
     /// <summary>
-    /// The linked user groups (loaded with <see cref="AccessGroupToUserGroups"/> and their user groups).
+    /// The linked user groups, read through the loaded links.
     /// </summary>
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
     public List<UserGroup> UserGroups => AccessGroupToUserGroups.Select(l => l.UserGroup).ToList();
 }

@@ -1,3 +1,4 @@
+using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.Interfaces;
 
 namespace EVVIVIO.Master.Common.Models.Entities;
@@ -13,14 +14,14 @@ public class DataQueue : IRestrictedEntity
     public int MaxRetries { get; set; }
     public int RetryDelay { get; set; }
     public int? SlaTotal { get; set; }
-    /// <summary>
-    /// Whether an item's reference must be unique among the items in <see cref="UniqueStatuses"/>.
-    /// </summary>
+    public bool PutRetriedElementsAtTheEnd { get; set; }
     public bool UseUniqueStrategy { get; set; }
+
     /// <summary>
-    /// The numeric values of the statuses joined by commas, for example "0,1".
+    /// The item status numbers, comma separated, among which a reference must be unique.
     /// </summary>
     public string? UniqueStatuses { get; set; }
+    public QueueItemErrorType? FailedQueueItemErrorType { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
     public ICollection<DataQueueItem> Items { get; set; } = new List<DataQueueItem>();
