@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Blazored.LocalStorage;
 using Master.HtmlHelpers;
 using Master.Pages.MonitoringModels;
-using Master.Pages.MonitoringModels.Monitoring;
+using static Master.Pages.MonitoringModels.Monitoring;
 using Master.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -11,7 +11,7 @@ using EVVIVIO.Master.Common.Extensions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Infrastructure.UserAuth;
 using System.Security.Claims;
-using static EVVIVIO.Master.Common.Constants;
+using EVVIVIO.Master.Common.Constants;
 
 namespace Master.Pages.Layout;
 

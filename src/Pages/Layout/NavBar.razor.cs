@@ -6,6 +6,7 @@ using Master.Pages.Common.GlobalFilter;
 using Master.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
+using AuthenticationState = Microsoft.AspNetCore.Components.Authorization.AuthenticationState;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;

@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using DevExpress.Blazor;
 using Master.Common;
-using Master.Utils;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;

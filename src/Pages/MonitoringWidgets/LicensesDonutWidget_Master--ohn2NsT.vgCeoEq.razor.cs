@@ -3,8 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
-using EVVIVIO.Master.Common.Constants.HashedStringKeys;
-using EVVIVIO.Master.Common.Constants.NLogLogging;
 using EVVIVIO.Master.Common.ViewModels.BlazorComponents;
 
 namespace Master.Pages.MonitoringWidgets

@@ -10,7 +10,6 @@ using EVVIVIO.Master.Common.Filters;
 using EVVIVIO.Master.Common.Models.BlazorModels;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Services.Abstractions.BlazorWidgetServices;
-using EVVIVIO.Master.Common.Settings;
 using EVVIVIO.Master.Common.ViewModels.BlazorComponents;
 using System.Linq.Expressions;
 

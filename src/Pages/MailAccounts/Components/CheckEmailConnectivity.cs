@@ -1,5 +1,4 @@
 using EVVIVIO.Master.Common.Enums;
-using Master.Utils;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Microsoft.Extensions.Localization;
