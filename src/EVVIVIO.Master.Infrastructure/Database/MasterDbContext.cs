@@ -10,7 +10,13 @@ namespace EVVIVIO.Master.Infrastructure.Database;
 /// </summary>
 public class MasterDbContext : IdentityDbContext<MasterAppUser, MasterAppRole, string>
 {
-    private static readonly string[] EntityNamespaces = [typeof(Agent).Namespace!];
+    private static readonly string[] EntityNamespaces =
+    [
+        typeof(Agent).Namespace!,
+        typeof(EVVIVIO.Master.EventHandling.Core.Data.Models.EventLog).Namespace!,
+        typeof(EVVIVIO.Master.Common.Models.Idp.Entities.IdpTemplate).Namespace!,
+        typeof(EVVIVIO.Master.IDP.Core.Models.Entities.IdpProcess).Namespace!,
+    ];
 
     public MasterDbContext(DbContextOptions<MasterDbContext> options) : base(options)
     {

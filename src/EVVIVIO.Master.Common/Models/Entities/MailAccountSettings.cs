@@ -8,6 +8,7 @@ public class MailAccountSettings : IRestrictedEntity
 {
     public long Id { get; set; }
     public string Name { get; set; } = null!;
+    public string? Description { get; set; }
     public bool IsDefault { get; set; }
     public string? Email { get; set; }
     public string? Login { get; set; }
@@ -17,10 +18,17 @@ public class MailAccountSettings : IRestrictedEntity
     public ExtendedSettings? ExtendedSettings { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
+    public DateTime CreatedOn { get; set; }
+    public DateTime? ModifiedOn { get; set; }
     public ICollection<MailAccountSettingsProtocol> Protocols { get; set; } = new List<MailAccountSettingsProtocol>();
 
     /// <summary>
     /// The account's user name as shown in audit records.
     /// </summary>
     public string? Username => Login;
+
+    /// <summary>
+    /// The settings of the protocol; null when the account has none for it.
+    /// </summary>
+    public MailAccountSettingsProtocol? this[MailProtocols protocol] => Protocols.FirstOrDefault(p => p.Protocol == protocol);
 }

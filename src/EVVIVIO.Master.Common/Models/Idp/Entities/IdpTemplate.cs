@@ -14,6 +14,8 @@ public class IdpTemplate : IEntity, IRestrictedEntity
     public string? Description { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
+    public DateTime CreatedOn { get; set; }
+    public DateTime? ModifiedOn { get; set; }
     public ICollection<IdpTemplateLanguage> TemplateLanguages { get; set; } = new List<IdpTemplateLanguage>();
     public ICollection<IdpTemplateSample> TemplateSamples { get; set; } = new List<IdpTemplateSample>();
 

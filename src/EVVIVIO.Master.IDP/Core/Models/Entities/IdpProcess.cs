@@ -19,4 +19,11 @@ public class IdpProcess : IEntity
     /// </summary>
     public string? ImageProcessingString { get; set; }
     public IdpProcessStatus Status { get; set; }
+    public DateTime CreatedOn { get; set; }
+    public DateTime? ModifiedOn { get; set; }
+
+    /// <summary>
+    /// The files queued for the process.
+    /// </summary>
+    public ICollection<IdpQueueItem> QueueItems { get; set; } = new List<IdpQueueItem>();
 }
