@@ -27,7 +27,7 @@ public class MailAccountListItem
     public List<string> MailServers { get; set; }
 
     [ColumnDefinition]
-    public string DefaultMailAccountHeader { get; set; }
+    public bool DefaultMailAccountHeader { get; set; }
 
     [ColumnDefinition]
     public IdNameItem AccessGroup { get; set; }
