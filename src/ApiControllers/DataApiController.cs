@@ -494,7 +494,7 @@ namespace Master.ApiControllers
         /// </summary>
         private async Task<IActionResult> GetDataListInternalAsync(string accessGroupName)
         {
-            await AddAuditRecord(LoggableAction.QueryByObject, null);
+            await AddAuditRecord(LoggableAction.QueryByObject, changedObjectId: null);
             var dataItems = await _rpaParameterService.ListAsync(accessGroupName);
             // Values of type Password and Credential are always replaced by a fixed mask of ten
             // asterisks, so the stored value and its length never appear in the listing. Type is

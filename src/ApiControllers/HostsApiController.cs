@@ -17,6 +17,7 @@ using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Exceptions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Models.Entities;
+using Host = EVVIVIO.Master.Common.Models.Entities.Host;
 using EVVIVIO.Master.Common.Models.Enums;
 using IMasterUser = EVVIVIO.Master.Common.Identity.IMasterUser;
 

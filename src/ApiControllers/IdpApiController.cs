@@ -22,7 +22,6 @@ using EVVIVIO.Master.Common.Exceptions;
 using EVVIVIO.Master.Common.Extensions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
-using EVVIVIO.Master.Common.Infrastructure.Utility;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.Idp.Entities;
 using EVVIVIO.Master.IDP.Core.Constants;

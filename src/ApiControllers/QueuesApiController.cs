@@ -29,8 +29,6 @@ using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.QueueServiceModels;
 using EVVIVIO.Master.Common.SerializationTypes;
-using EVVIVIO.Master.Common.UserIdentity;
-using EVVIVIO.Master.Infrastructure.Services;
 using Microsoft.FeatureManagement;
 using Microsoft.FeatureManagement.Mvc;
 using EVVIVIO.Master.BusinessLogic.Specifications;

@@ -67,7 +67,7 @@ namespace Master.ApiControllers
             {
                 // The audit record is written before the queue lookup, so requests for queues that
                 // do not exist are audited too.
-                await AddAuditRecord(LoggableAction.Get, changedRecordId: taskQueueId);
+                await AddAuditRecord(LoggableAction.Get, changedObjectId: taskQueueId);
 
                 var taskQueue = await _taskQueuesService.GetAsync(taskQueueId);
                 // An unknown queue id gives 404 before any items are read.

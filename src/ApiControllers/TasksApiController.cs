@@ -25,11 +25,8 @@ using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.SerializationTypes;
 using Microsoft.Extensions.Logging;
 using System.Text.Json;
-using static EVVIVIO.Master.Common.Extensions.StringExtensions;
-using static EVVIVIO.Master.Workflows.Constants.FreezeActionTypes;
 using EVVIVIO.Master.Common.Models.Entities;
 using System.Linq;
-using Master.Models.ApiModels.Common;
 
 namespace Master.ApiControllers
 {

@@ -5,7 +5,7 @@ namespace Master.Extensions;
 
 public static class NuGetVersionExtensions
 {
-    public static bool TryParseNormalizeVersion(string? version, [NotNullWhen(true)] out NuGetVersion? parsedVersion)
+    public static bool TryParseNormalizeVersion(this string? version, [NotNullWhen(true)] out NuGetVersion? parsedVersion)
     {
         // Succeeds only for parsable versions that also pass IsValidProductionVersion;
         // parsedVersion may be set even when false is returned.

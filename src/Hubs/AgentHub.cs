@@ -1,5 +1,4 @@
 using AutoMapper;
-using EVVIVIO.Master.BusinessLogic.Abstractions.Helpers.ClientInfo;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.AgentConnection;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Audit;
@@ -7,7 +6,6 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Models.DataQueueItems;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Logs;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Work;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
-using EVVIVIO.Master.BusinessLogic.Abstractions.Services.Bll;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services.ClientInfoService;
 using EVVIVIO.Master.Common.Configuration;
 using EVVIVIO.Master.Common.Constants;
@@ -19,9 +17,7 @@ using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.QueueServiceModels;
 using EVVIVIO.Master.Common.SerializationTypes;
 using EVVIVIO.Master.Common.Services.Abstractions;
-using EVVIVIO.Master.IDP.Public.Contracts.Models.Enums;
 using EVVIVIO.Master.Infrastructure;
-using EVVIVIO.Master.Infrastructure.Extensions;
 using Master.Extensions;
 using Master.Models.AgentHubModels;
 using Master.Models.ApiModels.Queues;
@@ -489,11 +485,11 @@ namespace Master.Hubs
                 var license = await _workItemResourcesManager.GetLockedLicenseAsync(agent);
                 // An empty string covers both a missing license and a license with no file, and
                 // the catch below also returns it, so callers cannot tell these cases apart.
-                if (license == null || string.IsNullOrEmpty(license.LicenseFile))
+                if (license == null || string.IsNullOrEmpty(license.License))
                 {
                     return "";
                 }
-                return license.LicenseFile;
+                return license.License;
             }
             catch (Exception)
             {

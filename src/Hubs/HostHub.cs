@@ -3,6 +3,16 @@ using Microsoft.AspNetCore.SignalR;
 using EVVIVIO.Master.Common.Models.Enums;
 using Host = EVVIVIO.Master.Common.Models.Entities.Host;
 using EVVIVIO.RPA.Contracts.SignalR.Hubs;
+using EVVIVIO.RPA.Contracts.SignalR.Model;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services.ClientInfoService;
+using EVVIVIO.Master.Common.Enums;
+using EVVIVIO.Master.Common.Helpers;
+using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Services.Abstractions;
+using EVVIVIO.Master.Infrastructure;
+using Master.Extensions;
+using Master.Models.HostHubModels;
 
 namespace Master.Hubs;
 

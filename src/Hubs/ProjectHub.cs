@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.SignalR;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.RPA.Contracts.SignalR.Hubs;
 
 namespace Master.Hubs;

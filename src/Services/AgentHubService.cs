@@ -5,7 +5,6 @@ using Master.Hubs;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Logging;
 using EVVIVIO.Master.Common.Services.Abstractions;
-using EVVIVIO.RPA.Contracts.SignalR.Constant;
 using EVVIVIO.RPA.Contracts.SignalR.Model;
 
 namespace Master.Services

@@ -5,7 +5,6 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.QuartzAbstractions;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services.License;
 using EVVIVIO.Master.BusinessLogic.Services.Extensions;
-using EVVIVIO.Master.BusinessLogic.Services.QuartzJobs;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Models.Enums;
 using Quartz;

@@ -1,0 +1,6 @@
+namespace Master.ApiModels;
+
+public class GetDataListByGroupApiInput
+{
+    public string AccessGroupName { get; set; } = null!;
+}

@@ -1,0 +1,8 @@
+namespace Master.ApiModels;
+
+public class ProjectGetListByGroupApiData
+{
+    public string AccessGroupName { get; set; } = null!;
+
+    public bool? IsPrivate { get; set; }
+}

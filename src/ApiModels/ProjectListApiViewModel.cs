@@ -1,0 +1,6 @@
+namespace Master.ApiModels;
+
+public class ProjectListApiViewModel
+{
+    public List<ProjectApiData> Projects { get; set; } = new();
+}

@@ -1,0 +1,6 @@
+namespace Master.ApiModels;
+
+public class ScheduleTypeGetGetCalendarByNameApiData
+{
+    public string Name { get; set; } = null!;
+}

@@ -1,0 +1,6 @@
+namespace Master.ApiModels;
+
+public class SchedulerGetListByGroupApiData
+{
+    public string AccessGroupName { get; set; } = null!;
+}

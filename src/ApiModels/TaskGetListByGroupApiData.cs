@@ -1,0 +1,6 @@
+namespace Master.ApiModels;
+
+public class TaskGetListByGroupApiData
+{
+    public string AccessGroupName { get; set; } = null!;
+}

@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.Contracts.Responses.V2.DataQueueItems;
+
+public class CloneDataQueueItemResponse
+{
+    public long NewDataQueueItemId { get; set; }
+}
