@@ -10,7 +10,7 @@ using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Services.Abstractions;
-using EVVIVIO.RPA.Contracts.SignalR.Constant;
+using EVVIVIO.RPA.Contracts.SignalR.Model;
 using EVVIVIO.RPA.Contracts.SignalR.Model;
 using EVVIVIO.Utilities.QLicenseCore;
 using Master.Common;

@@ -1,7 +1,7 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.QuartzAbstractions;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Services.Abstractions;
-using EVVIVIO.RPA.Contracts.SignalR.Constant;
+using EVVIVIO.RPA.Contracts.SignalR.Model;
 using Master.Common;
 using Microsoft.Extensions.Logging;
 using Quartz;

@@ -1,4 +1,4 @@
-using EVVIVIO.RPA.Contracts.SignalR.Constant;
+using EVVIVIO.RPA.Contracts.SignalR.Model;
 
 namespace EVVIVIO.RPA.Contracts.SignalR.Model;
 
