@@ -54,11 +54,10 @@ public class AccessGroupsService : IAccessGroupsService
 
     internal static IQueryable<AccessGroupListItem> Rows(IQueryable<AccessGroup> groups, AccessGroupListFilter? filter, IEnumerable<ListSortingModel>? sorters)
     {
-        var sorting = sorters?.ToList() ?? [];
         return groups
             .Select(g => new AccessGroupListItem { Id = g.Id, Name = g.Name, Description = g.Description!, CreatedOn = g.CreatedOn, ModifiedOn = g.ModifiedOn })
-            .ApplyFilter(filter)
-            .ApplySorting(sorting.Count > 0 ? sorting : [new ListSortingModel { Field = nameof(AccessGroupListItem.Id) }]);
+            .SearchAll(filter).Filter(filter)
+            .Sort(sorters, nameof(AccessGroupListItem.Id));
     }
 
     public Task<AccessGroup?> FindAsync(long id) => FindWithUserGroupsAsync(id);

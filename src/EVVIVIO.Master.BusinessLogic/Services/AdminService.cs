@@ -35,7 +35,6 @@ public class AdminService : IAdminService
         var cards = (await _databaseFactory.QueryAsync<EmployeeCard>(q => q.ToListAsync()))
             .GroupBy(c => c.IdentityUserId).ToDictionary(g => g.Key, g => g.First());
 
-        var sorting = sorters?.ToList() ?? [];
         return await users
             .Select(u =>
             {
@@ -54,8 +53,8 @@ public class AdminService : IAdminService
                 return row;
             })
             .AsQueryable()
-            .ApplyFilter(filter)
-            .ApplySorting(sorting.Count > 0 ? sorting : [new ListSortingModel { Field = nameof(AdminListItem.Name) }])
+            .SearchAll(filter).Filter(filter)
+            .Sort(sorters, nameof(AdminListItem.Name))
             .ToPageAsync(skip, take);
     }
 

@@ -1,6 +1,5 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.BusinessLogic.Exceptions;
-using EVVIVIO.Master.BusinessLogic.Services.Presentation;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;

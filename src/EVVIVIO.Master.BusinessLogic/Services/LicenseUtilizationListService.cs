@@ -1,5 +1,4 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
-using EVVIVIO.Master.BusinessLogic.Services.Presentation;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Identity;

@@ -8,14 +8,18 @@ using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels.Lists;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Query;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
 /// <summary>
-/// Search, custom filters, sorting and paging of list rows, applied to the query of projected rows.
+/// Search, custom filters, sorting and paging of list rows, on database queries and on rows in
+/// memory alike, and the values of a list request's filters.
 /// </summary>
 public static class ListQueryExtensions
 {
+    private static readonly char[] Separators = [',', ';', '|'];
+
     /// <summary>
     /// The access groups whose records the user may see besides the records of no group, for
     /// records that take their group from another entity; null for an administrator (every group).
@@ -49,10 +53,47 @@ public static class ListQueryExtensions
     }
 
     /// <summary>
+    /// Keeps the rows where a text column contains the search term, and likewise for each keyword
+    /// quick filter; columns that hold lists of text are searched in memory only.
+    /// </summary>
+    public static IQueryable<T> SearchAll<T>(this IQueryable<T> query, ListFilterBase? filter)
+    {
+        var inMemory = query.Provider is not IAsyncQueryProvider;
+        var terms = (filter?.FastFilters ?? [])
+            .Where(f => f.ElementType == FilterElements.FastFilterDefaultValue)
+            .Select(f => f.Value)
+            .Append(filter?.SearchTerm)
+            .Where(t => !string.IsNullOrWhiteSpace(t));
+        foreach (var term in terms)
+        {
+            var row = Expression.Parameter(typeof(T), "r");
+            var lowered = term!.Trim().ToLowerInvariant();
+            Expression body = Expression.Constant(false);
+            foreach (var property in typeof(T).GetProperties().Where(p => p.Name != "ServiceField"))
+            {
+                if (property.PropertyType == typeof(string))
+                {
+                    body = Expression.OrElse(body, TextContains(Expression.Property(row, property), lowered));
+                }
+                else if (inMemory && IsTextList(property.PropertyType))
+                {
+                    body = Expression.OrElse(body, ListAny(Expression.Property(row, property), v => TextContains(v, lowered)));
+                }
+            }
+
+            query = query.Where(Expression.Lambda<Func<T, bool>>(body, row));
+        }
+
+        return query;
+    }
+
+    /// <summary>
     /// Applies each custom filter whose field is a property of the row (after renaming through
     /// <paramref name="fields"/>, which may name a nested path such as "Agent.Id"). Several values
-    /// separated by commas match any of them; a string matches by containment; one date matches that
-    /// day, two dates a range.
+    /// (separated by commas or as a JSON array) match any of them; typed text matches by
+    /// containment, a choice from a list the whole value; a column holding a list of text (in
+    /// memory only) matches when it holds one of the values; one date matches that day, two dates a
+    /// range.
     /// </summary>
     public static IQueryable<T> Filter<T>(this IQueryable<T> query, ListFilterBase? filter, IReadOnlyDictionary<string, string>? fields = null)
     {
@@ -71,7 +112,7 @@ public static class ListQueryExtensions
                 continue;
             }
 
-            var predicate = BuildPredicate(member, item.Value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+            var predicate = BuildPredicate(member, item, query.Provider is not IAsyncQueryProvider);
             if (predicate != null)
             {
                 query = query.Where(Expression.Lambda<Func<T, bool>>(predicate, row));
@@ -87,31 +128,26 @@ public static class ListQueryExtensions
     /// by Id where they have one, so that pages do not overlap.
     /// </summary>
     public static IQueryable<T> Sort<T>(this IQueryable<T> query, IEnumerable<ListSortingModel>? sorters, string defaultField,
-        bool defaultDescending = false, IReadOnlyDictionary<string, string>? fields = null)
+        bool defaultDescending = false, IReadOnlyDictionary<string, string>? fields = null) =>
+        query.Sort(sorters, field => fields != null && fields.TryGetValue(field, out var mapped) ? mapped : field,
+            defaultField + (defaultDescending ? " desc" : string.Empty));
+
+    /// <summary>
+    /// Sorts by the sorters whose field <paramref name="columns"/> maps to a property path of the row
+    /// (other fields are ignored), else by <paramref name="defaultOrder"/> (such as "Name, Id" or
+    /// "StartTime descending"); then by Id as <see cref="Sort{T}(IQueryable{T}, IEnumerable{ListSortingModel}?, string, bool, IReadOnlyDictionary{string, string}?)"/>.
+    /// </summary>
+    public static IQueryable<T> Sort<T>(this IQueryable<T> query, IEnumerable<ListSortingModel>? sorters,
+        IReadOnlyDictionary<string, string> columns, string defaultOrder) =>
+        query.Sort(sorters, field => columns.TryGetValue(field, out var mapped) ? mapped : null, defaultOrder);
+
+    /// <summary>
+    /// One page; a take of zero or less takes every row from <paramref name="skip"/>.
+    /// </summary>
+    public static IQueryable<T> Page<T>(this IQueryable<T> query, int skip, int take)
     {
-        var row = Expression.Parameter(typeof(T), "r");
-        var orderings = new List<string>();
-        foreach (var sorter in sorters ?? [])
-        {
-            var path = sorter.Field != null && fields != null && fields.TryGetValue(sorter.Field, out var mapped) ? mapped : sorter.Field;
-            var member = string.IsNullOrEmpty(path) ? null : BuildPath(row, path);
-            if (member != null && IsSortable(member.Type))
-            {
-                orderings.Add(path + (sorter.Dir == SortType.Descending ? " desc" : string.Empty));
-            }
-        }
-
-        if (orderings.Count == 0)
-        {
-            orderings.Add(defaultField + (defaultDescending ? " desc" : string.Empty));
-        }
-
-        if (FindProperty(typeof(T), "Id") != null && !orderings.Any(o => o.Split(' ')[0] == "Id"))
-        {
-            orderings.Add("Id");
-        }
-
-        return query.OrderBy(string.Join(", ", orderings));
+        query = query.Skip(Math.Max(skip, 0));
+        return take > 0 && take < int.MaxValue ? query.Take(take) : query;
     }
 
     /// <summary>
@@ -122,13 +158,95 @@ public static class ListQueryExtensions
     {
         var inMemory = query.Provider is not Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider;
         var total = inMemory ? query.Count() : await query.CountAsync();
-        var page = query.Skip(Math.Max(skip, 0));
-        if (take > 0 && take < int.MaxValue)
+        var page = query.Page(skip, take);
+        return new ListItemsResult<T> { Items = inMemory ? page.ToList() : await page.ToListAsync(), Total = total };
+    }
+
+    /// <summary>
+    /// The values of the custom filters on the field, split where the value holds a list.
+    /// </summary>
+    public static List<string> Values(this ListFilterBase? filter, string fieldId) =>
+        (filter?.CustomFilters ?? [])
+        .Where(f => string.Equals(f.FieldId, fieldId, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrWhiteSpace(f.Value))
+        .SelectMany(f => f.Value.Split(Separators, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+        .ToList();
+
+    public static List<long> Ids(this ListFilterBase? filter, string fieldId) => ParseIds(filter.Values(fieldId));
+
+    /// <summary>
+    /// The values of the quick filters of the given element.
+    /// </summary>
+    public static List<long> FastIds(this ListFilterBase? filter, FilterElements element) =>
+        ParseIds((filter?.FastFilters ?? [])
+            .Where(f => f.ElementType == element && !string.IsNullOrWhiteSpace(f.Value))
+            .SelectMany(f => f.Value.Split(Separators, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)));
+
+    /// <summary>
+    /// The search term in lower case, or null when there is none.
+    /// </summary>
+    public static string? Term(this ListFilterBase? filter) =>
+        string.IsNullOrWhiteSpace(filter?.SearchTerm) ? null : filter.SearchTerm.Trim().ToLowerInvariant();
+
+    /// <summary>
+    /// Orders by the sorters whose field <paramref name="path"/> turns into a sortable property path,
+    /// else by <paramref name="defaultOrder"/>, then by Id where the row has one and the order does
+    /// not name it yet, so that pages do not overlap.
+    /// </summary>
+    private static IQueryable<T> Sort<T>(this IQueryable<T> query, IEnumerable<ListSortingModel>? sorters, Func<string, string?> path,
+        string defaultOrder)
+    {
+        var row = Expression.Parameter(typeof(T), "r");
+        var orderings = new List<string>();
+        foreach (var sorter in sorters ?? [])
         {
-            page = page.Take(take);
+            var field = string.IsNullOrEmpty(sorter.Field) ? null : path(sorter.Field);
+            var member = string.IsNullOrEmpty(field) ? null : BuildPath(row, field);
+            if (member != null && IsSortable(member.Type))
+            {
+                orderings.Add(field + (sorter.Dir == SortType.Descending ? " desc" : string.Empty));
+            }
         }
 
-        return new ListItemsResult<T> { Items = inMemory ? page.ToList() : await page.ToListAsync(), Total = total };
+        if (orderings.Count == 0)
+        {
+            orderings.Add(defaultOrder);
+        }
+
+        if (FindProperty(typeof(T), "Id") != null
+            && !orderings.SelectMany(o => o.Split(',')).Any(o => o.Trim().Split(' ')[0].Equals("Id", StringComparison.OrdinalIgnoreCase)))
+        {
+            orderings.Add("Id");
+        }
+
+        return query.OrderBy(string.Join(", ", orderings));
+    }
+
+    private static List<long> ParseIds(IEnumerable<string> values) =>
+        values.Select(v => long.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var id) ? id : (long?)null)
+            .Where(id => id.HasValue).Select(id => id!.Value).ToList();
+
+    private static bool IsTextList(Type type) => type != typeof(string) && typeof(IEnumerable<string>).IsAssignableFrom(type);
+
+    /// <summary>
+    /// Values of a list filter come as a JSON array or separated by commas.
+    /// </summary>
+    private static string[] SplitValues(string value) => value
+        .Trim('[', ']')
+        .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+        .Select(v => v.Trim('"'))
+        .Where(v => v.Length > 0)
+        .ToArray();
+
+    private static Expression TextContains(Expression text, string loweredTerm) => Expression.AndAlso(
+        Expression.NotEqual(text, Expression.Constant(null, typeof(string))),
+        Expression.Call(Expression.Call(text, nameof(string.ToLower), Type.EmptyTypes), nameof(string.Contains), Type.EmptyTypes, Expression.Constant(loweredTerm)));
+
+    private static Expression ListAny(Expression list, Func<ParameterExpression, Expression> predicate)
+    {
+        var value = Expression.Parameter(typeof(string), "value");
+        var any = Expression.Call(typeof(Enumerable), nameof(Enumerable.Any), [typeof(string)], list,
+            Expression.Lambda<Func<string, bool>>(predicate(value), value));
+        return Expression.AndAlso(Expression.NotEqual(list, Expression.Constant(null, list.Type)), any);
     }
 
     private static PropertyInfo? FindProperty(Type type, string? name) =>
@@ -137,7 +255,8 @@ public static class ListQueryExtensions
     private static bool IsSortable(Type type)
     {
         var t = Nullable.GetUnderlyingType(type) ?? type;
-        return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(DateTime) || t == typeof(decimal) || t == typeof(Guid);
+        return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(DateTime) || t == typeof(DateTimeOffset) || t == typeof(TimeSpan)
+               || t == typeof(decimal) || t == typeof(Guid);
     }
 
     private static Expression? BuildPath(Expression row, string path)
@@ -157,15 +276,23 @@ public static class ListQueryExtensions
         return current;
     }
 
-    private static Expression? BuildPredicate(Expression member, string[] values)
+    private static Expression? BuildPredicate(Expression member, CustomFilterItem item, bool inMemory)
     {
         var type = Nullable.GetUnderlyingType(member.Type) ?? member.Type;
+        var values = SplitValues(item.Value);
         if (type == typeof(string))
         {
-            return values.Select(v => (Expression)Expression.AndAlso(
-                    Expression.NotEqual(member, Expression.Constant(null, typeof(string))),
-                    Expression.Call(Expression.Call(member, nameof(string.ToLower), Type.EmptyTypes), nameof(string.Contains), Type.EmptyTypes, Expression.Constant(v.ToLower()))))
-                .Aggregate(Expression.OrElse);
+            if (item.ValueType is not (FilterValueTypes.List or FilterValueTypes.MultiList or FilterValueTypes.MultipleSelect))
+            {
+                return TextContains(member, item.Value.Trim().ToLowerInvariant());
+            }
+
+            return values.Length == 0 ? null : values.Select(v => (Expression)Expression.Equal(member, Expression.Constant(v))).Aggregate(Expression.OrElse);
+        }
+
+        if (IsTextList(type))
+        {
+            return inMemory && values.Length > 0 ? ListAny(member, v => Expression.Call(typeof(Enumerable), nameof(Enumerable.Contains), [typeof(string)], Expression.Constant(values), v)) : null;
         }
 
         if (type == typeof(DateTime))

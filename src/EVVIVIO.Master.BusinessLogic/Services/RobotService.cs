@@ -1,6 +1,5 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services.License;
-using EVVIVIO.Master.BusinessLogic.Services.Presentation;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Identity;

@@ -28,8 +28,8 @@ public class UserGroupsService : IUserGroupsService
 
     public Task<ListItemsResult<UserGroupListItem>> ListAsync(UserGroupsListFilter? filters, ListSortingModel[] sorters, int timeZoneOffset, int skip, int take) =>
         _databaseFactory.QueryAsync<UserGroup, ListItemsResult<UserGroupListItem>>(q => Rows(q)
-            .ApplyFilter(filters)
-            .ApplySorting(sorters.Length > 0 ? sorters : [new ListSortingModel { Field = nameof(UserGroupListItem.Id) }])
+            .SearchAll(filters).Filter(filters)
+            .Sort(sorters, nameof(UserGroupListItem.Id))
             .ToPageAsync(skip, take));
 
     public Task<UserGroupListItem?> GetListItemByIdAsync(long id) =>

@@ -49,8 +49,8 @@ public class UserListService : IUserListService
     {
         var rows = await RowsAsync(null);
         return await rows.AsQueryable()
-            .ApplyFilter(filters)
-            .ApplySorting(sorters.Length > 0 ? sorters : [new ListSortingModel { Field = nameof(UserListItem.UserName) }])
+            .SearchAll(filters).Filter(filters)
+            .Sort(sorters, nameof(UserListItem.UserName))
             .ToPageAsync(skip, take);
     }
 

@@ -35,6 +35,6 @@ public class RoleListService : IRoleListService
 
     private static IQueryable<RolesListItem> Rows(IQueryable<MasterAppRole> roles, RolesListFilter? filters, ListSortingModel[] sorters) => roles
         .Select(r => new RolesListItem { Id = r.Id, Name = r.Name!, NormalizedName = r.NormalizedName! })
-        .ApplyFilter(filters)
-        .ApplySorting(sorters.Length > 0 ? sorters : [new ListSortingModel { Field = nameof(RolesListItem.Name) }]);
+        .SearchAll(filters).Filter(filters)
+        .Sort(sorters, nameof(RolesListItem.Name));
 }

@@ -31,8 +31,8 @@ public class UserGroupsFacadeListService : IUserGroupsFacadeListService
     {
         var rows = await RowsAsync(cancellationToken);
         return await rows.AsQueryable()
-            .ApplyFilter(filters)
-            .ApplySorting(sorters.Length > 0 ? sorters : [new ListSortingModel { Field = nameof(UserGroupFacadesListItem.Name) }])
+            .SearchAll(filters).Filter(filters)
+            .Sort(sorters, nameof(UserGroupFacadesListItem.Name))
             .ToPageAsync(skip, take);
     }
 
