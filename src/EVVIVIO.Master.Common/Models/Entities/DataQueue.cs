@@ -24,5 +24,7 @@ public class DataQueue : IRestrictedEntity
     public QueueItemErrorType? FailedQueueItemErrorType { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
+    public DateTime CreatedOn { get; set; }
+    public DateTime? ModifiedOn { get; set; }
     public ICollection<DataQueueItem> Items { get; set; } = new List<DataQueueItem>();
 }

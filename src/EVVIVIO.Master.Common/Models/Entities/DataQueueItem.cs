@@ -27,6 +27,7 @@ public class DataQueueItem : IEntity
     public DateTime? LastRetryTime { get; set; }
     public string? InputData { get; set; }
     public string? OutputData { get; set; }
+    public string? Table { get; set; }
     public double? DurationTotal { get; set; }
     public double? DurationProcess { get; set; }
     public int? SlaTotal { get; set; }
