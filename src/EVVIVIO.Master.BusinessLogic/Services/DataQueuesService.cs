@@ -105,7 +105,7 @@ public class DataQueuesService : IDataQueuesService
             model.Reference, model.IsReferenceUnique, model.InputData, model.Table, false, model.SlaTotal) { IsDraft = true });
 
     /// <summary>
-    /// Marks the next item due (new, or postponed until now) that matches the parameters as being
+    /// Marks the next item due (new, or postponed until now, and not past its deadline) that matches the parameters as being
     /// processed: highest priority first, then the oldest.
     /// </summary>
     public async Task<KeyValuePair<long, string>?> GetElementFromQueue(string queueName, DataQueueItemParameters parameters)
@@ -117,7 +117,8 @@ public class DataQueuesService : IDataQueuesService
             var now = DateTime.UtcNow;
             taken = await db.FindAsync<DataQueueItem>(i => i.DataQueueId == queue!.Id, q =>
             {
-                q = q.Where(i => i.Status == QueueItemStatus.New || (i.Status == QueueItemStatus.Postponed && i.PostponeDate <= now));
+                q = q.Where(i => (i.Status == QueueItemStatus.New || (i.Status == QueueItemStatus.Postponed && i.PostponeDate <= now))
+                                 && (i.DeadlineDate == null || i.DeadlineDate > now));
                 if (!string.IsNullOrEmpty(parameters.Reference))
                 {
                     q = parameters.UseReferenceStartsWith
@@ -218,8 +219,8 @@ public class DataQueuesService : IDataQueuesService
         _factory.QueryAsync<DataQueueItem, QueueItemStatus?>(q => q.Where(i => i.Id == id).Select(i => (QueueItemStatus?)i.Status).FirstOrDefaultAsync(), user: _user);
 
     /// <summary>
-    /// Ends the processing of the item: processed, or failed with the error; a failed item of a
-    /// queue with retries left is marked retried and a copy is queued again after the retry delay
+    /// Ends the processing of the item: processed, or failed with the error; an item failed other
+    /// than by a business error, of a queue with retries left, is marked retried and a copy is queued again after the retry delay
     /// (at the end of the queue when the queue says so).
     /// </summary>
     /// <exception cref="QueueItemStatusException">the item is not being processed</exception>
@@ -249,7 +250,7 @@ public class DataQueuesService : IDataQueuesService
                 item.ErrorComment = model.ErrorComment;
                 item.ErrorDetails = model.ErrorDetails;
                 var queue = item.Queue;
-                if (queue.UseRetries && (item.CurrentRetryNumber ?? 0) < queue.MaxRetries)
+                if (queue.UseRetries && model.ErrorType != QueueItemErrorType.Business && (item.CurrentRetryNumber ?? 0) < queue.MaxRetries)
                 {
                     item.Status = QueueItemStatus.Retried;
                     var postpone = queue.RetryDelay > 0 ? now.AddMinutes(queue.RetryDelay) : (DateTime?)null;

@@ -11,5 +11,10 @@ public class DataQueueItemAttachmentFile : IEntity
     public string? FileExtension { get; set; }
     public long Size { get; set; }
 
+    /// <summary>
+    /// The stored file (<see cref="StoredFile"/>); several attachments may share one.
+    /// </summary>
+    public Guid FileId { get; set; }
+
     public string NameWithExtension => string.IsNullOrEmpty(FileExtension) ? Name : $"{Name}.{FileExtension}";
 }

@@ -1,9 +1,9 @@
 namespace EVVIVIO.Master.Common.Models.Enums;
 
 /// <summary>
-/// Why a data queue item failed.
-/// No caller names a member yet.
+/// Why a data queue item failed; a business error is not retried, any other type is technical.
 /// </summary>
 public enum QueueItemErrorType
 {
+    Business,
 }
