@@ -9,6 +9,8 @@ const copies = {
   'jquery/dist': 'jquery/dist',
   'jquery-ui/dist/jquery-ui.min.js': 'jqueryui/jquery-ui.min.js',
   'jquery-ui/dist/themes': 'jqueryui/themes',
+  'jquery-validation/dist': 'jquery-validation/dist',
+  'jquery-validation-unobtrusive/dist': 'jquery-validation-unobtrusive/dist',
   'quill/dist': 'quill/dist',
   'quill-mention/dist': 'quill-mention/dist',
   'quill-mention/dist/quill.mention.min.js': 'quill-mention/dist/quill.mention.js',
