@@ -17,11 +17,17 @@ public class EmailMonitoringService : IEmailMonitoringService
     }
 
     /// <summary>
-    /// Every folder of the personal namespaces, subscribed or not, by full name.
+    /// Every folder of the personal namespaces, subscribed or not, by full name; none while no
+    /// account is chosen.
     /// </summary>
-    public async Task<List<string>> GetMailFolderHierarchyAsync(long mailAccountId, CancellationToken cancellationToken)
+    public async Task<List<string>> GetMailFolderHierarchyAsync(long? mailAccountId, CancellationToken cancellationToken)
     {
-        var account = await _mailAccountsService.GetByIdAsync(mailAccountId);
+        if (mailAccountId is not long id)
+        {
+            return [];
+        }
+
+        var account = await _mailAccountsService.GetByIdAsync(id);
         if (account.AuthenticationType != MailAuthenticationTypes.Standard)
         {
             // Office 365 mailboxes are read through Microsoft Graph with an OAuth token.

@@ -1,12 +1,9 @@
 using Master.Pages.Common.Wizard.Models;
 using Master.Pages.Common;
-using Master.Pages.CommunityGroups;
 using Master.Pages.Workflows;
 using Master.Shared;
-using Master.ViewModels.ObservableEntities;
 using Master.ViewModels.Utils;
 using Master.ViewModels.WorkDefinitions;
-using Master.ViewModels.Workflows;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Primitives;
 using Master.ViewModels.Utils;
 using EVVIVIO.Master.EventHandling.Contracts.Models;
-using EVVIVIO.Master.EventHandling.Contracts.Enums;
 using Master.ViewModels.WorkDefinitions;
 using Master.Pages.Common.Elements;
 using Master.Pages.Common.Wizard.Models;

@@ -1,7 +1,5 @@
-using Master.Models.DataModels;
 using EVVIVIO.Master.Common.Models;
 using EVVIVIO.Master.Common.Models.Enums;
-using EVVIVIO.Master.Common.Models.Projects;
 
 namespace Master.Services.Htmx;
 

@@ -119,7 +119,7 @@ public class WorkflowCanvasActions
 	/// <summary>
 	/// NeedRunWorkflowAfterSuccessSave asks for a run only after the save succeeds.
 	/// </summary>
-	public record UpdateWorkflowAction(WorkflowModelEdit Model, bool NeedRunWorkflowAfterSuccessSave);
+	public record UpdateWorkflowAction(WorkflowModelEdit Model, bool NeedRunWorkflowAfterSuccessSave = false);
 
 	public record UpdateWorkflowResultAction(long? Id, SaveWorkflowResultAction result);
 

@@ -8,5 +8,5 @@ public interface IEmailMonitoringService
     /// <summary>
     /// Full names of the folders of the account's mailbox.
     /// </summary>
-    Task<List<string>> GetMailFolderHierarchyAsync(long mailAccountId, CancellationToken cancellationToken);
+    Task<List<string>> GetMailFolderHierarchyAsync(long? mailAccountId, CancellationToken cancellationToken);
 }

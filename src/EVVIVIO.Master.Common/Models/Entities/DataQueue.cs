@@ -3,7 +3,7 @@ using EVVIVIO.Master.Common.Models.Interfaces;
 
 namespace EVVIVIO.Master.Common.Models.Entities;
 
-public class DataQueue : IRestrictedEntity
+public class DataQueue : IEntity, IRestrictedEntity
 {
     public long Id { get; set; }
     public string Name { get; set; } = null!;

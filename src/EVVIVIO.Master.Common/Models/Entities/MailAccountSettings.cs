@@ -4,7 +4,7 @@ using EVVIVIO.Master.Common.Models.Interfaces;
 
 namespace EVVIVIO.Master.Common.Models.Entities;
 
-public class MailAccountSettings : IRestrictedEntity
+public class MailAccountSettings : IEntity, IRestrictedEntity
 {
     public long Id { get; set; }
     public string Name { get; set; } = null!;

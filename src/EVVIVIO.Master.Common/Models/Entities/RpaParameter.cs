@@ -3,7 +3,7 @@ using EVVIVIO.Master.Common.Models.Interfaces;
 
 namespace EVVIVIO.Master.Common.Models.Entities;
 
-public class RpaParameter : IRestrictedEntity, ISecretEntity
+public class RpaParameter : IEntity, IRestrictedEntity, ISecretEntity
 {
     public long Id { get; set; }
     public string Key { get; set; } = null!;

@@ -2,7 +2,7 @@ using EVVIVIO.Master.Common.Models.Interfaces;
 
 namespace EVVIVIO.Master.Common.Models.Entities;
 
-public class WorkDefinition : IRestrictedEntity
+public class WorkDefinition : IEntity, IRestrictedEntity
 {
     public long Id { get; set; }
     public string Name { get; set; } = null!;

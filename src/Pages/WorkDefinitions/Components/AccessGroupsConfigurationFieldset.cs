@@ -1,5 +1,4 @@
 using Master.Pages.Common.Elements;
-using Master.Pages.Common.Htmx;
 using Master.Pages.WorkDefinitions.Responses;
 using Master.Shared;
 using Microsoft.AspNetCore.Components;

@@ -22,7 +22,6 @@ using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Exceptions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Models;
-using EVVIVIO.Master.Common.Primitives;
 using EVVIVIO.Master.Workflows.Activities;
 using EVVIVIO.Master.Workflows.Services.Contracts;
 using Fluxor;

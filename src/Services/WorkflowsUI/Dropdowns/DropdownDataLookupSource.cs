@@ -22,7 +22,7 @@ public abstract record DropdownDataLookupSource(bool IsCacheable)
     /// <summary>
     /// UniqueName is part of record equality, so each name yields a distinct source.
     /// </summary>
-    public sealed record Activities(string UniqueName) : DropdownDataLookupSource (false);
+    public sealed record Activities(string UniqueName = "") : DropdownDataLookupSource (false);
 
     public sealed record AccessGroups(PermissionEnum Permission) : DropdownDataLookupSource (true);
 

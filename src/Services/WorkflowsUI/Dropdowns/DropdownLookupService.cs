@@ -12,6 +12,7 @@ using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.Interfaces;
 using EVVIVIO.Master.Workflows.Contracts.Models;
+using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 
 namespace Master.Services.WorkflowsUI.Dropdowns;
 
@@ -78,7 +79,7 @@ public class DropdownLookupService : IDropdownLookupService
                 // name prefix is the literal "Block" when requested, otherwise an empty string.
                 List<DropdownEntry.GuidQualifiedTitle> results = _workflowService.GetActivityResultsPairs(
                     blocks.StartActivityGuid ?? Guid.Empty,
-                    addSourceName ? nameof(Block) : string.Empty,
+                    addSourceName ? "Block" : string.Empty,
                     activitiyDefinitions);
 
                 var returnCollection = new List<DropdownEntry>(results.Count);
@@ -199,7 +200,7 @@ public class DropdownLookupService : IDropdownLookupService
 
             case DropdownDataLookupSource.EmailFilter:
             {
-                List<DropdownEntry.IdTitle> fields = QueryEntriesFromEnum<EmailFilterFields>(e => e.ToString());
+                List<DropdownEntry.IdTitle> fields = QueryEntriesFromEnum<EmailFilterConditions>(e => e.ToString());
 
                 var returnCollection = new List<DropdownEntry>(fields.Count);
                 foreach (DropdownEntry.IdTitle dropdownEntry in fields)
@@ -245,7 +246,7 @@ public class DropdownLookupService : IDropdownLookupService
                     g => new DropdownEntry.IdTitle(g.Id, g.Name),
                     cancellationToken,
                     x => !x.IsDefault
-                            && (x.AuthenticationType != MailAccountAuthenticationType.Undefined
+                            && (x.AuthenticationType != MailAuthenticationTypes.Standard
                             || x.Protocols.Count >= 2)
                 );
 
@@ -256,8 +257,8 @@ public class DropdownLookupService : IDropdownLookupService
                     g => new DropdownEntry.IdTitle(g.Id, g.Name),
                     cancellationToken,
                     x => !x.IsDefault
-                            && (x.AuthenticationType != MailAccountAuthenticationType.Undefined
-                            || x.Protocols.Any(p => p.Protocol == MailServerProtocol.Smtp))
+                            && (x.AuthenticationType != MailAuthenticationTypes.Standard
+                            || x.Protocols.Any(p => p.Protocol == MailProtocols.Smtp))
                 );
 
             case DropdownDataLookupSource.ImapMailAccounts:
@@ -267,8 +268,8 @@ public class DropdownLookupService : IDropdownLookupService
                     g => new DropdownEntry.IdTitle(g.Id, g.Name),
                     cancellationToken,
                     x => !x.IsDefault
-                            && (x.AuthenticationType != MailAccountAuthenticationType.Undefined
-                            || x.Protocols.Any(p => p.Protocol == MailServerProtocol.Imap))
+                            && (x.AuthenticationType != MailAuthenticationTypes.Standard
+                            || x.Protocols.Any(p => p.Protocol == MailProtocols.Imap))
                 );
 
             case DropdownDataLookupSource.Undefined:
@@ -295,9 +296,9 @@ public class DropdownLookupService : IDropdownLookupService
     {
         try
         {
-            var queryResult = await _masterDatabaseFactory.QueryAsync(async query =>
+            var queryResult = (await _masterDatabaseFactory.QueryAsync<TEntity, List<TEntity>>(async query =>
                 await query.Where(predicate ?? (x => true)).ToListAsync(cancellationToken)
-             ).Select(entrySelector);
+             )).Select(entrySelector);
 
             return queryResult.ToList();
         }

@@ -8,5 +8,5 @@ public interface IDropdownLookupService
     /// The entries a parameter's dropdown offers for the given source.
     /// </summary>
     Task<List<DropdownEntry>> FetchDropdownValuesAsync(DropdownDataLookupSource source, bool addSourceName,
-        Dictionary<string, ActivityDefinition> activitiyDefinitions, CancellationToken cancellationToken);
+        Dictionary<string, ActivityDefinition> activitiyDefinitions, CancellationToken cancellationToken = default);
 }

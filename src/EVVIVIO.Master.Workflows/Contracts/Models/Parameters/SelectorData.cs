@@ -1,3 +1,6 @@
+using System.Text.Json.Serialization;
+using EVVIVIO.Master.Common.Models.Enums;
+
 namespace EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 
 /// <summary>
@@ -7,46 +10,70 @@ public abstract record SelectorData
 {
     public record GuidData : SelectorData
     {
-        public Guid Value { get; init; }
+        public Guid Value { get; set; }
     }
 
     public record LongData : SelectorData
     {
-        public long Value { get; init; }
+        public long Value { get; set; }
     }
 
     public record StringData : SelectorData
     {
-        public string Value { get; init; }
+        public string Value { get; set; }
     }
 
     public record ActivityResultParameterData : SelectorData
     {
-        public ActivityResultParameter Value { get; init; }
+        public ActivityResultParameter Result { get; set; }
+
+        [JsonIgnore]
+        public ActivityResultParameter Value => Result;
     }
 
     public record HttpRequestContentTypeData : SelectorData
     {
-        public string Value { get; init; }
+        public HttpRequestContentType ContentType { get; set; }
+
+        /// <summary>
+        /// The media type, e.g. "application/json".
+        /// </summary>
+        [JsonIgnore]
+        public string Value => HttpRequestConfig.GetContentTypeString(ContentType);
     }
 
     public record HttpRequestMethodData : SelectorData
     {
-        public string Value { get; init; }
+        public HttpRequestMethod RequestMethod { get; set; }
+
+        /// <summary>
+        /// The method as HTTP spells it, e.g. "GET".
+        /// </summary>
+        [JsonIgnore]
+        public string Value => RequestMethod.ToString().ToUpperInvariant();
     }
 
     public record QueueItemPriorityData : SelectorData
     {
-        public int Value { get; init; }
+        public QueueItemPriority Priority { get; set; }
+
+        [JsonIgnore]
+        public int Value => (int)Priority;
     }
 
     public record QueueItemStatusData : SelectorData
     {
-        public int Value { get; init; }
+        public QueueItemStatus Status { get; set; }
+
+        [JsonIgnore]
+        public int Value => (int)Status;
     }
 
     public record QueueItemStatusProcessingData : SelectorData
     {
-        public int Value { get; init; }
+        public QueueItemStatusProcessing ItemStatus { get; set; }
+
+        [JsonIgnore]
+        public int Value => (int)ItemStatus;
     }
 }

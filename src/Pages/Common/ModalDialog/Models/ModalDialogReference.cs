@@ -1,3 +1,5 @@
+using Master.Pages.Common.ModalDialog.Parametrs;
+
 namespace Master.Pages.Common.ModalDialog.Models;
 
 /// <summary>

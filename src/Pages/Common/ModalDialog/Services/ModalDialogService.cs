@@ -1,4 +1,5 @@
 using Master.Pages.Common.ModalDialog.Models;
+using Master.Pages.Common.ModalDialog.Parametrs;
 
 namespace Master.Pages.Common.ModalDialog.Services;
 

@@ -107,7 +107,7 @@ public sealed partial class WorkflowActivityPicker : FluxorComponent, IDisposabl
                 g =>
                 {
                     var preferredOrder = ActivityGroupMapping.AvailableGroups
-                        .FirstOrDefault(x => x.Group == g.Key).Activities;
+                        .FirstOrDefault(x => x.Group == g.Key).ActivityUniqueNames;
 
                     // Within a group, activities listed in the group's preferred order come first
                     // in that order; others follow, sorted by display name ignoring case.

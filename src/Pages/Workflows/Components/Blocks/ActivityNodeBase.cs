@@ -78,7 +78,7 @@ namespace Master.Pages.Workflows.Components.Blocks
             NodePorts = ports.AsReadOnly();
 
             // Selection changes are raised by the diagram model rather than the store, so they are
-            // forwarded here. The handler must be removed in DisposeAsyncCore.
+            // forwarded here. The handler must be removed in Dispose.
             Node.Changed += OnSelectionChanged;
         }
 
@@ -89,13 +89,13 @@ namespace Master.Pages.Workflows.Components.Blocks
             _ = InvokeAsync(StateHasChanged);
         }
 
-        protected override async ValueTask DisposeAsyncCore(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
                 Node.Changed -= OnSelectionChanged;
             }
-            await base.DisposeAsyncCore(disposing);
+            base.Dispose(disposing);
         }
     }
 }

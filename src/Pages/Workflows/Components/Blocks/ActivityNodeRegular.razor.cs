@@ -16,7 +16,6 @@ using EVVIVIO.Master.Workflows.Services.Contracts;
 using Microsoft.Extensions.Localization;
 using EVVIVIO.Master.Workflows.Contracts.Models.Enums;
 using static EVVIVIO.Master.Workflows.Contracts.Models.Parameters.SelectorData;
-using EVVIVIO.Master.Workflows.Contracts.Services;
 using EVVIVIO.Master.Workflows.Services;
 using System.Diagnostics.CodeAnalysis;
 

@@ -6,7 +6,6 @@ using Fluxor.Blazor.Web.Components;
 using Master.Pages.Common.ModalDialog;
 using Master.Pages.Common.ModalDialog.Parametrs;
 using Master.Pages.Common.ModalDialog.Services;
-using Master.Pages.Workflows.Components.Canvas.Shared;
 using Master.Shared;
 using Master.Store.WorkflowCanvasUseCase;
 using static Master.Store.WorkflowCanvasUseCase.WorkflowCanvasActions;
@@ -282,7 +281,7 @@ public sealed partial class WorkflowForm : FluxorComponent
 	{
 		if (firstRender)
 		{
-			// The handler is registered on the first render only and disposed in DisposeAsyncCore.
+			// The handler is registered on the first render only and disposed in Dispose.
 			// Registering it on later renders would stack handlers and lose the earlier
 			// registrations.
 			registration = NavigationManager.RegisterLocationChangingHandler(OnLocationChanging);
@@ -321,7 +320,7 @@ public sealed partial class WorkflowForm : FluxorComponent
 		}
 		else
 		{
-			var action = new CreateWorkflowAction(CreateUpdateActionModel<WorkflowModelNew>());
+			var action = new WorkflowCanvasActions.CreateWorkflowAction(CreateUpdateActionModel<WorkflowModelNew>());
 			Dispatcher.Dispatch(action);
 		}
 
@@ -534,12 +533,12 @@ public sealed partial class WorkflowForm : FluxorComponent
 	/// Disposes the async core of the <see cref="WorkflowForm"/> class.
 	/// </summary>
 	/// <param name="disposing">A boolean value indicating whether or not the object is being disposed.</param>
-	protected override ValueTask DisposeAsyncCore(bool disposing)
+	protected override void Dispose(bool disposing)
 	{
 		// The location-changing handler is unregistered here. The null check covers disposal that
 		// happens before the first render.
 		registration?.Dispose();
-		return base.DisposeAsyncCore(disposing);
+		base.Dispose(disposing);
 	}
 
 	#endregion

@@ -3,8 +3,6 @@ using Master.Pages.Workflows.Components.QuillTextEditor;
 using Master.Shared;
 using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions;
 using static Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
-using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.DisplayMetadata;
-using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.PlaceholderMetadata;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -13,8 +11,6 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Master.Services.WorkflowsUI.Dropdowns;
 using DropdownEntry = Master.Services.WorkflowsUI.Dropdowns.DropdownEntry;
 using EVVIVIO.Master.Workflows.Contracts.Models;
-using EVVIVIO.Master.Workflows.Contracts.Interfaces;
-using EVVIVIO.Master.Common.Interfaces;
 
 namespace Master.Pages.Workflows.Components.Blocks.Parameters;
 

@@ -1,7 +1,5 @@
 using System.Linq.Expressions;
-using Master.Pages.Shared;
 using static Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.ActivityParameterState;
-using Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions.DisplayMetadata;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

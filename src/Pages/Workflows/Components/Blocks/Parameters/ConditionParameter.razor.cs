@@ -45,9 +45,9 @@ public partial class ConditionParameter : ParameterComponentBase
         {
             var dropdownContent = await DropdownLookupService
                                         .FetchDropdownValuesAsync(
-                                            dropdownSource: new DropdownDataLookupSource.BlockResults(parentBlockId: ParentComponent.Model.Id),
-                                            includeSystemVariables: false,
-                                            activitiesDefinitions: ActivityDefinitionsCache.Value.AvailableActivitiesDefinitions);
+                                            source: new DropdownDataLookupSource.BlockResults(StartActivityGuid: ParentComponent.Model.Id),
+                                            addSourceName: false,
+                                            activitiyDefinitions: ActivityDefinitionsCache.Value.AvailableActivitiesDefinitions);
 
             // The fetched entries are stored on the state, so a re-created editor reuses them and
             // the lookup runs only while the cache is null.

@@ -54,7 +54,7 @@ public class MultipleSourceParameter : ParameterComponentBase
             // editor can handle. If the localizer returns null, the enum name is used as the
             // label.
             return _sourceTypeItems ??= Enum.GetValues<ParameterSourceTypes>()
-                .Where(x => x is ParameterSourceTypes.Value or ParameterSourceTypes.ActivityResult or ParameterSourceTypes.RpaParameter or ParameterSourceTypes.WorkflowParameter)
+                .Where(x => x is ParameterSourceTypes.UserInput or ParameterSourceTypes.ResultOfPreviousBlock or ParameterSourceTypes.RpaParameter or ParameterSourceTypes.WorkflowParameter)
                 .Select(x => new SourceTypeItem(x, Localizer[$"MultipleSourceValue_{x}"] ?? x.ToString()));
         }
     }
@@ -84,10 +84,10 @@ public class MultipleSourceParameter : ParameterComponentBase
         // Wipe the values when changing
         MultiSourceValue newValue = value switch
         {
-            ParameterSourceTypes.RpaParameter => new MultiSourceValue.RpaParameter(),
-            ParameterSourceTypes.ActivityResult => new MultiSourceValue.ActivityResult(),
-            ParameterSourceTypes.Value => new MultiSourceValue.Value(),
-            ParameterSourceTypes.WorkflowParameter => new MultiSourceValue.WorkflowParameter(),
+            ParameterSourceTypes.RpaParameter => new MultiSourceValue.RpaParameter(null),
+            ParameterSourceTypes.ResultOfPreviousBlock => new MultiSourceValue.ActivityResult(null),
+            ParameterSourceTypes.UserInput => new MultiSourceValue.Value(null),
+            ParameterSourceTypes.WorkflowParameter => new MultiSourceValue.WorkflowParameter(null),
             _ => throw new ArgumentOutOfRangeException(nameof(value), value, null)
         };
         // The value must be replaced before loading. LoadDataAsync picks its lookup from
@@ -152,9 +152,9 @@ public class MultipleSourceParameter : ParameterComponentBase
         // The plain Value source still goes through the lookup, with an empty source.
         DropdownDataLookupSource source = ParameterState.MultiSourceValue.SourceType switch
         {
-            ParameterSourceTypes.Value => new DropdownDataLookupSource.Empty(),
+            ParameterSourceTypes.UserInput => new DropdownDataLookupSource.Empty(),
             ParameterSourceTypes.RpaParameter => new DropdownDataLookupSource.RpaParameter(),
-            ParameterSourceTypes.ActivityResult => new DropdownDataLookupSource.BlockResults(ParentComponent.Model?.Id ?? Guid.Empty),
+            ParameterSourceTypes.ResultOfPreviousBlock => new DropdownDataLookupSource.BlockResults(ParentComponent.Model?.Id ?? Guid.Empty),
             ParameterSourceTypes.WorkflowParameter => new DropdownDataLookupSource.WorkflowParameter(),
             _ => throw new ArgumentOutOfRangeException(nameof(ParameterState.MultiSourceValue.SourceType))
         };

@@ -13,7 +13,7 @@ namespace Master.Pages.Workflows.Components.Blocks.Parameters;
 /// </summary>
 public class RichTextParameter : ParameterComponentBase
 {
-    private Pages.Workflows.Components.QuillTextEditor.QuillTextEditor? _quillTextEditor;
+    private QuillTextEditor.QuillTextEditor? _quillTextEditor;
     [Parameter]
     public RichText ParameterState { get; set; } = null!;
     [Parameter]

@@ -1,6 +1,4 @@
-using Master.Pages.Common.ModalDialog.Parametrs;
-
-namespace Master.Pages.Common.ModalDialog.Models;
+namespace Master.Pages.Common.ModalDialog.Parametrs;
 
 /// <summary>
 /// What a modal dialog shows: its title, its message and its buttons.
