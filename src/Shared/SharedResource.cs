@@ -3,7 +3,7 @@ namespace Master.Shared
 	/// <summary>
 	/// Marker type for IStringLocalizer to locate shared resource strings.
 	/// </summary>
-	public class SharedResource
+	public partial class SharedResource
 	{
 		public SharedResource()
 		{

@@ -48,9 +48,11 @@ Localizer["AccessGroup"]));
     __builder.AddAttribute(8, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
       // The select takes AccessGroupsList as given; whichever item has Selected set is shown as
       // chosen after the swap.
-      global::__Blazor.Master.Pages.WorkDefinitions.Components.AccessGroupsConfigurationFieldset.TypeInference.CreateHtmxSelect_0(__builder2, 9, 10, "accessGroupId", 11, 
-"AccessGroupId", 12, 
-AccessGroupsList);
+      __builder2.OpenComponent<HtmxSelect<SelectListItem>>(9);
+      __builder2.AddComponentParameter(10, "SelectId", "accessGroupId");
+      __builder2.AddComponentParameter(11, "SelectName", "AccessGroupId");
+      __builder2.AddComponentParameter(12, "Items", AccessGroupsList);
+      __builder2.CloseComponent();
     }
     ));
     __builder.CloseComponent();

@@ -7,5 +7,6 @@ public enum PageMode
 {
     Details,
     Edit,
-    Create
+    Create,
+    Work
 }

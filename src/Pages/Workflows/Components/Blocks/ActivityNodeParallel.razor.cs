@@ -52,7 +52,7 @@ public partial class ActivityNodeParallel : ActivityNodeBase
             // activity already in the store.
             Dispatcher.Dispatch(new WorkflowCanvasActions.AddActivityFromDefinitionAction(result));
 
-            var parameterModel = new ActivityParameterState.ChildTaskInfo(new(typeof(ActivityParameterState.ChildTaskInfo), nameof(ActivityParameterState.ChildTaskInfo.ChildTask)))
+            var parameterModel = new ActivityParameterState.ChildTaskInfo(new ParameterDisplayMetadata(typeof(ActivityParameterState.ChildTaskInfo), "ChildTask"))
             {
                 // The child task is linked by the activity id as a string; its name is shown as
                 // the display value.
