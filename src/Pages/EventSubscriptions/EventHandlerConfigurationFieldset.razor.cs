@@ -193,7 +193,7 @@ public class EventHandlerConfigurationFieldset : OobSwappableComponent
 		else
 		{
 			builder.OpenComponent<HtmxRadio<SelectListItem>>(52);
-			builder.AddComponentParameter(53, "name", "Data.HandlerType");
+			builder.AddComponentParameter(53, "SelectName", "Data.HandlerType");
 			builder.AddComponentParameter(54, "Items", HandlerTypeList);
 			builder.CloseComponent();
 		}
@@ -218,8 +218,8 @@ public class EventHandlerConfigurationFieldset : OobSwappableComponent
 		else
 		{
 			builder.OpenComponent<HtmxSelect<SelectListItem>>(70);
-			builder.AddComponentParameter(71, "name", "Data.ActionEntityId");
-			builder.AddComponentParameter(72, "id", "Data.ActionEntityId");
+			builder.AddComponentParameter(71, "SelectName", "Data.ActionEntityId");
+			builder.AddComponentParameter(72, "SelectId", "Data.ActionEntityId");
 			builder.AddComponentParameter(73, "Items", TargetEntityList);
 			builder.CloseComponent();
 		}

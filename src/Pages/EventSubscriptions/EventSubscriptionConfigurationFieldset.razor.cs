@@ -196,8 +196,8 @@ public class EventSubscriptionConfigurationFieldset : OobSwappableComponent
 		// jQuery needs.
 		builder.AddAttribute(63, "hx-on:change", "$('#Data\\\\.ObservableEntityId').val(null);$('#Data\\\\.ObservableEntityStatus').val(null);$('#Data\\\\.ActionEntityId').val(null);$('#wdParametersList').empty();");
 		builder.OpenComponent<HtmxSelect<SelectListItem>>(64);
-		builder.AddComponentParameter(65, "name", "Data.AccessGroupId");
-		builder.AddComponentParameter(66, "id", "Data.AccessGroupId");
+		builder.AddComponentParameter(65, "SelectName", "Data.AccessGroupId");
+		builder.AddComponentParameter(66, "SelectId", "Data.AccessGroupId");
 		builder.AddComponentParameter(67, "Items", AccessGroupsList);
 		builder.CloseComponent();
 		builder.CloseElement();

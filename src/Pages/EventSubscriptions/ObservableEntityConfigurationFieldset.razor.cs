@@ -154,7 +154,7 @@ public class ObservableEntityConfigurationFieldset : OobSwappableComponent
 			else
 			{
 				content.OpenComponent<HtmxRadio<SelectListItem>>(41);
-				content.AddComponentParameter(42, "Name", "Data.ObservableEntityType");
+				content.AddComponentParameter(42, "SelectName", "Data.ObservableEntityType");
 				content.AddComponentParameter(43, "Items", EntityTypeList);
 				content.CloseComponent();
 			}
@@ -181,8 +181,8 @@ public class ObservableEntityConfigurationFieldset : OobSwappableComponent
 				return;
 			}
 			content.OpenComponent<HtmxSelect<SelectListItem>>(53);
-			content.AddComponentParameter(54, "Id", "Data.ObservableEntityId");
-			content.AddComponentParameter(55, "Name", "Data.ObservableEntityId");
+			content.AddComponentParameter(54, "SelectId", "Data.ObservableEntityId");
+			content.AddComponentParameter(55, "SelectName", "Data.ObservableEntityId");
 			content.AddComponentParameter(56, "Items", ObservableEntityList);
 			content.CloseComponent();
 		}));
@@ -205,8 +205,8 @@ public class ObservableEntityConfigurationFieldset : OobSwappableComponent
 				return;
 			}
 			content.OpenComponent<HtmxSelect<SelectListItem>>(66);
-			content.AddComponentParameter(67, "Id", "Data.ObservableEntityStatus");
-			content.AddComponentParameter(68, "Name", "Data.ObservableEntityStatus");
+			content.AddComponentParameter(67, "SelectId", "Data.ObservableEntityStatus");
+			content.AddComponentParameter(68, "SelectName", "Data.ObservableEntityStatus");
 			content.AddComponentParameter(69, "Items", ObservableEntityStatusList);
 			content.CloseComponent();
 		}));

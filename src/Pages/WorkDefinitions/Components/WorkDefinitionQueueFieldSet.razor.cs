@@ -87,8 +87,8 @@ public class WorkDefinitionQueueFieldSet : OobSwappableComponent
         {
             content.OpenComponent<HtmxSelect<AccessGroupSelectListItem>>(9);
             content.AddComponentParameter(10, "Items", WorkQueueSelectList);
-            content.AddComponentParameter(11, "id", "workQueueId");
-            content.AddComponentParameter(12, "name", "WorkQueueId");
+            content.AddComponentParameter(11, "SelectId", "workQueueId");
+            content.AddComponentParameter(12, "SelectName", "WorkQueueId");
             content.CloseComponent();
         }));
         builder.CloseComponent();

@@ -488,8 +488,8 @@ public sealed class WorkflowDiagramService : IWorkflowDiagramService, IDisposabl
         // not a GUID.
         _dispatcher.Dispatch(new UpdateLinkSourceAction(
             Guid.Parse(link.Id),
-            Guid.Parse(port.Id),
             node.ActivityId,
+            Guid.Parse(port.Id),
             port.Outcome.ToValidString()));
     }
 

@@ -20,13 +20,10 @@ public sealed partial class WorkflowActivityPicker : FluxorComponent, IDisposabl
 
     private static readonly ActivityUiGroup[] GroupRenderOrder =
     [
-        ActivityUiGroup.Logic,
-        ActivityUiGroup.Calculations,
-        ActivityUiGroup.Data,
-        ActivityUiGroup.Artifacts,
-        ActivityUiGroup.Notifications,
-        ActivityUiGroup.Documentation,
-        ActivityUiGroup.Other
+        ActivityUiGroup.Common,
+        ActivityUiGroup.Queue,
+        ActivityUiGroup.Bot,
+        ActivityUiGroup.Gateways
     ];
 
     private Dictionary<ActivityUiGroup, List<ActivityDefinition>> _groupMapping = new();
