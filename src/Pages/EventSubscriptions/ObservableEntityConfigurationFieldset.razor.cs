@@ -5,7 +5,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Primitives;
 using Master.ViewModels.Utils;
 using EVVIVIO.Master.EventHandling.Contracts.Models;
-using EVVIVIO.Master.EventHandling.Contracts.Enums;
 using Master.ViewModels.WorkDefinitions;
 using Master.Pages.Common.Elements;
 using Master.Pages.Common.Wizard.Models;
@@ -155,7 +154,7 @@ public class ObservableEntityConfigurationFieldset : OobSwappableComponent
 			else
 			{
 				content.OpenComponent<HtmxRadio<SelectListItem>>(41);
-				content.AddComponentParameter(42, "Name", "Data.ObservableEntityType");
+				content.AddComponentParameter(42, "SelectName", "Data.ObservableEntityType");
 				content.AddComponentParameter(43, "Items", EntityTypeList);
 				content.CloseComponent();
 			}
@@ -182,8 +181,8 @@ public class ObservableEntityConfigurationFieldset : OobSwappableComponent
 				return;
 			}
 			content.OpenComponent<HtmxSelect<SelectListItem>>(53);
-			content.AddComponentParameter(54, "Id", "Data.ObservableEntityId");
-			content.AddComponentParameter(55, "Name", "Data.ObservableEntityId");
+			content.AddComponentParameter(54, "SelectId", "Data.ObservableEntityId");
+			content.AddComponentParameter(55, "SelectName", "Data.ObservableEntityId");
 			content.AddComponentParameter(56, "Items", ObservableEntityList);
 			content.CloseComponent();
 		}));
@@ -206,8 +205,8 @@ public class ObservableEntityConfigurationFieldset : OobSwappableComponent
 				return;
 			}
 			content.OpenComponent<HtmxSelect<SelectListItem>>(66);
-			content.AddComponentParameter(67, "Id", "Data.ObservableEntityStatus");
-			content.AddComponentParameter(68, "Name", "Data.ObservableEntityStatus");
+			content.AddComponentParameter(67, "SelectId", "Data.ObservableEntityStatus");
+			content.AddComponentParameter(68, "SelectName", "Data.ObservableEntityStatus");
 			content.AddComponentParameter(69, "Items", ObservableEntityStatusList);
 			content.CloseComponent();
 		}));

@@ -20,13 +20,10 @@ public sealed partial class WorkflowActivityPicker : FluxorComponent, IDisposabl
 
     private static readonly ActivityUiGroup[] GroupRenderOrder =
     [
-        ActivityUiGroup.Logic,
-        ActivityUiGroup.Calculations,
-        ActivityUiGroup.Data,
-        ActivityUiGroup.Artifacts,
-        ActivityUiGroup.Notifications,
-        ActivityUiGroup.Documentation,
-        ActivityUiGroup.Other
+        ActivityUiGroup.Common,
+        ActivityUiGroup.Queue,
+        ActivityUiGroup.Bot,
+        ActivityUiGroup.Gateways
     ];
 
     private Dictionary<ActivityUiGroup, List<ActivityDefinition>> _groupMapping = new();
@@ -107,7 +104,7 @@ public sealed partial class WorkflowActivityPicker : FluxorComponent, IDisposabl
                 g =>
                 {
                     var preferredOrder = ActivityGroupMapping.AvailableGroups
-                        .FirstOrDefault(x => x.Group == g.Key).Activities;
+                        .FirstOrDefault(x => x.Group == g.Key).ActivityUniqueNames;
 
                     // Within a group, activities listed in the group's preferred order come first
                     // in that order; others follow, sorted by display name ignoring case.
