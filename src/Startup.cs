@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Blazored.LocalStorage;
 using DevExpress.Blazor;
 using FluentValidation.AspNetCore;
-using Master.Data;
 using Master.Filters;
 using Master.Hubs;
 using Master.Models.Admin;

@@ -1,7 +1,12 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Auth;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services.License;
+using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Extensions;
 using EVVIVIO.Master.Common.Identity;
 using Master.UserAuth;
+using Master.UserAuthentication;
 using Master.UserAuth.NuGetApiAuthentication;
 using Master.UserAuth.PatAuthentication;
 using Master.UserAuth.Permissions;
@@ -84,6 +89,26 @@ public static class AuthServiceCollectionExtensions
         services.AddScoped<IAuthorizationHandler, PermissionRequirementHandler>();
         services.AddScoped<IAuthorizationHandler, GroupAuthorizationHandler>();
         services.AddSingleton<IUserIdProvider, UserIdProvider>();
+        return services;
+    }
+
+    /// <summary>
+    /// The directory (LDAP) settings service. Its implementation of IActiveDirectorySettingsService
+    /// is not written yet; it joins here when it is.
+    /// </summary>
+    public static IServiceCollection AddActiveDirectorySettingsService(this IServiceCollection services) => services;
+
+    /// <summary>
+    /// Sign-in, lockout, token and licence services.
+    /// </summary>
+    public static IServiceCollection AddAuthenticationServices(this IServiceCollection services, IConfiguration configuration)
+    {
+        services.AddScoped<IAuthService, EVVIVIO.Master.BusinessLogic.Services.AuthService>();
+        services.AddScoped<IHostsService, EVVIVIO.Master.BusinessLogic.Services.HostsService>();
+        services.AddScoped<IIdentityService, IdentityService>();
+        services.AddScoped<ILockOutManager, LockOutManager>();
+        services.AddScoped<ICompetitiveLicenseManager, CompetitiveLicenseManager>();
+        services.AddScoped<IMasterLicenseManager, MasterLicenseManager>();
         return services;
     }
 

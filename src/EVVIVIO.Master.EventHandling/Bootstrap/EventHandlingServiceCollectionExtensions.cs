@@ -1,0 +1,27 @@
+using EVVIVIO.Master.EventHandling.Abstractions.Services;
+using EVVIVIO.Master.EventHandling.Services;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+
+namespace EVVIVIO.Master.EventHandling.Bootstrap;
+
+public static class EventHandlingServiceCollectionExtensions
+{
+    /// <summary>
+    /// The event bus, one per process so that its subscriptions are shared.
+    /// </summary>
+    public static IServiceCollection AddEventHandling(this IServiceCollection services)
+    {
+        services.TryAddSingleton<IEventBus, EventBus>();
+        return services;
+    }
+
+    /// <summary>
+    /// The event subscription, event type and event log services. Their implementations
+    /// (IEventSubscriptionService, ICustomEventTypeService, IEventLogService) are not written yet;
+    /// they join here when they are.
+    /// </summary>
+    public static IServiceCollection AddEventHandling(this IServiceCollection services, IConfiguration configuration)
+        => services.AddEventHandling();
+}

@@ -1,0 +1,27 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace EVVIVIO.Master.Infrastructure.Bootstrap;
+
+/// <summary>
+/// Registration steps whose services are not written yet: each joins its step when it is.
+/// </summary>
+public static class StorageServiceCollectionExtensions
+{
+    /// <summary>
+    /// The warehouse (outside storage of files): IWarehouseSettingsProvider,
+    /// IWarehouseConnectionFactory, IWarehouseSettingsToEntityService.
+    /// </summary>
+    public static IServiceCollection AddAppWarehouse(this IServiceCollection services) => services;
+
+    /// <summary>
+    /// The NuGet feed: IPersonalAccessTokenService, IPackageIndexingService, IPackageMetadataService.
+    /// </summary>
+    public static IServiceCollection AddNugetServices(this IServiceCollection services) => services;
+
+    /// <summary>
+    /// The stores of what agents and hosts report about their machine: IAgentInfoStorageService,
+    /// IHostInfoStorageService.
+    /// </summary>
+    public static IServiceCollection AddClientInfoStorageServices(this IServiceCollection services, IConfiguration configuration) => services;
+}
