@@ -5,6 +5,7 @@ using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Extensions;
 using EVVIVIO.Master.Common.Identity;
+using EVVIVIO.Master.UserAuthentication.Core;
 using Master.UserAuth;
 using Master.UserAuthentication;
 using Master.UserAuth.NuGetApiAuthentication;
@@ -109,6 +110,8 @@ public static class AuthServiceCollectionExtensions
         services.AddScoped<ILockOutManager, LockOutManager>();
         services.AddScoped<ICompetitiveLicenseManager, CompetitiveLicenseManager>();
         services.AddScoped<IMasterLicenseManager, MasterLicenseManager>();
+        services.AddSingleton<IDesktopSsoService, DesktopSsoService>();
+        services.AddScoped<IAppAuthenticationService, AppAuthenticationService>();
         return services;
     }
 
