@@ -15,6 +15,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Master.Models.IdentityModel;
 using Master.Services.Presentation;
+using Master.Services.Extensions;
 using Master.Shared;
 using Microsoft.Extensions.Logging;
 using PasswordGenerator;
@@ -312,14 +313,14 @@ namespace Master.Controllers
             return File(memoryStream, "text/csv", "admin.csv");
         }
 
-        private static string GetStringGroupToList(List<AccessGroupListItem> list)
+        private static string GetStringGroupToList(List<string> list)
         {
-            return string.Join(",", list.Select(x => x.Groups));
+            return string.Join(",", list);
         }
 
-        private static string GetStringRoleToList(List<UserRoleListItem> list)
+        private static string GetStringRoleToList(List<string> list)
         {
-            return string.Join(",", list.Select(x => x.Roles));
+            return string.Join(",", list);
         }
 
         private async Task InitUsersData()
@@ -1267,7 +1268,7 @@ namespace Master.Controllers
         {
             try
             {   
-                var res = await _patService.CreateAsync(_currentUser.Id, "NuGet API Key", [PatScope.NuGetRead], null);
+                var res = await _patService.CreateAsync(_currentUser.Id, "NuGet API Key", [PatScope.Nuget], null);
                 return Ok(res.Value);
             }
             catch (Exception e)
@@ -1283,7 +1284,7 @@ namespace Master.Controllers
         {
             try
             {
-                var res = await _patService.CreateAsync(_currentUser.Id, "MCP Access Token", [PatScope.McpAccessToken], DateTime.UtcNow.AddMonths(1));
+                var res = await _patService.CreateAsync(_currentUser.Id, "MCP Access Token", [PatScope.Mcp], DateTime.UtcNow.AddMonths(1));
                 return Ok(res.Value);
             }
             catch (Exception e)

@@ -181,7 +181,7 @@ public class RobotLicensesController : AbstractTabulatorController, IPresentatio
             l => l.Name,
             l => l.LicenseType.ToString(),
             l => l.LicenseStatus.ToString(),
-            l => l.IsFree,
+            l => l.IsFree.ToString(),
             l => l.AccessGroup?.Name ?? string.Empty
         );
 

@@ -2,6 +2,7 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Cache;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common;
 using EVVIVIO.Master.Common.Enums;
+using EVVIVIO.Master.Common.Extensions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.UserAuth;
@@ -92,7 +93,7 @@ namespace Master.Controllers
         {
             var result = await _roleListService.ListAsync(request.FiltersSet, request.Sorters, request.Skip, request.Take);
             // request.Size is passed through so the grid can compute its page count from Total.
-            return new RoleListResponse(result.Items, result.Total, request.Size);
+            return new RoleListResponse(result.Items, result.Total, request.Size, (await _settingsService.GetMaintenanceModeAsync()).IsMaintenanceModeActivated());
         }
 
         [PermissionAuthorize(PermissionEnum.AdminExportRead)]

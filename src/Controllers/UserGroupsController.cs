@@ -6,6 +6,7 @@ using AutoMapper;
 using Master.Models.Tasks.Request;
 using Master.Models.Tasks.Response;
 using Master.Shared;
+using Master.Services.Extensions;
 using Master.UserAuth.Permissions;
 using Master.ViewModels;
 using Microsoft.AspNetCore.Authorization;
@@ -40,7 +41,7 @@ namespace Master.Controllers
         private readonly ActiveDirectoryProvider _adProvider;
         private readonly IActiveDirectorySettingsService _activeDirectorySettingsService;
 
-        protected override Sections Section => Sections.Usergroups;
+        protected override Sections Section => Sections.UserGroups;
 
         public UserGroupsController(
            IUserGroupsService userGroupsService,
@@ -101,7 +102,7 @@ namespace Master.Controllers
         {
             // The minimum search length for directory groups is read from settings and handed to
             // the view as a number.
-            var adMinLength = await _settingsService.GetSettingAsync(SettingType.AD_MIN_LENGTH);
+            var adMinLength = await _settingsService.GetSettingAsync(SettingType.AdMinimumFilterLength);
             var model = new UserGroupViewModelCreate
             {
                 AssignableUsers = await FetchAvailableUsers(null, null),
@@ -143,7 +144,7 @@ namespace Master.Controllers
             // page, not taken from the stored entity.
             model.IsActiveDirectoryAvailable = await _activeDirectorySettingsService.IsADEnabled();
             model.AssignableUsers = await FetchAvailableUsers(null, null);
-            Setting adMinLengthSetting = await _settingsService.GetSettingAsync(SettingType.AD_MIN_LENGTH);
+            Setting adMinLengthSetting = await _settingsService.GetSettingAsync(SettingType.AdMinimumFilterLength);
             model.AdMinLength = adMinLengthSetting.ToInt();
             return View(model);
         }

@@ -16,6 +16,11 @@ public static class DateTimeExtensions
         => utcTime?.ToDateTimeString(timeZoneOffsetHours);
 
     /// <summary>
+    /// The date as short date text in the current culture.
+    /// </summary>
+    public static string ToDateString(this DateTime date) => date.ToString("d");
+
+    /// <summary>
     /// The UTC time shifted by the client's offset in hours.
     /// </summary>
     public static DateTime ToClientTime(this DateTime utcTime, double timeZoneOffsetHours)

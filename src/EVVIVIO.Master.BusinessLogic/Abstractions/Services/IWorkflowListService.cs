@@ -1,5 +1,8 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
+using EVVIVIO.Master.Common.Filters.Models.Filters.Workflows;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 
@@ -22,6 +25,11 @@ public interface IWorkflowListService
     /// Id and name of every workflow the user sees, or of those of the given access group.
     /// </summary>
     Task<List<IdTitlePair>> ListAllWorkflowsAsync(long? accessGroupId = null);
+
+    /// <summary>
+    /// A page of the workflows the user sees, filtered and sorted (by name by default).
+    /// </summary>
+    Task<ListItemsResult<WorkflowListItem>> ListAsync(WorkflowListFilter? filters, IEnumerable<ListSortingModel>? sorters, int skip = 0, int take = int.MaxValue);
 
     Task RunWorkflowAsync(long id, WorkflowStartTypes startType, List<ActivityParameter> parameters, CancellationToken cancellationToken);
 

@@ -3,6 +3,9 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Exceptions;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
+using EVVIVIO.Master.Common.Filters.Models.Filters.Workflows;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
@@ -111,6 +114,26 @@ public class WorkflowListService : IWorkflowListService
             .OrderBy(s => s.Name)
             .Select(s => new IdTitlePair { Id = s.Id, Title = s.Name })
             .ToListAsync(), user: _user);
+
+    public Task<ListItemsResult<WorkflowListItem>> ListAsync(WorkflowListFilter? filters, IEnumerable<ListSortingModel>? sorters, int skip = 0, int take = int.MaxValue) =>
+        _database.QueryAsync<WorkflowSchema, ListItemsResult<WorkflowListItem>>(q => q
+            .Where(s => !s.IsDeleted)
+            .Select(s => new WorkflowListItem
+            {
+                Id = s.Id,
+                Name = s.Name,
+                Description = s.Description ?? string.Empty,
+                LastInstanceId = s.LastInstanceId,
+                LastStatus = s.LastStatus == null ? string.Empty : s.LastStatus.ToString()!,
+                LastStatusTime = s.LastEndTime ?? s.LastStartTime,
+                AccessGroupName = s.AccessGroup != null ? s.AccessGroup.Name : string.Empty,
+                CreatedOn = s.CreatedOn,
+                ModifiedOn = s.ModifiedOn,
+            })
+            .SearchAll(filters)
+            .Filter(filters)
+            .Sort(sorters, nameof(WorkflowListItem.Name))
+            .ToPageAsync(skip, take), user: _user);
 
     /// <summary>
     /// Starts a run of the workflow; the run goes on in the background and ends when

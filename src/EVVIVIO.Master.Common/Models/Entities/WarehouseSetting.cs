@@ -9,4 +9,9 @@ public class WarehouseSetting : IEntity, ISecretEntity
     public string? Path { get; set; }
     public EVVIVIO.Master.Common.Enums.WarehouseStatic.WarehouseProviderType Type { get; set; }
     public string SecretKey => Name;
+
+    /// <summary>
+    /// What the warehouse provider connects with: the stored path.
+    /// </summary>
+    public string Configuration => Path ?? string.Empty;
 }

@@ -6,4 +6,6 @@ namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.RpaParameters;
 public class DependentWork
 {
     public long WorkDefinitionId { get; set; }
+
+    public string Name { get; set; }
 }

@@ -7,6 +7,8 @@ namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.ScheduleTypes;
 /// </summary>
 public class ScheduleDefinitionModelCreate
 {
+    public long Id { get; set; }
+
     public string Name { get; set; } = null!;
 
     public ScheduleMode ScheduleMode { get; set; }
