@@ -5,9 +5,13 @@ namespace EVVIVIO.Master.Common.ViewModels;
 /// </summary>
 public class MailAccessSettingsModel
 {
+    public long Id { get; set; }
+
     public string Email { get; set; }
 
     public string Login { get; set; }
 
     public string Password { get; set; }
+
+    public bool EnableSsl { get; set; }
 }

@@ -6,8 +6,6 @@ namespace EVVIVIO.Master.Common.ViewModels;
 /// </summary>
 public class MailAccountSettingsViewModel : MailAccessSettingsModel
 {
-    public long Id { get; set; }
-
     public string Name { get; set; }
 
     public string Description { get; set; }

@@ -28,15 +28,11 @@ public class MailProtocolSettingsModel : MailAccessSettingsModel
         Password = protocol.Password;
     }
 
-    public long Id { get; set; }
-
     public MailProtocols Protocol { get; set; }
 
     public string Host { get; set; }
 
     public int? Port { get; set; }
-
-    public bool EnableSsl { get; set; }
 
     public bool AnonymousAuthentication { get; set; }
 }

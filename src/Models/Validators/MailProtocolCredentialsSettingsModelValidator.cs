@@ -4,7 +4,6 @@ using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.ViewModels;
-using EVVIVIO.Master.Infrastructure.Services;
 using Master.Resources;
 using Master.Shared;
 using Microsoft.Extensions.Localization;

@@ -24,7 +24,7 @@ namespace Master.Models.Validators
             // depending on which protocol these settings belong to.
             RuleFor(x => x.Port)
                 .Must(x => x.HasValue && x > 0 && x < 65535)
-                .WithMessage(x => x.Protocol == MailProtocols.IMAP
+                .WithMessage(x => x.Protocol == MailProtocols.Imap
                     ? localizer["IncorrectImapParametersErrorMessage"]
                     : localizer["IncorrectSmtpParametersErrorMessage"]);
         }

@@ -1,11 +1,9 @@
 using FluentValidation;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Options;
-using EVVIVIO.Master.BusinessLogic.Abstractions.Constants;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.RpaParameters;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Infrastructure;
-using EVVIVIO.Master.Common.Models.ConfigurationOptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Services.Abstractions;

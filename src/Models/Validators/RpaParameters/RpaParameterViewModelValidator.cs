@@ -33,13 +33,13 @@ public class RpaParameterViewModelValidator : AbstractValidator<RpaParameterView
         // the parameter itself.
         RuleFor(x => x.Key)
             .MustAsync(async (x, y, c) => await CheckCredentialInfoAsync())
-            .When(x => x.Type is DataType.Secret or DataType.Credential)
+            .When(x => x.Type is DataType.Password or DataType.Credential)
             .WithMessage(localizer["CredentialInfoIsNotUpToDate"]);
 
         // Text and integer types need a value for every agent entry, not just the shared value.
         RuleForEach(x => x.AgentParameterList)
             .Must(x => !string.IsNullOrEmpty(x.Value))
-            .When(x => x.Type is DataType.Text or DataType.Integer)
+            .When(x => x.Type is DataType.String or DataType.Integer)
             .WithMessage(_ => localizer["Data_Value_RequiredErrorMessage"]);
 
         // Runs only when agent entries exist; fails when the service returns no available agents.
@@ -55,7 +55,7 @@ public class RpaParameterViewModelValidator : AbstractValidator<RpaParameterView
         // Credential is left out because its required field is the login checked next.
         RuleFor(x => x.Value)
             .NotEmpty()
-            .When(x => x.Type == DataType.Text || x.Type == DataType.Integer || x.Type == DataType.Secret)
+            .When(x => x.Type == DataType.String || x.Type == DataType.Integer || x.Type == DataType.Password)
             .WithMessage(requiredErrorMessage);
 
         RuleFor(x => x.AuthLogin)

@@ -34,7 +34,7 @@ public class AdminCustomFilterFieldDefinition : ICustomFilterFieldDefinition
             new(_localizer["AccessGroupId"], nameof(MasterUserInfo.UserGroups), filterType: FilterValueTypes.List, listFilter: FilterElements.AccessGroupId),
             new(_localizer["Status"], nameof(MasterUserInfo.Status), filterType: FilterValueTypes.List, listFilter: FilterElements.Status),
             new(_localizer["Email"], nameof(MasterUserInfo.Email), filterType: FilterValueTypes.String),
-            new(_localizer["AD"], "AD", filterType: FilterValueTypes.Bool, listFilter: FilterElements.ADCustomFilterDefaultValue),
+            new(_localizer["AD"], "AD", filterType: FilterValueTypes.Boolean, listFilter: FilterElements.ADCustomFilterDefaultValue),
             new(_localizer["EmployeeId"], "EmployeeId", filterType: FilterValueTypes.String),
             new(_localizer["EmployeeFullName"], nameof(MasterUserInfo.EmployeeFullName), filterType: FilterValueTypes.String),
             new(_localizer["DepartmentId"], "DepartmentId", filterType: FilterValueTypes.String),

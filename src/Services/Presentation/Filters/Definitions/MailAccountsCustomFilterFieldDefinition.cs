@@ -4,6 +4,7 @@ using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels;
 using Master.Shared;
+using MailAccount = EVVIVIO.Master.Common.Models.Entities.MailAccountSettings;
 
 namespace Master.Services.Presentation.Filters.Definitions;
 

@@ -5,6 +5,7 @@ using EVVIVIO.Master.Common.ViewModels;
 using Microsoft.Extensions.Localization;
 
 using Master.Controllers;
+using Group = EVVIVIO.Master.Common.UserAuth.MasterAppRole;
 
 namespace Master.Services.Presentation.Filters.Definitions;
 

@@ -4,7 +4,7 @@ using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels;
 
-using EFOrchestratorParameter = EVVIVIO.Master.Infrastructure.EFOrchestratorParameter;
+using EFOrchestratorParameter = EVVIVIO.Master.Common.Models.Entities.RpaParameter;
 using Master.Controllers;
 
 namespace Master.Services.Presentation.Filters.Definitions;

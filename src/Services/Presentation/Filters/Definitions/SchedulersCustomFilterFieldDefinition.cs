@@ -4,7 +4,7 @@ using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels;
 
-using EFWorkDefinitionSchedule = EVVIVIO.Master.Infrastructure.EFWorkDefinitionSchedule;
+using EFWorkDefinitionSchedule = EVVIVIO.Master.Common.Models.Entities.Scheduler;
 using Master.Controllers;
 
 namespace Master.Services.Presentation.Filters.Definitions;
