@@ -5,7 +5,7 @@ using EVVIVIO.Utilities.QLicenseCore;
 
 using Microsoft.Extensions.Localization;
 
-using EFRobotLicense = EVVIVIO.Master.Infrastructure.EFRobotLicense;
+using EFRobotLicense = EVVIVIO.Master.Common.ViewModels.RobotListItem;
 using Master.Controllers;
 
 namespace Master.Services.Presentation.Filters.Definitions;
