@@ -34,14 +34,14 @@ public class LdapProvider : IAdProvider
     public void InvalidateCache() => _cache.Remove(SettingsCacheKey);
 
     /// <summary>
-    /// Directory users (persons, not computers) whose name contains the query (all when null),
+    /// Directory users (AD users of category person, or inetOrgPerson entries) whose name contains the query (all when null),
     /// keyed by their security identifier (objectSid, else entryUUID, else DN), valued by login name.
     /// </summary>
     public async Task<Dictionary<string, string>> GetActiveDirectoryUsersAsync(string? query = null)
     {
         var match = string.IsNullOrEmpty(query) ? "" : $"(|(cn=*{Escape(query)}*)(uid=*{Escape(query)}*)(sAMAccountName=*{Escape(query)}*)(displayName=*{Escape(query)}*))";
         var users = new Dictionary<string, string>();
-        foreach (SearchResultEntry entry in await SearchAsync($"(&(objectClass=person)(!(objectClass=computer)){match})",
+        foreach (SearchResultEntry entry in await SearchAsync($"(&(|(&(objectCategory=person)(objectClass=user))(objectClass=inetOrgPerson)){match})",
                      "objectSid", "entryUUID", "sAMAccountName", "uid", "cn"))
         {
             var sid = entry.Attributes["objectSid"]?.GetValues(typeof(byte[])).OfType<byte[]>().FirstOrDefault();
