@@ -560,7 +560,7 @@ public class WorkDefinitionsController : AbstractTabulatorController, IPresentat
         }
 
         var projectVersion = await _projectService.GetVersionAsync(projectVersionId.Value);
-        var projectParameters = new ProjectParameters();
+        var projectParameters = new EVVIVIO.Master.BusinessLogic.Abstractions.Models.ProjectParametersModel();
 
         if (projectVersion != null)
         {

@@ -59,7 +59,7 @@ public class DataQueueItemsService : IDataQueueItemsService
                 Priority = (QueueItemPriority)i.Priority,
                 Reference = i.Reference,
                 Comment = i.Comment,
-                CurrentRetryAmount = i.CurrentRetryNumber ?? 0,
+                CurrentRetryAmount = i.CurrentRetryNumber,
                 CreationTime = i.CreationTime,
                 UpdateTime = i.UpdateTime ?? i.CreationTime,
                 DeadlineTime = i.DeadlineDate,

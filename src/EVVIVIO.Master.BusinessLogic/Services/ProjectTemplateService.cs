@@ -141,5 +141,6 @@ public class ProjectTemplateService : IProjectTemplateService
         IsActive = version.ProjectTemplate?.ActiveVersionId == version.Id,
         HasDependencies = version.HasDependencies,
         FileType = version.FileType,
+        ProjectTemplate = version.ProjectTemplate,
     };
 }

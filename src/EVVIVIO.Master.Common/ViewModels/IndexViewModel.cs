@@ -1,3 +1,5 @@
+using EVVIVIO.Master.Common.Models.Enums;
+
 namespace EVVIVIO.Master.Common.ViewModels;
 
 /// <summary>
@@ -6,4 +8,9 @@ namespace EVVIVIO.Master.Common.ViewModels;
 public class IndexViewModel
 {
     public string ControllerName { get; set; }
+
+    /// <summary>
+    /// The period of successful rows the list shows, from the user's table settings.
+    /// </summary>
+    public PeriodExt? SuccessPeriod { get; set; }
 }

@@ -1,5 +1,4 @@
 using EVVIVIO.Master.Common.Extensions;
-using EVVIVIO.Master.Common.Models.IO;
 
 namespace Master.ViewModels.DataQueueItems
 {

@@ -16,5 +16,10 @@ public class DataQueueItemAttachmentFile : IEntity
     /// </summary>
     public Guid FileId { get; set; }
 
+    /// <summary>
+    /// The file type of the attachment is its extension.
+    /// </summary>
+    public string? FileType => FileExtension;
+
     public string NameWithExtension => string.IsNullOrEmpty(FileExtension) ? Name : $"{Name}.{FileExtension}";
 }

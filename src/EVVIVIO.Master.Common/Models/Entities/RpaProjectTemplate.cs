@@ -16,5 +16,6 @@ public class RpaProjectTemplate : IRestrictedEntity
     public AccessGroup? AccessGroup { get; set; }
     public long? ActiveVersionId { get; set; }
     public RpaProjectTemplateVersion? ActiveVersion { get; set; }
+    public bool IsDeleted { get; set; }
     public ICollection<RpaProjectTemplateVersion> TemplateVersions { get; set; } = new List<RpaProjectTemplateVersion>();
 }

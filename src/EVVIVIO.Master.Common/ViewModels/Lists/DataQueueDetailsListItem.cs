@@ -23,7 +23,7 @@ public class DataQueueDetailsListItem
     public string Comment { get; set; }
 
     [ColumnDefinition]
-    public int CurrentRetryAmount { get; set; }
+    public int? CurrentRetryAmount { get; set; }
 
     [ColumnDefinition]
     public DateTime CreationTime { get; set; }

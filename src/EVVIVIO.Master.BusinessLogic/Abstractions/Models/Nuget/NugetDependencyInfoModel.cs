@@ -12,5 +12,5 @@ public class NugetDependencyInfoModel
 
     public string? TagsAsString { get; set; }
 
-    public List<string> Versions { get; set; } = [];
+    public string[] Versions { get; set; } = [];
 }

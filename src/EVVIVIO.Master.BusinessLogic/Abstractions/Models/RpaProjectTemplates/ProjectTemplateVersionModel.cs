@@ -1,4 +1,5 @@
 using EVVIVIO.Master.Common.Enums;
+using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 
 namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.RpaProjectTemplates;
@@ -35,4 +36,9 @@ public class ProjectTemplateVersionModel
     public FileType FileType { get; set; }
 
     public Stream? FileStream { get; set; }
+
+    /// <summary>
+    /// The template of a version read from the store.
+    /// </summary>
+    public RpaProjectTemplate? ProjectTemplate { get; set; }
 }
