@@ -13,6 +13,7 @@ using EVVIVIO.Master.BusinessLogic.Services.Extensions;
 using EVVIVIO.Master.Common.Extensions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.ViewModels;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.EventHandling.Abstractions.Enums;
 using EVVIVIO.Master.EventHandling.Abstractions.Models;
 using EVVIVIO.Master.EventHandling.Abstractions.Services;
@@ -21,9 +22,7 @@ using EVVIVIO.Master.Workflows.Contracts.Models.Schemas;
 using EVVIVIO.Master.Workflows.Services.Contracts;
 using EVVIVIO.Master.Common.Filters;
 using EVVIVIO.Master.Common.Models.Enums;
-using MasterSharedResource = EVVIVIO.Master.Common.Enums.SharedResource;
 using Sections = EVVIVIO.Master.Common.Enums.Sections;
-using WorkflowDbResource = EVVIVIO.Master.BusinessLogic.Abstractions.Enums.WorkflowDbResource;
 using PermissionEnum = EVVIVIO.Master.Common.Enums.PermissionEnum;
 
 namespace Master.Controllers;
@@ -175,7 +174,7 @@ public class WorkflowSchemasController : AbstractTabulatorController
         try
         {
             var dependentSchedulers = await _workflowListService.GetDependentSchedulersOfWorkflowAsync(id);
-            var dependentSubscriptions = await _eventSubscriptionService.ListSubscriptionsByUsedEntityIdAsync(id, nameof(WorkflowStateChangedMessage), EventHandlerTypes.Workflow);
+            var dependentSubscriptions = await _eventSubscriptionService.ListSubscriptionsByUsedEntityIdAsync(id, "WorkflowStateChangedMessage", EventHandlerTypes.Workflow);
 
             if (dependentSchedulers != null || dependentSubscriptions.Count > 0)
             {

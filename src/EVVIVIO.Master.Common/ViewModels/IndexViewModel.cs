@@ -13,4 +13,9 @@ public class IndexViewModel
     /// The period of successful rows the list shows, from the user's table settings.
     /// </summary>
     public PeriodExt? SuccessPeriod { get; set; }
+
+    /// <summary>
+    /// The list may reload its rows by itself.
+    /// </summary>
+    public bool AllowsAutoRefresh { get; set; }
 }

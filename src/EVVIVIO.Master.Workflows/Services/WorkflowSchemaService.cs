@@ -1,9 +1,11 @@
+using EVVIVIO.Master.Common.Exceptions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Workflows.Activities;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Presentation;
+using EVVIVIO.Master.Workflows.Contracts.Models.Schemas;
 using EVVIVIO.Master.Workflows.Core.Data.Models;
 using EVVIVIO.Master.Workflows.Core.Data.Serializers;
 using EVVIVIO.Master.Workflows.Core.Engine;
@@ -41,18 +43,32 @@ public class WorkflowSchemaService : IWorkflowSchemaService
             .FirstOrDefaultAsync(), user: _user)
         ?? throw new ItemNotFoundException($"Workflow {id} not found");
 
-    public async Task<long> CreateEmptyAsync(string name, string description)
+    public Task<long> CreateEmptyAsync(string name, string description) =>
+        CreateAsync(new WorkflowSchemaModelCreate { Name = name, Description = description, ActivitySequence = new ActivitySequenceModel { Activities = [new ActivityModel()] } });
+
+    /// <exception cref="NotAuthorizedException">the user may not create workflows in the access group</exception>
+    public async Task<long> CreateAsync(WorkflowSchemaModelCreate model)
     {
-        var start = _registry.Find(typeof(StartActivity).FullName)!.Definition;
-        var sequence = new ActivitySequenceModel
+        if (!await _user.CheckAccessGroupAsync(model.AccessGroupId))
         {
-            Activities = [new ActivityModel { Id = Guid.NewGuid(), Name = start.Name, UniqueName = start.UniqueName, Metadata = ActivityMetadata.DefaultActivityMetadata(start) }],
-        };
+            throw new NotAuthorizedException($"No access to access group {model.AccessGroupId}");
+        }
+
+        var start = _registry.Find(typeof(StartActivity).FullName)!.Definition;
+        foreach (var activity in model.ActivitySequence.Activities.Where(a => string.IsNullOrEmpty(a.UniqueName)))
+        {
+            activity.Id = Guid.NewGuid();
+            activity.Name = start.Name;
+            activity.UniqueName = start.UniqueName;
+            activity.Metadata = ActivityMetadata.DefaultActivityMetadata(start);
+        }
+
         var schema = new WorkflowSchema
         {
-            Name = name,
-            Description = description,
-            ActivitySequence = ActivitySequenceSerializer.Serialize(sequence),
+            Name = model.Name,
+            Description = model.Description,
+            AccessGroupId = model.AccessGroupId,
+            ActivitySequence = ActivitySequenceSerializer.Serialize(model.ActivitySequence),
             CreatedOn = DateTime.UtcNow,
         };
         await _database.RunInTransactionAsync(async db =>

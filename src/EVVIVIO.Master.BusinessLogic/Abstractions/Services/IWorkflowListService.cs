@@ -1,5 +1,8 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Filters.Workflows;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 
@@ -11,6 +14,25 @@ namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 public interface IWorkflowListService
 {
     Task<WorkflowModelEdit> GetByIdAsync(long id);
+
+    /// <summary>
+    /// The workflow's name, description and access group, as <see cref="GetByIdAsync"/>.
+    /// </summary>
+    Task<WorkflowModelEdit> GetBaseInfoByIdAsync(long id);
+
+    Task<ListItemsResult<WorkflowListItem>> ListAsync(WorkflowListFilter? filters, IEnumerable<ListSortingModel>? sorters, int skip, int take);
+
+    IAsyncEnumerable<WorkflowListItem> StreamAsync(WorkflowListFilter? filters, IEnumerable<ListSortingModel>? sorters);
+
+    /// <summary>
+    /// Id and schedule name of each scheduler that starts the workflow, or null when none does.
+    /// </summary>
+    Task<Dictionary<long, string>?> GetDependentSchedulersOfWorkflowAsync(long id);
+
+    /// <summary>
+    /// Marks the workflow deleted; a running workflow is not deleted.
+    /// </summary>
+    Task DeleteByIdAsync(long id);
 
     Task<long?> CreateAsync(WorkflowModelNew model);
 

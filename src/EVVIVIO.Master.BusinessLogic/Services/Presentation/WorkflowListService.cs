@@ -3,6 +3,10 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Exceptions;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Filters.Workflows;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
+using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
@@ -52,6 +56,54 @@ public class WorkflowListService : IWorkflowListService
             ActivitySequence = ActivitySequenceSerializer.Deserialize(schema.ActivitySequence),
             LastStatus = schema.LastStatus,
         };
+    }
+
+    public Task<WorkflowModelEdit> GetBaseInfoByIdAsync(long id) => GetByIdAsync(id);
+
+    /// <summary>
+    /// The workflows the user sees, searched, filtered and sorted by their list columns (by name
+    /// by default); the rows are built in memory, a workflow list being short.
+    /// </summary>
+    public async Task<ListItemsResult<WorkflowListItem>> ListAsync(WorkflowListFilter? filters, IEnumerable<ListSortingModel>? sorters, int skip, int take)
+    {
+        var schemas = await _database.QueryAsync<WorkflowSchema>(q => q.Where(s => !s.IsDeleted).ToListAsync(), q => q.Include(s => s.AccessGroup), _user);
+        return await schemas.Select(ToItem).AsQueryable().SearchAll(filters).Filter(filters).Sort(sorters, nameof(WorkflowListItem.Name)).ToPageAsync(skip, take);
+    }
+
+    public async IAsyncEnumerable<WorkflowListItem> StreamAsync(WorkflowListFilter? filters, IEnumerable<ListSortingModel>? sorters)
+    {
+        foreach (var item in (await ListAsync(filters, sorters, 0, 0)).Items)
+        {
+            yield return item;
+        }
+    }
+
+    public async Task<Dictionary<long, string>?> GetDependentSchedulersOfWorkflowAsync(long id)
+    {
+        var schedulers = await _database.QueryAsync<Scheduler, Dictionary<long, string>>(q => q
+            .Where(s => s.WorkflowSchemaId == id)
+            .ToDictionaryAsync(s => s.Id, s => s.ScheduleDefinition.Name));
+        return schedulers.Count > 0 ? schedulers : null;
+    }
+
+    /// <exception cref="NotAuthorizedException">the user may not change the workflow</exception>
+    /// <exception cref="WorkflowEditRunningException">the workflow runs</exception>
+    public async Task DeleteByIdAsync(long id)
+    {
+        var current = await GetByIdAsync(id);
+        await EnsureAccessAsync(current.AccessGroupId);
+        await _database.RunInTransactionAsync(async db =>
+        {
+            var schema = await db.FindAsync<WorkflowSchema>(s => s.Id == id) ?? throw new ItemNotFoundException($"Workflow {id} not found");
+            if (schema.LastStatus == WorkflowStatuses.Running)
+            {
+                throw new WorkflowEditRunningException($"Workflow {schema.Name} runs and cannot be deleted.");
+            }
+
+            schema.IsDeleted = true;
+            schema.ModifiedOn = DateTime.UtcNow;
+            await db.CommitAsync();
+        });
     }
 
     /// <exception cref="NotAuthorizedException">the user may not create workflows in the access group</exception>
@@ -140,6 +192,19 @@ public class WorkflowListService : IWorkflowListService
         _userCache.CancelWorkflow(id);
         return Task.CompletedTask;
     }
+
+    private static WorkflowListItem ToItem(WorkflowSchema schema) => new()
+    {
+        Id = schema.Id,
+        Name = schema.Name,
+        Description = schema.Description!,
+        LastInstanceId = schema.LastInstanceId,
+        LastStatus = schema.LastStatus?.ToString()!,
+        LastStatusTime = schema.LastEndTime ?? schema.LastStartTime,
+        AccessGroupName = schema.AccessGroup?.Name!,
+        CreatedOn = schema.CreatedOn,
+        ModifiedOn = schema.ModifiedOn,
+    };
 
     private static string Checked(ActivitySequenceModel sequence)
     {

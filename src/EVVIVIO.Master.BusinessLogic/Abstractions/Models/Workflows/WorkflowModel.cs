@@ -1,3 +1,4 @@
+using EVVIVIO.Master.Common.Models.Interfaces;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 
 namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
@@ -5,7 +6,7 @@ namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
 /// <summary>
 /// A workflow schema as the designer edits it.
 /// </summary>
-public abstract record WorkflowModel
+public abstract record WorkflowModel : IRestrictedEntity
 {
     public string Name { get; set; }
     public string Description { get; set; }
