@@ -92,7 +92,7 @@ namespace Master.Controllers
         [HttpPost]
         public async Task<IActionResult> List(EventSubscriptionListRequest request)
         {
-            await AddAuditRecord(LoggableAction.READ);
+            await AddAuditRecord(LoggableAction.Read);
             var data = await _eventSubscriptionListService.ListAsync(request.FiltersSet, request.Sorters, request.Skip, request.Take);
             return Ok(new
             {
@@ -108,7 +108,7 @@ namespace Master.Controllers
         [HttpPost]
         public async Task<IActionResult> ExportToCsv(EventSubscriptionListRequest request, CancellationToken cancellationToken)
         {
-            await AddAuditRecord(LoggableAction.READ, comment: "Event Subscriptions - export to CSV");
+            await AddAuditRecord(LoggableAction.Read, comment: "Event Subscriptions - export to CSV");
 
             var maxCount = await GetEffectiveCsvExportLimitAsync();
 
@@ -157,7 +157,7 @@ namespace Master.Controllers
         [PermissionAuthorize(PermissionEnum.EVENT_SUBSCRIPTIONS_CREATE)]
         public async Task<IActionResult> Create()
         {
-            await AddAuditRecord(LoggableAction.READ, comment: "Open create page");
+            await AddAuditRecord(LoggableAction.Read, comment: "Open create page");
             var viewModel = new EventSubscriptionCreateViewModel
             {
                 Data = new EventSubscriptionCreateRequest { },
@@ -184,7 +184,7 @@ namespace Master.Controllers
 
             var createdSubscription = await _subscriptionService.CreateAsync(newSubscription);
 
-            await AddAuditRecord(LoggableAction.CREATE, createdSubscription.Id, $"Event subscription '{createdSubscription.Name}' created", createdSubscription.Name);
+            await AddAuditRecord(LoggableAction.Create, createdSubscription.Id, $"Event subscription '{createdSubscription.Name}' created", createdSubscription.Name);
             return RedirectToAction(nameof(Index));
         }
 
@@ -228,7 +228,7 @@ namespace Master.Controllers
             viewModel.AccessGroupsList = await GetAvailableAccessGroupsAsync(PermissionEnum.EVENT_SUBSCRIPTIONS_CREATE, updateModel.AccessGroupId);
             viewModel.CanEdit = !await IsDisableEditViewModelAsync(subscription.AccessGroupId, PermissionEnum.EVENT_SUBSCRIPTIONS_UPDATE);
             viewModel.IsDisabled = readOnly;
-            await AddAuditRecord(LoggableAction.READ, id, "Event subscription was read", subscription.Name);
+            await AddAuditRecord(LoggableAction.Read, id, "Event subscription was read", subscription.Name);
             return View(viewModel);
         }
 
@@ -248,7 +248,7 @@ namespace Master.Controllers
             model.Data.Id = id;
             var subscription = Mapper.Map<EventSubscriptionModelEdit>(model.Data);
             await _subscriptionService.UpdateAsync(subscription);
-            await AddAuditRecord(LoggableAction.UPDATE, subscription.Id, $"Event subscription '{subscription.Name}' updated", subscription.Name);
+            await AddAuditRecord(LoggableAction.Update, subscription.Id, $"Event subscription '{subscription.Name}' updated", subscription.Name);
             return RedirectToAction(nameof(Index));
         }
 
@@ -262,7 +262,7 @@ namespace Master.Controllers
                 return NotFound();
             }
             var model = Mapper.Map<EventSubscriptionDeleteViewModel>(result);
-            await AddAuditRecord(LoggableAction.READ, id, "Event subscription was read", result.Name);
+            await AddAuditRecord(LoggableAction.Read, id, "Event subscription was read", result.Name);
             return View(model);
         }
 
@@ -274,8 +274,8 @@ namespace Master.Controllers
             try
             {
                 await _subscriptionService.DeleteAsync(model.Id);
-                await AddAuditRecord(LoggableAction.DELETE, model.Id, $"Event subscription '{model.Name}' deleted", model.Name);
-                await AddAuditRecord(LoggableAction.DELETE, model.Id, $"Event subscription was deleted successfully", model.Name);
+                await AddAuditRecord(LoggableAction.Delete, model.Id, $"Event subscription '{model.Name}' deleted", model.Name);
+                await AddAuditRecord(LoggableAction.Delete, model.Id, $"Event subscription was deleted successfully", model.Name);
                 return RedirectToAction(nameof(Index));
             }
             catch (ItemNotFoundException)
@@ -293,7 +293,7 @@ namespace Master.Controllers
         public async Task<IActionResult> SetStatus(long id, bool isActive)
         {
             await _eventSubscriptionListService.SetStatusAsync(id, isActive);
-            await AddAuditRecord(LoggableAction.UPDATE, id, "Event subscription status changed", string.Empty);
+            await AddAuditRecord(LoggableAction.Update, id, "Event subscription status changed", string.Empty);
             return Ok();
         }
 
@@ -404,7 +404,7 @@ namespace Master.Controllers
             var newSubscription = Mapper.Map<EventSubscriptionModelNew>(form.Data);
             var createdSubscription = await _subscriptionService.CreateAsync(newSubscription);
 
-            await AddAuditRecord(LoggableAction.CREATE, createdSubscription.Id, $"Event subscription '{createdSubscription.Name}' created", createdSubscription.Name);
+            await AddAuditRecord(LoggableAction.Create, createdSubscription.Id, $"Event subscription '{createdSubscription.Name}' created", createdSubscription.Name);
             Response.Headers.Append("HX-Redirect", "/EventSubscriptions");
             return new RazorComponentResult<Pages.EventSubscriptions.EventSubscriptionView>(form);
         }

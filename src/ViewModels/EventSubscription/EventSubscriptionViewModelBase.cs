@@ -22,28 +22,28 @@ namespace Master.ViewModels.EventSubscription
         /// Each list borrows the display label of the field it fills, so the drop-down and its
         /// selected value share one caption.
         /// </summary>
-        [Display(Name = nameof(AccessGroupId))]
+        [Display(Name = "AccessGroupId")]
         public List<SelectListItem> AccessGroupsList { get; set; } = [];
 
-        [Display(Name = nameof(EntityTypeId))]
+        [Display(Name = "EntityTypeId")]
         public List<SelectListItem> EntityTypeList { get; set; } = [];
 
-        [Display(Name = nameof(ObservableEntityId))]
+        [Display(Name = "ObservableEntityId")]
         public List<SelectListItem> ObservableEntityList { get; set; } = [];
 
-        [Display(Name = nameof(ObservableEntityStatus))]
+        [Display(Name = "ObservableEntityStatus")]
         public List<SelectListItem> ObservableEntityStatusList { get; set; } = [];
 
-        [Display(Name = nameof(HandlerTypeId))]
+        [Display(Name = "HandlerTypeId")]
         public List<SelectListItem> HandlerTypeList { get; set; } = [];
 
-        [Display(Name = nameof(TargetEntityId))]
+        [Display(Name = "TargetEntityId")]
         public List<SelectListItem> TargetEntityList { get; set; } = [];
 
         /// <summary>
         /// Parameter options carry their access group, unlike the plain select items above.
         /// </summary>
-        [Display(Name = nameof(RpaParameterId))]
+        [Display(Name = "RpaParameterId")]
         public List<AccessGroupSelectListItem> RpaParameterSelectList { get; set; } = [];
 
         /// <summary>
