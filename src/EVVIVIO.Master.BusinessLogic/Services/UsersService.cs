@@ -36,6 +36,9 @@ public class UsersService : IUsersService
     public MasterAppUser? GetUser(string? userId) =>
         string.IsNullOrEmpty(userId) ? null : _userManager.Users.FirstOrDefault(u => u.Id == userId);
 
+    public Task<Dictionary<string, string>> GetUserNamesByIdsDictionary() =>
+        _userManager.Users.ToDictionaryAsync(u => u.Id, u => u.UserName ?? string.Empty);
+
     /// <summary>
     /// Removes the user from every user group (as member and as administrator), then the user.
     /// </summary>

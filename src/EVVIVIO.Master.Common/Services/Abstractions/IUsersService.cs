@@ -15,6 +15,11 @@ public interface IUsersService
 
     Task DeleteAsync(MasterAppUser user);
 
+    /// <summary>
+    /// The user name of every user, by user id.
+    /// </summary>
+    Task<Dictionary<string, string>> GetUserNamesByIdsDictionary();
+
     Task<int> GetUsersCountAsync(CancellationToken cancellationToken);
 
     /// <summary>
