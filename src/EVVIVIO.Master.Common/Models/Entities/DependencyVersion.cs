@@ -10,5 +10,10 @@ public class DependencyVersion : IEntity
     public string Version { get; set; } = null!;
     public long? LicenseId { get; set; }
     public DependencyLicense? License { get; set; }
+    /// <summary>
+    /// The stored file of the version (<see cref="StoredFile"/>).
+    /// </summary>
+    public Guid FileId { get; set; }
+    public DateTime CreatedOn { get; set; }
     public ICollection<DependencyVersionAuthor> DependencyVersionsAuthors { get; set; } = new List<DependencyVersionAuthor>();
 }
