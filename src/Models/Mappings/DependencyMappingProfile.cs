@@ -6,6 +6,7 @@ using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Models.Entities;
 
 using Master.ViewModels;
+using DependencyVersion = EVVIVIO.Master.Common.Models.Entities.DependencyVersion;
 
 namespace Master.Models.Mappings;
 

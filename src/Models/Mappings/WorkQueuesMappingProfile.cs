@@ -8,6 +8,8 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Models.WorkQueues;
 
 namespace Master.Models.Mappings
 {
+    using WorkQueue = EVVIVIO.Master.Common.Models.Entities.WorkQueue;
+
     public class WorkQueuesMappingProfile : Profile
     {
         public WorkQueuesMappingProfile()

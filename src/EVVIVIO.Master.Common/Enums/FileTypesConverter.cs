@@ -1,6 +1,6 @@
 namespace EVVIVIO.Master.Common.Enums;
 
-public static class DependencyTypeExtensions
+public static class FileTypesConverter
 {
     /// <summary>
     /// The file type a dependency of this kind is stored under (<c>Dependency.FileType</c>).
