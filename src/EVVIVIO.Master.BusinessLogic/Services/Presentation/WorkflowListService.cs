@@ -82,7 +82,8 @@ public class WorkflowListService : IWorkflowListService
     {
         var schedulers = await _database.QueryAsync<Scheduler, Dictionary<long, string>>(q => q
             .Where(s => s.WorkflowSchemaId == id)
-            .ToDictionaryAsync(s => s.Id, s => s.ScheduleDefinition.Name));
+            .Select(s => new { s.Id, s.ScheduleDefinition.Name })
+            .ToDictionaryAsync(s => s.Id, s => s.Name));
         return schedulers.Count > 0 ? schedulers : null;
     }
 
