@@ -138,8 +138,8 @@ public class FilterFieldDefinitionProvider : IFilterFieldDefinitionProvider
             // Default-only mapping; every mapped value becomes a quick filter in mapping order.
             var defaultFilter = FilterColumnsMapper.FastFiltersMapping(columnsProvider, defaultFilter: true);
             var userDefaultFastFilters = defaultFilter.Select(p => p.Value).ToList();
-            var showIsPrivateFilter = await ShowIsPrivateFilterAsync(defaultFilter, user);
-            if (!showIsPrivateFilter)
+            var showDefaultIsPrivateFilter = await ShowIsPrivateFilterAsync(defaultFilter, user);
+            if (!showDefaultIsPrivateFilter)
             {
                 // Defaults may include PrivateItems, so it is removed when the user may not see
                 // it.
