@@ -1,3 +1,4 @@
+using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Models.Interfaces;
 
 namespace EVVIVIO.Master.Common.Models.Entities;
@@ -15,5 +16,12 @@ public class WorkDefinition : IEntity, IRestrictedEntity
     public long? WorkQueueId { get; set; }
     public WorkQueue? WorkQueue { get; set; }
     public List<long> AgentGroupIds { get; set; } = new();
+    public long? UsedProjectVersionId { get; set; }
+    public int? WorkQueueMaxUnhandledElements { get; set; }
+    public int? WorkQueueStartTimeout { get; set; }
+    public int? ExecutionTimeout { get; set; }
+    public bool IsRepeatable { get; set; }
+    public StatusLog LoggingMode { get; set; }
+    public bool CreateSession { get; set; }
     public ICollection<WorkDefinitionParameter> WorkDefinitionParams { get; set; } = new List<WorkDefinitionParameter>();
 }
