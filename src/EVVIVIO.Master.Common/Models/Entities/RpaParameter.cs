@@ -12,6 +12,8 @@ public class RpaParameter : IEntity, IRestrictedEntity, ISecretEntity
     public string? Value { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
+    public DateTime CreatedOn { get; set; }
+    public DateTime? ModifiedOn { get; set; }
     public ICollection<AgentParameter> AgentParameter { get; set; } = new List<AgentParameter>();
     public string SecretKey => Key;
 }
