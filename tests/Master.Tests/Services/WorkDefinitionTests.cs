@@ -2,6 +2,7 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Models.RpaParameters;
 using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.BusinessLogic.Services.Presentation;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Exceptions;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
@@ -68,6 +69,6 @@ public class WorkDefinitionTests(DatabaseFixture fixture)
         Assert.NotEqual("s3cret", (await service.GetByIdAsync(id)).Value);
         Assert.Null((await service.ListAsync(null, [], 0, 100)).Items.Single(p => p.Id == id).Value);
         Assert.Equal(["rp-user"], (await service.ListDependentWorksAsync(id)).Select(w => w.Name));
-        await Assert.ThrowsAsync<InvalidOperationException>(() => service.DeleteAsync(id));
+        await Assert.ThrowsAsync<ReferencesFoundException>(() => service.DeleteAsync(id));
     }
 }

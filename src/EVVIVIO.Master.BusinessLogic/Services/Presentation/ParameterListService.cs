@@ -1,5 +1,6 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.RpaParameters;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Exceptions;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Identity;
@@ -135,7 +136,7 @@ public class ParameterListService : IRpaParameterListService
     /// <summary>
     /// Deletes the parameter and its values per agent; refused while work definitions use it.
     /// </summary>
-    /// <exception cref="InvalidOperationException">work definitions use the parameter</exception>
+    /// <exception cref="ReferencesFoundException">work definitions use the parameter</exception>
     public async Task DeleteAsync(long id)
     {
         if (!await _database.HasAnyAsync<RpaParameter>(p => p.Id == id, _user))
@@ -145,7 +146,7 @@ public class ParameterListService : IRpaParameterListService
 
         if ((await ListDependentWorksAsync(id)).Count > 0)
         {
-            throw new InvalidOperationException($"RPA parameter {id} is used by work definitions.");
+            throw new ReferencesFoundException();
         }
 
         await _database.RunInTransactionAsync(async unit =>
