@@ -1,13 +1,19 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.UserAuth;
+using EVVIVIO.Master.Common.ViewModels;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 using Microsoft.EntityFrameworkCore;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
 /// <summary>
-/// Records the status changes of user accounts.
+/// Records the status changes of user accounts and lists them (of one user when a user id is given),
+/// newest first unless sorted otherwise.
 /// </summary>
 public class AdminHistoryListService : IAdminHistoryListService
 {
@@ -39,5 +45,26 @@ public class AdminHistoryListService : IAdminHistoryListService
 
             await db.CommitAsync();
         });
+    }
+
+    public Task<ListItemsResult<AdminHistoryListItem>> ListAsync(AdminHistoryListFilter? filters, ListSortingModel[] sorters, int skip, int take, string? userId)
+        => _databaseFactory.QueryAsync<UserStatusHistory, ListItemsResult<AdminHistoryListItem>>(q => q
+            .Where(h => userId == null || h.UserId == userId)
+            .Select(h => new AdminHistoryListItem
+            {
+                Id = h.Id, Name = h.UserName, ActionTime = h.ActionTime, Comment = h.Comment,
+                Status = h.IsEnabled ? nameof(UserStatus.Active) : nameof(UserStatus.Blocked),
+            })
+            .Search(filters?.SearchTerm, h => h.Name, h => h.Comment)
+            .Filter(filters)
+            .Sort(sorters, nameof(AdminHistoryListItem.ActionTime), true)
+            .ToPageAsync(skip, take));
+
+    public async IAsyncEnumerable<AdminHistoryListItem> StreamAsync(AdminHistoryListFilter? filters, ListSortingModel[] sorters, string? userId)
+    {
+        foreach (var item in (await ListAsync(filters, sorters, 0, 0, userId)).Items)
+        {
+            yield return item;
+        }
     }
 }

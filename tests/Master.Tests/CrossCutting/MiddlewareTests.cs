@@ -240,5 +240,7 @@ public class MiddlewareTests
         public Task AddAuditRecord(AuditRecord record) => throw new NotSupportedException();
         public Task AddAuditRecordsAsync(IEnumerable<AuditRecord> records) => throw new NotSupportedException();
         public Task AddAuditRecordAsync(AuthAuditRecord record) => throw new NotSupportedException();
+        public Task<EVVIVIO.Master.Common.ViewModels.Lists.ListItemsResult<EVVIVIO.Master.Common.ViewModels.Lists.AuditListItem>> ListAsync(EVVIVIO.Master.Common.Filters.Models.Filters.AuditListFilter? filters, EVVIVIO.Master.Common.Filters.Models.Paging.ListSortingModel[] sorters, int skip, int take) => throw new NotSupportedException();
+        public IAsyncEnumerable<EVVIVIO.Master.Common.ViewModels.Lists.AuditListItem> StreamAsync(EVVIVIO.Master.Common.Filters.Models.Filters.AuditListFilter? filters, EVVIVIO.Master.Common.Filters.Models.Paging.ListSortingModel[] sorters) => throw new NotSupportedException();
     }
 }

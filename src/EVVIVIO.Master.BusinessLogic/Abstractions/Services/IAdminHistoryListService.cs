@@ -1,4 +1,8 @@
+using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.UserAuth;
+using EVVIVIO.Master.Common.ViewModels;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 
 namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 
@@ -10,4 +14,8 @@ public interface IAdminHistoryListService
     Task AddHistory(MasterAppUser user, string comment, bool isEnabled);
 
     Task DeleteHistory(string userId);
+
+    Task<ListItemsResult<AdminHistoryListItem>> ListAsync(AdminHistoryListFilter? filters, ListSortingModel[] sorters, int skip, int take, string? userId);
+
+    IAsyncEnumerable<AdminHistoryListItem> StreamAsync(AdminHistoryListFilter? filters, ListSortingModel[] sorters, string? userId);
 }

@@ -1,6 +1,9 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Audit;
 using EVVIVIO.Master.Common.Enums;
+using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 
 namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 
@@ -40,4 +43,8 @@ public interface IAuditService
     Task AddAuditRecordAnywayAsync(AuditRecord record);
 
     Task AddAuditRecordAsync(AuthAuditRecord record);
+
+    Task<ListItemsResult<AuditListItem>> ListAsync(AuditListFilter? filters, ListSortingModel[] sorters, int skip, int take);
+
+    IAsyncEnumerable<AuditListItem> StreamAsync(AuditListFilter? filters, ListSortingModel[] sorters);
 }
