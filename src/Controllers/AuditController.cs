@@ -38,7 +38,11 @@ public class AuditController : AbstractTabulatorController, IPresentationControl
     {
     }
 
+    /// <summary>
+    /// The list page, at /Audit where the menu links to it.
+    /// </summary>
     [PermissionAuthorize(PermissionEnum.AuditRead)]
+    [HttpGet("/Audit")]
     public IActionResult Audit()
     {
         return View(PrepareVM(new List<AuditListItem>().AsQueryable()));
@@ -77,7 +81,7 @@ public class AuditController : AbstractTabulatorController, IPresentationControl
             l => l.ChangedObject,
             l => l.ChangedObjectName,
             l => l.UserIpAddress,
-            l => l.Comment.ReplaceLineBreakWithSpace());
+            l => l.Comment?.ReplaceLineBreakWithSpace());
 
         return new EmptyResult();
     }
