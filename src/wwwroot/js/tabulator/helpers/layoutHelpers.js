@@ -118,8 +118,8 @@ class ListDefinitions {
 
 class SchedulerListDefinitions extends ListDefinitions { constructor() { super('schedulers'); } }
 class MailAccountListDefinitions extends ListDefinitions { constructor() { super('mailAccounts'); } }
-class AdminHistoryListDefinitions extends ListDefinitions { constructor() { super('adminHistory'); } }
-// Audit lines are read only: no Edit or Delete links.
+// Admin history and audit lines are read only: no Edit or Delete links.
+class AdminHistoryListDefinitions extends ListDefinitions { constructor() { super('adminHistory'); } links() { return ''; } }
 class AuditListDefinitions extends ListDefinitions { constructor() { super('audit'); } links() { return ''; } }
 class WorkDefinitionListDefinitions extends ListDefinitions { constructor() { super('workDefinitions'); } }
 class WorkflowHistoriesListDefinitions extends ListDefinitions { constructor() { super('workflowHistories'); } }
