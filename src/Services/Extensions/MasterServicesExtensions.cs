@@ -2,12 +2,10 @@ using Asp.Versioning;
 using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Identity;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
-using EVVIVIO.Master.BusinessLogic.Abstractions.Services.Bll;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services.ClientInfoService;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services.EventHandling;
 using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.BusinessLogic.Services.BlazorMonitoringWidgetServices;
-using EVVIVIO.Master.BusinessLogic.Services.Bll;
 using EVVIVIO.Master.BusinessLogic.Services.ClientInfoService;
 using EVVIVIO.Master.BusinessLogic.Services.ZipService;
 using EVVIVIO.Master.Common.Extensions;
@@ -16,7 +14,6 @@ using EVVIVIO.Master.Common.Services.Abstractions.BlazorWidgetServices;
 using EVVIVIO.Master.Common.UserAuth;
 using EVVIVIO.Master.Infrastructure.UserAuth;
 using static Master.Services.Presentation.DependencyInjection;
-using EVVIVIO.Master.Common.Attributes;
 
 namespace Master.Services.Extensions;
 
@@ -375,7 +372,7 @@ public static class MasterServicesExtensions
         // process.
         service.AddSingleton<IStoredFiltersService, StoredFiltersService>();
         service.AddSingleton<IFiltersService, FiltersService>();
-        RegisterFilterFieldDefinitions(service);
+        service.RegisterFilterFieldDefinitions();
         return service;
     }
 
@@ -458,7 +455,7 @@ public static class MasterServicesExtensions
         service.AddScoped<IEventSubscriptionListService, Presentation.EventSubscriptionListService>();
         // Same field-definition helper as in the filter step. What a second call adds depends on
         // how that helper registers its entries.
-        RegisterFilterFieldDefinitions(service);
+        service.RegisterFilterFieldDefinitions();
         return service;
     }
 
