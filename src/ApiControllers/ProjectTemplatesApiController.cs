@@ -113,7 +113,7 @@ namespace Master.ApiControllers
 
 				templateApiData = _mapper.Map<ProjectTemplateApiData>(template);
 			}
-			catch (Common.Exceptions.NotAuthorizedException)
+			catch (EVVIVIO.Master.Common.Exceptions.NotAuthorizedException)
 			{
 				await AddAuditRecord(LoggableAction.Read, templateId, $"You don't have access to the project template with id: {templateId}");
 				// An access failure is rethrown after auditing, so the exception filter on the
@@ -172,7 +172,7 @@ namespace Master.ApiControllers
 					return Ok(isExistsTemplate);
 				}
 			}
-			catch (Common.Exceptions.NotAuthorizedException ex)
+			catch (EVVIVIO.Master.Common.Exceptions.NotAuthorizedException ex)
 			{
 				if (templateId != null)
 				{
@@ -225,7 +225,7 @@ namespace Master.ApiControllers
                     return Ok(isExistsTemplate);
                 }
             }
-            catch (Common.Exceptions.NotAuthorizedException ex)
+            catch (EVVIVIO.Master.Common.Exceptions.NotAuthorizedException ex)
             {
                 if (inputData.TemplateId != null)
                 {
@@ -662,7 +662,7 @@ namespace Master.ApiControllers
                 {
                     // Thrown so that a missing version takes the same 404 and audit path as a
                     // not-found error raised by the service.
-                    throw new Common.Infrastructure.Exceptions.ItemNotFoundException();
+                    throw new EVVIVIO.Master.Common.Infrastructure.Exceptions.ItemNotFoundException();
                 }
 
                 await AddAuditRecord(LoggableAction.Download, templateId, "Template was downloaded successfully", templateVersion.Name);

@@ -107,14 +107,14 @@ namespace Master.ApiControllers
 				IpAddressHelper.Get(Request),
 				Request.Headers.UserAgent.ToString());
 
-			// Strategies are tried in the order returned; the first that reports Success issues
+			// Strategies are tried in the order returned; the first that reports Authenticated issues
 			// the token and the rest are skipped. If none succeeds, or the list is empty, the
 			// request ends as Unauthorized.
 			var strategies = await _authenticationMethodManager.GetActiveStrategiesAsync(true);
 			foreach (var strategy in strategies)
 			{
 				var result = await _authenticationManager.TryAuthenticateAsync(strategy, context);
-				if (result.State == AuthenticationState.Success)
+				if (result.State == AuthenticationState.Authenticated)
 				{
 					var key = await GetJwtSecurityToken(result.CurrentUser);
 					string str = new JwtSecurityTokenHandler().WriteToken(key);

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Reflection;
+using EVVIVIO.Master.Common.Enums;
 
 namespace EVVIVIO.Master.Common.Extensions;
 
@@ -11,4 +12,9 @@ public static class EnumExtensions
     public static string GetDescription(this Enum value) =>
         value.GetType().GetField(value.ToString())?.GetCustomAttribute<DescriptionAttribute>()?.Description
         ?? value.ToString();
+
+    /// <summary>
+    /// The file name extension of the file type, without the dot ("zip").
+    /// </summary>
+    public static string ToExtensionString(this FileType fileType) => fileType.ToString().ToLowerInvariant();
 }

@@ -114,10 +114,9 @@ public sealed class McpRepository : IMcpRepository
       return rows
         .Select(p =>
         {
-          // Only the Password and Secret data types are masked; every other type, including any
+          // Only the Password (secret) data type is masked; every other type, including any
           // added to the enum later, is returned with its stored value in clear text.
-          var isSecret = p.Type is EVVIVIO.Master.Common.Models.Enums.DataType.Password
-            or EVVIVIO.Master.Common.Models.Enums.DataType.Secret;
+          var isSecret = p.Type is EVVIVIO.Master.Common.Models.Enums.DataType.Password;
           return new McpRpaParameter(
             p.Id,
             p.Key,

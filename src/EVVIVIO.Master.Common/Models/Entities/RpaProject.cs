@@ -8,6 +8,7 @@ public class RpaProject : IRestrictedEntity
     public string Name { get; set; } = null!;
     public string? Description { get; set; }
     public bool IsPrivate { get; set; }
+    public bool IsDeleted { get; set; }
     public DateTime CreatedOn { get; set; }
     public DateTime? ModifiedOn { get; set; }
     public long? AccessGroupId { get; set; }

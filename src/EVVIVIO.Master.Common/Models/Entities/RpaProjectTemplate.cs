@@ -14,6 +14,7 @@ public class RpaProjectTemplate : IRestrictedEntity
     public DateTime? ModifiedOn { get; set; }
     public long? AccessGroupId { get; set; }
     public AccessGroup? AccessGroup { get; set; }
+    public bool IsDeleted { get; set; }
     public long? ActiveVersionId { get; set; }
     public RpaProjectTemplateVersion? ActiveVersion { get; set; }
     public ICollection<RpaProjectTemplateVersion> TemplateVersions { get; set; } = new List<RpaProjectTemplateVersion>();

@@ -20,5 +20,9 @@ public class RpaProjectTemplateVersion : IEntity
     public long Size { get; set; }
     public string? CreatedBy { get; set; }
     public DateTime CreatedOn { get; set; }
+    /// <summary>
+    /// The name of the template the version belongs to.
+    /// </summary>
+    public string? Name => ProjectTemplate?.Name;
     public string DownloadFileName => FileName;
 }

@@ -19,6 +19,10 @@ public class RpaProjectVersion : IEntity
     public Guid FileId { get; set; }
     public long Size { get; set; }
     public DateTime CreatedOn { get; set; }
+    /// <summary>
+    /// The name of the project the version belongs to.
+    /// </summary>
+    public string? Name => Project?.Name;
     public string DownloadFileName => $"{Project?.Name}.{Version}.{FileType.ToString().ToLowerInvariant()}";
     public string? CreatedBy { get; set; }
     public string? ModifiedBy { get; set; }

@@ -15,7 +15,9 @@ public class SchedulerListItem
     public IdNameItem WorkflowDefinition { get; set; }
 
     [ColumnDefinition]
-    public IdNameItem ScheduleDefinition { get; set; }
+    public SchedulerListScheduleDefinitionItem ScheduleDefinition { get; set; }
+
+    public string? JobId { get; set; }
 
     [ColumnDefinition]
     public bool IsActive { get; set; }

@@ -9,6 +9,10 @@ public class WorkDefinitionListItem
 
     public string Name { get; set; }
 
+    public string? Description { get; set; }
+
+    public long? QueueId { get; set; }
+
     public WorkDefinitionListProjectItem Project { get; set; }
 
     public WorkDefinitionListStatusItem Status { get; set; }

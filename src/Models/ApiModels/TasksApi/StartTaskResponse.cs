@@ -5,4 +5,4 @@ namespace Master.Models.ApiModels.TasksApi;
 /// <summary>
 /// Result of starting a task. The queue item id defaults to null when none is given.
 /// </summary>
-public record StartTaskResponse(TaskStartStatus Status, string Message, int? TaskQueueId, int? TaskQueueItemId = null);
+public record StartTaskResponse(WorkItemStartStatus Status, string Message, int? TaskQueueId, int? TaskQueueItemId = null);
