@@ -106,12 +106,12 @@ public class TokenService : ITokenIssuer, ITokenRevocationService
         return new TokenExchangeResult
         {
             IsSuccess = true,
-            Data = new Dictionary<string, object>
+            Data = new TokenExchangeData
             {
-                ["access_token"] = new JwtSecurityTokenHandler().WriteToken(jwt),
-                ["token_type"] = "Bearer",
-                ["expires_in"] = (int)lifetime.TotalSeconds,
-                ["refresh_token"] = refreshToken
+                AccessToken = new JwtSecurityTokenHandler().WriteToken(jwt),
+                TokenType = "Bearer",
+                ExpiresIn = (int)lifetime.TotalSeconds,
+                RefreshToken = refreshToken
             }
         };
     }

@@ -11,5 +11,5 @@ public class TokenExchangeResult
 
     public string? ErrorDescription { get; set; }
 
-    public object? Data { get; set; }
+    public TokenExchangeData? Data { get; set; }
 }
