@@ -56,12 +56,12 @@ public class TokenServiceTests(DatabaseFixture fixture)
         Assert.True(first.IsSuccess);
         Assert.Equal("invalid_grant", (await service.ExchangeAuthorizationCodeAsync("code1", default)).ErrorCode);
 
-        var refresh = (string)((IDictionary<string, object>)first.Data)["refresh_token"];
+        var refresh = first.Data!.RefreshToken;
         var second = await service.RefreshTokensAsync(refresh, default);
         Assert.True(second.IsSuccess);
         Assert.Equal("revoked_token", (await service.RefreshTokensAsync(refresh, default)).ErrorCode);
 
-        var newRefresh = (string)((IDictionary<string, object>)second.Data)["refresh_token"];
+        var newRefresh = second.Data!.RefreshToken;
         await service.RevokeRefreshTokenAsync(newRefresh, "test", default);
         Assert.Equal("revoked_token", (await service.RefreshTokensAsync(newRefresh, default)).ErrorCode);
     }
