@@ -5,7 +5,7 @@ namespace Master.Api.Extensions;
 
 public static class CreatedResponseExtensions
 {
-    public static IActionResult CreatedResponse(object createdObject, string? fields = null)
+    public static IActionResult CreatedResponse(this object createdObject, string? fields = null)
     {
         var fieldSet = new HashSet<string>(fields?.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries) ?? Array.Empty<string>(),StringComparer.OrdinalIgnoreCase);
 

@@ -5,7 +5,7 @@ using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.Contracts.Requests.V2.Agents;
 using EVVIVIO.Master.Contracts.Responses.V2.Agents;
-using Master.Models.Enums;
+using EVVIVIO.Master.Common.Models.Enums;
 
 namespace Master.Api.Mappings;
 

@@ -62,7 +62,7 @@ public class HostFilterSetTypeConverter : ITypeConverter<HostListRequest, HostFa
             // The group id is sent as text tagged Number with an Equals test, so only hosts in
             // exactly that group match; with no id the list stays empty and hosts from every group
             // are returned.
-            customFilters.Add(new CustomFilterItem { FieldId = "AccessGroup.Id", Value = source.AccessGroupId.Value.ToString(), ValueType = FilterValueTypes.Number, FilterElement = FilterElements.Equals });
+            customFilters.Add(new CustomFilterItem { FieldId = "AccessGroup.Id", Value = source.AccessGroupId.Value.ToString(), ValueType = FilterValueTypes.Number, FilterElement = FilterElements.IsEqualTo });
         }
 
         HostFacadeListFilter hostFacadeList = new()

@@ -3,7 +3,6 @@ using AutoMapper;
 using Master.Api.Controllers;
 using Master.Api.Extensions;
 using Master.Attributes;
-using Master.Models.Enums;
 using Master.UserAuth.Permissions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
