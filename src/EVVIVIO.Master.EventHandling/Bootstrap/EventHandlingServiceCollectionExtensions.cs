@@ -1,4 +1,5 @@
 using EVVIVIO.Master.EventHandling.Abstractions.Services;
+using EVVIVIO.Master.EventHandling.Abstractions.Services.Internal;
 using EVVIVIO.Master.EventHandling.Services;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -9,11 +10,13 @@ namespace EVVIVIO.Master.EventHandling.Bootstrap;
 public static class EventHandlingServiceCollectionExtensions
 {
     /// <summary>
-    /// The event bus, one per process so that its subscriptions are shared.
+    /// The event bus and the in-process message streams (one per message type), one per process so
+    /// that their subscriptions are shared.
     /// </summary>
     public static IServiceCollection AddEventHandling(this IServiceCollection services)
     {
         services.TryAddSingleton<IEventBus, EventBus>();
+        services.TryAddSingleton(typeof(InternalEventObservable<>));
         return services;
     }
 

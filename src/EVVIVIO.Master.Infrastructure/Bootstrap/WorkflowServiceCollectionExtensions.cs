@@ -1,8 +1,11 @@
+using EVVIVIO.Master.EventHandling.Abstractions.Services.Internal;
 using EVVIVIO.Master.Workflows.Core.Engine;
+using EVVIVIO.Master.Workflows.Core.Workflows;
 using EVVIVIO.Master.Workflows.Services;
 using EVVIVIO.Master.Workflows.Services.Contracts;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace EVVIVIO.Master.Infrastructure.Bootstrap;
 
@@ -17,6 +20,9 @@ public static class WorkflowServiceCollectionExtensions
         services.AddSingleton<WorkflowNotificationService>();
         services.AddSingleton<IWorkflowNotificationService>(p => p.GetRequiredService<WorkflowNotificationService>());
         services.AddSingleton<WorkflowRunner>();
+        services.TryAddSingleton(typeof(InternalEventObservable<>));
+        services.AddSingleton<WorkflowResumptions>();
+        services.AddScoped<IWorkflowAwaitingStateService, WorkflowAwaitingStateService>();
         services.AddScoped<IWorkflowSchemaService, WorkflowSchemaService>();
         services.AddScoped<IWorkflowService, WorkflowService>();
         services.AddSingleton<ITagService, TagService>();

@@ -32,6 +32,12 @@ public sealed class ActivityContext
     /// </summary>
     public string? Comment { get; set; }
 
+    /// <summary>
+    /// The port the activity chose by name; the run then follows the links of that port, not those
+    /// of the outcome.
+    /// </summary>
+    public string? Port { get; set; }
+
     public ActivityParameter? Parameter(string name) => Activity.Parameters.FirstOrDefault(p => p.Name == name);
 
     public void SetResult(string name, ActivityDataTypes type, string? value) => Run.SetResult(Activity.Id, new ActivityResult(name, type, value));

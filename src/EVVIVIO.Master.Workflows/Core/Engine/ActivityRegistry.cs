@@ -25,7 +25,8 @@ public sealed class ActivityRegistry
     public ActivityRegistry()
     {
         Register(new StartActivity(), new WaitActivity(), new ConditionActivity(), new CounterActivity(), new SetCounterActivity(),
-            new CheckDateActivity(), new ParallelExecutionActivity(), new MergeGateway(), new SyncGateway());
+            new CheckDateActivity(), new ParallelExecutionActivity(), new MergeGateway(), new SyncGateway(),
+            new ConfirmationActivity());
     }
 
     public IReadOnlyCollection<IActivity> Activities => _activities.Values.OrderBy(a => a.Definition.Name).ToList();

@@ -216,7 +216,8 @@ public sealed class WorkflowRunner
             await WriteLogAsync(log, status, context.Comment);
             Report(run, activity.Id, status, false);
 
-            next = connections.Where(c => c.SourceId == activity.Id && Matches(c.SourcePort, outcome)).ToList();
+            next = connections.Where(c => c.SourceId == activity.Id
+                && (context.Port == null ? Matches(c.SourcePort, outcome) : string.Equals(c.SourcePort, context.Port, StringComparison.OrdinalIgnoreCase))).ToList();
             if (next.Count == 0 && outcome == PortOutcomes.Error)
             {
                 run.Fail($"{name}: {context.Comment}");
