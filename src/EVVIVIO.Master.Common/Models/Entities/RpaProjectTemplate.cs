@@ -17,6 +17,5 @@ public class RpaProjectTemplate : IRestrictedEntity
     public bool IsDeleted { get; set; }
     public long? ActiveVersionId { get; set; }
     public RpaProjectTemplateVersion? ActiveVersion { get; set; }
-    public bool IsDeleted { get; set; }
     public ICollection<RpaProjectTemplateVersion> TemplateVersions { get; set; } = new List<RpaProjectTemplateVersion>();
 }
