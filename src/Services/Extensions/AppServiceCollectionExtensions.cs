@@ -143,6 +143,10 @@ public static class AppServiceCollectionExtensions
         services.AddScoped<IWorkflowStateHistory, WorkflowStateHistory>();
         services.AddScoped<IWorkflowStateHistoryManager, WorkflowStateHistoryManager>();
         services.AddScoped<IWorkflowSequenceInitializer, WorkflowSequenceInitializer>();
+        services.AddScoped<IWorkflowDiagramService, WorkflowDiagramService>();
+        services.AddScoped<Master.Services.WorkflowsUI.Dropdowns.IDropdownLookupService, Master.Services.WorkflowsUI.Dropdowns.DropdownLookupService>();
+        services.AddScoped<Master.Services.WorkflowsUI.Dropdowns.WorkflowParametersBuffer>();
+        services.AddScoped<Master.Services.Htmx.IWorkDefinitionHtmxDataService, Master.Services.Htmx.WorkDefinitionHtmxDataService>();
         return services;
     }
 
@@ -153,7 +157,7 @@ public static class AppServiceCollectionExtensions
     /// </summary>
     public static IServiceCollection AddAppComponents(this IServiceCollection services, IConfiguration configuration)
     {
-        services.AddScoped<IIdentityProvider, ClaimsPrincipalProvider>();
+        services.AddScoped<IIdentityProvider, IdentityProvider>();
         services.AddScoped<IMasterUser, MasterUser>();
         services.AddScoped<IAuditService, EVVIVIO.Master.BusinessLogic.Services.AuditService>();
         services.AddScoped<IMasterPreferencesService, MasterPreferencesService>();

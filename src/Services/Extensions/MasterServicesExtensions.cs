@@ -170,6 +170,7 @@ public static class MasterServicesExtensions
     private static IServiceCollection AddAgentsService(this IServiceCollection service)
     {
         service.AddScoped<IAgentsService, AgentsService>();
+        service.AddScoped<IHostAgentsService, EVVIVIO.Master.BusinessLogic.Services.HostAgentsService>();
         service.AddScoped<IAgentNotificationsService, AgentNotificationsService>();
         service.AddScoped<IAgentDiagnosticsService, AgentDiagnosticsService>();
         service.AddScoped<IAgentConnectionsService, AgentConnectionsService>();
