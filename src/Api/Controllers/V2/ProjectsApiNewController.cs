@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using AutoMapper;
 using FluentValidation;
-using Master.Api.Controllers.V2.Abstract;
 using Master.Api.Extensions;
 using Master.Attributes;
 using Master.Extensions;
@@ -27,7 +26,6 @@ using EVVIVIO.Master.Common.Models;
 using EVVIVIO.Master.Contracts.Models;
 using EVVIVIO.Master.Contracts.Responses.V2.Projects;
 using EVVIVIO.Master.Contracts.Requests.V2.Projects;
-using Master.Api.Validators.V2;
 
 using System;
 using System.Collections.Generic;
