@@ -1,5 +1,6 @@
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.UserAuth;
+using EVVIVIO.Master.NuGetServer.Core.Entities;
 using EVVIVIO.Master.Workflows.Core.Data.Models;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
@@ -61,5 +62,9 @@ public class MasterDbContext : IdentityDbContext<MasterAppUser, MasterAppRole, s
         builder.Entity<RpaProject>().HasOne(p => p.ActiveVersion).WithMany().HasForeignKey(p => p.ActiveVersionId);
         builder.Entity<RpaProjectTemplate>().HasMany(t => t.TemplateVersions).WithOne(v => v.ProjectTemplate).HasForeignKey(v => v.ProjectTemplateId);
         builder.Entity<RpaProjectTemplate>().HasOne(t => t.ActiveVersion).WithMany().HasForeignKey(t => t.ActiveVersionId);
+        // The NuGet feed and the personal access tokens.
+        builder.Entity<PersonalAccessToken>().HasIndex(t => t.TokenHash).IsUnique();
+        builder.Entity<EFNugetDependency>().HasIndex(d => d.Name).IsUnique();
+        builder.Entity<EFNugetDependencyVersion>().HasIndex(v => new { v.NugetDependencyId, v.Version }).IsUnique();
     }
 }

@@ -34,5 +34,10 @@ public class Host : IEntity, IRestrictedEntity
     /// </summary>
     public DateTime? LastPing { get; set; }
 
+    /// <summary>
+    /// What the host service reported about its machine.
+    /// </summary>
+    public string? ClientInfo { get; set; }
+
     public ICollection<Agent> Agents { get; set; } = new List<Agent>();
 }

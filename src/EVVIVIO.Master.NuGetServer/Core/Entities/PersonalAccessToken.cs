@@ -11,6 +11,11 @@ public class PersonalAccessToken
     public string TokenPrefix { get; set; } = string.Empty;
 
     /// <summary>
+    /// SHA-256 of the token (hex); the token itself is not stored.
+    /// </summary>
+    public string TokenHash { get; set; } = string.Empty;
+
+    /// <summary>
     /// Comma-separated scope names.
     /// </summary>
     public string Scopes { get; set; } = string.Empty;

@@ -5,5 +5,6 @@ namespace EVVIVIO.Master.NuGetServer.Core.Services.Indexing;
 /// </summary>
 public enum PackageIndexingResult
 {
+    Success,
     PackageAlreadyExists,
 }
