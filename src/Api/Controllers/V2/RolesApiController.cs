@@ -3,7 +3,6 @@ using Asp.Versioning;
 using AutoMapper;
 using Master.Api.Controllers;
 using Master.Api.Extensions;
-using Master.Api.Workflows;
 using Master.Attributes;
 using Master.UserAuth.Permissions;
 using Microsoft.AspNetCore.Authorization;
@@ -123,7 +122,7 @@ public class RolesApiController : AbstractApiController
     [HttpPost]
     [PermissionAuthorize(PermissionEnum.AdminUsersRolesManage)]
     [ProducesResponseType(200)]
-    [ApiAudit(false, LoggableAction.Create, null, "{Parameters[\"id\"]}")]
+    [ApiAudit(false, LoggableAction.Create, null, "{Locals[\"role!.Id\"]}")]
     public async Task<IActionResult> Create([FromBody] RoleCreateRequest request, [FromQuery] string? fields)
     {
         if (!ModelState.IsValid)
@@ -167,7 +166,7 @@ public class RolesApiController : AbstractApiController
             await _roleWriteService.AddClaimAsync(role.Id, new Claim(RolePermissionClaimType, perm));
         }
 
-        // Records the new role's Id for the audit entry's "{Parameters[\"id\"]}" template.
+        // Records the new role's Id for the audit entry's "{Locals[\"role!.Id\"]}" template.
         AuditVar(role!.Id);
         var responseModel = await CreateRoleResponseModel(role);
         return responseModel.CreatedResponse(fields);
@@ -228,6 +227,9 @@ public class RolesApiController : AbstractApiController
         var permissionClaims = claims.Where(c => c.Type == RolePermissionClaimType).ToList();
         var currentPermissions = permissionClaims.Select(c => c.Value);
 
+        // Must run before the removals so an implied AdminUsersRead the role holds is kept, and
+        // before addedClaims so one the role lacks is added as a claim.
+        EnsureAdminUsersReadPermission(permissions);
         // Only claims of the RolePermission type are touched; other claim types on the role are
         // left as they are.
         var removedClaims = permissionClaims.Where(c => !permissions.Contains(c.Value));
@@ -236,9 +238,6 @@ public class RolesApiController : AbstractApiController
             await _roleWriteService.RemoveClaimAsync(role.Id, claim);
         }
 
-        // Must run before addedClaims is computed so an implied AdminUsersRead that the role lacks
-        // is added as a claim.
-        EnsureAdminUsersReadPermission(permissions);
         // currentPermissions is a deferred query over permissionClaims, which is materialized, so
         // it reflects the claims as read before the removals above.
         var addedClaims = permissions.Where(c => !currentPermissions.Contains(c));
@@ -331,9 +330,8 @@ public class RolesApiController : AbstractApiController
         var invalidPermissions = new List<string>();
         foreach (var perm in permissions)
         {
-            // Enum.TryParse also accepts numeric strings and ignores surrounding whitespace, so
-            // "5" passes as valid here.
-            if (!Enum.TryParse<PermissionEnum>(perm, out _))
+            // Only member names are valid: Enum.TryParse would also pass numeric strings such as "5".
+            if (!Enum.GetNames<PermissionEnum>().Contains(perm))
             {
                 invalidPermissions.Add(perm);
             }

@@ -95,7 +95,7 @@ public class UserGroupsApiController : AbstractApiController
     [HttpPost]
     [ProducesResponseType(200, Type = typeof(UserGroupListResponseItem))]
     [PermissionAuthorize(PermissionEnum.CreateUserGroup)]
-    [ApiAudit(changedObjectTemplate: "{Parameters[\"id\"]}", action: LoggableAction.Create)]
+    [ApiAudit(changedObjectTemplate: "{Locals[\"created.Id\"]}", action: LoggableAction.Create)]
     public async Task<IActionResult> Create([FromBody] UserGroupCreateRequest request, string? fields)
     {
         if (!ModelState.IsValid)
@@ -115,8 +115,8 @@ public class UserGroupsApiController : AbstractApiController
         // List and GetById.
         var createdItem = await _userGroupService.GetListItemByIdAsync(created.Id);
         var responseItem = _mapper.Map<UserGroupListResponseItem>(createdItem);
-        SetCreatedLocations(id: created.Id, action: "userGroups", controllerName: "userGroups");
-        // Records the new ID for the audit entry, whose template reads Parameters["id"]; the
+        SetCreatedLocations(createdId: created.Id, apiPathTemplate: "userGroups", editPathTemplate: "userGroups");
+        // Records the new ID for the audit entry, whose template reads Locals["created.Id"]; the
         // request itself has no id route value.
         AuditVar(created.Id);
         return responseItem.CreatedResponse(fields);

@@ -123,7 +123,7 @@ public class UsersApiController : AbstractApiController
         return Ok(new UserListResponse(items));
     }
 
-    [HttpGet("{changedObjectTemplate:guid}")]
+    [HttpGet("{userId:guid}")]
     [ProducesResponseType(200)]
     [PermissionAuthorize(PermissionEnum.Users)]
     public async Task<IActionResult> GetById([BindRequired] Guid userId)
@@ -134,7 +134,7 @@ public class UsersApiController : AbstractApiController
         return Ok(response);
     }
 
-    [HttpPatch("{changedObjectTemplate:guid}/status")]
+    [HttpPatch("{userId:guid}/status")]
     [ProducesResponseType(200)]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
     [ApiAudit(action: LoggableAction.EditUserStatus, changedObjectTemplate: "{Parameters[\"userId\"]}")]
@@ -187,7 +187,7 @@ public class UsersApiController : AbstractApiController
         };
     }
 
-    [HttpPut("{changedObjectTemplate:guid}/password")]
+    [HttpPut("{userId:guid}/password")]
     [ProducesResponseType(200)]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
     [ApiAudit(action: LoggableAction.EditUserPassword, changedObjectTemplate: "{Parameters[\"userId\"]}")]
@@ -201,7 +201,7 @@ public class UsersApiController : AbstractApiController
         }
 
         // The password and the change-required flag are passed on unchanged. The audit attribute
-        // sets saveRequest to false, so the request body is not stored with the audit record.
+        // record does not store the request body.
         var result = await _userListService.UpdateUserPassword(
             userId,
             request.NewPassword,
@@ -220,7 +220,7 @@ public class UsersApiController : AbstractApiController
     [HttpPost]
     [ProducesResponseType(typeof(MasterUserOperationResult), 200)]
     [PermissionAuthorize(PermissionEnum.Users_Create)]
-    [ApiAudit(changedObjectTemplate: "{Locals[\"result.User.Id\"]}")]
+    [ApiAudit(changedObjectTemplate: "{Locals[\"auditResult.User.Id\"]}")]
     public async Task<IActionResult> CreateUser(
         [FromBody] CreateUserRequest request,
         string? fields)
@@ -275,7 +275,7 @@ public class UsersApiController : AbstractApiController
         };
     }
 
-    [HttpPost("{changedObjectTemplate:guid}/auth")]
+    [HttpPost("{userId:guid}/auth")]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
     [ApiAudit(action: LoggableAction.AddUserAuth, changedObjectTemplate: "{Parameters[\"userId\"]}")]
     public async Task<IActionResult> AddExternalAuthentication(
@@ -307,7 +307,7 @@ public class UsersApiController : AbstractApiController
         };
     }
 
-    [HttpDelete("{changedObjectTemplate:guid}/auth")]
+    [HttpDelete("{userId:guid}/auth")]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
     [ApiAudit(action: LoggableAction.RemoveUserAuth, changedObjectTemplate: "{Parameters[\"userId\"]}")]
     public async Task<IActionResult> RemoveActiveDirectoryAuthentication(
@@ -330,7 +330,7 @@ public class UsersApiController : AbstractApiController
         };
     }
 
-    [HttpPut("{changedObjectTemplate:guid}")]
+    [HttpPut("{userId:guid}")]
     [PermissionAuthorize(PermissionEnum.Users_Edit)]
     [ApiAudit(action: LoggableAction.EditUser, changedObjectTemplate: "{Parameters[\"userId\"]}")]
     public async Task<IActionResult> UpdateUser(Guid userId, [BindRequired] UpdateMasterUserRequest request)
