@@ -119,7 +119,7 @@ public class SettingsService(
             AgentsCount = await _databaseFactory.CountAsync<EVVIVIO.Master.Common.Models.Entities.Agent>(c => true),
             ConnectedAgentsCount = (await _agentConnectionsService.GetConnectedAgentsAsync()).Count,
             ProcessesCount = await _databaseFactory.CountAsync<EVVIVIO.Master.Workflows.Core.Data.Models.WorkflowSchema>(p => !p.IsDeleted),
-            ProcessesInWorkCount = await _databaseFactory.CountAsync<EVVIVIO.Master.Workflows.Core.Data.Models.WorkflowSchema>(ph => ph.LastStatus == EVVIVIO.Master.Common.Enums.Workflow.WorkflowStatus.ReproductionStarted),
+            ProcessesInWorkCount = await _databaseFactory.CountAsync<EVVIVIO.Master.Workflows.Core.Data.Models.WorkflowSchema>(ph => ph.LastStatus == EVVIVIO.Master.Workflows.Contracts.Models.WorkflowStatuses.Running),
             MaintenanceModeHardStopTime = mode == MaintenanceMode.MaintenanceHardStop
                 ? GetMaintenanceModeHartStopTime()
                 : null,
@@ -185,7 +185,7 @@ public class SettingsService(
 
     public async Task<string> GetSettingsRecordAsync(SettingType settingType)
     {
-        var result = await _databaseFactory.QuerySingleAsync(
+        var result = await _databaseFactory.QuerySingleAsync<Setting>(
             async settings => await settings.FirstOrDefaultAsync(p => p.SettingType == settingType), null);
 
         // A missing row gives an empty string, which callers' TryParse treats as unparsable.
@@ -193,7 +193,7 @@ public class SettingsService(
     }
 
     public async Task<Setting?> GetSettingAsync(SettingType settingType) =>
-        await _databaseFactory.QuerySingleAsync(
+        await _databaseFactory.QuerySingleAsync<Setting>(
             async settings => await settings.FirstOrDefaultAsync(p => p.SettingType == settingType), null);
 
     private DateTime? GetMaintenanceModeHartStopTime()
@@ -239,7 +239,7 @@ public class SettingsService(
 
     public async Task<int> GetCsvExportLimitAsync()
     {
-        var setting = await _databaseFactory.QuerySingleAsync(
+        var setting = await _databaseFactory.QuerySingleAsync<Setting>(
             async settings => await settings.FirstOrDefaultAsync(s => s.SettingType == SettingType.ExportLimit), null);
 
         // Default of 10000 when the row is missing or its value is not an integer.
@@ -254,7 +254,7 @@ public class SettingsService(
 
     public async Task<Dictionary<SettingType, string>> GetAllSettingsAsync()
     {
-        return await _databaseFactory.QueryAsync(
+        return await _databaseFactory.QueryAsync<Setting, Dictionary<SettingType, string>>(
             settings => settings.ToDictionaryAsync(p => p.SettingType, p => p.Value),
             null);
     }

@@ -10,7 +10,7 @@ namespace EVVIVIO.Master.BusinessLogic.Services;
 /// RPA projects and their versions as the system reads them (no access group restriction: the
 /// callers check the rights on the project they get).
 /// </summary>
-public class ProjectService : IProjectService
+public class ProjectService : IProjectService, IVersionedStoredEntityService<RpaProject, RpaProjectVersion>
 {
     private readonly IMasterDatabaseFactory _factory;
 

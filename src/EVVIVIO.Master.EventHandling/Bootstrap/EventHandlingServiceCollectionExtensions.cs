@@ -1,3 +1,4 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services.EventHandling;
 using EVVIVIO.Master.EventHandling.Abstractions.Services;
 using EVVIVIO.Master.EventHandling.Abstractions.Services.Internal;
 using EVVIVIO.Master.EventHandling.Services;
@@ -21,10 +22,14 @@ public static class EventHandlingServiceCollectionExtensions
     }
 
     /// <summary>
-    /// The event subscription, event type and event log services. Their implementations
-    /// (IEventSubscriptionService, ICustomEventTypeService, IEventLogService) are not written yet;
-    /// they join here when they are.
+    /// The event bus with the event subscription, event type and event log services.
     /// </summary>
     public static IServiceCollection AddEventHandling(this IServiceCollection services, IConfiguration configuration)
-        => services.AddEventHandling();
+    {
+        services.AddEventHandling();
+        services.TryAddScoped<IEventSubscriptionService, EventSubscriptionService>();
+        services.TryAddScoped<ICustomEventTypeService, CustomEventTypeService>();
+        services.TryAddScoped<IEventLogService, EventLogService>();
+        return services;
+    }
 }

@@ -10,9 +10,11 @@ public static class StorageServiceCollectionExtensions
 {
     /// <summary>
     /// The warehouse (outside storage of files): IWarehouseSettingsProvider,
-    /// IWarehouseConnectionFactory, IWarehouseSettingsToEntityService.
+    /// IWarehouseSettingsToEntityService; IWarehouseConnectionFactory joins when it is written.
     /// </summary>
-    public static IServiceCollection AddAppWarehouse(this IServiceCollection services) => services;
+    public static IServiceCollection AddAppWarehouse(this IServiceCollection services) => services
+        .AddScoped<EVVIVIO.Master.BusinessLogic.Abstractions.Services.IWarehouseSettingsProvider, EVVIVIO.Master.BusinessLogic.Services.WarehouseSettingsProvider>()
+        .AddScoped<EVVIVIO.Master.BusinessLogic.Abstractions.Services.IWarehouseSettingsToEntityService, EVVIVIO.Master.BusinessLogic.Services.WarehouseSettingsToEntityService>();
 
     /// <summary>
     /// The NuGet feed: IPersonalAccessTokenService, IPackageIndexingService, IPackageMetadataService.

@@ -61,6 +61,49 @@ public class LdapProvider : IAdProvider
         return entries.Cast<SearchResultEntry>().Select(e => Value(e, "cn")).OfType<string>().Distinct().Order().ToList();
     }
 
+    /// <summary>
+    /// Login names of the members of the directory group with the given common name: memberUid
+    /// values as they are, member and uniqueMember entries read for their login name.
+    /// </summary>
+    public async Task<List<string>> GetGroupMemberLoginsAsync(string group)
+    {
+        var logins = new List<string>();
+        var groups = await SearchAsync($"(&(|(objectClass=group)(objectClass=groupOfNames)(objectClass=groupOfUniqueNames)(objectClass=posixGroup))(cn={Escape(group)}))",
+            "member", "uniqueMember", "memberUid");
+        foreach (SearchResultEntry entry in groups)
+        {
+            logins.AddRange(Values(entry, "memberUid"));
+            foreach (var dn in Values(entry, "member").Concat(Values(entry, "uniqueMember")))
+            {
+                var member = (await SearchAsync("(objectClass=*)", dn, SearchScope.Base, "sAMAccountName", "uid", "cn")).Cast<SearchResultEntry>().FirstOrDefault();
+                var login = member == null ? null : Value(member, "sAMAccountName") ?? Value(member, "uid") ?? Value(member, "cn");
+                if (login != null) logins.Add(login);
+            }
+        }
+        return logins.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+    }
+
+    /// <summary>
+    /// Whether the directory user with the login name (sAMAccountName, uid or cn) binds with the
+    /// password; false when there is no such user or the directory refuses the credentials.
+    /// </summary>
+    public async Task<bool> CheckCredentialsAsync(string login, string password)
+    {
+        if (string.IsNullOrEmpty(password)) return false;
+        var entry = (await SearchAsync($"(|(sAMAccountName={Escape(login)})(uid={Escape(login)})(cn={Escape(login)}))", "cn")).Cast<SearchResultEntry>().FirstOrDefault();
+        if (entry == null) return false;
+        using var connection = await ConnectAsync(new NetworkCredential(entry.DistinguishedName, password));
+        try
+        {
+            connection.Bind();
+            return true;
+        }
+        catch (LdapException e) when (e.ErrorCode == 49)
+        {
+            return false;
+        }
+    }
+
     private async Task<Dictionary<SettingType, string?>> GetSettingsAsync()
     {
         if (_cache.TryGetValue(SettingsCacheKey, out Dictionary<SettingType, string?>? cached) && cached != null)
@@ -70,18 +113,28 @@ public class LdapProvider : IAdProvider
         return settings;
     }
 
-    private async Task<SearchResultEntryCollection> SearchAsync(string filter, params string[] attributes)
+    private async Task<SearchResultEntryCollection> SearchAsync(string filter, params string[] attributes) =>
+        await SearchAsync(filter, null, SearchScope.Subtree, attributes);
+
+    private async Task<SearchResultEntryCollection> SearchAsync(string filter, string? baseDn, SearchScope scope, params string[] attributes)
+    {
+        var settings = await GetSettingsAsync();
+        using var connection = await ConnectAsync(new NetworkCredential(settings.GetValueOrDefault(SettingType.ActiveDirectoryBindingId),
+            settings.GetValueOrDefault(SettingType.ActiveDirectoryBindingSecret)));
+        connection.Bind();
+        var request = new SearchRequest(baseDn ?? BaseDn(settings.GetValueOrDefault(SettingType.ActiveDirectoryDomain)), filter, scope, attributes);
+        return ((SearchResponse)connection.SendRequest(request)).Entries;
+    }
+
+    private async Task<LdapConnection> ConnectAsync(NetworkCredential credential)
     {
         var settings = await GetSettingsAsync();
         var port = int.TryParse(settings.GetValueOrDefault(SettingType.ActiveDirectoryPort), out var p) ? p : 389;
-        using var connection = new LdapConnection(new LdapDirectoryIdentifier(settings.GetValueOrDefault(SettingType.ActiveDirectoryController), port));
+        var connection = new LdapConnection(new LdapDirectoryIdentifier(settings.GetValueOrDefault(SettingType.ActiveDirectoryController), port));
         connection.SessionOptions.ProtocolVersion = 3;
         connection.AuthType = AuthType.Basic;
-        connection.Credential = new NetworkCredential(settings.GetValueOrDefault(SettingType.ActiveDirectoryBindingId),
-            settings.GetValueOrDefault(SettingType.ActiveDirectoryBindingSecret));
-        connection.Bind();
-        var request = new SearchRequest(BaseDn(settings.GetValueOrDefault(SettingType.ActiveDirectoryDomain)), filter, SearchScope.Subtree, attributes);
-        return ((SearchResponse)connection.SendRequest(request)).Entries;
+        connection.Credential = credential;
+        return connection;
     }
 
     /// <summary>
@@ -90,8 +143,10 @@ public class LdapProvider : IAdProvider
     private static string BaseDn(string? domain) =>
         string.IsNullOrEmpty(domain) || domain.Contains('=') ? domain ?? "" : string.Join(",", domain.Split('.').Select(part => "DC=" + part));
 
-    private static string? Value(SearchResultEntry entry, string attribute) =>
-        entry.Attributes[attribute]?.GetValues(typeof(string)).OfType<string>().FirstOrDefault();
+    private static string? Value(SearchResultEntry entry, string attribute) => Values(entry, attribute).FirstOrDefault();
+
+    private static IEnumerable<string> Values(SearchResultEntry entry, string attribute) =>
+        entry.Attributes[attribute]?.GetValues(typeof(string)).OfType<string>() ?? [];
 
     /// <summary>
     /// Escapes a value for an LDAP search filter (RFC 4515).

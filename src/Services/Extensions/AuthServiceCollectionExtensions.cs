@@ -94,10 +94,16 @@ public static class AuthServiceCollectionExtensions
     }
 
     /// <summary>
-    /// The directory (LDAP) settings service. Its implementation of IActiveDirectorySettingsService
-    /// is not written yet; it joins here when it is.
+    /// The directory (LDAP) settings, the directory lookups and the directory group synchronizer.
     /// </summary>
-    public static IServiceCollection AddActiveDirectorySettingsService(this IServiceCollection services) => services;
+    public static IServiceCollection AddActiveDirectorySettingsService(this IServiceCollection services)
+    {
+        services.AddScoped<IActiveDirectorySettingsService, ActiveDirectorySettingsService>();
+        services.AddScoped<EVVIVIO.Master.Infrastructure.UserAuth.LdapProvider>();
+        services.AddScoped<EVVIVIO.Master.Infrastructure.UserAuth.ActiveDirectoryProvider>();
+        services.AddScoped<IActiveDirectoryGroupsSynchronizer, ActiveDirectoryGroupsSynchronizer>();
+        return services;
+    }
 
     /// <summary>
     /// Sign-in, lockout, token and licence services.
@@ -112,6 +118,13 @@ public static class AuthServiceCollectionExtensions
         services.AddScoped<IMasterLicenseManager, MasterLicenseManager>();
         services.AddSingleton<IDesktopSsoService, DesktopSsoService>();
         services.AddScoped<IAppAuthenticationService, AppAuthenticationService>();
+        services.AddScoped<PasswordAuthenticationStrategy>();
+        services.AddScoped<DirectoryAuthenticationStrategy>();
+        services.AddScoped<IAuthenticationMethodManager, AuthenticationMethodManager>();
+        services.AddScoped<IAuthenticationManager, AuthenticationManager>();
+        services.AddScoped<EVVIVIO.Master.Common.Services.Abstractions.IUserLockoutService, UserLockoutService>();
+        services.AddScoped<EVVIVIO.Master.Common.Services.Abstractions.IUserUnblockService, UserUnblockService>();
+        services.AddScoped<IMasterLicenseListService, MasterLicenseListService>();
         return services;
     }
 

@@ -421,6 +421,7 @@ public static class MasterServicesExtensions
     private static IServiceCollection AddSystemService(this IServiceCollection services)
     {
         services.AddScoped<ISystemService, SystemService>();
+        services.AddScoped<ISettingsService, global::Master.Services.SettingsService>();
         return services;
     }
 

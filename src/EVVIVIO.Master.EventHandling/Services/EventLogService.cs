@@ -1,0 +1,61 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services.EventHandling;
+using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Infrastructure.Exceptions;
+using EVVIVIO.Master.EventHandling.Abstractions.Enums;
+using EVVIVIO.Master.EventHandling.Core.Data.Models;
+using Master.Models.EventHandling.Response;
+using Microsoft.EntityFrameworkCore;
+
+namespace EVVIVIO.Master.EventHandling.Services;
+
+/// <summary>
+/// The received events with the runs of their handlers.
+/// </summary>
+public class EventLogService(IMasterDatabaseFactory databaseFactory) : IEventLogService
+{
+    public async Task<EventLogDetailsResponse?> GetByIdAsync(long id)
+    {
+        var log = await databaseFactory.GetByIdAsync<EventLog>(id, q => q
+            .Include(l => l.CustomEventType)
+            .Include(l => l.HandlerLogs).ThenInclude(h => h.EventSubscription));
+        return log == null ? null : new EventLogDetailsResponse
+        {
+            Id = log.Id, CustomEventTypeId = log.CustomEventTypeId, CustomEventTypeName = log.CustomEventType?.Name,
+            SystemEventTypeName = log.SystemEventTypeName, EventData = log.EventData, Metadata = log.Metadata, Status = log.Status,
+            CreatedOn = log.CreatedOn, ProcessedDate = log.ProcessedDate, Error = log.Error,
+            RelatedEntityId = log.RelatedEntityId, RelatedEntityType = log.RelatedEntityType,
+            HandlerLogs = log.HandlerLogs.OrderBy(h => h.StartedDate).Select(h => new EventHandlerLogResponse
+            {
+                Id = h.Id, EventSubscriptionId = h.EventSubscriptionId, EventSubscriptionName = h.EventSubscription.Name,
+                HandlerType = h.EventSubscription.HandlerType,
+                Status = h.Status == EventHandlerStatuses.Success ? HandlerExecutionStatus.Completed : HandlerExecutionStatus.Error,
+                RetryCount = h.RetryCount, StartedDate = h.StartedDate, CompletedDate = h.CompletedDate, Result = h.Result,
+                Error = h.Error, ExecutionTime = h.ExecutionTime,
+            }).ToList(),
+        };
+    }
+
+    /// <summary>
+    /// Puts a failed event back to Pending (its error cleared) and counts a retry on each of its
+    /// failed handler runs.
+    /// </summary>
+    public Task RetryAsync(long id) => databaseFactory.RunInTransactionAsync(async db =>
+    {
+        var log = await db.FindAsync<EventLog>(l => l.Id == id, q => q.Include(l => l.HandlerLogs))
+                  ?? throw new ItemNotFoundException($"Event log {id} not found");
+        if (log.Status != EventStatus.Failed)
+        {
+            throw new InvalidOperationException($"Event log {id} has not failed");
+        }
+
+        log.Status = EventStatus.Pending;
+        log.Error = null;
+        log.ProcessedDate = null;
+        foreach (var handler in log.HandlerLogs.Where(h => h.Status == EventHandlerStatuses.Failed))
+        {
+            handler.RetryCount++;
+        }
+
+        await db.CommitAsync();
+    });
+}

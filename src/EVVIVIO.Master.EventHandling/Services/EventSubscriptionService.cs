@@ -1,0 +1,119 @@
+using System.Text.Json;
+using EVVIVIO.Master.Common.Identity;
+using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Infrastructure.Exceptions;
+using EVVIVIO.Master.EventHandling.Abstractions.Enums;
+using EVVIVIO.Master.EventHandling.Abstractions.Models;
+using EVVIVIO.Master.EventHandling.Abstractions.Services;
+using EVVIVIO.Master.EventHandling.Core.Data.Models;
+using Master.Common;
+using Microsoft.EntityFrameworkCore;
+
+namespace EVVIVIO.Master.EventHandling.Services;
+
+/// <summary>
+/// Event subscriptions of the user's access groups. The handler configuration is stored as JSON
+/// (read back with JsonElement values); every change reloads the event bus's subscriptions.
+/// </summary>
+public class EventSubscriptionService(
+    IMasterDatabaseFactory databaseFactory,
+    IEventBus eventBus,
+    IMasterUser user,
+    IDateTimeProvider dateTimeProvider) : IEventSubscriptionService
+{
+    public async Task<EventSubscriptionModelEdit> GetByIdAsync(long id, CancellationToken cancellationToken = default)
+    {
+        var subscription = await databaseFactory.GetByIdAsync<EventSubscription>(id, q => q.Include(s => s.AccessGroup), user, cancellationToken)
+                           ?? throw new ItemNotFoundException($"Event subscription {id} not found");
+        return new EventSubscriptionModelEdit
+        {
+            Id = subscription.Id,
+            Name = subscription.Name,
+            InternalEventMessageName = subscription.InternalEventMessageName,
+            HandlerType = subscription.HandlerType,
+            HandlerConfiguration = Deserialize(subscription.HandlerConfiguration),
+            IsActive = subscription.IsActive,
+            AccessGroupId = subscription.AccessGroupId,
+            AccessGroupName = subscription.AccessGroup?.Name,
+        };
+    }
+
+    public async Task<EventSubscriptionModelEdit> CreateAsync(EventSubscriptionModelNew model, CancellationToken cancellationToken = default)
+    {
+        var subscription = new EventSubscription
+        {
+            Name = model.Name,
+            InternalEventMessageName = model.InternalEventMessageName,
+            HandlerType = model.HandlerType,
+            HandlerConfiguration = JsonSerializer.Serialize(model.HandlerConfiguration ?? new()),
+            IsActive = model.IsActive,
+            AccessGroupId = model.AccessGroupId,
+            Author = user.Login,
+            CreatedOn = dateTimeProvider.Now,
+        };
+        await databaseFactory.RunInTransactionAsync(async db =>
+        {
+            db.Insert(subscription);
+            await db.CommitAsync(cancellationToken);
+        }, cancellationToken);
+        await eventBus.RefreshInternalSubscriptionsAsync(cancellationToken);
+        return await GetByIdAsync(subscription.Id, cancellationToken);
+    }
+
+    public async Task<EventSubscriptionModelEdit> UpdateAsync(EventSubscriptionModelEdit model, CancellationToken cancellationToken = default)
+    {
+        await GetByIdAsync(model.Id, cancellationToken);
+        await databaseFactory.RunInTransactionAsync(async db =>
+        {
+            var subscription = await db.FindAsync<EventSubscription>(s => s.Id == model.Id, cancellationToken: cancellationToken)
+                               ?? throw new ItemNotFoundException($"Event subscription {model.Id} not found");
+            subscription.Name = model.Name;
+            subscription.InternalEventMessageName = model.InternalEventMessageName;
+            subscription.HandlerType = model.HandlerType;
+            subscription.HandlerConfiguration = JsonSerializer.Serialize(model.HandlerConfiguration ?? new());
+            subscription.IsActive = model.IsActive;
+            subscription.AccessGroupId = model.AccessGroupId;
+            subscription.ModifiedOn = dateTimeProvider.Now;
+            await db.CommitAsync(cancellationToken);
+        }, cancellationToken);
+        await eventBus.RefreshInternalSubscriptionsAsync(cancellationToken);
+        return await GetByIdAsync(model.Id, cancellationToken);
+    }
+
+    public async Task DeleteAsync(long id, CancellationToken cancellationToken = default)
+    {
+        await GetByIdAsync(id, cancellationToken);
+        await databaseFactory.RunInTransactionAsync(async db =>
+        {
+            var subscription = await db.FindAsync<EventSubscription>(s => s.Id == id, cancellationToken: cancellationToken)
+                               ?? throw new ItemNotFoundException($"Event subscription {id} not found");
+            db.Delete(subscription);
+            await db.CommitAsync(cancellationToken);
+        }, cancellationToken);
+        await eventBus.RefreshInternalSubscriptionsAsync(cancellationToken);
+    }
+
+    /// <summary>
+    /// A subscription uses the entity when an entry of its handler configuration named "...EntityId"
+    /// (the observed or the started entity) holds the id, as a number or as text.
+    /// </summary>
+    public async Task<Dictionary<long, string>> ListSubscriptionsByUsedEntityIdAsync(long entityId, string messageName, EventHandlerTypes? handlerType = null)
+    {
+        var subscriptions = await databaseFactory.QueryAsync<EventSubscription, List<EventSubscription>>(q => q
+            .Where(s => s.InternalEventMessageName == messageName && (handlerType == null || s.HandlerType == handlerType))
+            .ToListAsync());
+        return subscriptions
+            .Where(s => Deserialize(s.HandlerConfiguration).Any(e => e.Key.EndsWith("EntityId", StringComparison.OrdinalIgnoreCase) && IsId(e.Value, entityId)))
+            .ToDictionary(s => s.Id, s => s.Name);
+    }
+
+    private static Dictionary<string, object> Deserialize(string json) =>
+        string.IsNullOrWhiteSpace(json) ? new() : JsonSerializer.Deserialize<Dictionary<string, object>>(json) ?? new();
+
+    private static bool IsId(object value, long id) => value is JsonElement element && element.ValueKind switch
+    {
+        JsonValueKind.Number => element.TryGetInt64(out var number) && number == id,
+        JsonValueKind.String => long.TryParse(element.GetString(), out var text) && text == id,
+        _ => false,
+    };
+}

@@ -1,0 +1,65 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Auth;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Services;
+using EVVIVIO.Master.Common.Enums;
+using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.UserAuth;
+using EVVIVIO.Master.Infrastructure.UserAuth;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
+
+namespace EVVIVIO.Master.UserAuthentication.Core;
+
+/// <summary>
+/// Checks the name and secret of the context with a strategy. A locked-out user is refused before
+/// the secret is checked; a wrong secret counts toward the lockout of <see cref="ILockOutManager"/>;
+/// a success resets the failure count.
+/// </summary>
+public sealed class AuthenticationManager(
+    UserManager<MasterAppUser> userManager,
+    ILockOutManager lockOutManager,
+    IUserWriteService userWriteService,
+    IMasterDatabaseFactory databaseFactory,
+    LdapProvider ldapProvider) : IAuthenticationManager
+{
+    public async Task<AuthenticationResult> TryAuthenticateAsync(IAuthenticationStrategy strategy, AuthenticationContext context)
+    {
+        var directory = strategy switch
+        {
+            DirectoryAuthenticationStrategy => true,
+            PasswordAuthenticationStrategy => false,
+            _ => throw new NotSupportedException($"{strategy.GetType().Name} does not check a name and secret."),
+        };
+        var user = directory ? await FindDirectoryUserAsync(context.Login) : await userManager.FindByNameAsync(context.Login);
+        if (user == null)
+        {
+            return new AuthenticationResult { State = AuthenticationState.Failed };
+        }
+
+        if (lockOutManager.IsLockedOut(user))
+        {
+            return new AuthenticationResult { State = AuthenticationState.Lockout };
+        }
+
+        var valid = directory
+            ? await ldapProvider.CheckCredentialsAsync(context.Login, context.AuthenticationSecret)
+            : await userManager.CheckPasswordAsync(user, context.AuthenticationSecret);
+        if (!valid)
+        {
+            var failed = await lockOutManager.HandleFailedLoginAttemptAsync(user, SignInResult.Failed, directory, context);
+            return new AuthenticationResult { State = failed.IsLockedOut ? AuthenticationState.Lockout : AuthenticationState.Failed };
+        }
+
+        await userWriteService.ResetAccessFailedCountAsync(user.Id);
+        return new AuthenticationResult { State = AuthenticationState.Authenticated, CurrentUser = user };
+    }
+
+    private async Task<MasterAppUser?> FindDirectoryUserAsync(string login)
+    {
+        var name = login.ToLower();
+        var userId = await databaseFactory.QueryAsync<IdentityUserLogin<string>, string?>(q => q
+            .Where(l => l.LoginProvider == ActiveDirectoryGroupsSynchronizer.LoginProvider && l.ProviderDisplayName!.ToLower() == name)
+            .Select(l => l.UserId).FirstOrDefaultAsync());
+        return userId == null ? null : await userManager.FindByIdAsync(userId);
+    }
+}
