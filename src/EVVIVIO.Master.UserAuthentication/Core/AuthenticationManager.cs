@@ -13,11 +13,13 @@ namespace EVVIVIO.Master.UserAuthentication.Core;
 /// <summary>
 /// Checks the name and secret of the context with a strategy. A locked-out user is refused before
 /// the secret is checked; a wrong secret counts toward the lockout of <see cref="ILockOutManager"/>;
-/// a success resets the failure count.
+/// a success resets the failure count. Users are read fresh on each attempt (the lockout is written
+/// in other scopes); the user manager only checks local passwords.
 /// </summary>
 public sealed class AuthenticationManager(
     UserManager<MasterAppUser> userManager,
     ILockOutManager lockOutManager,
+    IUserReadService userReadService,
     IUserWriteService userWriteService,
     IMasterDatabaseFactory databaseFactory,
     LdapProvider ldapProvider) : IAuthenticationManager
@@ -30,7 +32,7 @@ public sealed class AuthenticationManager(
             PasswordAuthenticationStrategy => false,
             _ => throw new NotSupportedException($"{strategy.GetType().Name} does not check a name and secret."),
         };
-        var user = directory ? await FindDirectoryUserAsync(context.Login) : await userManager.FindByNameAsync(context.Login);
+        var user = directory ? await FindDirectoryUserAsync(context.Login) : await userReadService.FindByNameAsync(context.Login);
         if (user == null)
         {
             return new AuthenticationResult { State = AuthenticationState.Failed };
@@ -60,6 +62,6 @@ public sealed class AuthenticationManager(
         var userId = await databaseFactory.QueryAsync<IdentityUserLogin<string>, string?>(q => q
             .Where(l => l.LoginProvider == ActiveDirectoryGroupsSynchronizer.LoginProvider && l.ProviderDisplayName!.ToLower() == name)
             .Select(l => l.UserId).FirstOrDefaultAsync());
-        return userId == null ? null : await userManager.FindByIdAsync(userId);
+        return await userReadService.FindByIdAsync(userId);
     }
 }
