@@ -94,10 +94,12 @@ public static class AuthServiceCollectionExtensions
     }
 
     /// <summary>
-    /// The directory (LDAP) settings, the directory lookups and the directory group synchronizer.
+    /// The directory (LDAP) settings, the directory lookups (their settings cached in process
+    /// memory, also in cluster mode) and the directory group synchronizer.
     /// </summary>
     public static IServiceCollection AddActiveDirectorySettingsService(this IServiceCollection services)
     {
+        services.AddMemoryCache();
         services.AddScoped<IActiveDirectorySettingsService, ActiveDirectorySettingsService>();
         services.AddScoped<EVVIVIO.Master.Infrastructure.UserAuth.LdapProvider>();
         services.AddScoped<EVVIVIO.Master.Infrastructure.UserAuth.ActiveDirectoryProvider>();
