@@ -15,9 +15,11 @@ public static class StorageServiceCollectionExtensions
 {
     /// <summary>
     /// The warehouse (outside storage of files): IWarehouseSettingsProvider,
-    /// IWarehouseConnectionFactory, IWarehouseSettingsToEntityService. Not written yet.
+    /// IWarehouseSettingsToEntityService; IWarehouseConnectionFactory joins when it is written.
     /// </summary>
-    public static IServiceCollection AddAppWarehouse(this IServiceCollection services) => services;
+    public static IServiceCollection AddAppWarehouse(this IServiceCollection services) => services
+        .AddScoped<EVVIVIO.Master.BusinessLogic.Abstractions.Services.IWarehouseSettingsProvider, EVVIVIO.Master.BusinessLogic.Services.WarehouseSettingsProvider>()
+        .AddScoped<EVVIVIO.Master.BusinessLogic.Abstractions.Services.IWarehouseSettingsToEntityService, EVVIVIO.Master.BusinessLogic.Services.WarehouseSettingsToEntityService>();
 
     /// <summary>
     /// The NuGet feed (/api/nuget/v3), its screens and the personal access tokens.
