@@ -20,13 +20,13 @@ public class RpaParameterApiModelValidator : AbstractValidator<RpaParameterApiMo
             .Must(type => Enum.TryParse(type, out DataType _))
             .WithMessage("Unknown parameter type");
 
-        // AuthCredential values may be empty because the secret travels in Login and Password
+        // Credential values may be empty because the secret travels in Login and Password
         // instead; an unparsable Type also fails this rule.
         RuleFor(x => x.Value)
             .Cascade(CascadeMode.Stop)
             .Must((request, value) =>
                 Enum.TryParse(request.Type, out DataType dataType) &&
-                (dataType == DataType.AuthCredential || !string.IsNullOrEmpty(value)))
+                (dataType == DataType.Credential || !string.IsNullOrEmpty(value)))
             .WithMessage("Value should not be empty");
 
         // Only Integer and Boolean values are parsed; other known types pass regardless of value,
@@ -62,9 +62,9 @@ public class RpaParameterApiModelValidator : AbstractValidator<RpaParameterApiMo
         RuleFor(x => x)
             .Must(request =>
                 Enum.TryParse(request.Type, out DataType dataType) &&
-                (dataType != DataType.AuthCredential ||
+                (dataType != DataType.Credential ||
                  !string.IsNullOrEmpty(request.Login) && !string.IsNullOrEmpty(request.Password)))
-            .WithMessage("Login and password should not be empty for parameter with type \"AuthCredential\"");
+            .WithMessage("Login and password should not be empty for parameter with type \"Credential\"");
     }
 
     /// <summary>

@@ -27,7 +27,7 @@ public partial class WorkDefinitionValidator : AbstractValidator<WorkDefinitionA
         RuleFor(x => x.AgentGroupIds).Must(CheckAgentGroups!).WithMessage("At least one agent group is required");
         RuleFor(x => x.ProjectId).MustAsync((x, a) => CheckProjectAsync(x));
         RuleFor(x => x.WorkQueueId).MustAsync(async (x, a) => await CheckWorkQueueAsync(x))
-            .WithMessage(dset => $"{nameof(dset.WorkQueue)} Id: {dset.WorkQueueId} does not exist");
+            .WithMessage(dset => $"WorkQueue Id: {dset.WorkQueueId} does not exist");
         RuleFor(x => x.WorkQueueStartTimeout).Must(x => x is >= 0 or null)
             .WithMessage("Task queue start timeout should be greater than zero");
         // Accepts values from 0 up to but not including 86400. Null means no timeout is set.
