@@ -115,13 +115,13 @@ namespace Master.Api.Mappings
         {
             var value = incomingValue ?? string.Empty;
 
-            // Password and Cred values are always replaced by five asterisks, even when the stored
+            // Password and Credential values are always replaced by five asterisks, even when the stored
             // value is null, so the details response never carries a secret. Unmasked data goes
             // only through the secret details converter.
             return parameterType switch
             {
                 DataType.Password => "*****",
-                DataType.Cred => "*****",
+                DataType.Credential => "*****",
                 _ => value
             };
         }
@@ -140,20 +140,20 @@ namespace Master.Api.Mappings
         {
             var value = incomingValue ?? string.Empty;
 
-            // For Cred the incoming value is ignored and rebuilt from the login and password. For
+            // For Credential the incoming value is ignored and rebuilt from the login and password. For
             // Boolean, a null or empty value is stored as "false"; any other text is kept as it
             // is.
             return parameterType switch
             {
                 DataType.Boolean => string.IsNullOrEmpty(value) ? "false" : value,
-                DataType.Cred => SerializeCredValue(authLogin, authPassword),
+                DataType.Credential => SerializeCredValue(authLogin, authPassword),
                 _ => value
             };
         }
 
         private static string SerializeCredValue(string authLogin, string authPassword)
         {
-            // A Cred parameter must have both a login and a password. Otherwise the whole mapping
+            // A Credential parameter must have both a login and a password. Otherwise the whole mapping
             // of the request fails with an ArgumentException.
             if (string.IsNullOrEmpty(authLogin) || string.IsNullOrEmpty(authPassword))
             {
@@ -169,7 +169,7 @@ namespace Master.Api.Mappings
                 return string.Empty;
             }
 
-            // The stored Cred value is the JSON form of AuthCredentialModel built from the pair.
+            // The stored Credential value is the JSON form of AuthCredentialModel built from the pair.
             return JsonSerializer.Serialize(valueCred);
         }
     }

@@ -97,7 +97,7 @@ public class RpaParameterSecretDetailsResponseConverter : ITypeConverter<RpaPara
 	}
 
     /// <summary>
-    /// Text and Credentials values are passed on as not null even when the incoming value is null.
+    /// Password and Credential values are passed on as not null even when the incoming value is null.
     /// </summary>
     private ParameterValue PrepareParameterValue(string? incomingValue, DataType parameterType)
     {
@@ -105,12 +105,12 @@ public class RpaParameterSecretDetailsResponseConverter : ITypeConverter<RpaPara
 
         switch (parameterType)
         {
-            case DataType.Text:
+            case DataType.Password:
                 // Blocks on the async decryption, since the AutoMapper converter interface is
                 // synchronous.
                 result.Value = _encryptionService.DecryptValue(incomingValue!).GetAwaiter().GetResult();
                 break;
-            case DataType.Credentials:
+            case DataType.Credential:
 				var incomingValueDecrypted = _encryptionService.DecryptValue(incomingValue!).GetAwaiter().GetResult();
 				// The decrypted text must be JSON for AuthCredentialModel; invalid JSON throws,
 				// and a JSON null literal gives a null that fails on the next line.

@@ -1,15 +1,5 @@
 using AutoMapper;
 using Master.ApiModels;
-using Master.Common.Extensions;
-using Master.Common.Models.Converters;
-using Master.Common.Models.DTO;
-using Master.Common.Models.Enums;
-using Master.Common.Models.Extensions;
-using Master.Common.ViewModels.Lists;
-using Master.Common.ViewModels.Tasks;
-using Master.Contracts.Models;
-using Master.Controllers.V2;
-using Master.Controllers.V2.Works;
 using Master.Extensions;
 using Master.Models.ApiModels.Tasks.Request;
 using Master.Models.ApiModels.Tasks.Response;
@@ -21,7 +11,7 @@ using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.SerializationTypes;
 using EVVIVIO.Master.Common.ViewModels.Lists;
-using EVVIVIO.Master.Common.ViewModels.Works;
+using EVVIVIO.Master.Contracts.Models;
 using EVVIVIO.Master.Contracts.Requests.V2.Works;
 using EVVIVIO.Master.Contracts.Responses.V2.Works;
 using WorkParamModel = EVVIVIO.Master.Contracts.Responses.V2.Works.WorkParamModel;
@@ -83,10 +73,14 @@ internal sealed class WorksApiMappingsProfile : Profile
         #region Create/Update
 
         CreateMap<WorkDefinitionCreateRequest, WorkDefinitionModel>()
+            .ForMember(d => d.WorkDefinitionParams, opt => opt.MapFrom(s => s.WorkParams))
             .ForMember(d => d.WorkQueueId, opt => opt.MapFrom(s => s.WorkQueueId.HasValue && s.WorkQueueId != default ? s.WorkQueueId : 0));
 
         CreateMap<WorkDefinitionUpdateRequest, WorkDefinitionModel>()
+            .ForMember(d => d.WorkDefinitionParams, opt => opt.MapFrom(s => s.WorkParams))
             .ForMember(d => d.WorkQueueId, opt => opt.MapFrom(s => s.WorkQueueId.HasValue && s.WorkQueueId != default ? s.WorkQueueId : 0));
+
+        CreateMap<WorkParamApiModel, EVVIVIO.Master.BusinessLogic.Abstractions.Models.WorkDefinitions.WorkParamModel>();
 
         CreateMap<TaskParameterForApi, ComplexTaskParameters>();
 

@@ -47,8 +47,10 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         {
             Id = r.Id,
             Name = r.Name,
+            Description = r.Description,
+            QueueId = r.Queue.Id,
             Project = new WorkDefinitionListProjectItem { Id = r.Project.Id ?? 0, Name = r.Project.Name },
-            Status = new WorkDefinitionListStatusItem { Status = r.Status },
+            Status = new WorkDefinitionListStatusItem { Status = r.Status, StatusTime = r.StatusTime },
             AccessGroup = r.AccessGroup,
         }).AsQueryable().SearchAll(filters).Filter(filters);
         return await items.Sort(hasOverridenSorting ? sorters : null, ApiColumns, "Name").ToPageAsync(skip, take);
@@ -276,7 +278,8 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         definition.Description = model.Description;
         definition.ProjectId = model.ProjectId;
         definition.UsedProjectVersionId = model.UsedProjectVersionId;
-        definition.WorkQueueId = model.WorkQueueId;
+        // The V2 API sends 0 for no queue.
+        definition.WorkQueueId = model.WorkQueueId is null or 0 ? null : model.WorkQueueId;
         definition.WorkQueueMaxUnhandledElements = model.WorkQueueMaxUnhandledElements;
         definition.WorkQueueStartTimeout = model.WorkQueueStartTimeout;
         definition.ExecutionTimeout = model.ExecutionTimeout;

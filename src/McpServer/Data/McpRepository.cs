@@ -114,9 +114,9 @@ public sealed class McpRepository : IMcpRepository
       return rows
         .Select(p =>
         {
-          // Only the Password (secret) data type is masked; every other type, including any
+          // Only the secret types (password, credential) are masked; every other type, including any
           // added to the enum later, is returned with its stored value in clear text.
-          var isSecret = p.Type is EVVIVIO.Master.Common.Models.Enums.DataType.Password;
+          var isSecret = EVVIVIO.Master.Common.Constants.RpaParameters.SecretTypes.Contains(p.Type);
           return new McpRpaParameter(
             p.Id,
             p.Key,

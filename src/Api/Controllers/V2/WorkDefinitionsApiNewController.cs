@@ -24,7 +24,6 @@ using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.SerializationTypes;
-using EVVIVIO.Master.Contracts.Contracts.Endpoints.V2;
 using EVVIVIO.Master.Contracts.Models;
 using EVVIVIO.Master.Contracts.Requests.V2.Works;
 using EVVIVIO.Master.Contracts.Responses.V2.Works;
@@ -227,7 +226,7 @@ public class WorkDefinitionsApiNewController : AbstractApiController, IMasterTas
         var start = await _workService.StartWorkAsync(new WorkLaunchModel
         {
             WorkDefinitionId = id,
-            StartType = StartType.Manually,
+            StartType = StartType.Manual,
             ValidateResources = true,
         }, CancellationToken.None);
 
@@ -288,7 +287,7 @@ public class WorkDefinitionsApiNewController : AbstractApiController, IMasterTas
         var start = await _workService.StartWorkAsync(new WorkLaunchModel
         {
             WorkDefinitionId = id,
-            StartType = StartType.Manually,
+            StartType = StartType.Manual,
             ValidateResources = true,
             SentParameters = paramsToSend,
         }, cancellationToken);

@@ -7,4 +7,7 @@ public enum TaskQueueItemStatus
 {
     Pending,
     Processing,
+    Succeed,
+    Failed,
+    Canceled,
 }

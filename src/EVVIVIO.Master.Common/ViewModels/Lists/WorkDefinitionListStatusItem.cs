@@ -8,4 +8,6 @@ namespace EVVIVIO.Master.Common.ViewModels.Lists;
 public class WorkDefinitionListStatusItem
 {
     public WorkStatus? Status { get; set; }
+
+    public DateTime? StatusTime { get; set; }
 }

@@ -1,0 +1,8 @@
+namespace EVVIVIO.Master.Contracts.Responses.V2.Works;
+
+/// <summary>
+/// Target of the V2 works mapping of <c>WorkDefinitionListAgentItem</c>.
+/// </summary>
+public class WorkListResponseAgentItem
+{
+}
