@@ -66,7 +66,7 @@ public class AgentGroupsService : IAgentGroupsService
             (accessGroupId is { } id ? q.Where(g => g.AccessGroups.Any(a => a.Id == id)) : q).OrderBy(g => g.Name).ToListAsync());
 
     public Task<List<AgentGroup>> ListAgentGroupsByIdsAsync(List<long> ids) =>
-        _database.QueryAsync<AgentGroup>(q => q.Where(g => ids.Contains(g.Id)).OrderBy(g => g.Name).ToListAsync());
+        _database.QueryAsync<AgentGroup>(q => q.Where(g => ids.Contains(g.Id)).OrderBy(g => g.Name).ToListAsync(), q => q.Include(g => g.AccessGroups));
 
     public Task<AgentGroup?> GetByIdAsync(long id) => _database.GetByIdAsync<AgentGroup>(id);
 

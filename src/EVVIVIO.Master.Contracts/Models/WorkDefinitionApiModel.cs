@@ -33,5 +33,5 @@ public class WorkDefinitionApiModel
 
     public List<long>? AgentGroupIds { get; set; }
 
-    public List<WorkParamApiModel>? WorkParams { get; set; }
+    public List<WorkParamApiModel>? WorkParams { get; set; } = [];
 }
