@@ -30,6 +30,11 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         ["Name"] = "Name", ["Project"] = "Project.Name", ["Status"] = "Status.Status", ["AccessGroup"] = "AccessGroup.Name",
     };
 
+    private static readonly Dictionary<string, string> ApiFilterFields = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["AccessGroup"] = "AccessGroup.Id", ["Project"] = "Project.Id", ["WorkQueue"] = "QueueId", ["Status"] = "Status.Status",
+    };
+
     private readonly IMasterDatabaseFactory _database;
     private readonly IMasterUser _user;
 
@@ -43,6 +48,13 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         bool hasOverridenSorting = true)
     {
         var rows = await LoadRowsAsync(filters, false);
+        var agentIds = filters.Ids("Agents");
+        if (agentIds.Count > 0)
+        {
+            var onAgents = await DefinitionIdsOfAgentsAsync(agentIds);
+            rows = rows.Where(r => onAgents.Contains(r.Id)).ToList();
+        }
+
         var items = rows.Select(r => new WorkDefinitionListItem
         {
             Id = r.Id,
@@ -52,7 +64,7 @@ public class WorkDefinitionListService : IWorkDefinitionListService
             Project = new WorkDefinitionListProjectItem { Id = r.Project.Id ?? 0, Name = r.Project.Name },
             Status = new WorkDefinitionListStatusItem { Status = r.Status, StatusTime = r.StatusTime },
             AccessGroup = r.AccessGroup,
-        }).AsQueryable().SearchAll(filters).Filter(filters);
+        }).AsQueryable().SearchAll(filters).Filter(filters, ApiFilterFields);
         return await items.Sort(hasOverridenSorting ? sorters : null, ApiColumns, "Name").ToPageAsync(skip, take);
     }
 
@@ -253,6 +265,17 @@ public class WorkDefinitionListService : IWorkDefinitionListService
                 AccessGroup = new IdNameItem(d.AccessGroupId, d.AccessGroup?.Name),
             };
         }).ToList();
+    }
+
+    /// <summary>
+    /// The work definitions that can run on one of the agents (share an agent group with it).
+    /// </summary>
+    private async Task<HashSet<long>> DefinitionIdsOfAgentsAsync(List<long> agentIds)
+    {
+        var groupIds = await _database.QueryAsync<Agent, List<long>>(q => q
+            .Where(a => agentIds.Contains(a.Id)).SelectMany(a => a.AgentGroups.Select(g => g.Id)).ToListAsync());
+        var definitions = await _database.QueryAsync<WorkDefinition>(q => q.Where(w => !w.IsDeleted).ToListAsync());
+        return definitions.Where(d => d.AgentGroupIds.Any(groupIds.Contains)).Select(d => d.Id).ToHashSet();
     }
 
     private Task<List<long>> PendingWorkItemIdsAsync(long workDefinitionId) =>
