@@ -5,6 +5,7 @@ using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels.Lists;
@@ -118,10 +119,10 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         _database.QuerySingleAsync<WorkDefinition>(q => q.FirstOrDefaultAsync(w => w.Name == name && !w.IsDeleted),
             q => q.Include(w => w.Project).Include(w => w.WorkQueue).Include(w => w.AccessGroup), _user);
 
-    /// <exception cref="KeyNotFoundException">no such work definition for the user</exception>
+    /// <exception cref="ItemNotFoundException">no such work definition for the user</exception>
     public async Task<WorkDefinitionModel> GetModelByIdAsync(long id)
     {
-        var definition = await GetByIdAsync(id) ?? throw new KeyNotFoundException($"Work definition {id} was not found.");
+        var definition = await GetByIdAsync(id) ?? throw new ItemNotFoundException($"Work definition {id} was not found.");
         return new WorkDefinitionModel
         {
             Id = definition.Id,
@@ -166,19 +167,19 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         return definition.Id;
     }
 
-    /// <exception cref="KeyNotFoundException">no such work definition for the user</exception>
+    /// <exception cref="ItemNotFoundException">no such work definition for the user</exception>
     public async Task<WorkDefinitionUpdateResult> UpdateAsync(WorkDefinitionModel model)
     {
         if (!await CheckIfExistsAsync(model.Id))
         {
-            throw new KeyNotFoundException($"Work definition {model.Id} was not found.");
+            throw new ItemNotFoundException($"Work definition {model.Id} was not found.");
         }
 
         var pending = await PendingWorkItemIdsAsync(model.Id);
         await _database.RunInTransactionAsync(async unit =>
         {
             var definition = await unit.FindAsync<WorkDefinition>(w => w.Id == model.Id, q => q.Include(w => w.WorkDefinitionParams))
-                ?? throw new KeyNotFoundException($"Work definition {model.Id} was not found.");
+                ?? throw new ItemNotFoundException($"Work definition {model.Id} was not found.");
             foreach (var parameter in definition.WorkDefinitionParams.ToList())
             {
                 unit.Delete(parameter);
@@ -209,14 +210,14 @@ public class WorkDefinitionListService : IWorkDefinitionListService
 
         if (!await CheckIfExistsAsync(id))
         {
-            throw new KeyNotFoundException($"Work definition {id} was not found.");
+            throw new ItemNotFoundException($"Work definition {id} was not found.");
         }
 
         var pending = await PendingWorkItemIdsAsync(id);
         await _database.RunInTransactionAsync(async unit =>
         {
             var definition = await unit.FindAsync<WorkDefinition>(w => w.Id == id)
-                ?? throw new KeyNotFoundException($"Work definition {id} was not found.");
+                ?? throw new ItemNotFoundException($"Work definition {id} was not found.");
             definition.IsDeleted = true;
             unit.Update(definition);
             await CancelAsync(unit, pending);
