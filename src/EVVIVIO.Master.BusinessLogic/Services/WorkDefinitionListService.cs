@@ -5,6 +5,7 @@ using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels.Lists;
@@ -30,6 +31,11 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         ["Name"] = "Name", ["Project"] = "Project.Name", ["Status"] = "Status.Status", ["AccessGroup"] = "AccessGroup.Name",
     };
 
+    private static readonly Dictionary<string, string> ApiFilterFields = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["AccessGroup"] = "AccessGroup.Id", ["Project"] = "Project.Id", ["WorkQueue"] = "QueueId", ["Status"] = "Status.Status",
+    };
+
     private readonly IMasterDatabaseFactory _database;
     private readonly IMasterUser _user;
 
@@ -43,14 +49,23 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         bool hasOverridenSorting = true)
     {
         var rows = await LoadRowsAsync(filters, false);
+        var agentIds = filters.Ids("Agents");
+        if (agentIds.Count > 0)
+        {
+            var onAgents = await DefinitionIdsOfAgentsAsync(agentIds);
+            rows = rows.Where(r => onAgents.Contains(r.Id)).ToList();
+        }
+
         var items = rows.Select(r => new WorkDefinitionListItem
         {
             Id = r.Id,
             Name = r.Name,
+            Description = r.Description,
+            QueueId = r.Queue.Id,
             Project = new WorkDefinitionListProjectItem { Id = r.Project.Id ?? 0, Name = r.Project.Name },
-            Status = new WorkDefinitionListStatusItem { Status = r.Status },
+            Status = new WorkDefinitionListStatusItem { Status = r.Status, StatusTime = r.StatusTime },
             AccessGroup = r.AccessGroup,
-        }).AsQueryable().SearchAll(filters).Filter(filters);
+        }).AsQueryable().SearchAll(filters).Filter(filters, ApiFilterFields);
         return await items.Sort(hasOverridenSorting ? sorters : null, ApiColumns, "Name").ToPageAsync(skip, take);
     }
 
@@ -104,10 +119,10 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         _database.QuerySingleAsync<WorkDefinition>(q => q.FirstOrDefaultAsync(w => w.Name == name && !w.IsDeleted),
             q => q.Include(w => w.Project).Include(w => w.WorkQueue).Include(w => w.AccessGroup), _user);
 
-    /// <exception cref="KeyNotFoundException">no such work definition for the user</exception>
+    /// <exception cref="ItemNotFoundException">no such work definition for the user</exception>
     public async Task<WorkDefinitionModel> GetModelByIdAsync(long id)
     {
-        var definition = await GetByIdAsync(id) ?? throw new KeyNotFoundException($"Work definition {id} was not found.");
+        var definition = await GetByIdAsync(id) ?? throw new ItemNotFoundException($"Work definition {id} was not found.");
         return new WorkDefinitionModel
         {
             Id = definition.Id,
@@ -152,19 +167,19 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         return definition.Id;
     }
 
-    /// <exception cref="KeyNotFoundException">no such work definition for the user</exception>
+    /// <exception cref="ItemNotFoundException">no such work definition for the user</exception>
     public async Task<WorkDefinitionUpdateResult> UpdateAsync(WorkDefinitionModel model)
     {
         if (!await CheckIfExistsAsync(model.Id))
         {
-            throw new KeyNotFoundException($"Work definition {model.Id} was not found.");
+            throw new ItemNotFoundException($"Work definition {model.Id} was not found.");
         }
 
         var pending = await PendingWorkItemIdsAsync(model.Id);
         await _database.RunInTransactionAsync(async unit =>
         {
             var definition = await unit.FindAsync<WorkDefinition>(w => w.Id == model.Id, q => q.Include(w => w.WorkDefinitionParams))
-                ?? throw new KeyNotFoundException($"Work definition {model.Id} was not found.");
+                ?? throw new ItemNotFoundException($"Work definition {model.Id} was not found.");
             foreach (var parameter in definition.WorkDefinitionParams.ToList())
             {
                 unit.Delete(parameter);
@@ -195,14 +210,14 @@ public class WorkDefinitionListService : IWorkDefinitionListService
 
         if (!await CheckIfExistsAsync(id))
         {
-            throw new KeyNotFoundException($"Work definition {id} was not found.");
+            throw new ItemNotFoundException($"Work definition {id} was not found.");
         }
 
         var pending = await PendingWorkItemIdsAsync(id);
         await _database.RunInTransactionAsync(async unit =>
         {
             var definition = await unit.FindAsync<WorkDefinition>(w => w.Id == id)
-                ?? throw new KeyNotFoundException($"Work definition {id} was not found.");
+                ?? throw new ItemNotFoundException($"Work definition {id} was not found.");
             definition.IsDeleted = true;
             unit.Update(definition);
             await CancelAsync(unit, pending);
@@ -253,6 +268,17 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         }).ToList();
     }
 
+    /// <summary>
+    /// The work definitions that can run on one of the agents (share an agent group with it).
+    /// </summary>
+    private async Task<HashSet<long>> DefinitionIdsOfAgentsAsync(List<long> agentIds)
+    {
+        var groupIds = await _database.QueryAsync<Agent, List<long>>(q => q
+            .Where(a => agentIds.Contains(a.Id)).SelectMany(a => a.AgentGroups.Select(g => g.Id)).ToListAsync());
+        var definitions = await _database.QueryAsync<WorkDefinition>(q => q.Where(w => !w.IsDeleted).ToListAsync());
+        return definitions.Where(d => d.AgentGroupIds.Any(groupIds.Contains)).Select(d => d.Id).ToHashSet();
+    }
+
     private Task<List<long>> PendingWorkItemIdsAsync(long workDefinitionId) =>
         _database.QueryAsync<WorkItem, List<long>>(q => q
             .Where(i => i.WorkDefinitionId == workDefinitionId && i.WorkStatus == WorkStatus.New).Select(i => i.Id).ToListAsync());
@@ -276,7 +302,8 @@ public class WorkDefinitionListService : IWorkDefinitionListService
         definition.Description = model.Description;
         definition.ProjectId = model.ProjectId;
         definition.UsedProjectVersionId = model.UsedProjectVersionId;
-        definition.WorkQueueId = model.WorkQueueId;
+        // The V2 API sends 0 for no queue.
+        definition.WorkQueueId = model.WorkQueueId is null or 0 ? null : model.WorkQueueId;
         definition.WorkQueueMaxUnhandledElements = model.WorkQueueMaxUnhandledElements;
         definition.WorkQueueStartTimeout = model.WorkQueueStartTimeout;
         definition.ExecutionTimeout = model.ExecutionTimeout;
