@@ -11,6 +11,7 @@ using EVVIVIO.Master.Contracts.Requests.V2.MailAccounts;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Contracts.Responses.V2.MailAccounts;
 using EVVIVIO.Master.Workflows.Contracts.Models.Enums;
+using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
 using CommonMailProtocols = EVVIVIO.Master.Common.Enums.MailProtocols;
 using ContractMailProtocols = EVVIVIO.Master.Contracts.Models.Enums.MailProtocols;

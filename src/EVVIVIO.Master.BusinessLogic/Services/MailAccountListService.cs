@@ -8,6 +8,9 @@ using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
+using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
+using EVVIVIO.Master.Workflows.Core.Data.Models;
+using EVVIVIO.Master.Workflows.Core.Data.Serializers;
 using Microsoft.EntityFrameworkCore;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
@@ -133,11 +136,22 @@ public class MailAccountListService : IMailAccountListService
         });
     }
 
+    private static readonly ParameterSourceTypes[] MailAccountSources =
+        [ParameterSourceTypes.MailAccounts, ParameterSourceTypes.SmtpMailAccounts, ParameterSourceTypes.ImapMailAccounts];
+
     /// <summary>
-    /// Workflows keep their mail accounts in their activity parameters; the workflow store belongs
-    /// to the workflow area.
+    /// Workflows not deleted whose activities choose the mail account in a mail account parameter.
     /// </summary>
-    public Task<Dictionary<long, string>> ListDependentProcessesAsync(long id) => throw new NotImplementedException();
+    public async Task<Dictionary<long, string>> ListDependentProcessesAsync(long id)
+    {
+        var schemas = await _database.QueryAsync<WorkflowSchema, List<WorkflowSchema>>(q => q.Where(s => !s.IsDeleted).ToListAsync());
+        return schemas
+            .Where(s => ActivitySequenceSerializer.Deserialize(s.ActivitySequence).Activities
+                .SelectMany(a => a.Parameters)
+                .OfType<ActivityParameter.SelectorParameter<SelectorData.LongData>>()
+                .Any(p => MailAccountSources.Contains(p.ValueSourceType) && p.Value?.Value == id))
+            .ToDictionary(s => s.Id, s => s.Name);
+    }
 
     public async Task DeleteAsync(long id)
     {

@@ -20,6 +20,11 @@ public interface IWorkflowListService
     /// </summary>
     Task<WorkflowModelEdit> GetBaseInfoByIdAsync(long id);
 
+    /// <summary>
+    /// Whether a workflow of that id exists, is not deleted and the user sees it.
+    /// </summary>
+    Task<bool> CheckIfExistsAsync(long id);
+
     IAsyncEnumerable<WorkflowListItem> StreamAsync(WorkflowListFilter? filters, IEnumerable<ListSortingModel>? sorters);
 
     /// <summary>

@@ -60,6 +60,8 @@ public class WorkflowListService : IWorkflowListService
 
     public Task<WorkflowModelEdit> GetBaseInfoByIdAsync(long id) => GetByIdAsync(id);
 
+    public Task<bool> CheckIfExistsAsync(long id) => _database.HasAnyAsync<WorkflowSchema>(s => s.Id == id && !s.IsDeleted, _user);
+
     /// <summary>
     /// The workflows the user sees, searched, filtered and sorted by their list columns (by name
     /// by default); the rows are built in memory, a workflow list being short.

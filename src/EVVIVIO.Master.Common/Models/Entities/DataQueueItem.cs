@@ -32,7 +32,7 @@ public class DataQueueItem : IEntity
     public double? DurationProcess { get; set; }
     public int? SlaTotal { get; set; }
     public bool SlaTotalFailed { get; set; }
-    public ICollection<DataQueueItemAttachmentFile> AttachmentFiles { get; set; } = new List<DataQueueItemAttachmentFile>();
+    public List<DataQueueItemAttachmentFile> AttachmentFiles { get; set; } = new List<DataQueueItemAttachmentFile>();
 
     /// <summary>
     /// Stores the given values as the item's input data (a JSON object keyed by field id).

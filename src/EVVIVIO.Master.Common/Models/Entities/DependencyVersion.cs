@@ -15,5 +15,9 @@ public class DependencyVersion : IEntity
     /// </summary>
     public Guid FileId { get; set; }
     public DateTime CreatedOn { get; set; }
+    /// <summary>
+    /// The dependency's name, as audit records name a version.
+    /// </summary>
+    public string? Name => Dependency?.Name;
     public ICollection<DependencyVersionAuthor> DependencyVersionsAuthors { get; set; } = new List<DependencyVersionAuthor>();
 }

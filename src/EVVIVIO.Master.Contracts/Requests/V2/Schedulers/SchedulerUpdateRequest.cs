@@ -1,0 +1,7 @@
+using EVVIVIO.Master.Contracts.Models;
+
+namespace EVVIVIO.Master.Contracts.Requests.V2.Schedulers;
+
+public class SchedulerUpdateRequest : SchedulerApiModel
+{
+}
