@@ -1,5 +1,6 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Dependencies;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Exceptions;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Infrastructure;
@@ -162,7 +163,7 @@ public class DependenciesService : IDependenciesService
 
     public async Task<DependencyVersion> GetVersionAsync(string dependencyName, string version) =>
         await _database.QuerySingleAsync<DependencyVersion>(q => q.FirstOrDefaultAsync(v => v.Dependency.Name == dependencyName && v.Version == version), VersionRelations)
-        ?? throw new ItemNotFoundException($"Version {version} of dependency {dependencyName} not found");
+        ?? throw new EntityNotFoundException($"Version {version} of dependency {dependencyName} not found");
 
     /// <exception cref="ArgumentException">another version of the dependency has that version, or it is not a version number</exception>
     public async Task UpdateVersionAsync(DependencyVersionModelEdit model)

@@ -3,6 +3,7 @@ using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Enums;
 using Microsoft.EntityFrameworkCore;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
@@ -30,7 +31,12 @@ public class QueueItemAttachmentFileService : IQueueItemAttachmentFileService
 
     public async Task<long> AddFileToQueueItemAsync(long queueItemId, string fileName, Stream fileStream)
     {
-        await EnsureItemAsync(queueItemId);
+        var item = await GetAttachableItemAsync(queueItemId);
+        if (item.AttachmentFiles.Any(f => f.NameWithExtension == fileName))
+        {
+            throw new InvalidOperationException("QueueItem already contains a file with that name");
+        }
+
         var extension = Path.GetExtension(fileName);
         var attachment = new DataQueueItemAttachmentFile
         {
@@ -51,9 +57,14 @@ public class QueueItemAttachmentFileService : IQueueItemAttachmentFileService
 
     public async Task<long> AttachExsistFileToQueueItemAsync(long queueItemId, long attachmentFileId)
     {
-        await EnsureItemAsync(queueItemId);
+        var item = await GetAttachableItemAsync(queueItemId);
         var existing = await _factory.GetByIdAsync<DataQueueItemAttachmentFile>(attachmentFileId, user: _user)
                        ?? throw new ItemNotFoundException($"Attachment file {attachmentFileId} not found");
+        if (item.AttachmentFiles.Any(f => f.FileId == existing.FileId))
+        {
+            throw new InvalidOperationException("QueueItem already contains a file with that Id");
+        }
+
         var attachment = new DataQueueItemAttachmentFile
         {
             DataQueueItemId = queueItemId,
@@ -92,11 +103,18 @@ public class QueueItemAttachmentFileService : IQueueItemAttachmentFileService
         return (attachment, await StoredFiles.OpenAsync(_factory, attachment.FileId));
     }
 
-    private async Task EnsureItemAsync(long queueItemId)
+    /// <summary>
+    /// Files are attached only to an item being drafted or processed.
+    /// </summary>
+    private async Task<DataQueueItem> GetAttachableItemAsync(long queueItemId)
     {
-        if (!await _factory.HasAnyAsync<DataQueueItem>(i => i.Id == queueItemId, _user))
+        var item = await GetQueueItemAttachmentFilesAsync(queueItemId)
+                   ?? throw new ItemNotFoundException($"Queue item {queueItemId} not found");
+        if (item.Status is not (QueueItemStatus.Draft or QueueItemStatus.Processing))
         {
-            throw new ItemNotFoundException($"Queue item {queueItemId} not found");
+            throw new InvalidOperationException("QueueItem must have a status 'Draft' or 'Processing'");
         }
+
+        return item;
     }
 }

@@ -137,7 +137,7 @@ namespace Master.Api.Controllers.V2
 
                 SetCreatedLocations(createdId, "schedulers", "Schedulers");
                 // Stores the new id under "createdId", the key named in the ApiAudit
-                // CreatedObjectJsonPath on this action.
+                // changedObjectTemplate on this action.
                 this.AuditVar(createdId, nameof(createdId));
                 return response.CreatedResponse(fields);
             }
@@ -192,7 +192,7 @@ namespace Master.Api.Controllers.V2
         public async Task<IActionResult> Delete([BindRequired] long id)
         {
             // The name is read before deletion, while the scheduler still exists, and stored under
-            // "objName" for the ApiAudit ObjectNameJsonPath. It runs before the access check, so a
+            // "objName" for the ApiAudit changedObjectNameTemplate. It runs before the access check, so a
             // missing id fails here with the service's own error.
             this.AuditVar(await GetObjectNameByIdAsync(id.ToString()), "objName");
 

@@ -60,6 +60,7 @@ public interface IDependenciesService
     /// <summary>
     /// The named version of the named dependency, with its dependency loaded.
     /// </summary>
+    /// <exception cref="EVVIVIO.Master.BusinessLogic.Exceptions.EntityNotFoundException">no such version</exception>
     Task<DependencyVersion> GetVersionAsync(string dependencyName, string version);
 
     Task UpdateVersionAsync(DependencyVersionModelEdit model);
