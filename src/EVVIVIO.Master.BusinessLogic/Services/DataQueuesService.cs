@@ -59,8 +59,10 @@ public class DataQueuesService : IDataQueuesService
 
     /// <exception cref="ItemNotFoundException">there is no such queue and none is to be created</exception>
     /// <exception cref="DataQueueItemReferenceIsNotUniqueException">the reference must be unique and is not</exception>
+    /// <exception cref="ArgumentException">the priority is not a QueueItemPriority</exception>
     public async Task<KeyValuePair<long, string>> PushElementToQueue(string queueName, DataQueueItemModelNew model)
     {
+        EnsurePriority(model.Priority);
         var queue = await GetQueueByNameOrDefaultAsync(queueName);
         if (queue == null && model.CreateNewQueue != true)
         {
@@ -297,10 +299,19 @@ public class DataQueuesService : IDataQueuesService
                 throw new QueueItemStatusException($"Queue item {id} cannot be postponed in status {item.Status}");
             }
 
+            EnsurePriority(priority ?? item.Priority);
             item.Status = QueueItemStatus.Postponed;
             item.PostponeDate = postponeDate;
             item.Priority = priority ?? item.Priority;
         });
+
+    private static void EnsurePriority(int priority)
+    {
+        if (!Enum.IsDefined((QueueItemPriority)priority))
+        {
+            throw new ArgumentException("The value for \"priority\" should be in the range 0-2.");
+        }
+    }
 
     /// <exception cref="QueueItemStatusException">the item is not a draft</exception>
     public Task ChangeElementStatusFromDraftToNewAsync(long queueItemId, Dictionary<string, object> inputData) =>
