@@ -30,10 +30,14 @@ public class SchedulerListService : ISchedulerListService
         _dateTimeProvider = dateTimeProvider;
     }
 
-    /// <remarks>The next execution time is the Quartz job's and is not read here.</remarks>
-    public Task<ListItemsResult<SchedulerListItem>> ListAsync(SchedulerListFilter? filters, ListSortingModel[]? sorters = null, int skip = 0, int take = int.MaxValue) =>
-        _databaseFactory.QueryAsync<Scheduler, ListItemsResult<SchedulerListItem>>(q => q
+    /// <remarks>The next execution time is the Quartz job's and is not read here. The access group
+    /// comes as the filter's AccessGroup or as "AccessGroup" custom filters (ids).</remarks>
+    public Task<ListItemsResult<SchedulerListItem>> ListAsync(SchedulerListFilter? filters, ListSortingModel[]? sorters = null, int skip = 0, int take = int.MaxValue)
+    {
+        var accessGroups = filters.Ids("AccessGroup");
+        return _databaseFactory.QueryAsync<Scheduler, ListItemsResult<SchedulerListItem>>(q => q
             .Where(s => filters == null || filters.AccessGroup == null || s.AccessGroupId == filters.AccessGroup)
+            .Where(s => accessGroups.Count == 0 || (s.AccessGroupId != null && accessGroups.Contains(s.AccessGroupId.Value)))
             .Select(s => new SchedulerListItem
             {
                 Id = s.Id,
@@ -60,6 +64,7 @@ public class SchedulerListService : ISchedulerListService
                 ["AccessGroup"] = "AccessGroup.Name",
             })
             .ToPageAsync(skip, take), user: _user);
+    }
 
     public async Task<SchedulerModelEdit> GetByIdAsync(long id)
     {

@@ -4,8 +4,11 @@ using EVVIVIO.Master.BusinessLogic.Exceptions;
 using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Contracts.Requests.V2.SchedulerDefinitions;
+using EVVIVIO.Master.Contracts.Requests.V2.Schedulers;
 using EVVIVIO.Master.Contracts.Responses.V2.ScheduleDefinitions;
+using EVVIVIO.Master.Contracts.Responses.V2.Schedulers;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 using EVVIVIO.Master.Workflows.Core.Data.Models;
@@ -53,6 +56,35 @@ public class SchedulersApiTests(DatabaseFixture fixture)
         Assert.Equal("v2-nightly", ((ScheduleDefinitionDetailsResponse)((OkObjectResult)created).Value!).Name);
         var item = Assert.Single(list.Items);
         Assert.Equal(("v2-nightly", "Cron", "0 3 * * *"), (item.Name, item.ScheduleMode, item.ExecutionTime));
+    }
+
+    [Fact]
+    public async Task TheSchedulerListNarrowsToTheAccessGroupAsked()
+    {
+        var factory = await FactoryAsync();
+        var own = new AccessGroup { Name = "v2-schedulers-own" };
+        var other = new AccessGroup { Name = "v2-schedulers-other" };
+        var definition = new ScheduleDefinition { Name = "hourly-for-scheduler-list", ScheduleMode = ScheduleMode.Cron, CronExpression = "0 * * * *", CalendarStartTimes = "" };
+        await factory.RunInTransactionAsync(async db =>
+        {
+            db.Insert(own);
+            db.Insert(other);
+            db.Insert(definition);
+            await db.CommitAsync();
+        });
+        await factory.RunInTransactionAsync(async db =>
+        {
+            db.Insert(new Scheduler { ScheduleDefinitionId = definition.Id, AccessGroupId = own.Id });
+            db.Insert(new Scheduler { ScheduleDefinitionId = definition.Id, AccessGroupId = other.Id });
+            await db.CommitAsync();
+        });
+        var mapper = new MapperConfiguration(c => c.AddProfile<SchedulerApiMappingProfile>()).CreateMapper();
+        var controller = new SchedulersApiNewController(new SchedulerListService(factory, TestUser.Create(true), new DateTimeProvider()),
+            null!, null!, null!, null!, TestUser.Create(true), NoAudit, null!, null!, mapper);
+
+        var list = (SchedulerListResponse)((OkObjectResult)await controller.List(new SchedulerListRequest { AccessGroupId = own.Id })).Value!;
+
+        Assert.Equal(own.Id, Assert.Single(list.Items).AccessGroupId);
     }
 
     [Fact]
