@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace EVVIVIO.Master.Contracts.Models;
 
 /// <summary>
@@ -22,14 +24,13 @@ public class ScheduleDefinitionApiModel
     public string CalendarStartTimes { get; set; }
 
     /// <summary>
-    /// <see cref="CalendarData"/> as dates in ascending order; empty when there is none.
+    /// The dates of <see cref="CalendarData"/> in ascending order, leaving out what is not a date.
     /// </summary>
     public List<DateOnly> CalendarDates =>
-        string.IsNullOrEmpty(CalendarData)
-            ? []
-            : CalendarData
-                .Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                .Select(DateOnly.Parse)
-                .OrderBy(d => d)
-                .ToList();
+        (CalendarData ?? string.Empty)
+            .Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+            .Select(d => DateOnly.TryParse(d, CultureInfo.InvariantCulture, out var date) ? date : (DateOnly?)null)
+            .OfType<DateOnly>()
+            .OrderBy(d => d)
+            .ToList();
 }
