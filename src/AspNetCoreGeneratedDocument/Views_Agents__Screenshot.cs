@@ -9,7 +9,6 @@ namespace AspNetCoreGeneratedDocument
     using Microsoft.AspNetCore.Mvc.Localization;
     using System.Text.Json;
     using Master;
-    using Master.Workflows;
     using Microsoft.AspNetCore.Html;
 #nullable restore
     #line 1 "/Master/UI.SPA/Views/Agents/_Screenshot.cshtml"

@@ -17,13 +17,11 @@ namespace AspNetCoreGeneratedDocument
     #line default
     #line hidden
     #line 2 "/Areas/IDP/Views/_ViewImports.cshtml"
-    using EVVIVIO.Master.Common.LanguageResource;
-
+    
     #line default
     #line hidden
     #line 3 "/Areas/IDP/Views/_ViewImports.cshtml"
-    using Master.Services.Localization;
-
+    
     #line default
     #line hidden
     #line 4 "/Areas/IDP/Views/_ViewImports.cshtml"

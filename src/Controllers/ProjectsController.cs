@@ -1,13 +1,10 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
-using EVVIVIO.Master.BusinessLogic.Abstractions.Services.Filters;
 using EVVIVIO.Master.Common.Extensions;
 using EVVIVIO.Master.Common.Filters;
-using EVVIVIO.Master.Common.Resources;
 using EVVIVIO.Master.Common.Services;
 using EVVIVIO.Master.Common.Services.Abstractions;
 using Master.HtmlHelpers;
 using Master.Pages.Common.Elements.FilterPanel;
-using Master.Pages.Common.Elements.Footer;
 using Master.Requests;
 using Master.Services;
 using Master.Services.Abstractions;
@@ -28,7 +25,6 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.FeaturesServices;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Authentication;
 using EVVIVIO.Master.Workflows.Contracts;
-using EVVIVIO.Master.EventHandling.Contracts.Events.Workflow;
 
 namespace Master.Controllers
 {
@@ -65,10 +61,10 @@ namespace Master.Controllers
 
         #region CRUD
 
-        [AuthorizeUserAction(Common.Enums.ActionType.IndexProject_Master)]
+        [AuthorizeUserAction(ActionType.IndexProject_Master)]
         [HttpGet, HttpPost]
         public async Task<IActionResult> Index(
-            IndexPageRequest request = new IndexPageRequest()
+            IndexPageRequest request = null
             , String cancelButton = null)
         {
             if (!String.IsNullOrWhiteSpace(cancelButton))
@@ -91,7 +87,7 @@ namespace Master.Controllers
             return View
             (
                 request
-                .CreateViewModelProcess<IProjectsService, ProjectViewModelTable, ProjectViewModelFilter, Project>
+                .CreateViewModelProcess<IProjectsService, ProjectViewModelTable, ProjectViewModelFilter, EVVIVIO.Master.Common.Models.Entities.RpaProject>
                 (
                     _coreService,
                     v
@@ -149,24 +145,24 @@ namespace Master.Controllers
             return Json(new
             {
                 success = maxProjectFilters > maxProjectFiltersAllowed,
-                message = (maxProjectFilters > maxProjectFiltersAllowed ? _sharedLocalizer["MaximumFilesErrorMessage"] :"") ,
+                message = (maxProjectFilters > maxProjectFiltersAllowed ? _sharedLocalizer["MaximumFilesErrorMessage"].Value :"") ,
             });
         }
-        [AuthorizeUserAction(Common.Enums.ActionType.ProjectAdd_Master)]
+        [AuthorizeUserAction(ActionType.ProjectAdd_Master)]
         [HttpGet]
         public async Task<IActionResult> Add([FromQuery(Name = "insertType")] int? insertType = null)
         {
             return await AddView(insertType);
         }
 
-		[AuthorizeUserAction(Common.Enums.ActionType.ProjectAdd_Master)]
-        [HttpPost, HttpGet]
+		[AuthorizeUserAction(ActionType.ProjectAdd_Master)]
+        [HttpPost]
         public async Task<IActionResult> Add(ProjectViewModelIndex pX)
         {
             return await AddFromView(pX);
         }
 
-        [AuthorizeUserAction(Common.Enums.ActionType.ProjectEdit_Master)]
+        [AuthorizeUserAction(ActionType.ProjectEdit_Master)]
         [HttpGet, HttpPost]
         public async Task<IActionResult> Edit(Int64? id)
         {
@@ -191,15 +187,15 @@ namespace Master.Controllers
                 return NotFound();
             }
 
-            var projectVersionViewModel = EnhancedMapper.Map<ProjectVersionViewModelEdit>(projectVersion);
+            var projectVersionViewModel = EnhancedMapper.Map<EVVIVIO.Master.Common.ViewModels.ProjectVersionViewModelTable>(projectVersion);
 
             projectViewModel.Version = projectVersionViewModel;
 
             //Fetch dependent wd for display
-            var dependentWorkDefinitions = projectViewModel.DependentWorkDefinitions;
+            var dependentWorkDefinitions = projectViewModel.DependedWorkDefinitions;
 
             //reset
-            projectViewModel.DependentWorkDefinitions = null;
+            projectViewModel.DependedWorkDefinitions = null;
 
             var dependentWorkDefinitionsViewModels = await _workDefinitionFeaturesService
                 .GetByIdsForTableList(dependentWorkDefinitions, projectVersion.Id);

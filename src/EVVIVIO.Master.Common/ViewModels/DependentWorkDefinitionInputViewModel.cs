@@ -8,4 +8,12 @@ public class DependentWorkDefinitionInputViewModel
     public long Id { get; set; }
 
     public string Name { get; set; }
+
+    public string Description { get; set; }
+
+    public string AccessGroupName { get; set; }
+
+    public string ProjectName { get; set; }
+
+    public string Status { get; set; }
 }

@@ -1,7 +1,6 @@
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Localization;
-using EVVIVIO.Master.BusinessLogic.Models.WorkQueues.Validators;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;

@@ -54,6 +54,7 @@ public static class AppBuilderExtensions
         app.UseRequestLocalization();
         app.UseCors();
         app.UseRateLimiter();
+        app.UseSession();
         app.UseAuthentication();
         // The current user of the request, for the services that read it through IMasterUser.
         app.Use(async (context, next) =>

@@ -43,6 +43,8 @@ public static class AppServiceCollectionExtensions
             .AddDataAnnotationsLocalization(options =>
                 options.DataAnnotationLocalizerProvider = (_, factory) => factory.Create(typeof(SharedResource)));
         services.AddRazorPages();
+        // The projects screen keeps per-user page choices in the session.
+        services.AddSession();
 
         // Some profiles take services (credential manager, encryption, users) in their constructor,
         // so the profiles are built by the container.
@@ -155,6 +157,10 @@ public static class AppServiceCollectionExtensions
     {
         services.AddScoped<IIdentityProvider, ClaimsPrincipalProvider>();
         services.AddScoped<IMasterUser, MasterUser>();
+        services.AddScoped<Master.Interfaces.IProjectsService, EVVIVIO.Master.BusinessLogic.Services.ProjectsService>();
+        services.AddScoped<Master.Services.Abstractions.IUtilitiesService, Master.Services.UtilitiesService>();
+        services.AddScoped(typeof(EVVIVIO.Master.BusinessLogic.Abstractions.FeaturesServices.IWorkDefinitionFeaturesService<>),
+            typeof(EVVIVIO.Master.BusinessLogic.Services.WorkDefinitionFeaturesService<>));
         services.AddScoped<IAuditService, EVVIVIO.Master.BusinessLogic.Services.AuditService>();
         services.AddScoped<IMasterPreferencesService, MasterPreferencesService>();
         services.AddScoped<IRoleWriteService, RoleWriteService>();

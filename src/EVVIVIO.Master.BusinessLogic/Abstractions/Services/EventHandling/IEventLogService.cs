@@ -1,3 +1,4 @@
+using EVVIVIO.Master.Common.Enums;
 using Master.Models.EventHandling.Response;
 
 namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services.EventHandling;
@@ -13,4 +14,9 @@ public interface IEventLogService
     /// Queues a failed event to be handled again.
     /// </summary>
     Task RetryAsync(long id);
+
+    /// <summary>
+    /// Writes an event about the entity (such as a deleted project version) to the log.
+    /// </summary>
+    void Create(EventTypes eventType, object entity, CallerSide callerSide, string message);
 }

@@ -1,0 +1,5 @@
+using Master.Services.Abstractions;
+
+namespace Master.Services;
+
+public class UtilitiesService : IUtilitiesService;
