@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.SignalR;
 
 namespace EVVIVIO.Master.Common.Extensions;
 
@@ -12,16 +11,12 @@ public static class HttpContextExtensions
         => context.Request.Path.StartsWithSegments("/api", StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
-    /// A SignalR request: an endpoint of a hub, or a path whose first segment names a hub
-    /// ("/agentHub", "/agentHub/negotiate", ...) when routing has not run yet.
+    /// A request to one of the program's hubs: a path whose first segment names a hub
+    /// ("/agentHub", "/agentHub/negotiate", ...). Blazor's own circuit hub ("/_blazor") is not one:
+    /// its connection carries the page settings of the components it renders.
     /// </summary>
     public static bool IsHubContext(this HttpContext context)
     {
-        if (context.GetEndpoint()?.Metadata.GetMetadata<HubMetadata>() != null)
-        {
-            return true;
-        }
-
         var path = context.Request.Path.Value;
         if (string.IsNullOrEmpty(path))
         {

@@ -5,6 +5,10 @@ using EVVIVIO.Master.EventHandling.Abstractions.Enums;
 using EVVIVIO.Master.EventHandling.Core.Data.Models;
 using Master.Models.EventHandling.Response;
 using Microsoft.EntityFrameworkCore;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using EVVIVIO.Master.Common.Enums;
+using EVVIVIO.Master.Common.Models.Interfaces;
 
 namespace EVVIVIO.Master.EventHandling.Services;
 
@@ -58,4 +62,23 @@ public class EventLogService(IMasterDatabaseFactory databaseFactory) : IEventLog
 
         await db.CommitAsync();
     });
+
+    /// <summary>
+    /// Records a system event (its entity as JSON, the message and caller side as metadata) as handled.
+    /// </summary>
+    public void Create(EventTypes eventType, object entity, CallerSide callerSide, string message) => databaseFactory.RunInTransactionAsync(async db =>
+    {
+        db.Insert(new EventLog
+        {
+            SystemEventTypeName = eventType.ToString(),
+            EventData = JsonSerializer.Serialize(entity, new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.IgnoreCycles }),
+            Metadata = JsonSerializer.Serialize(new { CallerSide = callerSide.ToString(), Message = message }),
+            Status = EventStatus.Completed,
+            CreatedOn = DateTime.UtcNow,
+            ProcessedDate = DateTime.UtcNow,
+            RelatedEntityId = (entity as IEntity)?.Id,
+            RelatedEntityType = entity.GetType().Name,
+        });
+        await db.CommitAsync();
+    }).GetAwaiter().GetResult();
 }

@@ -55,9 +55,9 @@ public partial class WorkDefinitionViewModelValidator<T>: AbstractValidator<T>
                        || (x.WorkDefinitionParams.Count == x.WorkDefinitionParams.DistinctBy(d => d.Name).Count()))
             .WithMessage(localizer["ParametersHaveDuplicates"]);
         
-        // A parameter is accepted when either Value or DefaultValue is set.
+        // A parameter is accepted when either its value or its data parameter is set.
         RuleForEach(x => x.WorkDefinitionParams)
-            .Must((x, y) => y.Value != null || y.DefaultValue != null)
+            .Must((x, y) => y.ParameterValue != null || y.RpaParameterId != null)
             .WithMessage((_, y) => localizer["DataParameterIsNotSpecified", y.Name]);
 
         // The access check loads the project by id, so it runs only when the id is positive.

@@ -14,6 +14,10 @@ namespace Master.Services.Extensions;
 public static class AppBuilderExtensions
 {
     public const string DataEventHubPath = "/dataEventHub";
+    public const string AgentHubPath = "/agentHub";
+    public const string HostHubPath = "/hostHub";
+    public const string ProjectHubPath = "/projectHub";
+    public const string RunnerHubPath = "/runnerHub";
     public const string HealthPath = "/health";
     public const string McpPath = "/mcp";
 
@@ -77,6 +81,11 @@ public static class AppBuilderExtensions
             endpoints.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
             endpoints.MapRazorPages();
             endpoints.MapHub<DataEventHub>(DataEventHubPath);
+            endpoints.MapHub<AgentHub>(AgentHubPath);
+            endpoints.MapHub<HostHub>(HostHubPath);
+            endpoints.MapHub<ProjectHub>(ProjectHubPath);
+            endpoints.MapHub<RunnerHub>(RunnerHubPath);
+            endpoints.MapRazorComponents<Master.Pages.App>().AddInteractiveServerRenderMode();
             // The MCP tools check the token's scopes, so the caller signs in with a personal access token.
             endpoints.MapMcp(McpPath).RequireAuthorization(new AuthorizeAttribute { AuthenticationSchemes = PatAuthenticationOptions.DefaultScheme });
             endpoints.MapHealthChecks(HealthPath);

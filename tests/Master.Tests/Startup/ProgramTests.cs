@@ -1,0 +1,84 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Npgsql;
+
+namespace Master.Tests.Startup;
+
+/// <summary>
+/// The program built as Program builds it (CreateWebHostBuilder with Startup) on the CI PostgreSQL,
+/// in a database of its own; one server for the tests of the class.
+/// </summary>
+public sealed class ProgramFixture : IDisposable
+{
+    public TestServer Server { get; }
+
+    public ProgramFixture()
+    {
+        var connection = new NpgsqlConnectionStringBuilder(
+            Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
+            ?? "Host=localhost;Username=master;Password=master") { Database = "master_program_tests" };
+        var builder = Program.CreateWebHostBuilder([])
+            .UseEnvironment("Development")
+            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["ConnectionStrings:DefaultConnection"] = connection.ConnectionString,
+                // Quartz keeps its schedulers by name in the process; other tests have their own.
+                ["Quartz:quartz.scheduler.instanceName"] = nameof(ProgramTests),
+            }));
+        Server = new TestServer(builder);
+    }
+
+    public void Dispose() => Server.Dispose();
+}
+
+public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<ProgramFixture>
+{
+    [Fact]
+    public async Task SeededAdministratorSignsInAndReachesMonitoring()
+    {
+        var client = fixture.Server.CreateClient();
+        var page = await client.GetAsync("/Identity/Account/Login");
+        Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+        var token = Regex.Match(await page.Content.ReadAsStringAsync(), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        var login = new HttpRequestMessage(HttpMethod.Post, "/Identity/Account/Login")
+        {
+            Content = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = token,
+            }),
+        };
+        login.Headers.Add("Cookie", Cookies(page));
+        var signedIn = await client.SendAsync(login);
+        Assert.Equal(HttpStatusCode.Redirect, signedIn.StatusCode);
+
+        var monitoring = new HttpRequestMessage(HttpMethod.Get, "/monitoring");
+        monitoring.Headers.Add("Cookie", Cookies(signedIn));
+        var response = await client.SendAsync(monitoring);
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("_framework/blazor.web.js", await response.Content.ReadAsStringAsync());
+    }
+
+    private static string Cookies(HttpResponseMessage response) =>
+        string.Join("; ", response.Headers.GetValues("Set-Cookie").Select(c => c.Split(';')[0]));
+
+    [Fact]
+    public async Task AnonymousScreenRequestIsSentToSignIn()
+    {
+        var response = await fixture.Server.CreateClient().GetAsync("/Agents");
+
+        Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+        Assert.StartsWith("/Identity/Account/Login", response.Headers.Location!.PathAndQuery);
+    }
+
+    [Fact]
+    public async Task ApiCallWithoutTokenIsRefused()
+    {
+        var response = await fixture.Server.CreateClient().PostAsync("/api/System/CleanUpMemory", null);
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+}
