@@ -5,6 +5,7 @@ using EVVIVIO.Master.Common.Exceptions;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Enums;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
@@ -14,6 +15,8 @@ namespace EVVIVIO.Master.BusinessLogic.Services;
 /// </summary>
 public class UserWorksService : IUserWorksService
 {
+    public const string CancelledResult = "Not run: cancelled by a user.";
+
     private readonly IMasterDatabaseFactory _databaseFactory;
     private readonly IMasterUser _user;
     private readonly IWorkService _workService;
@@ -52,7 +55,44 @@ public class UserWorksService : IUserWorksService
 
     public Task StopWorkItemAsync(long workItemId) => throw new NotImplementedException();
 
-    public Task SoftStopWorkItemAsync(long workItemId) => throw new NotImplementedException();
+    /// <exception cref="TaskHistoryNotFoundException">the work item does not run</exception>
+    public Task SoftStopWorkItemAsync(long workItemId) => ChangeWorkItemAsync(workItemId, item =>
+    {
+        if (!item.InProgress)
+        {
+            throw new TaskHistoryNotFoundException(workItemId);
+        }
 
-    public Task CancelWorkItemAsync(long workItemId) => throw new NotImplementedException();
+        item.SoftStopFlag = true;
+    });
+
+    /// <exception cref="TaskQueueItemNotFoundException">the work item does not wait in its queue</exception>
+    public Task CancelWorkItemAsync(long workItemId) => ChangeWorkItemAsync(workItemId, item =>
+    {
+        if (item.WorkStatus != WorkStatus.New)
+        {
+            throw new TaskQueueItemNotFoundException(workItemId);
+        }
+
+        item.WorkStatus = WorkStatus.Aborted;
+        item.ExecutionEndTime = DateTime.UtcNow;
+        item.ExecutionResult = CancelledResult;
+    });
+
+    /// <summary>
+    /// Changes a work item of a work definition the user sees (the callers check the permission).
+    /// </summary>
+    private async Task ChangeWorkItemAsync(long workItemId, Action<WorkItem> change)
+    {
+        var groups = await _user.VisibleGroupIdsAsync();
+        await _databaseFactory.RunInTransactionAsync(async db =>
+        {
+            var item = await db.FindAsync<WorkItem>(i => i.Id == workItemId
+                           && (groups == null || i.WorkDefinition.AccessGroupId == null || groups.Contains(i.WorkDefinition.AccessGroupId)))
+                       ?? throw new TaskQueueItemNotFoundException(workItemId);
+            change(item);
+            db.Update(item);
+            await db.CommitAsync();
+        });
+    }
 }

@@ -12,7 +12,7 @@ public class WorkDefinitionsMappingProfile: Profile
 {
     public WorkDefinitionsMappingProfile()
     {
-        CreateMap<SelectItem, AgentListItemViewModel>();
+        CreateMap<Microsoft.AspNetCore.Mvc.Rendering.SelectListItem, Master.ViewModels.Utils.AccessGroupSelectListItem>();
         
         // With no queue chosen, work queue 1 is used as the default; any chosen value, even 0, is
         // kept as is.

@@ -1,6 +1,5 @@
 using Asp.Versioning;
 using AutoMapper;
-using Master.Api.Abstractions.AdminPanel;
 using Master.Attributes;
 using Master.UserAuth;
 using Master.UserAuth.Permissions;

@@ -1,33 +1,24 @@
 using Asp.Versioning;
 using AutoMapper;
 using Master.Api.Extensions;
-using Master.Api.Models;
 using Master.Attributes;
-using Master.EventHandling.Contracts.Triggers.Models;
 using Master.UserAuth;
 using Master.UserAuth.Permissions;
-using Master.Workflows.Contracts.Requests;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.FeatureManagement;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Cache;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models;
-using EVVIVIO.Master.BusinessLogic.Abstractions.Models.AccessGroups;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Webhooks;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
-using EVVIVIO.Master.Common.Constants.Enums.Webhooks;
-using EVVIVIO.Master.Common.Constants.Features;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Filters.Models.Filters.Workflows;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Models.Enums;
-using EVVIVIO.Master.Common.Models.Workflows;
 using EVVIVIO.Master.Common.ViewModels.Lists;
-using EVVIVIO.Master.Contracts.Models;
-using EVVIVIO.Master.Contracts.Models.Filters;
 using EVVIVIO.Master.Contracts.Requests.V2.Workflows;
 using EVVIVIO.Master.Contracts.Responses.V2.Workflows;
 using EVVIVIO.Master.Workflows.Contracts.Models;
@@ -192,15 +183,13 @@ public class WorkflowsApiNewController : AbstractApiController
         // string parameters. Defined types are handled in the next loop.
         foreach (var parameter in request.Parameters.Where(x => !Enum.IsDefined(x.Type)))
         {
-            parameters.Add(new ActivityParameter()
+            parameters.Add(new ActivityParameter.PlainTextParameter(parameter.Name)
             {
-                ParameterName = parameter.Name,
-                ParameterType = ActivityParameterType.String,
                 Value = parameter.Value
             });
         }
 
-        // Only the Recipients type produces parameters here. Other defined types add nothing. Each
+        // Other defined types are converted by WorkflowParameterConverter. Each
         // Recipients-type parameter adds the whole recipient list again, so two of them add every
         // recipient twice.
         foreach (var parameter in request.Parameters.Where(x => Enum.IsDefined(x.Type)))
@@ -209,36 +198,34 @@ public class WorkflowsApiNewController : AbstractApiController
             {
                 foreach (var party in request.Recipients)
                 {
-                    // Users, groups and roles each map to their own fixed parameter name and type.
+                    // Users, groups and roles each map to their own fixed parameter name.
                     // A recipient of any other type is skipped without an error.
                     if (party.Type == MasterWebhookRecipientImpersonationModel.UserImpersonationName)
                     {
-                        parameters.Add(new ActivityParameter()
+                        parameters.Add(new ActivityParameter.PlainTextParameter("recipients")
                         {
-                            ParameterName = "recipients",
-                            ParameterType = ActivityParameterType.User,
                             Value = party.Value
                         });
                     }
                     else if (party.Type == MasterWebhookRecipientImpersonationModel.GroupImpersonationName)
                     {
-                        parameters.Add(new ActivityParameter()
+                        parameters.Add(new ActivityParameter.PlainTextParameter("groups")
                         {
-                            ParameterName = "groups",
-                            ParameterType = ActivityParameterType.Group,
                             Value = party.Value
                         });
                     }
                     else if (party.Type == MasterWebhookRecipientImpersonationModel.RoleImpersonationName)
                     {
-                        parameters.Add(new ActivityParameter()
+                        parameters.Add(new ActivityParameter.PlainTextParameter("role")
                         {
-                            ParameterName = "role",
-                            ParameterType = ActivityParameterType.Role,
                             Value = party.Value
                         });
                     }
                 }
+            }
+            else
+            {
+                parameters.Add(_mapper.Map<ActivityParameter>(parameter));
             }
         }
 

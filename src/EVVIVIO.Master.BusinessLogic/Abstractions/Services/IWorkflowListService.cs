@@ -34,6 +34,11 @@ public interface IWorkflowListService
 
     Task<long?> CreateAsync(WorkflowModelNew model);
 
+    /// <summary>
+    /// Creates the workflow with a diagram holding only its Start activity.
+    /// </summary>
+    Task<long?> CreateEmptyAsync(WorkflowModelNew model);
+
     Task<long?> UpdateAsync(WorkflowModelEdit model);
 
     Task<List<ActivityDefinition>> ListActivityDefinitionsAsync();
@@ -49,6 +54,12 @@ public interface IWorkflowListService
     Task<ListItemsResult<WorkflowListItem>> ListAsync(WorkflowListFilter? filters, IEnumerable<ListSortingModel>? sorters, int skip = 0, int take = int.MaxValue);
 
     Task RunWorkflowAsync(long id, WorkflowStartTypes startType, List<ActivityParameter> parameters, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Starts a run of the workflow in the background, one run at a time.
+    /// </summary>
+    /// <param name="scheduled">started by a scheduler rather than by a user</param>
+    Task StartAsync(long id, bool scheduled, List<ActivityParameter> parameters);
 
     Task StopWorkflowAsync(long id, bool force);
 }

@@ -10,6 +10,7 @@ using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
+using EVVIVIO.Master.Workflows.Activities;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 using EVVIVIO.Master.Workflows.Core.Data.Models;
@@ -122,6 +123,19 @@ public class WorkflowListService : IWorkflowListService
         return schema.Id;
     }
 
+    public Task<long?> CreateEmptyAsync(WorkflowModelNew model)
+    {
+        var start = _registry.Find(typeof(StartActivity).FullName)!.Definition;
+        var activity = new ActivityModel
+        {
+            Id = Guid.NewGuid(), Name = start.Name, UniqueName = start.UniqueName, Metadata = Workflows.Contracts.Models.Presentation.ActivityMetadata.DefaultActivityMetadata(start),
+        };
+        return CreateAsync(model with { ActivitySequence = new ActivitySequenceModel { Activities = [activity] } });
+    }
+
+    /// <summary>
+    /// An update without an activity sequence keeps the stored one.
+    /// </summary>
     /// <exception cref="NotAuthorizedException">the user may not change the workflow or move it to the access group</exception>
     /// <exception cref="WorkflowEditRunningException">the workflow runs</exception>
     /// <exception cref="WorkflowBuildingException">the activity sequence cannot be run</exception>
@@ -130,7 +144,7 @@ public class WorkflowListService : IWorkflowListService
         var current = await GetByIdAsync(model.Id);
         await EnsureAccessAsync(current.AccessGroupId);
         await EnsureAccessAsync(model.AccessGroupId);
-        var sequence = Checked(model.ActivitySequence);
+        var sequence = model.ActivitySequence == null ? null : Checked(model.ActivitySequence);
         await _database.RunInTransactionAsync(async db =>
         {
             var schema = await db.FindAsync<WorkflowSchema>(s => s.Id == model.Id) ?? throw new ItemNotFoundException($"Workflow {model.Id} not found");
@@ -142,7 +156,7 @@ public class WorkflowListService : IWorkflowListService
             schema.Name = model.Name;
             schema.Description = model.Description;
             schema.AccessGroupId = model.AccessGroupId;
-            schema.ActivitySequence = sequence;
+            schema.ActivitySequence = sequence ?? schema.ActivitySequence;
             schema.ModifiedOn = DateTime.UtcNow;
             await db.CommitAsync();
         });
@@ -168,7 +182,7 @@ public class WorkflowListService : IWorkflowListService
                 Name = s.Name,
                 Description = s.Description ?? string.Empty,
                 LastInstanceId = s.LastInstanceId,
-                LastStatus = s.LastStatus == null ? string.Empty : s.LastStatus.ToString()!,
+                LastStatus = s.LastStatus,
                 LastStatusTime = s.LastEndTime ?? s.LastStartTime,
                 AccessGroupName = s.AccessGroup != null ? s.AccessGroup.Name : string.Empty,
                 CreatedOn = s.CreatedOn,
@@ -197,6 +211,14 @@ public class WorkflowListService : IWorkflowListService
             userCache.RemoveWorkflowCancellationToken(id);
             throw;
         }
+    }
+
+    /// <exception cref="WorkflowStartingException">the workflow runs already, does not exist or cannot be run</exception>
+    public async Task StartAsync(long id, bool scheduled, List<ActivityParameter> parameters)
+    {
+        var tokenSource = await _userCache.TryToAddWorkflowCancellationTokenAsync(id)
+                          ?? throw new WorkflowStartingException($"Workflow {id} is already running.");
+        await RunWorkflowAsync(id, scheduled ? WorkflowStartTypes.SchedulerStart : WorkflowStartTypes.Manual, parameters, tokenSource.Token);
     }
 
     /// <summary>

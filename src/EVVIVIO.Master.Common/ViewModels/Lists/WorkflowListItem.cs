@@ -1,3 +1,5 @@
+using EVVIVIO.Master.Workflows.Contracts.Models;
+
 namespace EVVIVIO.Master.Common.ViewModels.Lists;
 
 /// <summary>
@@ -18,7 +20,7 @@ public class WorkflowListItem
     public Guid? LastInstanceId { get; set; }
 
     [ColumnDefinition]
-    public string LastStatus { get; set; }
+    public WorkflowStatuses? LastStatus { get; set; }
 
     [ColumnDefinition]
     public DateTime? LastStatusTime { get; set; }

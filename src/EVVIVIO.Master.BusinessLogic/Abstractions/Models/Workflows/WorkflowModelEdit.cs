@@ -2,5 +2,5 @@ namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
 
 public record WorkflowModelEdit : WorkflowModel
 {
-    public long Id { get; init; }
+    public long Id { get; set; }
 }

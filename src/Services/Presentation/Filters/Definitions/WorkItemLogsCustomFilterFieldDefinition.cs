@@ -22,7 +22,7 @@ public sealed class WorkItemLogsCustomFilterFieldDefinition : ICustomFilterField
     /// Name of the list that this is custom filter field
     /// respond to
     /// </summary>
-    public string ListName => nameof(WorkItemLogs);
+    public string ListName => "WorkItemLogs";
 
     /// <summary>
     /// Level is bound to the platform's own LogLevel type rather than the logging library's.

@@ -23,7 +23,7 @@ public sealed class WorkItemsCustomFilterFieldDefinition : ICustomFilterFieldDef
     /// Name of the list that this is custom filter field
     /// respond to
     /// </summary>
-    public string ListName => nameof(WorkItems);
+    public string ListName => "WorkItems";
 
     /// <summary>
     /// The "Queue" label filters DataQueue through the queue lookup, and AgentVersion is free text.

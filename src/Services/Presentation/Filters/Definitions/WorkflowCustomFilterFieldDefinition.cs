@@ -21,7 +21,7 @@ public sealed class WorkflowCustomFilterFieldDefinition : ICustomFilterFieldDefi
     /// Name of the list that this is custom filter field
     /// respond to
     /// </summary>
-    public string ListName => nameof(WorkflowSchemas);
+    public string ListName => "WorkflowSchemas";
 
     /// <summary>
     /// The "CreationDate" label filters CreatedOn and "Status" filters LastStatus. Date fields pass

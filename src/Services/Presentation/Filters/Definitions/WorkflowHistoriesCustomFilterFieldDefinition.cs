@@ -22,7 +22,7 @@ public sealed class WorkflowHistoriesCustomFilterFieldDefinition : ICustomFilter
     /// Name of the list that this is custom filter field
     /// respond to
     /// </summary>
-    public string ListName => nameof(WorkflowHistories);
+    public string ListName => "WorkflowHistories";
 
     /// <summary>
     /// The "Name" label filters WorkflowSchema and "Message" filters Comment. Period is an Enum

@@ -22,7 +22,7 @@ public sealed class WorkflowLogsCustomFilterFieldDefinition : ICustomFilterField
     /// Name of the list that this is custom filter field
     /// respond to
     /// </summary>
-    public string ListName => nameof(WorkflowLogs);
+    public string ListName => "WorkflowLogs";
 
     /// <summary>
     /// The "ProcessName" label filters WorkflowSchema and "BlockName" filters ActivityName. User

@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace EVVIVIO.Master.Contracts.Requests.V2.Workflows;
+
+/// <summary>
+/// The name, description and access group of a workflow to update (its diagram is kept).
+/// </summary>
+public class WorkflowUpdateRequest
+{
+    [Required]
+    public string Name { get; set; } = null!;
+
+    public string? Description { get; set; }
+
+    public long? AccessGroupId { get; set; }
+}
