@@ -123,7 +123,8 @@ internal sealed class EventHandlingApiMappingProfile : Profile
     }
 
     /// <summary>
-    /// This and ToObservableEntityType must stay exact inverses. A subscription stored with a
+    /// Each message name has one member in ToObservableEntityType; the other spellings of a kind
+    /// (those the API validation and the screens use) map here too. A subscription stored with a
     /// message name missing from the reverse switch can be saved but then throws when mapped back
     /// to a response or update request.
     /// </summary>
@@ -131,9 +132,9 @@ internal sealed class EventHandlingApiMappingProfile : Profile
     {
         return observableEntityType switch
         {
-            ObservableEntityTypes.TransactionItem => "WorkStateChangedMessage",
+            ObservableEntityTypes.TransactionItem or ObservableEntityTypes.DataQueueWork or ObservableEntityTypes.WorkDefinition => "WorkStateChangedMessage",
             ObservableEntityTypes.Workflow => "WorkflowStateChangedMessage",
-            ObservableEntityTypes.DataQueueItem => "DataQueueStateChangedMessage",
+            ObservableEntityTypes.DataQueueItem or ObservableEntityTypes.DataQueue => "DataQueueStateChangedMessage",
             _ => throw new ArgumentOutOfRangeException(nameof(observableEntityType), observableEntityType, null)
         };
     }

@@ -7,11 +7,16 @@ using EVVIVIO.Master.BusinessLogic.Services.Presentation;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services.EventHandling;
 using EVVIVIO.Master.Contracts.Requests.V2.WorkItems;
 using EVVIVIO.Master.Contracts.Requests.V2.Workflows;
 using EVVIVIO.Master.Contracts.Responses.V2.WorkItems;
 using EVVIVIO.Master.Contracts.Responses.V2.Workflows;
+using EVVIVIO.Master.EventHandling.Abstractions.Models;
+using EVVIVIO.Master.EventHandling.Abstractions.Services;
+using EVVIVIO.Master.EventHandling.Contracts.Models;
 using EVVIVIO.Master.Infrastructure.Bootstrap;
+using Master.Api.Validators;
 using EVVIVIO.Master.Workflows.Core.Engine;
 using Master.Api.Controllers.V2;
 using Master.Api.Mappings;
@@ -37,6 +42,7 @@ public class WorkflowsApiTests(DatabaseFixture fixture)
     {
         cfg.AddProfile<WorkflowApiMappingProfile>();
         cfg.AddProfile<WorkItemsApiMappingProfile>();
+        cfg.AddProfile<EventHandlingApiMappingProfile>();
     }).CreateMapper();
 
     private IMasterDatabaseFactory Factory => fixture.Services.GetRequiredService<IMasterDatabaseFactory>();
@@ -106,5 +112,34 @@ public class WorkflowsApiTests(DatabaseFixture fixture)
         Assert.IsType<OkObjectResult>(cancelled);
         Assert.IsType<BadRequestObjectResult>(again);
         Assert.Equal(WorkStatus.Aborted, (await Factory.GetByIdAsync<WorkItem>(item.Id))!.WorkStatus);
+    }
+
+    [Fact]
+    public async Task ASubscriptionToAJobsWorkItemsListensToWorkStatesAndRefusesAStatusOutsideThem()
+    {
+        var stored = new List<EventSubscriptionModelNew>();
+        var subscriptions = Fake<IEventSubscriptionService>.With(new()
+        {
+            ["CreateAsync"] = a =>
+            {
+                var model = (EventSubscriptionModelNew)a[0];
+                stored.Add(model);
+                return Task.FromResult(new EventSubscriptionModelEdit { Id = 9, Name = model.Name, InternalEventMessageName = model.InternalEventMessageName });
+            },
+        });
+        var controller = WithContext(new EventSubscriptionsApiController(Mapper, subscriptions, Fake<IEventSubscriptionListService>.With(new()),
+            new EventSubscriptionCreateRequestValidator(), new EventSubscriptionUpdateRequestValidator(), NullLogger<EventSubscriptionsApiController>.Instance,
+            Fake<IAuditService>.With(new()), WorkTests.TestUser.Create(true), Fake<IFeatureManager>.With(new()), Fake<IAccessGroupsService>.With(new())));
+        EventSubscriptionCreateRequest Request(WorkStatus status) => new()
+        {
+            Name = "on failure", ObservableEntityType = ObservableEntityTypes.DataQueueWork, ObservableEntityId = "4",
+            ObservableEntityStatus = (int)status, HandlerType = EventHandlerActionTypes.Http, ActionEntityId = "5",
+        };
+
+        var created = await controller.Create(Request(WorkStatus.Failed), null);
+
+        Assert.IsType<OkObjectResult>(created);
+        Assert.Equal("WorkStateChangedMessage", Assert.Single(stored).InternalEventMessageName);
+        await Assert.ThrowsAsync<ArgumentException>(() => controller.Create(Request(WorkStatus.None), null));
     }
 }

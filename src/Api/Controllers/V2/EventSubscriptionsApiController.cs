@@ -3,10 +3,7 @@ using AutoMapper;
 using FluentValidation;
 using Master.Api.Extensions;
 using Master.Attributes;
-using Master.Constants;
 using Master.Models.EventHandling.Response;
-using Master.Models.Response;
-using Master.Requests.EventHandling;
 using Master.UserAuth.Permissions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -14,7 +11,6 @@ using Microsoft.FeatureManagement;
 using Microsoft.FeatureManagement.Mvc;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services.EventHandling;
-using EVVIVIO.Master.BusinessLogic.LogAction;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
@@ -25,10 +21,8 @@ using EVVIVIO.Master.Contracts.Responses;
 using EVVIVIO.Master.EventHandling.Abstractions.Models;
 using EVVIVIO.Master.EventHandling.Abstractions.Services;
 using EVVIVIO.Master.EventHandling.Contracts.Models;
-using EVVIVIO.Master.CollectorApi.Contracts.v4.Responses;
 using Asp.Versioning;
 using EVVIVIO.Master.Contracts.Requests.V2.EventSubscriptions;
-using EVVIVIO.Master.Contracts.Responses.Api.V2;
 
 namespace Master.Api.Controllers.V2;
 
@@ -231,7 +225,7 @@ public partial class EventSubscriptionsApiController : AbstractApiController
         var response = _mapper.Map<EventSubscriptionModelEdit, EventSubscriptionDetailsResponse>(created);
         // The created location is built from the id the service returned. The created id is also
         // recorded as an audit variable on the next line.
-        SetCreatedLocations(created.Id, "eventSubscrptions", "eventSubscrptions", false);
+        SetCreatedLocations(created.Id, "eventSubscriptions", "EventSubscriptions", false);
         this.AuditVar(created.Id, "created.Id");
         return response.CreatedResponse(fields);
     }

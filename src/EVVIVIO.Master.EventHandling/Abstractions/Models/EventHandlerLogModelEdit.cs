@@ -1,0 +1,6 @@
+namespace EVVIVIO.Master.EventHandling.Abstractions.Models;
+
+/// <summary>
+/// The model of a handler's log entry of an event as stored; no caller reads or sets a member yet.
+/// </summary>
+public record EventHandlerLogModelEdit;
