@@ -8,7 +8,6 @@ using EVVIVIO.Master.Workflows.Contracts.Models.Schemas;
 using EVVIVIO.Master.Workflows.Contracts.Models.CustomQueries;
 
 using EVVIVIO.Master.Workflows.Core.Data.Models;
-using EVVIVIO.Master.Workflows.Core.Data.CustomQueries;
 
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
@@ -16,6 +15,7 @@ using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
 
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Workflows;
+using WorkflowListItem = EVVIVIO.Master.Common.ViewModels.Lists.WorkflowListItem;
 
 
 namespace Master.Models.Mappings
