@@ -6,6 +6,9 @@ using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.Services.Abstractions;
+using Microsoft.EntityFrameworkCore;
+using System.Linq.Expressions;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
@@ -20,9 +23,11 @@ public class UserWorksService : IUserWorksService
     private readonly IMasterDatabaseFactory _databaseFactory;
     private readonly IMasterUser _user;
     private readonly IWorkService _workService;
+    private readonly IAgentHubService _agentHubService;
 
-    public UserWorksService(IMasterDatabaseFactory databaseFactory, IMasterUser user, IWorkService workService)
+    public UserWorksService(IMasterDatabaseFactory databaseFactory, IMasterUser user, IWorkService workService, IAgentHubService agentHubService)
     {
+        _agentHubService = agentHubService;
         _databaseFactory = databaseFactory;
         _user = user;
         _workService = workService;
@@ -53,7 +58,22 @@ public class UserWorksService : IUserWorksService
         }
     }
 
-    public Task StopWorkItemAsync(long workItemId) => throw new NotImplementedException();
+    /// <summary>
+    /// Tells the agent running the work item to stop its robot; the agent reports the outcome.
+    /// </summary>
+    /// <exception cref="TaskHistoryNotFoundException">the work item does not run on an agent</exception>
+    public async Task StopWorkItemAsync(long workItemId)
+    {
+        var groups = await _user.VisibleGroupIdsAsync();
+        var item = await _databaseFactory.QueryAsync<WorkItem, WorkItem?>(q => q.Where(Visible(workItemId, groups)).Include(i => i.Agent).FirstOrDefaultAsync())
+                   ?? throw new TaskQueueItemNotFoundException(workItemId);
+        if (!item.InProgress || item.Agent == null)
+        {
+            throw new TaskHistoryNotFoundException(workItemId);
+        }
+
+        await _agentHubService.StopRobotAsync(item.Agent.ClientId);
+    }
 
     /// <exception cref="TaskHistoryNotFoundException">the work item does not run</exception>
     public Task SoftStopWorkItemAsync(long workItemId) => ChangeWorkItemAsync(workItemId, item =>
@@ -87,12 +107,13 @@ public class UserWorksService : IUserWorksService
         var groups = await _user.VisibleGroupIdsAsync();
         await _databaseFactory.RunInTransactionAsync(async db =>
         {
-            var item = await db.FindAsync<WorkItem>(i => i.Id == workItemId
-                           && (groups == null || i.WorkDefinition.AccessGroupId == null || groups.Contains(i.WorkDefinition.AccessGroupId)))
-                       ?? throw new TaskQueueItemNotFoundException(workItemId);
+            var item = await db.FindAsync(Visible(workItemId, groups)) ?? throw new TaskQueueItemNotFoundException(workItemId);
             change(item);
             db.Update(item);
             await db.CommitAsync();
         });
     }
+
+    private static Expression<Func<WorkItem, bool>> Visible(long workItemId, List<long?>? groups) => i => i.Id == workItemId
+        && (groups == null || i.WorkDefinition.AccessGroupId == null || groups.Contains(i.WorkDefinition.AccessGroupId));
 }
