@@ -8,6 +8,7 @@ using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Services.Abstractions;
 using Microsoft.EntityFrameworkCore;
+using System.Linq.Expressions;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
@@ -17,6 +18,8 @@ namespace EVVIVIO.Master.BusinessLogic.Services;
 /// </summary>
 public class UserWorksService : IUserWorksService
 {
+    public const string CancelledResult = "Not run: cancelled by a user.";
+
     private readonly IMasterDatabaseFactory _databaseFactory;
     private readonly IMasterUser _user;
     private readonly IWorkService _workService;
@@ -70,9 +73,62 @@ public class UserWorksService : IUserWorksService
         }
     }
 
-    public Task StopWorkItemAsync(long workItemId) => throw new NotImplementedException();
+    /// <summary>
+    /// Tells the agent running the work item to stop its robot; the agent reports the outcome.
+    /// </summary>
+    /// <exception cref="TaskHistoryNotFoundException">the work item does not run on an agent</exception>
+    public async Task StopWorkItemAsync(long workItemId)
+    {
+        var groups = await _user.VisibleGroupIdsAsync();
+        var item = await _databaseFactory.QueryAsync<WorkItem, WorkItem?>(q => q.Where(Visible(workItemId, groups)).Include(i => i.Agent).FirstOrDefaultAsync())
+                   ?? throw new TaskQueueItemNotFoundException(workItemId);
+        if (!item.InProgress || item.Agent == null)
+        {
+            throw new TaskHistoryNotFoundException(workItemId);
+        }
 
-    public Task SoftStopWorkItemAsync(long workItemId) => throw new NotImplementedException();
+        await _agentHubService.StopRobotAsync(item.Agent.ClientId);
+    }
 
-    public Task CancelWorkItemAsync(long workItemId) => throw new NotImplementedException();
+    /// <exception cref="TaskHistoryNotFoundException">the work item does not run</exception>
+    public Task SoftStopWorkItemAsync(long workItemId) => ChangeWorkItemAsync(workItemId, item =>
+    {
+        if (!item.InProgress)
+        {
+            throw new TaskHistoryNotFoundException(workItemId);
+        }
+
+        item.SoftStopFlag = true;
+    });
+
+    /// <exception cref="TaskQueueItemNotFoundException">the work item does not wait in its queue</exception>
+    public Task CancelWorkItemAsync(long workItemId) => ChangeWorkItemAsync(workItemId, item =>
+    {
+        if (item.WorkStatus != WorkStatus.New)
+        {
+            throw new TaskQueueItemNotFoundException(workItemId);
+        }
+
+        item.WorkStatus = WorkStatus.Aborted;
+        item.ExecutionEndTime = DateTime.UtcNow;
+        item.ExecutionResult = CancelledResult;
+    });
+
+    /// <summary>
+    /// Changes a work item of a work definition the user sees (the callers check the permission).
+    /// </summary>
+    private async Task ChangeWorkItemAsync(long workItemId, Action<WorkItem> change)
+    {
+        var groups = await _user.VisibleGroupIdsAsync();
+        await _databaseFactory.RunInTransactionAsync(async db =>
+        {
+            var item = await db.FindAsync(Visible(workItemId, groups)) ?? throw new TaskQueueItemNotFoundException(workItemId);
+            change(item);
+            db.Update(item);
+            await db.CommitAsync();
+        });
+    }
+
+    private static Expression<Func<WorkItem, bool>> Visible(long workItemId, List<long?>? groups) => i => i.Id == workItemId
+        && (groups == null || i.WorkDefinition.AccessGroupId == null || groups.Contains(i.WorkDefinition.AccessGroupId));
 }
