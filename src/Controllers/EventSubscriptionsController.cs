@@ -415,7 +415,7 @@ namespace Master.Controllers
             parameters.Add(WorkDefinitionParamExtensions.CreateEmpty());
 
             var initialData = await _htmxDataService.GetParameterTableDataAsync();
-            var table = ParametersTable.Compose(initialData, parameters, ControllerName, dataModelName: "Data.ActionParameters", isEvent: form.Data.HandlerType == EventHandlerActionTypes.StartWorkItem);
+            var table = ParametersTable.Compose(initialData, parameters, ControllerName, parametersFormName: "Data.ActionParameters", allowProjectParametersLoading: form.Data.HandlerType == EventHandlerActionTypes.StartWorkItem);
 
             return new RazorComponentResult<ParametersTable>(table);
         }
@@ -446,7 +446,7 @@ namespace Master.Controllers
             parameters.RemoveAt(parameterIndex);
 
             var hydratedParameters = await _htmxDataService.GetParameterTableDataAsync();
-            var table = ParametersTable.Compose(hydratedParameters, parameters, ControllerName, dataModelName: "Data.ActionParameters", isEvent: form.Data.HandlerType == EventHandlerActionTypes.StartWorkItem);
+            var table = ParametersTable.Compose(hydratedParameters, parameters, ControllerName, parametersFormName: "Data.ActionParameters", allowProjectParametersLoading: form.Data.HandlerType == EventHandlerActionTypes.StartWorkItem);
 
             return new RazorComponentResult<ParametersTable>(table);
         }
@@ -472,12 +472,12 @@ namespace Master.Controllers
                     }).ToList() ?? [];
 
                     var tableData = await _htmxDataService.GetParameterTableDataAsync();
-                    var table = ParametersTable.Compose(tableData, parameterList, ControllerName, dataModelName: "Data.ActionParameters", isEvent: true);
+                    var table = ParametersTable.Compose(tableData, parameterList, ControllerName, parametersFormName: "Data.ActionParameters", allowProjectParametersLoading: true);
                     return new RazorComponentResult<ParametersTable>(table);
                 }
             }
             var emptyTableData = await _htmxDataService.GetParameterTableDataAsync();
-            var emptyTable = ParametersTable.Compose(emptyTableData, [], ControllerName, dataModelName: "Data.ActionParameters", isEvent: true);
+            var emptyTable = ParametersTable.Compose(emptyTableData, [], ControllerName, parametersFormName: "Data.ActionParameters", allowProjectParametersLoading: true);
             return new RazorComponentResult<ParametersTable>(emptyTable);
         }
 

@@ -51,6 +51,7 @@ public class EventSubscriptionListService : IEventSubscriptionListService
                     AccessGroup = s.AccessGroup != null ? s.AccessGroup.Name : null!,
                     CreatedOn = s.CreatedOn,
                     ModifiedOn = s.ModifiedOn,
+                    EventType = s.InternalEventMessageName,
                 })
                 .ToPageAsync(skip, take),
             user: _user, cancellationToken: cancellationToken);

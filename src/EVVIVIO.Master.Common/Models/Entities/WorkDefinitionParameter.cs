@@ -11,4 +11,14 @@ public class WorkDefinitionParameter : IEntity
     public string? ParameterValue { get; set; }
     public long? RpaParameterId { get; set; }
     public RpaParameter? RpaParameter { get; set; }
+
+    /// <summary>
+    /// "data" for a parameter that takes an RPA parameter, "custom" for one with its own value.
+    /// </summary>
+    public string Type => RpaParameterId.HasValue ? "data" : "custom";
+
+    /// <summary>
+    /// The description of the RPA parameter taken, when it is loaded.
+    /// </summary>
+    public string? Description => RpaParameter?.Description;
 }

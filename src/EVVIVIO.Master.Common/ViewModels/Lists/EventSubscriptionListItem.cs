@@ -31,4 +31,20 @@ public class EventSubscriptionListItem
 
     [ColumnDefinition]
     public string ServiceField { get; set; }
+
+    /// <summary>
+    /// The internal message the subscription listens to (such as "WorkStateChangedMessage").
+    /// </summary>
+    public string EventType { get; set; }
+
+    public string ObservableEntityId { get; set; }
+
+    public string ObservableEntityStatusName { get; set; }
+
+    /// <summary>
+    /// The action's name (such as "StartWorkflow").
+    /// </summary>
+    public string HandlerType { get; set; }
+
+    public string HandlerEntityId { get; set; }
 }
