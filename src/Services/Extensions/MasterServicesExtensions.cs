@@ -442,6 +442,14 @@ public static class MasterServicesExtensions
         service.AddScoped<IProjectTemplateListService, Presentation.ProjectTemplateListService>();
         service.AddScoped<IIdpTemplateListService, Presentation.IdpTemplateListService>();
         service.AddScoped<IIdpProcessListService, Presentation.IdpProcessListService>();
+        service.AddScoped<IIdpTemplatesEntityService, IdpTemplatesEntityService>();
+        service.AddScoped<IIdpTemplateSampleService, IdpTemplateSampleService>();
+        service.AddScoped<IIdpTemplatesService, IdpTemplatesService>();
+        service.AddScoped<IIdpProcessesService, IdpProcessesService>();
+        service.AddScoped<IIdpQueueService, IdpQueueService>();
+        service.AddScoped<IIdpStorageService, IdpStorageService>();
+        service.AddSingleton<IImageCreator, ImageCreator>();
+        service.AddSingleton<EVVIVIO.Master.IDP.Core.Interfaces.IPdfReader, PdfReader>();
         service.AddScoped<IRoleListService, Presentation.RoleListService>();
         service.AddScoped<IRolesService, RolesService>();
         service.AddScoped<IWorkflowListService, Presentation.WorkflowListService>();

@@ -3,7 +3,8 @@ namespace EVVIVIO.Master.IDP.Core.Interfaces;
 public interface IPdfReader
 {
     /// <summary>
-    /// Renders each page of the PDF document to an image, in page order.
+    /// Splits the PDF document into one-page PDF documents, in page order (each keeps its text
+    /// layer, so that its words can be read without OCR).
     /// </summary>
     List<byte[]> GetPages(byte[] pdfDocument);
 }

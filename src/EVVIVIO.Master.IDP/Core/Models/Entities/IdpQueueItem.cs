@@ -22,4 +22,9 @@ public class IdpQueueItem : IEntity
     public string? ResultJson { get; set; }
     public DateTime CreatedDate { get; set; }
     public DateTime? FinishedDate { get; set; }
+
+    /// <summary>
+    /// When a client took the finished result as the next one of its process; null until then.
+    /// </summary>
+    public DateTime? ResultTakenDate { get; set; }
 }
