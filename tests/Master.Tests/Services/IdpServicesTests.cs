@@ -1,0 +1,127 @@
+using System.Text;
+using System.Text.Json;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Services;
+using EVVIVIO.Master.Common.Enums;
+using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Models.Idp.BusinessLogic;
+using EVVIVIO.Master.IDP.Core.SerializationTypes;
+using EVVIVIO.Master.IDP.Core.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using static Master.Tests.Services.WorkTests;
+
+namespace Master.Tests.Services;
+
+[Collection("Database")]
+public class IdpServicesTests(DatabaseFixture fixture)
+{
+    private IMasterDatabaseFactory Factory => fixture.Services.GetRequiredService<IMasterDatabaseFactory>();
+
+    private readonly IdpTemplatesService _recognizer = new(fixture.Services.GetRequiredService<IMasterDatabaseFactory>(), TestUser.Create(true));
+
+    /// <summary>
+    /// A PDF with one page per entry, each page showing its texts (Helvetica 12) at the given points.
+    /// </summary>
+    private static byte[] Pdf(params (string Text, int X, int Y)[][] pages)
+    {
+        var objects = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>", "", "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>" };
+        var kids = new List<string>();
+        foreach (var texts in pages)
+        {
+            var content = string.Concat(texts.Select(t => $"BT /F1 12 Tf {t.X} {t.Y} Td ({t.Text}) Tj ET\n"));
+            objects.Add($"<< /Length {content.Length} >>\nstream\n{content}endstream");
+            objects.Add($"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 300 200] /Contents {objects.Count} 0 R /Resources << /Font << /F1 3 0 R >> >> >>");
+            kids.Add($"{objects.Count} 0 R");
+        }
+
+        objects[1] = $"<< /Type /Pages /Kids [{string.Join(" ", kids)}] /Count {kids.Count} >>";
+        var pdf = new StringBuilder("%PDF-1.4\n");
+        var offsets = new List<int>();
+        for (var i = 0; i < objects.Count; i++)
+        {
+            offsets.Add(pdf.Length);
+            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+        }
+
+        var xref = pdf.Length;
+        pdf.Append($"xref\n0 {objects.Count + 1}\n0000000000 65535 f \n");
+        offsets.ForEach(o => pdf.Append($"{o:D10} 00000 n \n"));
+        pdf.Append($"trailer\n<< /Size {objects.Count + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+        return Encoding.ASCII.GetBytes(pdf.ToString());
+    }
+
+    /// <summary>
+    /// A template of two samples: a receipt (anchor RECEIPT) and an invoice (anchor INVOICE, field
+    /// Number over the number drawn on the invoice sample).
+    /// </summary>
+    private async Task<long> CreateInvoiceTemplateAsync(string name)
+    {
+        using (var scope = fixture.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<IDbInitializer>().InitializeAsync();
+        }
+
+        var words = _recognizer.GetWordPositions(Pdf([("INVOICE", 20, 170), ("12345", 100, 140)]), [], null);
+        var (anchor, number) = (words.Single(w => w.Text == "INVOICE"), words.Single(w => w.Text == "12345"));
+        var invoice = new IdpTemplateStructure
+        {
+            Anchors = [anchor],
+            TextElements = [new IdpTextElement { Name = "Number", X = number.X - 10, Y = number.Y - 10, Width = number.Width + 60, Height = number.Height + 20 }],
+        };
+        var receipt = new IdpTemplateStructure
+        {
+            Anchors = [new IdpTextElement { Text = "RECEIPT", X = anchor.X, Y = anchor.Y }],
+            TextElements = [new IdpTextElement { Name = "Total", X = 0, Y = 0, Width = 600, Height = 400 }],
+        };
+        var template = await new IdpTemplatesEntityService(Factory).CreateAsync(new IdpTemplateModel
+        {
+            Name = name,
+            Samples =
+            [
+                new IdpTemplateSampleViewModel { Description = "receipt", TemplateString = JsonSerializer.Serialize(receipt) },
+                new IdpTemplateSampleViewModel { Description = "invoice", TemplateString = JsonSerializer.Serialize(invoice) },
+            ],
+        });
+        return template.Id;
+    }
+
+    [Fact]
+    public async Task AMovedDocumentIsReadWithTheSampleWhoseAnchorItContains()
+    {
+        var templateId = await CreateInvoiceTemplateAsync("idp-invoices");
+
+        // The same layout, 30 points to the right and 20 lower, with another number.
+        var result = await _recognizer.ApplyTemplate(templateId, ".pdf", Pdf([("INVOICE", 50, 150), ("67890", 130, 120), ("Other", 200, 20)]));
+
+        var field = Assert.Single(result!.TextElements);
+        Assert.Equal(("Number", "67890"), (field.Name, field.Text));
+        Assert.Equal((600, 400), (result.ResultImageWidth, result.ResultImageHeight));
+    }
+
+    [Fact]
+    public async Task ThePagesOfAPdfSentToAProcessAreRecognizedAndTakenInTurn()
+    {
+        var templateId = await CreateInvoiceTemplateAsync("idp-queue-invoices");
+        var processes = new IdpProcessesService(Factory, TestUser.Create(true));
+        Assert.Equal("", await processes.CreateProcess(new IdpProcessInputModel { Name = "idp-queue", TemplateId = templateId }));
+        Assert.Equal("IdpProcessNameAlreadyExists", await processes.CreateProcess(new IdpProcessInputModel { Name = "idp-queue", TemplateId = templateId }));
+        var processId = (await processes.GetProcessIdByName("idp-queue"))!.Value;
+        var queue = new IdpQueueService(Factory, _recognizer, NullLogger<IdpQueueService>.Instance);
+
+        // As api/Idp/FilesMultiple does: each page is stored and queued on its own.
+        foreach (var page in new PdfReader().GetPages(Pdf([("INVOICE", 20, 170), ("111", 100, 140)], [("INVOICE", 20, 170), ("222", 100, 140)])))
+        {
+            await queue.AddItem(processId, await new IdpStorageService(Factory).UploadFileAsync(page, "scan.pdf"));
+        }
+
+        var taken = new List<string>();
+        while (await queue.GetItem(IdpQueueItemStatus.Complete, IdpQueueItemStatus.CompleteWithError, CancellationToken.None, "idp-queue") is { } item)
+        {
+            taken.Add(JsonSerializer.Deserialize<IdpTemplateResult>(item.ResultJson!)!.TextElements.Single().Text!);
+        }
+
+        Assert.Equal(["111", "222"], taken);
+        Assert.All(await processes.BuildQueueItemDetailsViewModel(processId), i => Assert.Equal(IdpQueueItemStatus.Complete, i.Status));
+    }
+}
