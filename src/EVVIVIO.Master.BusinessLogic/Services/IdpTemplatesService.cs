@@ -37,7 +37,7 @@ public class IdpTemplatesService : IIdpTemplatesService
             return null;
         }
 
-        var page = ReadDocument(file, string.Equals(extension, ".pdf", StringComparison.OrdinalIgnoreCase));
+        var page = ReadDocument(file, string.Equals(extension, ".pdf", StringComparison.OrdinalIgnoreCase) || PdfReader.IsPdf(file));
         var structures = template.TemplateSamples.OrderBy(s => s.Id)
             .Select(s => string.IsNullOrEmpty(s.TemplateString) ? null : JsonSerializer.Deserialize<IdpTemplateStructure>(s.TemplateString))
             .OfType<IdpTemplateStructure>();
