@@ -2,6 +2,7 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Common;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Enums;
 using Master.Common;
 using Microsoft.EntityFrameworkCore;
 
@@ -65,10 +66,25 @@ public class WorkItemResourcesManager : IWorkItemResourcesManager
         }
     }
 
-    public async Task<RobotLicense?> GetLockedLicenseAsync(Agent agent) =>
-        await _databaseFactory.QueryAsync<LicenseUtilization, RobotLicense?>(q => q
+    /// <summary>
+    /// The robot asks for its licence when it starts: from then on the agent's deployed work item is
+    /// in work (the agent hub accepts its finish only then).
+    /// </summary>
+    public async Task<RobotLicense?> GetLockedLicenseAsync(Agent agent)
+    {
+        await _databaseFactory.RunInTransactionAsync(async db =>
+        {
+            var item = await db.FindAsync<WorkItem>(i => i.AgentId == agent.Id && i.WorkStatus == WorkStatus.InDeploy);
+            if (item != null)
+            {
+                item.WorkStatus = WorkStatus.InWork;
+                await db.CommitAsync();
+            }
+        });
+        return await _databaseFactory.QueryAsync<LicenseUtilization, RobotLicense?>(q => q
             .Where(u => u.UtilizeEndTime == null && u.LicenseRequester == agent.Name && u.WorkDefinitionId != null)
             .OrderByDescending(u => u.UtilizeStartTime)
             .Select(u => u.RobotLicense)
             .FirstOrDefaultAsync(), user: SystemMasterUser.Create());
+    }
 }

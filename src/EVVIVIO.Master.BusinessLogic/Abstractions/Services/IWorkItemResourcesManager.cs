@@ -13,7 +13,8 @@ public interface IWorkItemResourcesManager
     Task ReleaseAsync(WorkItem workItem);
 
     /// <summary>
-    /// The robot licence locked for the agent, if any.
+    /// The robot licence locked for the agent, if any; the robot asks for it when it starts, so the
+    /// agent's deployed work item is set in work.
     /// </summary>
     Task<RobotLicense?> GetLockedLicenseAsync(Agent agent);
 }
