@@ -1,4 +1,7 @@
+using System.IO.Compression;
 using System.Text.Json;
+using System.Xml;
+using System.Xml.Linq;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Enums;
@@ -7,7 +10,7 @@ namespace EVVIVIO.Master.BusinessLogic.Services;
 
 /// <summary>
 /// Reads robot project packages: a zip archive whose manifest "project.json" may list its
-/// dependencies ("dependencies", an object or array).
+/// dependencies ("dependencies", an object or array) and whose entry point declares its parameters.
 /// </summary>
 public class EvvivioProjectService : IEvvivioProjectService
 {
@@ -33,11 +36,42 @@ public class EvvivioProjectService : IEvvivioProjectService
     }
 
     /// <summary>
-    /// Reading the parameters needs the format of the robots' entry point files, which is not part
-    /// of this program yet.
+    /// The parameters the entry point declares: the "Params" element under its XML root, one
+    /// "Parameter" (Name, DefaultValueExpression, Description) each. Null when the package is no zip
+    /// archive or its entry point is missing, not XML or declares no parameters.
     /// </summary>
-    public Task<ProjectParametersModel?> GetParametersAsync(Stream stream, string entryPoint)
+    public async Task<ProjectParametersModel?> GetParametersAsync(Stream stream, string entryPoint)
     {
-        throw new NotImplementedException();
+        try
+        {
+            using var archive = new ZipArchive(stream, ZipArchiveMode.Read, true);
+            var wanted = entryPoint?.Replace('\\', '/').TrimStart('/');
+            var entry = archive.Entries.FirstOrDefault(e => string.Equals(e.FullName.Replace('\\', '/'), wanted, StringComparison.OrdinalIgnoreCase));
+            if (entry == null)
+            {
+                return null;
+            }
+
+            await using var content = entry.Open();
+            var document = await XDocument.LoadAsync(content, LoadOptions.None, CancellationToken.None);
+            var declared = document.Root?.Elements().FirstOrDefault(e => e.Name.LocalName == "Params");
+            return declared == null
+                ? null
+                : new ProjectParametersModel
+                {
+                    Parameters = declared.Elements().Where(e => e.Name.LocalName == "Parameter").Select(p => new ProjectParameterModel
+                    {
+                        Name = Text(p, "Name") ?? string.Empty,
+                        DefaultValueExpression = Text(p, "DefaultValueExpression"),
+                        Description = Text(p, "Description"),
+                    }).ToList(),
+                };
+        }
+        catch (Exception e) when (e is InvalidDataException or XmlException)
+        {
+            return null;
+        }
     }
+
+    private static string? Text(XElement parameter, string name) => parameter.Elements().FirstOrDefault(e => e.Name.LocalName == name)?.Value;
 }

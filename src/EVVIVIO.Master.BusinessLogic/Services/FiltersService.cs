@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq.Expressions;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
@@ -5,6 +6,10 @@ using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.UserAuth;
+using EVVIVIO.Master.EventHandling.Core.Data.Models;
+using EVVIVIO.Master.Workflows.Contracts.Models;
+using EVVIVIO.Master.Workflows.Core.Data.Models;
+using EVVIVIO.Utilities.QLicenseCore;
 using Microsoft.EntityFrameworkCore;
 using Host = EVVIVIO.Master.Common.Models.Entities.Host;
 
@@ -12,7 +17,8 @@ namespace EVVIVIO.Master.BusinessLogic.Services;
 
 /// <summary>
 /// Choices of the filter lookups: the entities whose title contains the search text (any case),
-/// or the one with the given id, ordered by title and at most <see cref="MaxChoices"/>.
+/// or the one with the given id, ordered by title and at most <see cref="MaxChoices"/>; the members of
+/// an enum in their order.
 /// </summary>
 public class FiltersService : IFiltersService
 {
@@ -34,7 +40,8 @@ public class FiltersService : IFiltersService
     public Task<List<IdTitlePair>> ListWorkDefinitionsAsync(string? searchTerm, long? id) =>
         LookupAsync<WorkDefinition>(w => new IdTitlePair { Id = w.Id, Title = w.Name }, searchTerm, id, q => q.Where(w => !w.IsDeleted));
 
-    public Task<List<IdTitlePair>> ListWorkflowSchemaAsync(string? searchTerm, long? id) => throw new NotImplementedException();
+    public Task<List<IdTitlePair>> ListWorkflowSchemaAsync(string? searchTerm, long? id) =>
+        LookupAsync<WorkflowSchema>(w => new IdTitlePair { Id = w.Id, Title = w.Name }, searchTerm, id, q => q.Where(w => !w.IsDeleted));
 
     public Task<List<IdTitlePair>> ListLicensesAsync(string? searchTerm, long? id) =>
         LookupAsync<RobotLicense>(l => new IdTitlePair { Id = l.Id, Title = l.Name ?? l.LicenseUid }, searchTerm, id);
@@ -50,7 +57,8 @@ public class FiltersService : IFiltersService
 
     public Task<List<IdTitlePair>> ListDataAsync(string? searchTerm, long? id) => LookupAsync<RpaParameter>(p => new IdTitlePair { Id = p.Id, Title = p.Key }, searchTerm, id);
 
-    public Task<List<IdTitlePair>> ListEventSubscriptionsAsync(string? searchTerm, long? id) => throw new NotImplementedException();
+    public Task<List<IdTitlePair>> ListEventSubscriptionsAsync(string? searchTerm, long? id) =>
+        LookupAsync<EventSubscription>(e => new IdTitlePair { Id = e.Id, Title = e.Name }, searchTerm, id);
 
     public async Task<List<IdTitlePair>> ListAccessGroupsAsync(string? searchTerm, long? id, IMasterUser user)
     {
@@ -59,23 +67,55 @@ public class FiltersService : IFiltersService
             q => visible == null ? q : q.Where(g => visible.Contains(g.Id)));
     }
 
-    public Task<List<IdTitlePair>> ListLicenseStatusAsync(string? searchTerm, string? id) => throw new NotImplementedException();
+    /// <summary>
+    /// The statuses the licence library gives a licence.
+    /// </summary>
+    public Task<List<IdTitlePair>> ListLicenseStatusAsync(string? searchTerm, string? id) => Task.FromResult(EnumLookup<LicenseStatus>(searchTerm, id));
 
     public Task<List<IdTitlePair>> ListUserGroupsAsync(string? searchTerm, string? id) =>
         LookupAsync<UserGroup>(g => new IdTitlePair { Id = g.Id, Title = g.Name }, searchTerm, long.TryParse(id, out var groupId) ? groupId : null);
 
+    /// <summary>
+    /// The choices come from the enum IsFree that the robot licence filter names, and no member of it
+    /// is known.
+    /// </summary>
     public Task<List<IdTitlePair>> ListIsFreeAsync(string? searchTerm, string? id) => throw new NotImplementedException();
 
-    public Task<List<IdTitlePair>> ListWorkflowStartTypeAsync(string? searchTerm, string? id) => throw new NotImplementedException();
+    public Task<List<IdTitlePair>> ListWorkflowStartTypeAsync(string? searchTerm, string? id) => Task.FromResult(EnumLookup<WorkflowStartTypes>(searchTerm, id));
 
-    public Task<List<IdTitlePair>> ListDependencyLicenseAsync(string? searchTerm, long? id, long? baseEntityId) => throw new NotImplementedException();
+    /// <summary>
+    /// With <paramref name="baseEntityId"/>, only the licences of the versions of that dependency.
+    /// </summary>
+    public Task<List<IdTitlePair>> ListDependencyLicenseAsync(string? searchTerm, long? id, long? baseEntityId) =>
+        LookupAsync<DependencyVersion>(v => new IdTitlePair { Id = v.License!.Id, Title = v.License.Name }, searchTerm, id,
+            q => q.Where(v => v.License != null && (baseEntityId == null || v.DependencyId == baseEntityId)), true);
 
-    public Task<List<IdTitlePair>> ListDependencyAuthorAsync(string? searchTerm, long? id, long? baseEntityId) => throw new NotImplementedException();
+    /// <summary>
+    /// With <paramref name="baseEntityId"/>, only the authors of the versions of that dependency.
+    /// </summary>
+    public Task<List<IdTitlePair>> ListDependencyAuthorAsync(string? searchTerm, long? id, long? baseEntityId) => baseEntityId == null
+        ? LookupAsync<DependencyAuthor>(a => new IdTitlePair { Id = a.Id, Title = a.Name }, searchTerm, id)
+        : LookupAsync<DependencyVersionAuthor>(a => new IdTitlePair { Id = a.DependencyAuthorId, Title = a.DependencyAuthor.Name }, searchTerm, id,
+            q => q.Where(a => a.DependencyVersion.DependencyId == baseEntityId), true);
 
-    public Task<List<IdTitlePair>> ListDependencyTagAsync(string? searchTerm, long? id, long? baseEntityId) => throw new NotImplementedException();
+    /// <summary>
+    /// With <paramref name="baseEntityId"/>, only the tags of that dependency.
+    /// </summary>
+    public Task<List<IdTitlePair>> ListDependencyTagAsync(string? searchTerm, long? id, long? baseEntityId) => baseEntityId == null
+        ? LookupAsync<DependencyTag>(t => new IdTitlePair { Id = t.Id, Title = t.Name }, searchTerm, id)
+        : LookupAsync<DependencyDependencyTag>(t => new IdTitlePair { Id = t.DependencyTagId, Title = t.DependencyTag.Name }, searchTerm, id,
+            q => q.Where(t => t.DependencyId == baseEntityId), true);
 
+    /// <summary>
+    /// NuGet authors are the manifests' free text, stored without ids; the choices need ids that no
+    /// entity of the feed gives.
+    /// </summary>
     public Task<List<IdTitlePair>> ListNugetAuthorAsync(string? searchTerm, long? id, long? baseEntityId) => throw new NotImplementedException();
 
+    /// <summary>
+    /// NuGet tags are the manifests' free text, stored without ids; the choices need ids that no
+    /// entity of the feed gives.
+    /// </summary>
     public Task<List<IdTitlePair>> ListNugetTagAsync(string? searchTerm, long? id, long? baseEntityId) => throw new NotImplementedException();
 
     public Task<List<TextIdTitlePair>> ListUserAsync(string? searchTerm, string? id) => ListUsersAsync(searchTerm, id);
@@ -90,14 +130,26 @@ public class FiltersService : IFiltersService
         LookupAsync<RpaProjectTemplate>(t => new IdTitlePair { Id = t.Id, Title = t.Name }, null, null);
 
     private Task<List<IdTitlePair>> LookupAsync<T>(Expression<Func<T, IdTitlePair>> pair, string? searchTerm, long? id,
-        Func<IQueryable<T>, IQueryable<T>>? scope = null) where T : class
+        Func<IQueryable<T>, IQueryable<T>>? scope = null, bool distinct = false) where T : class
     {
         var term = searchTerm?.Trim().ToLower();
-        return _databaseFactory.QueryAsync<T, List<IdTitlePair>>(q => (scope?.Invoke(q) ?? q).Select(pair)
-            .Where(p => id == null || p.Id == id)
-            .Where(p => string.IsNullOrEmpty(term) || p.Title.ToLower().Contains(term))
-            .OrderBy(p => p.Title).Take(MaxChoices).ToListAsync());
+        return _databaseFactory.QueryAsync<T, List<IdTitlePair>>(q =>
+        {
+            var pairs = (scope?.Invoke(q) ?? q).Select(pair)
+                .Where(p => id == null || p.Id == id)
+                .Where(p => string.IsNullOrEmpty(term) || p.Title.ToLower().Contains(term));
+            return (distinct ? pairs.Distinct() : pairs).OrderBy(p => p.Title).Take(MaxChoices).ToListAsync();
+        });
     }
+
+    /// <summary>
+    /// The members of the enum in their order, by value (or name) and by a part of the name.
+    /// </summary>
+    private static List<IdTitlePair> EnumLookup<TEnum>(string? searchTerm, string? id) where TEnum : struct, Enum =>
+        Enum.GetValues<TEnum>().Select(v => new IdTitlePair { Id = Convert.ToInt64(v, CultureInfo.InvariantCulture), Title = v.ToString() })
+            .Where(p => string.IsNullOrEmpty(id) || p.Id.ToString(CultureInfo.InvariantCulture) == id || string.Equals(p.Title, id, StringComparison.OrdinalIgnoreCase))
+            .Where(p => string.IsNullOrWhiteSpace(searchTerm) || p.Title.Contains(searchTerm.Trim(), StringComparison.OrdinalIgnoreCase))
+            .ToList();
 
     private Task<List<TextIdTitlePair>> TextLookupAsync<T>(Expression<Func<T, TextIdTitlePair>> pair, string? searchTerm, string? id) where T : class
     {

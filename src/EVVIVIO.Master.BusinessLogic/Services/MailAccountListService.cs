@@ -8,6 +8,7 @@ using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
+using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 using Microsoft.EntityFrameworkCore;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
@@ -134,10 +135,10 @@ public class MailAccountListService : IMailAccountListService
     }
 
     /// <summary>
-    /// Workflows keep their mail accounts in their activity parameters; the workflow store belongs
-    /// to the workflow area.
+    /// The workflows whose activities use the mail account (work definitions use none).
     /// </summary>
-    public Task<Dictionary<long, string>> ListDependentProcessesAsync(long id) => throw new NotImplementedException();
+    public Task<Dictionary<long, string>> ListDependentProcessesAsync(long id) => WorkflowReferences.ListAsync(_database, id,
+        ParameterSourceTypes.MailAccounts, ParameterSourceTypes.SmtpMailAccounts, ParameterSourceTypes.ImapMailAccounts);
 
     public async Task DeleteAsync(long id)
     {

@@ -9,6 +9,7 @@ using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels.Lists;
+using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 using Microsoft.EntityFrameworkCore;
 
 namespace EVVIVIO.Master.BusinessLogic.Services.Presentation;
@@ -172,9 +173,10 @@ public class ParameterListService : IRpaParameterListService
             .ToListAsync());
 
     /// <summary>
-    /// Needs the reading of workflow activity sequences (the workflow engine), which is later work.
+    /// The workflows whose parameters take the parameter's value.
     /// </summary>
-    public Task<Dictionary<long, string>> ListDependentProcessesAsync(long id) => throw new NotImplementedException();
+    public Task<Dictionary<long, string>> ListDependentProcessesAsync(long id) =>
+        WorkflowReferences.ListAsync(_database, id, ParameterSourceTypes.RpaParameter);
 
     private static IQueryable<RpaParameterListItem> Query(List<RpaParameterListItem> rows, ListFilterBase? filters, ListSortingModel[] sorters) =>
         rows.AsQueryable().SearchAll(filters)
