@@ -7,30 +7,34 @@ using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Services.Abstractions;
+using Master.Common;
 using Microsoft.EntityFrameworkCore;
-using System.Linq.Expressions;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
 /// <summary>
 /// Work started and stopped by users: the user must be allowed to run the work definition and see
-/// its access group. Starting queues a work item; stopping tells the agents of the running items.
+/// its access group (for single work items, see the item's work definition). Starting queues a work
+/// item; a stop goes to the agent running the item, which reports the robot stopped to the agent hub.
 /// </summary>
 public class UserWorksService : IUserWorksService
 {
-    public const string CancelledResult = "Not run: cancelled by a user.";
+    private static readonly WorkStatus[] Executing = [WorkStatus.InDeploy, WorkStatus.InWork];
 
     private readonly IMasterDatabaseFactory _databaseFactory;
     private readonly IMasterUser _user;
     private readonly IWorkService _workService;
     private readonly IAgentHubService _agentHubService;
+    private readonly IDateTimeProvider _dateTimeProvider;
 
-    public UserWorksService(IMasterDatabaseFactory databaseFactory, IMasterUser user, IWorkService workService, IAgentHubService agentHubService)
+    public UserWorksService(IMasterDatabaseFactory databaseFactory, IMasterUser user, IWorkService workService,
+        IAgentHubService agentHubService, IDateTimeProvider dateTimeProvider)
     {
         _databaseFactory = databaseFactory;
         _user = user;
         _workService = workService;
         _agentHubService = agentHubService;
+        _dateTimeProvider = dateTimeProvider;
     }
 
     public async Task<WorkStartResult> StartWorkAsync(WorkLaunchModel launchModel, CancellationToken cancellationToken = default)
@@ -40,20 +44,16 @@ public class UserWorksService : IUserWorksService
         return await _workService.StartAsync(launchModel, cancellationToken);
     }
 
-    /// <summary>
-    /// Tells the agents of the running work items to stop their robots; each agent reports the stop
-    /// back (the item ends Aborted).
-    /// </summary>
     public async Task StopAsync(long workDefinitionId)
     {
         await CheckCanRunAsync(workDefinitionId);
-        var running = await _databaseFactory.QueryAsync<WorkItem>(q => q
-            .Where(i => i.WorkDefinitionId == workDefinitionId && (i.WorkStatus == WorkStatus.InDeploy || i.WorkStatus == WorkStatus.InWork) && i.Agent != null)
+        var items = await _databaseFactory.QueryAsync<WorkItem>(q => q
+            .Where(i => i.WorkDefinitionId == workDefinitionId && Executing.Contains(i.WorkStatus) && i.Agent != null)
             .Include(i => i.Agent)
             .ToListAsync());
-        foreach (var item in running)
+        foreach (var agent in items.Select(i => i.Agent!.ClientId).Distinct())
         {
-            await _agentHubService.StopRobotAsync(item.Agent!.ClientId);
+            await _agentHubService.StopRobotAsync(agent);
         }
     }
 
@@ -73,62 +73,75 @@ public class UserWorksService : IUserWorksService
         }
     }
 
-    /// <summary>
-    /// Tells the agent running the work item to stop its robot; the agent reports the outcome.
-    /// </summary>
+    /// <exception cref="TaskQueueItemNotFoundException">no such work item</exception>
     /// <exception cref="TaskHistoryNotFoundException">the work item does not run on an agent</exception>
     public async Task StopWorkItemAsync(long workItemId)
     {
-        var groups = await _user.VisibleGroupIdsAsync();
-        var item = await _databaseFactory.QueryAsync<WorkItem, WorkItem?>(q => q.Where(Visible(workItemId, groups)).Include(i => i.Agent).FirstOrDefaultAsync())
-                   ?? throw new TaskQueueItemNotFoundException(workItemId);
-        if (!item.InProgress || item.Agent == null)
-        {
-            throw new TaskHistoryNotFoundException(workItemId);
-        }
-
-        await _agentHubService.StopRobotAsync(item.Agent.ClientId);
+        var item = await GetExecutingItemAsync(workItemId);
+        await _agentHubService.StopRobotAsync(item.Agent!.ClientId);
     }
-
-    /// <exception cref="TaskHistoryNotFoundException">the work item does not run</exception>
-    public Task SoftStopWorkItemAsync(long workItemId) => ChangeWorkItemAsync(workItemId, item =>
-    {
-        if (!item.InProgress)
-        {
-            throw new TaskHistoryNotFoundException(workItemId);
-        }
-
-        item.SoftStopFlag = true;
-    });
-
-    /// <exception cref="TaskQueueItemNotFoundException">the work item does not wait in its queue</exception>
-    public Task CancelWorkItemAsync(long workItemId) => ChangeWorkItemAsync(workItemId, item =>
-    {
-        if (item.WorkStatus != WorkStatus.New)
-        {
-            throw new TaskQueueItemNotFoundException(workItemId);
-        }
-
-        item.WorkStatus = WorkStatus.Aborted;
-        item.ExecutionEndTime = DateTime.UtcNow;
-        item.ExecutionResult = CancelledResult;
-    });
 
     /// <summary>
-    /// Changes a work item of a work definition the user sees (the callers check the permission).
+    /// The robot reads the soft stop flag and finishes at its next safe point.
     /// </summary>
-    private async Task ChangeWorkItemAsync(long workItemId, Action<WorkItem> change)
+    /// <exception cref="TaskQueueItemNotFoundException">no such work item</exception>
+    /// <exception cref="TaskHistoryNotFoundException">the work item does not run on an agent</exception>
+    public async Task SoftStopWorkItemAsync(long workItemId)
     {
-        var groups = await _user.VisibleGroupIdsAsync();
-        await _databaseFactory.RunInTransactionAsync(async db =>
-        {
-            var item = await db.FindAsync(Visible(workItemId, groups)) ?? throw new TaskQueueItemNotFoundException(workItemId);
-            change(item);
-            db.Update(item);
-            await db.CommitAsync();
-        });
+        await GetExecutingItemAsync(workItemId);
+        await UpdateItemAsync(workItemId, i => Executing.Contains(i.WorkStatus), i => i.SoftStopFlag = true,
+            () => new TaskHistoryNotFoundException(workItemId));
     }
 
-    private static Expression<Func<WorkItem, bool>> Visible(long workItemId, List<long?>? groups) => i => i.Id == workItemId
-        && (groups == null || i.WorkDefinition.AccessGroupId == null || groups.Contains(i.WorkDefinition.AccessGroupId));
+    /// <summary>
+    /// A queued work item is not run.
+    /// </summary>
+    /// <exception cref="TaskQueueItemNotFoundException">no queued work item has the id</exception>
+    public async Task CancelWorkItemAsync(long workItemId)
+    {
+        await GetItemAsync(workItemId);
+        await UpdateItemAsync(workItemId, i => i.WorkStatus == WorkStatus.New, i =>
+        {
+            i.WorkStatus = WorkStatus.Aborted;
+            i.ExecutionEndTime = _dateTimeProvider.Now;
+            i.ExecutionResult = $"Cancelled by {_user.Login}.";
+        }, () => new TaskQueueItemNotFoundException(workItemId));
+    }
+
+    /// <exception cref="TaskQueueItemNotFoundException">no such work item</exception>
+    /// <exception cref="NotAuthorizedException">the user may not see the item's work definition</exception>
+    private async Task<WorkItem> GetItemAsync(long workItemId)
+    {
+        var item = await _databaseFactory.GetByIdAsync<WorkItem>(workItemId, q => q.Include(i => i.Agent))
+                   ?? throw new TaskQueueItemNotFoundException(workItemId);
+        if (!await _databaseFactory.HasAnyAsync<WorkDefinition>(w => w.Id == item.WorkDefinitionId, _user))
+        {
+            throw new NotAuthorizedException($"The user may not act on work item {workItemId}.");
+        }
+
+        return item;
+    }
+
+    private async Task<WorkItem> GetExecutingItemAsync(long workItemId)
+    {
+        var item = await GetItemAsync(workItemId);
+        return Executing.Contains(item.WorkStatus) && item.Agent != null ? item : throw new TaskHistoryNotFoundException(workItemId);
+    }
+
+    /// <summary>
+    /// Changes the work item if it is still in the state <paramref name="state"/> says, else throws
+    /// what <paramref name="notFound"/> gives.
+    /// </summary>
+    private Task UpdateItemAsync(long workItemId, Func<WorkItem, bool> state, Action<WorkItem> change, Func<Exception> notFound) =>
+        _databaseFactory.RunInTransactionAsync(async db =>
+        {
+            var item = await db.FindAsync<WorkItem>(i => i.Id == workItemId);
+            if (item == null || !state(item))
+            {
+                throw notFound();
+            }
+
+            change(item);
+            await db.CommitAsync();
+        });
 }
