@@ -26,8 +26,16 @@ public class TopTasksWidgetService : ITopTasksWidgetService
         _user = user;
     }
 
+    /// <summary>
+    /// Nothing until the page has chosen its period (its first render passes none).
+    /// </summary>
     public async Task<IEnumerable<TopTasksWidgetModel>> GetTopTasksDataAsync(DatePeriod period, int count, CancellationToken cancellationToken)
     {
+        if (period is null)
+        {
+            return [];
+        }
+
         var now = DateTime.UtcNow;
         var since = now.AddHours(-Math.Max(period.Hours, Hours));
         var groups = await _user.GroupsAsync();
