@@ -14,20 +14,22 @@ using Microsoft.EntityFrameworkCore;
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
 /// <summary>
-/// Schedulers the user's access groups allow. Their Quartz jobs are added and removed by the
-/// scheduler service, which the screens call beside this one.
+/// Schedulers the user's access groups allow. A change also adds, updates or removes the scheduler's
+/// Quartz job through the scheduler service, so a scheduler changed through the API runs at once.
 /// </summary>
 public class SchedulerListService : ISchedulerListService
 {
     private readonly IMasterDatabaseFactory _databaseFactory;
     private readonly IMasterUser _user;
     private readonly IDateTimeProvider _dateTimeProvider;
+    private readonly ISchedulerService _schedulerService;
 
-    public SchedulerListService(IMasterDatabaseFactory databaseFactory, IMasterUser user, IDateTimeProvider dateTimeProvider)
+    public SchedulerListService(IMasterDatabaseFactory databaseFactory, IMasterUser user, IDateTimeProvider dateTimeProvider, ISchedulerService schedulerService)
     {
         _databaseFactory = databaseFactory;
         _user = user;
         _dateTimeProvider = dateTimeProvider;
+        _schedulerService = schedulerService;
     }
 
     /// <remarks>The next execution time is the Quartz job's and is not read here. The access group
@@ -106,6 +108,7 @@ public class SchedulerListService : ISchedulerListService
             db.Insert(scheduler);
             await db.CommitAsync();
         });
+        await SyncJobAsync(scheduler.Id);
         return scheduler.Id;
     }
 
@@ -121,12 +124,31 @@ public class SchedulerListService : ISchedulerListService
             s.IsActive = model.IsActive;
             s.AccessGroupId = model.AccessGroupId;
         });
+        await SyncJobAsync(model.Id);
     }
 
     public async Task<SchedulerModelEdit> UpdateSchedulerStatusAsync(long id, bool isActive)
     {
         await ChangeAsync(id, s => s.IsActive = isActive);
-        return await GetByIdAsync(id);
+        return await SyncJobAsync(id);
+    }
+
+    /// <summary>
+    /// An active scheduler has its job added or updated, an inactive one has it removed.
+    /// </summary>
+    private async Task<SchedulerModelEdit> SyncJobAsync(long id)
+    {
+        var scheduler = await GetByIdAsync(id);
+        if (scheduler.IsActive)
+        {
+            await _schedulerService.AddOrUpdateJobAsync(scheduler);
+        }
+        else
+        {
+            await _schedulerService.RemoveJobAsync(id);
+        }
+
+        return scheduler;
     }
 
     public async Task DeleteAsync(long id)
@@ -137,6 +159,7 @@ public class SchedulerListService : ISchedulerListService
             db.Delete((await db.FindAsync<Scheduler>(s => s.Id == id))!);
             await db.CommitAsync();
         });
+        await _schedulerService.RemoveJobAsync(id);
     }
 
     private async Task ChangeAsync(long id, Action<Scheduler> change)
