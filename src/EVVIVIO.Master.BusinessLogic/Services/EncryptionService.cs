@@ -11,7 +11,7 @@ public class EncryptionService : IEncryptionService
         _cipher = cipher;
     }
 
-    public Task<bool> CredentialInfoIsUpToDate() => throw new NotImplementedException();
+    public Task<bool> CredentialInfoIsUpToDate() => _cipher.IsKeyReadableAsync();
 
     public Task<string> DecryptValue(string value) => Task.FromResult(_cipher.Decrypt(value));
 }

@@ -26,4 +26,9 @@ public enum SettingType
     ActiveDirectoryPort,
     ActiveDirectoryDomain,
     ActiveDirectoryKerberosEnabled,
+
+    /// <summary>
+    /// The key of the stored secrets, protected with Data Protection.
+    /// </summary>
+    SecretKey,
 }

@@ -1,0 +1,64 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.BusinessLogic.Services;
+using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Enums;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Master.Tests.Services;
+
+[Collection("Database")]
+public class SecretServicesTests(DatabaseFixture fixture)
+{
+    private IMasterDatabaseFactory Factory => fixture.Services.GetRequiredService<IMasterDatabaseFactory>();
+
+    [Fact]
+    public async Task ChangingTheSecretKeyKeepsEverySecretReadable()
+    {
+        using (var scope = fixture.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<IDbInitializer>().InitializeAsync();
+        }
+
+        // Secrets that other tests stored under other keys are cleared, with any stored key.
+        await using (var context = fixture.CreateContext())
+        {
+            await context.Set<DetailedAgent>().ExecuteUpdateAsync(s => s.SetProperty(d => d.Password, (string)null));
+            await context.Set<RpaParameter>().ExecuteUpdateAsync(s => s.SetProperty(p => p.Value, (string)null));
+            await context.Set<AgentParameter>().ExecuteUpdateAsync(s => s.SetProperty(p => p.Value, (string)null));
+            await context.Set<MailAccountSettings>().ExecuteUpdateAsync(s => s.SetProperty(m => m.Password, (string)null));
+            await context.Set<MailAccountSettingsProtocol>().ExecuteUpdateAsync(s => s.SetProperty(p => p.Password, (string)null));
+            await context.Set<Setting>().Where(s => s.SettingType == SettingType.SecretKey || s.SettingType == SettingType.ActiveDirectoryBindingSecret).ExecuteDeleteAsync();
+        }
+
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["EncryptionKey"] = "seed" }).Build();
+        var protection = new EphemeralDataProtectionProvider();
+        var cipher = new SecretCipher(configuration, Factory, protection);
+        var manager = new CredentialManager(cipher, Factory);
+        var agent = new Agent { Name = "secret-agent", Key = Guid.NewGuid(), Detailed = new DetailedAgent { WithCredential = true, Password = manager.EncryptData("agent-pass") } };
+        var parameter = new RpaParameter { Key = "secret-credential", Type = DataType.Credential, Value = manager.EncryptData("{\"Login\":\"u\",\"Password\":\"p\"}") };
+        await Factory.RunInTransactionAsync(async db =>
+        {
+            db.Insert(agent);
+            db.Insert(parameter);
+            await db.CommitAsync();
+        });
+
+        var result = await manager.ChangeCredentialInfo(true);
+
+        Assert.True(result.IsSuccess);
+        Assert.True(await manager.CredentialInfoIsUpToDate());
+        var storedPassword = (await Factory.QueryAsync<DetailedAgent, string>(q => q.Where(d => d.Id == agent.Id).Select(d => d.Password).SingleAsync()));
+        var storedValue = (await Factory.QueryAsync<RpaParameter, string>(q => q.Where(p => p.Id == parameter.Id).Select(p => p.Value).SingleAsync()));
+        Assert.NotEqual(agent.Detailed.Password, storedPassword);
+        // A new cipher reads the changed key from the database.
+        var encryption = new EncryptionService(new SecretCipher(configuration, Factory, protection));
+        Assert.Equal("agent-pass", await encryption.DecryptValue(storedPassword));
+        Assert.Equal("{\"Login\":\"u\",\"Password\":\"p\"}", await encryption.DecryptValue(storedValue));
+        // With the Data Protection keys lost, the stored key is no longer up to date.
+        Assert.False(await new EncryptionService(new SecretCipher(configuration, Factory, new EphemeralDataProtectionProvider())).CredentialInfoIsUpToDate());
+    }
+}
