@@ -30,8 +30,7 @@ public class EmailMonitoringService : IEmailMonitoringService
         var account = await _mailAccountsService.GetByIdAsync(id);
         if (account.AuthenticationType != MailAuthenticationTypes.Standard)
         {
-            // Office 365 mailboxes are read through Microsoft Graph with an OAuth token.
-            throw new NotImplementedException();
+            throw new NotSupportedException("Office 365 and OAuth mailboxes are read through Microsoft Graph with a token from Microsoft's identity platform, which this server does not support.");
         }
 
         var imap = account[MailProtocols.Imap]

@@ -23,9 +23,7 @@ public class MailServerConnectivityService : IMailServerConnectivityService
     {
         if (mailAccount.AuthenticationType != MailAuthenticationTypes.Standard)
         {
-            // Office 365 (and OAuth) accounts sign in with an OAuth token from Microsoft's identity
-            // platform, not with a password.
-            throw new NotImplementedException();
+            throw new NotSupportedException("Office 365 and OAuth accounts sign in with a token from Microsoft's identity platform, which this server does not support.");
         }
 
         var result = new Dictionary<MailProtocols, string>();
