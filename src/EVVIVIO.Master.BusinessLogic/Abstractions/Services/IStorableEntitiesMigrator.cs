@@ -1,8 +1,12 @@
+using EVVIVIO.Master.Common.Enums.WarehouseStatic;
+using EVVIVIO.Master.Common.Models.Entities;
+
 namespace EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 
 /// <summary>
-/// Only registered so far (nothing in the tree calls it); its members come with its callers.
+/// Moves the stored files of an entity type to a warehouse.
 /// </summary>
 public interface IStorableEntitiesMigrator
 {
+    Task MigrateAsync(WarehouseEntities entity, WarehouseSetting target, CancellationToken cancellationToken);
 }
