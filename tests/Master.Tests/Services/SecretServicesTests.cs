@@ -1,5 +1,8 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using System.Net;
+using System.Net.Sockets;
 using EVVIVIO.Master.BusinessLogic.Services;
+using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
@@ -60,5 +63,65 @@ public class SecretServicesTests(DatabaseFixture fixture)
         Assert.Equal("{\"Login\":\"u\",\"Password\":\"p\"}", await encryption.DecryptValue(storedValue));
         // With the Data Protection keys lost, the stored key is no longer up to date.
         Assert.False(await new EncryptionService(new SecretCipher(configuration, Factory, new EphemeralDataProtectionProvider())).CredentialInfoIsUpToDate());
+    }
+
+    [Fact]
+    public async Task ARobotErrorIsMailedToTheAgentsAddressesThroughTheDefaultMailAccount()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var received = Task.Run(async () =>
+        {
+            // A plain SMTP server that accepts one mail and records what it was told.
+            using var client = await listener.AcceptTcpClientAsync();
+            using var stream = client.GetStream();
+            var reader = new StreamReader(stream);
+            var writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" };
+            var lines = new List<string>();
+            await writer.WriteLineAsync("220 test");
+            for (var line = await reader.ReadLineAsync(); line != null && !line.StartsWith("QUIT"); line = await reader.ReadLineAsync())
+            {
+                lines.Add(line);
+                if (line.StartsWith("DATA"))
+                {
+                    await writer.WriteLineAsync("354 go on");
+                    for (line = await reader.ReadLineAsync(); line != "."; line = await reader.ReadLineAsync())
+                    {
+                        lines.Add(line);
+                    }
+                }
+                await writer.WriteLineAsync("250 ok");
+            }
+            await writer.WriteLineAsync("221 bye");
+            return lines;
+        });
+        await using (var context = fixture.CreateContext())
+        {
+            await context.Set<MailAccountSettings>().ExecuteUpdateAsync(s => s.SetProperty(m => m.IsDefault, false));
+        }
+        var agent = new Agent { Name = "failing-agent", Key = Guid.NewGuid(), Detailed = new DetailedAgent { NotificationEmail = "ops@example.test; dev@example.test" } };
+        var item = new WorkItem { WorkDefinition = new WorkDefinition { Name = "notify", Project = new RpaProject { Name = "notify" }, WorkQueue = new WorkQueue { Name = "notify" } }, WorkStatus = WorkStatus.Failed };
+        item.WorkQueue = item.WorkDefinition.WorkQueue;
+        await Factory.RunInTransactionAsync(async db =>
+        {
+            db.Insert(agent);
+            db.Insert(item);
+            db.Insert(new MailAccountSettings
+            {
+                Name = "notifier", Email = "master@example.test", IsDefault = true,
+                Protocols = [new MailAccountSettingsProtocol { Protocol = MailProtocols.Smtp, Host = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, AnonymousAuthentication = true }],
+            });
+            await db.CommitAsync();
+        });
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["EncryptionKey"] = "seed" }).Build();
+
+        await new RobotNotificationService(null, Factory, new EncryptionService(new SecretCipher(configuration))).SendRobotErrorNotificationAsync(item.Id, agent, CancellationToken.None);
+
+        var lines = await received;
+        listener.Stop();
+        Assert.Contains("MAIL FROM:<master@example.test>", lines);
+        Assert.Contains("RCPT TO:<ops@example.test>", lines);
+        Assert.Contains("RCPT TO:<dev@example.test>", lines);
+        Assert.Contains(lines, l => l.StartsWith("Subject: Robot error: agent failing-agent"));
     }
 }
