@@ -50,6 +50,20 @@ public class SecretServicesTests(DatabaseFixture fixture)
             await db.CommitAsync();
         });
 
+        // A secret that the key cannot decrypt stops the change and is named.
+        var foreign = new MailAccountSettings { Name = "foreign-key", Password = SecretCipher.Encrypt("x", SecretCipher.NewKey()) };
+        await Factory.RunInTransactionAsync(async db =>
+        {
+            db.Insert(foreign);
+            await db.CommitAsync();
+        });
+        var refused = await manager.ChangeCredentialInfo(true);
+        Assert.Equal((false, "foreign-key"), (refused.IsSuccess, Assert.Single(refused.FailedSecrets).SecretKey));
+        await using (var context = fixture.CreateContext())
+        {
+            await context.Set<MailAccountSettings>().Where(m => m.Id == foreign.Id).ExecuteDeleteAsync();
+        }
+
         var result = await manager.ChangeCredentialInfo(true);
 
         Assert.True(result.IsSuccess);
