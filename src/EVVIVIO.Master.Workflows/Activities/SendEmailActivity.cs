@@ -1,11 +1,10 @@
-using EVVIVIO.Master.Common.Enums;
+using EVVIVIO.Master.BusinessLogic.Services;
+using EVVIVIO.Master.Common.Services.Abstractions;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 using EVVIVIO.Master.Workflows.Core.Engine;
-using MailKit.Net.Smtp;
-using MailKit.Security;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MimeKit;
@@ -30,14 +29,12 @@ public sealed class SendEmailActivity : IActivity
     public async Task<PortOutcomes> ExecuteAsync(ActivityContext context)
     {
         var accountId = await context.RequiredNumberAsync("MailAccount");
-        var smtp = await context.Services.GetRequiredService<IMasterDatabaseFactory>().QueryAsync<MailAccountSettingsProtocol, MailAccountSettingsProtocol?>(q => q
-                       .Include(p => p.MailAccountSettings)
-                       .FirstOrDefaultAsync(p => p.MailAccountSettingsId == accountId && p.Protocol == MailProtocols.Smtp))
-                   ?? throw new InvalidOperationException($"Mail account {accountId} has no SMTP server.");
-        var account = smtp.MailAccountSettings;
+        // The account with its passwords decrypted: they are stored encrypted.
+        var account = await MailClients.LoadAsync(context.Services.GetRequiredService<IMasterDatabaseFactory>(),
+                          context.Services.GetRequiredService<IEncryptionService>(), m => m.Id == accountId)
+                      ?? throw new InvalidOperationException($"Mail account {accountId} not found.");
 
         var message = new MimeMessage();
-        message.From.Add(MailboxAddress.Parse(smtp.Email ?? account.Email ?? throw new InvalidOperationException($"Mail account {account.Name} has no address.")));
         foreach (var to in (await context.RequiredTextAsync("To")).Split([',', ';'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
         {
             message.To.Add(MailboxAddress.Parse(to));
@@ -46,15 +43,7 @@ public sealed class SendEmailActivity : IActivity
         message.Subject = await context.TextAsync("Subject") ?? string.Empty;
         message.Body = new BodyBuilder { HtmlBody = await context.TextAsync("Body") ?? string.Empty }.ToMessageBody();
 
-        using var client = new SmtpClient();
-        await client.ConnectAsync(smtp.Host, smtp.Port, smtp.EnableSsl ? SecureSocketOptions.Auto : SecureSocketOptions.None, context.CancellationToken);
-        if (!smtp.AnonymousAuthentication)
-        {
-            await client.AuthenticateAsync(smtp.Login ?? account.Login, smtp.Password ?? account.Password, context.CancellationToken);
-        }
-
-        await client.SendAsync(message, context.CancellationToken);
-        await client.DisconnectAsync(true, context.CancellationToken);
+        await MailClients.SendAsync(account, message, context.CancellationToken);
         context.Comment = $"Mail sent to {string.Join(", ", message.To)}";
         return PortOutcomes.Success;
     }
