@@ -26,6 +26,8 @@ public sealed class ConfigureSwaggerOptions(IApiVersionDescriptionProvider provi
         }
         options.SwaggerDoc(NugetSwaggerSectionName, new OpenApiInfo { Title = "Master NuGet feed", Version = "v3" });
         options.DocInclusionPredicate((documentName, api) =>
-            documentName == NugetSwaggerSectionName || api.GroupName == documentName);
+            documentName == NugetSwaggerSectionName
+                ? api.RelativePath?.StartsWith("api/nuget/", StringComparison.OrdinalIgnoreCase) == true
+                : api.GroupName == documentName);
     }
 }

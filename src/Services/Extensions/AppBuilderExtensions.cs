@@ -60,12 +60,6 @@ public static class AppBuilderExtensions
         app.UseRateLimiter();
         app.UseSession();
         app.UseAuthentication();
-        // The current user of the request, for the services that read it through IMasterUser.
-        app.Use(async (context, next) =>
-        {
-            context.RequestServices.GetRequiredService<IIdentityProvider>().SetClaimsPrincipal(context.User);
-            await next(context);
-        });
         app.UseAuthRouting();
         app.UseUserActivation();
         app.UseSingleUserSession();
@@ -73,6 +67,12 @@ public static class AppBuilderExtensions
         app.UseUserActivityMiddleware();
         app.UsePageCookiesProcessor();
         app.UseAuthorization();
+        // The current user of the request (after authorization, which signs in the endpoint's schemes, e.g. a bearer token), for the services that read it through IMasterUser.
+        app.Use(async (context, next) =>
+        {
+            context.RequestServices.GetRequiredService<IIdentityProvider>().SetClaimsPrincipal(context.User);
+            await next(context);
+        });
         app.UseAntiforgery();
 
         app.UseEndpoints(endpoints =>

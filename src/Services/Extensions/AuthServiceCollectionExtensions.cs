@@ -20,7 +20,7 @@ namespace Master.Services.Extensions;
 
 public static class AuthServiceCollectionExtensions
 {
-    public const string NuGetBasicScheme = "NuGetBasicAuthenticationScheme";
+    public const string NuGetBasicScheme = "NugetBasicAuthentication";
 
     /// <summary>
     /// The sign-in cookie of Identity for the screens (an API or hub request gets 401/403 instead of a

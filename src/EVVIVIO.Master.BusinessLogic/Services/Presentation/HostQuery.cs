@@ -65,7 +65,7 @@ internal static class HostQuery
         var host = await database.GetByIdAsync<Host>(id, user: user);
         return host == null
             ? null
-            : new HostModelEdit { Id = host.Id, Name = host.Name, Description = host.Description, AgentsLimit = host.MaxAgentsCount, AccessGroupId = host.AccessGroupId };
+            : new HostModelEdit { Id = host.Id, Name = host.Name, Description = host.Description, AgentsLimit = host.MaxAgentsCount, AccessGroupId = host.AccessGroupId, Key = host.Key };
     }
 
     public static HostFacadeListHostItem ToHostItem(this Host host) => new()

@@ -1,0 +1,84 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text;
+using System.Text.Json;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Npgsql;
+
+namespace Master.Tests.Api;
+
+/// <summary>
+/// The machine APIs called as their clients call them, through the program as Program builds it,
+/// in a database of its own.
+/// </summary>
+public sealed class ApiSmokeFixture : IDisposable
+{
+    public TestServer Server { get; }
+
+    public ApiSmokeFixture()
+    {
+        var connection = new NpgsqlConnectionStringBuilder(
+            Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
+            ?? "Host=localhost;Username=master;Password=master") { Database = "master_api_smoke_tests" };
+        var builder = Program.CreateWebHostBuilder([])
+            .UseEnvironment("Development")
+            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["ConnectionStrings:DefaultConnection"] = connection.ConnectionString,
+                ["Quartz:quartz.scheduler.instanceName"] = nameof(ApiSmokeTests),
+            }));
+        Server = new TestServer(builder);
+    }
+
+    public void Dispose() => Server.Dispose();
+}
+
+public sealed class ApiSmokeTests(ApiSmokeFixture fixture) : IClassFixture<ApiSmokeFixture>
+{
+    private async Task<HttpClient> AdminClientAsync()
+    {
+        var client = fixture.Server.CreateClient();
+        var response = await client.PostAsJsonAsync("/api/TokenByBodyData", new { userName = "admin", password = "Admin123!" });
+        var token = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return client;
+    }
+
+    [Fact]
+    public async Task BearerTokenUserIsTheCurrentUser()
+    {
+        var client = await AdminClientAsync();
+
+        var current = await client.GetFromJsonAsync<JsonElement>("/api/v2/users/current");
+
+        Assert.Equal("admin", current.GetProperty("userName").GetString());
+    }
+
+    [Fact]
+    public async Task NuGetServiceIndexAcceptsBasicWithPersonalAccessToken()
+    {
+        var client = await AdminClientAsync();
+        var created = await client.PostAsJsonAsync("/api/v2/personal-access-tokens", new { name = "feed", scopes = new[] { "Nuget" } });
+        var pat = (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("token").GetString();
+
+        var feed = fixture.Server.CreateClient();
+        feed.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes($"admin:{pat}")));
+        var response = await feed.GetAsync("/api/nuget/v3/index.json");
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task CreatedHostShowsItsKey()
+    {
+        var client = await AdminClientAsync();
+        var created = await (await client.PostAsJsonAsync("/api/v2/hosts", new { name = "smoke host" })).Content.ReadFromJsonAsync<JsonElement>();
+
+        var host = await client.GetFromJsonAsync<JsonElement>($"/api/v2/hosts/{created.GetProperty("id").GetInt64()}");
+
+        Assert.NotEqual(Guid.Empty, host.GetProperty("key").GetGuid());
+    }
+}
