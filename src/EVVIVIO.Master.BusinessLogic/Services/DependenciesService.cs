@@ -74,18 +74,12 @@ public class DependenciesService : IDependenciesService
             .AsQueryable().SearchAll(filter).Filter(filter).Sort(sorters, nameof(DependencyVersionListItem.CreatedOn), true).ToPageAsync(skip, take);
     }
 
-    public async Task<List<DependencyVersionsModel>> VersionsListAsync(long dependencyId)
+    public async Task<List<DependencyVersionModel>> VersionsListAsync(long dependencyId)
     {
         var versions = await _database.QueryAsync<DependencyVersion>(q => q.Where(v => v.DependencyId == dependencyId).ToListAsync(), VersionRelations);
-        return
-        [
-            new DependencyVersionsModel
-            {
-                Versions = versions.OrderByDescending(v => Parse(v.Version))
-                    .Select(v => new DependencyVersionModel { FileId = v.FileId.ToString(), Version = v.Version, License = v.License?.Name, Authors = Authors(v) })
-                    .ToList(),
-            },
-        ];
+        return versions.OrderByDescending(v => Parse(v.Version))
+            .Select(v => new DependencyVersionModel { FileId = v.FileId.ToString(), Version = v.Version, License = v.License?.Name, Authors = Authors(v) })
+            .ToList();
     }
 
     public Task<Dependency?> GetAsync(long id) => _database.QuerySingleAsync<Dependency>(q => q.FirstOrDefaultAsync(d => d.Id == id), WithRelations);

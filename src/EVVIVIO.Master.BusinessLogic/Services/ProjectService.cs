@@ -21,7 +21,7 @@ public class ProjectService : IProjectService, IVersionedStoredEntityService<Rpa
 
     /// <exception cref="ItemNotFoundException">no project has the id</exception>
     public async Task<RpaProject?> GetByIdAsync(long id) =>
-        await _factory.GetByIdAsync<RpaProject>(id, q => q.Include(p => p.ActiveVersion).Include(p => p.AccessGroup))
+        await _factory.GetByIdAsync<RpaProject>(id, q => q.Include(p => p.ActiveVersion).Include(p => p.ProjectVersions).Include(p => p.AccessGroup))
         ?? throw new ItemNotFoundException($"Project {id} not found");
 
     public Task<bool> ProjectExistsAsync(long id) => _factory.HasAnyAsync<RpaProject>(p => p.Id == id);
@@ -31,7 +31,7 @@ public class ProjectService : IProjectService, IVersionedStoredEntityService<Rpa
             .Where(p => accessGroupName == null || (p.AccessGroup != null && p.AccessGroup.Name == accessGroupName))
             .Where(p => isPrivate == null || p.IsPrivate == isPrivate)
             .OrderBy(p => p.Name)
-            .ToListAsync(), q => q.Include(p => p.ActiveVersion).Include(p => p.AccessGroup));
+            .ToListAsync(), q => q.Include(p => p.ActiveVersion).Include(p => p.ProjectVersions).Include(p => p.AccessGroup));
 
     public Task<RpaProjectVersion?> GetVersionAsync(long id) =>
         _factory.GetByIdAsync<RpaProjectVersion>(id, q => q.Include(v => v.Project));

@@ -24,11 +24,11 @@ public class ProjectTemplateService : IProjectTemplateService
     }
 
     public Task<RpaProjectTemplate?> GetByIdAsync(long id) =>
-        _factory.GetByIdAsync<RpaProjectTemplate>(id, q => q.Include(t => t.ActiveVersion).Include(t => t.AccessGroup));
+        _factory.GetByIdAsync<RpaProjectTemplate>(id, q => q.Include(t => t.ActiveVersion).Include(t => t.TemplateVersions).Include(t => t.AccessGroup));
 
     public Task<List<RpaProjectTemplate>> GetAllAsync(ProjectTemplateType? templateType = null) =>
         _factory.QueryAsync<RpaProjectTemplate>(q => q.Where(t => templateType == null || t.TemplateType == templateType).OrderBy(t => t.Name).ToListAsync(),
-            q => q.Include(t => t.ActiveVersion).Include(t => t.AccessGroup));
+            q => q.Include(t => t.ActiveVersion).Include(t => t.TemplateVersions).Include(t => t.AccessGroup));
 
     public Task<bool> TemplateExistsAsync(long templateId) => _factory.HasAnyAsync<RpaProjectTemplate>(t => t.Id == templateId);
 
@@ -53,8 +53,15 @@ public class ProjectTemplateService : IProjectTemplateService
         {
             template = await db.FindAsync<RpaProjectTemplate>(t => t.Id == id, q => q.Include(t => t.TemplateVersions))
                        ?? throw new ItemNotFoundException($"Template {id} not found");
+            // The template and its active version point at each other: the link is cut and saved first.
             template.ActiveVersionId = null;
             template.ActiveVersion = null;
+            await db.CommitAsync();
+        });
+        await _factory.RunInTransactionAsync(async db =>
+        {
+            template = await db.FindAsync<RpaProjectTemplate>(t => t.Id == id, q => q.Include(t => t.TemplateVersions))
+                       ?? throw new ItemNotFoundException($"Template {id} not found");
             foreach (var version in template.TemplateVersions.ToList())
             {
                 await StoredFiles.DeleteAsync(db, version.FileId);

@@ -148,13 +148,17 @@ public class WorkQueuesService : IWorkQueuesService
         var workStatuses = statuses.Select(s => s == TaskQueueItemStatus.Processing ? WorkStatus.InWork : WorkStatus.New).ToList();
         var items = await _database.QueryAsync<WorkItem, List<WorkItem>>(q => q
             .Where(i => i.WorkQueueId == workQueueId && workStatuses.Contains(i.WorkStatus))
-            .OrderBy(i => i.CreationTime).ThenBy(i => i.Id).ToListAsync(), q => q.Include(i => i.WorkDefinition));
+            .OrderBy(i => i.CreationTime).ThenBy(i => i.Id).ToListAsync(), q => q.Include(i => i.WorkDefinition).Include(i => i.Agent));
         return items.Select(i => new TaskQueueItemModelApiProjection
         {
             TaskQueueItemId = i.Id,
             TaskId = i.WorkDefinitionId,
             TaskName = i.WorkDefinition.Name,
             TaskQueueItemStatus = i.WorkStatus == WorkStatus.InWork ? TaskQueueItemStatus.Processing : TaskQueueItemStatus.Pending,
+            EntryTime = i.CreationTime,
+            LastStartTime = i.ExecutionStartTime ?? default,
+            AgentId = i.AgentId,
+            AgentName = i.Agent?.Name,
         }).ToList();
     }
 

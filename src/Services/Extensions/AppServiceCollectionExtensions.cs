@@ -109,6 +109,8 @@ public static class AppServiceCollectionExtensions
             options.OperationFilter<LocalizeDescriptionsFilter>();
             options.SchemaFilter<LocalizeSchemaFilter>();
             options.SchemaFilter<NuGetVersionSchemaFilter>();
+            // A simple type, so a form field of this type (the version of a multipart upload) keeps its name in the document.
+            options.MapType<NuGet.Versioning.NuGetVersion>(() => new Microsoft.OpenApi.Models.OpenApiSchema { Type = "string", Format = "nuget-version" });
             options.SchemaFilter<SwaggerEnumFilter>();
             options.DocumentFilter<NugetApiPathDocumentFilter>();
             options.DocumentFilter<ReplaceVersionWithExactValueInPath>();

@@ -35,7 +35,7 @@ public interface IDependenciesService
     /// <summary>
     /// Every version of the dependency, for the V1 API.
     /// </summary>
-    Task<List<DependencyVersionsModel>> VersionsListAsync(long dependencyId);
+    Task<List<DependencyVersionModel>> VersionsListAsync(long dependencyId);
 
     Task<Dependency?> GetAsync(long id);
 

@@ -142,8 +142,14 @@ public class ProjectListService : IProjectListService
                 throw new ReferencesFoundException();
             }
 
+            // The project and its active version point at each other: the link is cut and saved first.
             project.ActiveVersionId = null;
             project.ActiveVersion = null;
+            await db.CommitAsync();
+        });
+        await _factory.RunInTransactionAsync(async db =>
+        {
+            var project = await FindProjectAsync(db, id, q => q.Include(p => p.ProjectVersions));
             foreach (var version in project.ProjectVersions.ToList())
             {
                 await StoredFiles.DeleteAsync(db, version.FileId);
