@@ -29,12 +29,16 @@ public class EventSubscriptionService(
         {
             Id = subscription.Id,
             Name = subscription.Name,
+            Description = subscription.Description,
             InternalEventMessageName = subscription.InternalEventMessageName,
             HandlerType = subscription.HandlerType,
             HandlerConfiguration = Deserialize(subscription.HandlerConfiguration),
             IsActive = subscription.IsActive,
             AccessGroupId = subscription.AccessGroupId,
             AccessGroupName = subscription.AccessGroup?.Name,
+            CreatedOn = subscription.CreatedOn,
+            CreatedBy = subscription.Author ?? string.Empty,
+            ModifiedOn = subscription.ModifiedOn,
         };
     }
 
@@ -43,6 +47,7 @@ public class EventSubscriptionService(
         var subscription = new EventSubscription
         {
             Name = model.Name,
+            Description = model.Description,
             InternalEventMessageName = model.InternalEventMessageName,
             HandlerType = model.HandlerType,
             HandlerConfiguration = JsonSerializer.Serialize(model.HandlerConfiguration ?? new()),
@@ -68,6 +73,7 @@ public class EventSubscriptionService(
             var subscription = await db.FindAsync<EventSubscription>(s => s.Id == model.Id, cancellationToken: cancellationToken)
                                ?? throw new ItemNotFoundException($"Event subscription {model.Id} not found");
             subscription.Name = model.Name;
+            subscription.Description = model.Description;
             subscription.InternalEventMessageName = model.InternalEventMessageName;
             subscription.HandlerType = model.HandlerType;
             subscription.HandlerConfiguration = JsonSerializer.Serialize(model.HandlerConfiguration ?? new());

@@ -11,6 +11,8 @@ public class EventSubscriptionModelEdit
 
     public string Name { get; set; } = string.Empty;
 
+    public string? Description { get; set; }
+
     /// <summary>
     /// Name of the internal event message the subscription listens to.
     /// </summary>
@@ -30,4 +32,13 @@ public class EventSubscriptionModelEdit
     public string? AccessGroupName { get; set; }
 
     public string? EventFilter { get; set; }
+
+    public DateTime CreatedOn { get; set; }
+
+    /// <summary>
+    /// Login of the author.
+    /// </summary>
+    public string CreatedBy { get; set; } = string.Empty;
+
+    public DateTime? ModifiedOn { get; set; }
 }

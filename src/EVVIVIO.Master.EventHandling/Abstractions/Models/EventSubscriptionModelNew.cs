@@ -9,6 +9,8 @@ public class EventSubscriptionModelNew
 {
     public string Name { get; set; } = string.Empty;
 
+    public string? Description { get; set; }
+
     /// <summary>
     /// Name of the internal event message the subscription listens to.
     /// </summary>
