@@ -44,6 +44,7 @@ public static class AuthServiceCollectionExtensions
             .AddScheme<PatAuthenticationOptions, PatAuthenticationHandler>(PatAuthenticationOptions.DefaultScheme, null)
             .AddScheme<NuGetApiKeyAuthenticationOptions, NuGetApiKeyAuthenticationHandler>(NuGetApiKeyAuthenticationOptions.DefaultScheme, null)
             .AddScheme<AuthenticationSchemeOptions, NuGetBasicAuthenticationHandler>(NuGetBasicScheme, null);
+        services.AddTransient<IClaimsTransformation, RoleListClaimsTransformation>();
         services.AddOptions<Microsoft.AspNetCore.Authentication.JwtBearer.JwtBearerOptions>(AuthenticationSchemes.BearerScheme)
             .Configure<SymmetricSecurityKey>((options, key) =>
             {
