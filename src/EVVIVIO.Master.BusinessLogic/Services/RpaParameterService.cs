@@ -43,7 +43,7 @@ public class RpaParameterService : IRpaParameterService
         _databaseFactory.QueryAsync<RpaParameter>(q => q
             .Where(p => accessGroupName == null || (p.AccessGroup != null && p.AccessGroup.Name == accessGroupName))
             .OrderBy(p => p.Key)
-            .ToListAsync(), user: _user);
+            .ToListAsync(), q => q.Include(p => p.AccessGroup), user: _user);
 
     public async Task<string> GetValueById(long dataId, long? agentId = null) =>
         PlainValue(await GetAsync(p => p.Id == dataId, agentId) ?? throw NotFound(dataId.ToString()))!;
