@@ -20,7 +20,7 @@ namespace Master.Services.Extensions;
 
 public static class AuthServiceCollectionExtensions
 {
-    public const string NuGetBasicScheme = "NuGetBasicAuthenticationScheme";
+    public const string NuGetBasicScheme = "NugetBasicAuthentication";
 
     /// <summary>
     /// The sign-in cookie of Identity for the screens (an API or hub request gets 401/403 instead of a
@@ -44,6 +44,7 @@ public static class AuthServiceCollectionExtensions
             .AddScheme<PatAuthenticationOptions, PatAuthenticationHandler>(PatAuthenticationOptions.DefaultScheme, null)
             .AddScheme<NuGetApiKeyAuthenticationOptions, NuGetApiKeyAuthenticationHandler>(NuGetApiKeyAuthenticationOptions.DefaultScheme, null)
             .AddScheme<AuthenticationSchemeOptions, NuGetBasicAuthenticationHandler>(NuGetBasicScheme, null);
+        services.AddTransient<IClaimsTransformation, RoleListClaimsTransformation>();
         services.AddOptions<Microsoft.AspNetCore.Authentication.JwtBearer.JwtBearerOptions>(AuthenticationSchemes.BearerScheme)
             .Configure<SymmetricSecurityKey>((options, key) =>
             {
