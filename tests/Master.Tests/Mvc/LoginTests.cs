@@ -59,7 +59,7 @@ public class LoginTests(DatabaseFixture fixture)
                 new UserClaimsPrincipalFactory<MasterAppUser>(users, identityOptions), identityOptions,
                 NullLogger<SignInManager<MasterAppUser>>.Instance, schemes, new DefaultUserConfirmation<MasterAppUser>());
             var actionContext = new ActionContext(http, new RouteData(), new ActionDescriptor(), new ModelStateDictionary());
-            var page = new LoginModel(signInManager, lockOut, claims, signInState, new AuditService(factory, new DateTimeProvider()), schemes)
+            var page = new LoginModel(signInManager, lockOut, claims, signInState, new AuditService(factory, new DateTimeProvider()), schemes, new EVVIVIO.Master.UserAuthentication.Core.DesktopSsoService(), null!)
             {
                 PageContext = new PageContext(actionContext)
                 {

@@ -40,18 +40,7 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
     public async Task SeededAdministratorSignsInAndReachesMonitoring()
     {
         var client = fixture.Server.CreateClient();
-        var page = await client.GetAsync("/Identity/Account/Login");
-        Assert.Equal(HttpStatusCode.OK, page.StatusCode);
-        var token = Regex.Match(await page.Content.ReadAsStringAsync(), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        var login = new HttpRequestMessage(HttpMethod.Post, "/Identity/Account/Login")
-        {
-            Content = new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = token,
-            }),
-        };
-        login.Headers.Add("Cookie", Cookies(page));
-        var signedIn = await client.SendAsync(login);
+        var signedIn = await SignInAsync(client, "/Identity/Account/Login");
         Assert.Equal(HttpStatusCode.Redirect, signedIn.StatusCode);
 
         var monitoring = new HttpRequestMessage(HttpMethod.Get, "/monitoring");
@@ -60,6 +49,40 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("_framework/blazor.web.js", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task DesktopSignInHandsOverACodeThatBuysOneTokenPair()
+    {
+        var client = fixture.Server.CreateClient();
+        var signedIn = await SignInAsync(client, "/Identity/Account/Login?returnUrl=" + Uri.EscapeDataString("http://127.0.0.1:5999/callback"));
+
+        var callback = signedIn.Headers.Location!.OriginalString;
+        Assert.StartsWith("/Identity/Account/DesktopCallback", callback);
+        var code = Regex.Match(callback, "code=([0-9A-F]+)").Groups[1].Value;
+        var body = new StringContent($"{{\"grant_type\":\"authorization_code\",\"code\":\"{code}\"}}", System.Text.Encoding.UTF8, "application/json");
+        var tokens = await client.PostAsync("/api/v2/auth/token", body);
+        Assert.Equal(HttpStatusCode.OK, tokens.StatusCode);
+        Assert.Contains("access_token", await tokens.Content.ReadAsStringAsync());
+
+        body = new StringContent($"{{\"grant_type\":\"authorization_code\",\"code\":\"{code}\"}}", System.Text.Encoding.UTF8, "application/json");
+        Assert.NotEqual(HttpStatusCode.OK, (await client.PostAsync("/api/v2/auth/token", body)).StatusCode);
+    }
+
+    private static async Task<HttpResponseMessage> SignInAsync(HttpClient client, string loginPath)
+    {
+        var page = await client.GetAsync(loginPath);
+        Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+        var token = Regex.Match(await page.Content.ReadAsStringAsync(), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        var login = new HttpRequestMessage(HttpMethod.Post, loginPath)
+        {
+            Content = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = token,
+            }),
+        };
+        login.Headers.Add("Cookie", Cookies(page));
+        return await client.SendAsync(login);
     }
 
     private static string Cookies(HttpResponseMessage response) =>

@@ -11,6 +11,10 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.Extensions.Caching.Distributed;
+using System.Security.Cryptography;
+using EVVIVIO.Master.BusinessLogic.Auth;
+using EVVIVIO.Master.UserAuthentication.Core;
 
 namespace Master.Areas.Identity.Pages.Account;
 
@@ -25,8 +29,15 @@ public class LoginModel(
     IClaimService claimService,
     ISignInStateService signInStateService,
     IAuditService auditService,
-    IAuthenticationSchemeProvider schemeProvider) : PageModel
+    IAuthenticationSchemeProvider schemeProvider,
+    IDesktopSsoService desktopSsoService,
+    IDistributedCache cache) : PageModel
 {
+    /// <summary>
+    /// How long the one-time code handed to the desktop client stays valid.
+    /// </summary>
+    private static readonly TimeSpan DesktopCodeLifetime = TimeSpan.FromMinutes(5);
+
     public const string InvalidLoginMessage = "Invalid login or password.";
 
     [BindProperty]
@@ -56,6 +67,11 @@ public class LoginModel(
     public async Task<IActionResult> OnGetAsync(string? returnUrl = null, string? method = null, string? error = null)
     {
         ReturnUrl = returnUrl;
+        if (User.Identity?.IsAuthenticated == true && desktopSsoService.IsDesktopSsoRedirect(returnUrl))
+        {
+            return await DesktopCallbackAsync(signInManager.UserManager.GetUserId(User)!, returnUrl!);
+        }
+
         if (method == "OAuth")
         {
             return Challenge(new AuthenticationProperties { RedirectUri = Url.Content(returnUrl ?? "~/") }, "oauth");
@@ -111,7 +127,21 @@ public class LoginModel(
         await auditService.AddAuditRecord(user.UserName, LoggableAction.Login, "Login", null, "User logged in.", null,
             IpAddressHelper.Get(Request));
 
-        return LocalRedirect(returnUrl ?? "~/");
+        return desktopSsoService.IsDesktopSsoRedirect(returnUrl)
+            ? await DesktopCallbackAsync(user.Id.ToString(), returnUrl!)
+            : LocalRedirect(returnUrl ?? "~/");
+    }
+
+    /// <summary>
+    /// Hands the sign-in over to the desktop client: a one-time code (exchanged for tokens at
+    /// api/v2/auth/token) goes to the client's return address through the DesktopCallback page.
+    /// </summary>
+    private async Task<IActionResult> DesktopCallbackAsync(string userId, string returnUrl)
+    {
+        var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
+        await cache.SetStringAsync(TokenService.AuthorizationCodeKeyPrefix + code, userId,
+            new DistributedCacheEntryOptions { AbsoluteExpirationRelativeToNow = DesktopCodeLifetime });
+        return RedirectToPage("./DesktopCallback", new { code, returnUrl });
     }
 
     private async Task<IActionResult> FailAsync()
