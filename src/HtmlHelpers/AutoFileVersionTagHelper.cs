@@ -40,7 +40,7 @@ public class AutoFileVersionTagHelper : TagHelper
         var path = attribute.Value switch
         {
             string text => text,
-            Microsoft.AspNetCore.Html.IHtmlContent content => content.ToString(),
+            Microsoft.AspNetCore.Html.IHtmlContent content => Render(content),
             _ => null,
         };
         if (string.IsNullOrEmpty(path) || path.Contains("v=") || path.Contains("//"))
@@ -55,5 +55,13 @@ public class AutoFileVersionTagHelper : TagHelper
         }
 
         output.Attributes.SetAttribute(name, _fileVersionProvider.AddFileVersionToPath(pathBase, path));
+    }
+
+    // The address as written (the "~/" resolution of UrlResolutionTagHelper gives HTML content).
+    private static string Render(Microsoft.AspNetCore.Html.IHtmlContent content)
+    {
+        using var writer = new StringWriter();
+        content.WriteTo(writer, System.Text.Encodings.Web.HtmlEncoder.Default);
+        return System.Net.WebUtility.HtmlDecode(writer.ToString());
     }
 }

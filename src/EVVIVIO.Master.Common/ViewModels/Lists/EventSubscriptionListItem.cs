@@ -35,16 +35,21 @@ public class EventSubscriptionListItem
     /// <summary>
     /// The internal message the subscription listens to (such as "WorkStateChangedMessage").
     /// </summary>
+    [ColumnDefinition(Visible = false)]
     public string EventType { get; set; }
 
+    [ColumnDefinition(Visible = false)]
     public string ObservableEntityId { get; set; }
 
+    [ColumnDefinition(Visible = false)]
     public string ObservableEntityStatusName { get; set; }
 
     /// <summary>
     /// The action's name (such as "StartWorkflow").
     /// </summary>
+    [ColumnDefinition(Visible = false)]
     public string HandlerType { get; set; }
 
+    [ColumnDefinition(Visible = false)]
     public string HandlerEntityId { get; set; }
 }

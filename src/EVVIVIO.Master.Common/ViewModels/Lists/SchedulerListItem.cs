@@ -17,6 +17,7 @@ public class SchedulerListItem
     [ColumnDefinition]
     public SchedulerListScheduleDefinitionItem ScheduleDefinition { get; set; }
 
+    [ColumnDefinition(Visible = false)]
     public string? JobId { get; set; }
 
     [ColumnDefinition]

@@ -35,8 +35,9 @@ class FilterPanel {
         this.locales = locales;
     }
 
+    // A page has one filter panel; the pages name their list in more than one spelling.
     build(filters) {
-        const search = document.querySelector(`[data-filter-panel="${this.listName}"] [data-filter-search]`);
+        const search = document.querySelector('[data-filter-panel] [data-filter-search]');
         if (search) {
             search.value = filters?.searchTerm ?? '';
             let timer;
@@ -79,19 +80,29 @@ class TableSettingsPanel {
         return Promise.resolve();
     }
 
+    // The user's extended table settings are not kept: every list starts from its defaults.
+    getExtendedSetting(name) {
+        return null;
+    }
+
     loaded() {
         this.updateHiddenColumns();
     }
 
     updateHiddenColumns() {
-        this.columnDefinitions.filter(c => !c.visible).forEach(c => window.tabulator?.hideColumn(c.field));
+        // Only columns still shown: hiding redraws the table, and the pages call this on each redraw.
+        this.columnDefinitions
+            .filter(c => !c.visible && window.tabulator?.getColumn(c.field)?.isVisible())
+            .forEach(c => window.tabulator.hideColumn(c.field));
     }
 }
 
-// A list's columns; the service column links to the row's Edit and Delete pages.
+// A list's columns; the service column links to the row's pages (options.actions, by default
+// Edit and Delete), the other columns show their values through tableDefinitions.js.
 class ListDefinitions {
-    constructor(listName) {
+    constructor(listName, options) {
         this.listName = listName;
+        this.actions = options?.actions ?? ['Edit', 'Delete'];
     }
 
     columns(definitions) {
@@ -103,6 +114,8 @@ class ListDefinitions {
             if (d.field === 'serviceField') {
                 column.headerSort = false;
                 column.formatter = cell => this.links(cell.getRow().getData());
+            } else if (typeof tableDefinitions !== 'undefined') {
+                column.formatter = tableDefinitions.formatter;
             }
             return column;
         });
@@ -111,28 +124,49 @@ class ListDefinitions {
     links(row) {
         const words = typeof translations !== 'undefined' ? translations : {};
         const path = `/${controllerOf(this.listName)}`;
-        return `<a href="${path}/Edit/${row.id}">${words.editLink ?? 'Edit'}</a> `
-            + `<a href="${path}/Delete/${row.id}">${words.deleteLink ?? 'Delete'}</a>`;
+        return this.actions
+            .map(a => `<a href="${path}/${a}/${encodeURIComponent(row.id)}">${words[`${a.charAt(0).toLowerCase()}${a.slice(1)}Link`] ?? a}</a>`)
+            .join(' ');
     }
 }
 
-class SchedulerListDefinitions extends ListDefinitions { constructor() { super('schedulers'); } }
-class MailAccountListDefinitions extends ListDefinitions { constructor() { super('mailAccounts'); } }
-// Admin history and audit lines are read only: no Edit or Delete links.
-class AdminHistoryListDefinitions extends ListDefinitions { constructor() { super('adminHistory'); } links() { return ''; } }
-class AuditListDefinitions extends ListDefinitions { constructor() { super('audit'); } links() { return ''; } }
-class WorkDefinitionListDefinitions extends ListDefinitions { constructor() { super('workDefinitions'); } }
-class WorkflowHistoriesListDefinitions extends ListDefinitions { constructor() { super('workflowHistories'); } }
+// Audit lines are read only: no row links.
+class AuditListDefinitions {
+    constructor() { return new ListDefinitions('audit', { actions: [] }); }
+}
+
+// Wires a list page: the filter panel, the table of "#<listName>-table" filled from
+// /<ListName>/List and the filter kept between visits.
+function buildListPage(listName, definitions, query) {
+    const stateService = new FilterStateService(listName);
+    const storedFilterState = stateService.getFilterState();
+    const filterPanel = new FilterPanel(listName, typeof filterLocales !== 'undefined' ? filterLocales : {});
+    return filterPanel.build(storedFilterState?.filters).then(() => {
+        const layoutConstructor = new TableLayoutConstructor();
+        layoutConstructor.availableDefinitions.push(definitions);
+        const table = layoutConstructor.create(listName, query ?? '', null, false, PaginationPanel.readFromUrl(), null);
+        table.filterSet = storedFilterState?.filters;
+        document.addEventListener(FilterPanel.events.filterChanged, e => {
+            table.filterSet = e.detail;
+            table.setPage(1);
+            stateService.saveListState(e.detail);
+        });
+        window.tabulator = table;
+        return table;
+    });
+}
 
 // POSTs the page, its size, the sorters and the filter set (table.filterSet) to the List action
 // in the form its request model binds (Page, Size, Sorters[i].Field/Dir, FiltersSet.*).
-function postListRequest(url, params, table) {
+function postListRequest(url, params, table, listName) {
     const body = new URLSearchParams({ Page: params.page ?? 1, Size: params.size ?? 20 });
     const sorters = params.sort?.length ? params.sort : (table.sorters ?? []);
     sorters.forEach((s, i) => {
         body.append(`Sorters[${i}].Field`, s.field);
         body.append(`Sorters[${i}].Dir`, s.dir === 'desc' ? 'Descending' : 'Ascending');
     });
+    // The filter set always goes, with the list's name, so that the List action binds one.
+    body.append('FiltersSet.ListName', listName);
     if (table.filterSet?.searchTerm) {
         body.append('FiltersSet.SearchTerm', table.filterSet.searchTerm);
     }
@@ -146,7 +180,13 @@ function postListRequest(url, params, table) {
                 throw new Error(`${url}: ${response.status}`);
             }
             return response.json();
-        });
+        })
+        // Tabulator reads { data, last_page }; some List actions answer { items, total } or { data, total }.
+        .then(result => ({
+            ...result,
+            data: result.data ?? result.items ?? [],
+            last_page: result.last_page ?? Math.max(1, Math.ceil((result.total ?? 0) / (params.size || 1)))
+        }));
 }
 
 class TableLayoutConstructor {
@@ -168,9 +208,19 @@ class TableLayoutConstructor {
             paginationSizeSelector: [10, 20, 50, 100],
             sortMode: 'remote',
             ajaxURL: `/${controllerOf(listName)}/List${query ?? ''}`,
-            ajaxRequestFunc: (url, config, params) => postListRequest(url, params, table)
+            ajaxRequestFunc: (url, config, params) => postListRequest(url, params, table, listName)
         });
         table.sorters = sorters ?? [];
+        // The pages redraw the table on "renderComplete", which a redraw fires again at once:
+        // a redraw asked for while one runs is dropped.
+        const redraw = table.redraw.bind(table);
+        let redrawing = false;
+        table.redraw = force => {
+            if (!redrawing) {
+                redrawing = true;
+                try { redraw(force); } finally { redrawing = false; }
+            }
+        };
         return table;
     }
 }
