@@ -112,6 +112,7 @@ class ListDefinitions {
                 minWidth: d.minWidth, width: d.width, maxWidth: d.maxWidth, widthGrow: d.widthGrow
             };
             if (d.field === 'serviceField') {
+                column.title = '';
                 column.headerSort = false;
                 column.formatter = cell => this.links(cell.getRow().getData());
             } else if (typeof tableDefinitions !== 'undefined') {
