@@ -77,6 +77,7 @@ namespace Master.Controllers
         private readonly List<KeyValuePair<UserStatus, string>> _userStatuses = new();
 
         protected override Sections Section => 0;
+        protected override string ControllerName => "Admin";
 
         protected override List<FilterTypeDescription> FilterFields => [
             new FilterTypeDescription

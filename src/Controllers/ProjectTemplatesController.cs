@@ -50,7 +50,7 @@ namespace Master.Controllers
         private readonly IAccessGroupsService _accessGroupsService;
 
         protected override Sections Section => Sections.ProjectTemplate;
-        protected override string ControllerName => Section.ToString();
+        protected override string ControllerName => "ProjectTemplates";
 
         protected override List<FilterTypeDescription> FilterFields =>
         [

@@ -41,6 +41,7 @@ namespace Master.Controllers
         private readonly ILogger<WorkQueuesController> _logger;
 
         protected override Sections Section => Sections.WorkerQueues;
+        protected override string ControllerName => "WorkQueues";
 
         public WorkQueuesController(IWorkQueuesService workQueuesService, IStringLocalizer<WorkQueuesController> localizer, IStringLocalizer<SharedResource> sharedLocalizer, IAuditService auditService, ISettingsService settingsService, IAccessGroupsService accessGroupsServie, ICompetitiveLicenseManager competitiveLicenseManager, IValidator<ViewModels.WorkQueues.WorkQueueViewModel> editValidator, IMapper mapper, IMasterUser user, ILogger<WorkQueuesController> logger) : base(localizer, sharedLocalizer, auditService, settingsService, user, mapper, accessGroupsServie)
         {
