@@ -157,6 +157,13 @@ function buildListPage(listName, definitions, query) {
     });
 }
 
+// Loads the table's current page again (once for a burst of calls), as the hub's events ask.
+let listReloadTimer;
+function reloadListPage() {
+    clearTimeout(listReloadTimer);
+    listReloadTimer = setTimeout(() => window.tabulator?.setPage(window.tabulator.getPage()), 500);
+}
+
 // POSTs the page, its size, the sorters and the filter set (table.filterSet) to the List action
 // in the form its request model binds (Page, Size, Sorters[i].Field/Dir, FiltersSet.*).
 function postListRequest(url, params, table, listName) {
