@@ -17,6 +17,7 @@ class DataEventsHubHandler {
     onWorkDefinitionStatusUpdate(handler) { return this.on('WorkDefinitionStatusUpdate', 'workdefinitions', handler); }
     onWorkQueuesStatusUpdate(handler) { return this.on('WorkQueuesStatusUpdate', 'workqueues', handler); }
     onProcessHistoryUpdate(handler) { return this.on('ProcessHistoryUpdate', 'processes', handler); }
+    onSchedulerUpdate(handler) { return this.on('SchedulerUpdate', 'schedulers', handler); }
 
     async start() {
         const negotiation = await fetch('/dataEventHub/negotiate?negotiateVersion=1', { method: 'POST' }).then(r => r.json());
