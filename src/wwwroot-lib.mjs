@@ -15,6 +15,7 @@ const copies = {
   'quill-mention/dist': 'quill-mention/dist',
   'quill-mention/dist/quill.mention.min.js': 'quill-mention/dist/quill.mention.js',
   'select2/dist': 'select2/dist',
+  '@microsoft/signalr/dist/browser': 'signalr',
   'tabulator-tables/dist': 'tabulator',
 };
 

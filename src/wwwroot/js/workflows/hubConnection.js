@@ -1,5 +1,5 @@
 // The data event hub (/dataEventHub): a list page subscribes to the events of its sections and
-// hands each event to its handlers. A plain SignalR client: the JSON protocol over a WebSocket.
+// hands each event to its handlers, through the SignalR client (lib/signalr, loaded by the layout).
 class DataEventsHubHandler {
     constructor() {
         this.handlers = {};
@@ -20,24 +20,11 @@ class DataEventsHubHandler {
     onSchedulerUpdate(handler) { return this.on('SchedulerUpdate', 'schedulers', handler); }
 
     async start() {
-        const negotiation = await fetch('/dataEventHub/negotiate?negotiateVersion=1', { method: 'POST' }).then(r => r.json());
-        const url = new URL(`/dataEventHub?id=${encodeURIComponent(negotiation.connectionToken)}`, window.location.href);
-        url.protocol = url.protocol === 'https:' ? 'wss:' : 'ws:';
-        const socket = new WebSocket(url);
-        const send = message => socket.send(`${JSON.stringify(message)}\u001e`);
-        let handshaken = false;
-        socket.onopen = () => send({ protocol: 'json', version: 1 });
-        socket.onmessage = e => e.data.split('\u001e').filter(text => text).forEach(text => {
-            const message = JSON.parse(text);
-            if (!handshaken) {
-                handshaken = true;
-                this.sections.forEach(section => send({ type: 1, target: 'Subscribe', arguments: [section] }));
-            } else if (message.type === 1) {
-                (this.handlers[message.target] ?? []).forEach(handler => handler(...message.arguments));
-            }
-        });
-        // The server drops a client it has not heard from for 30 seconds.
-        const ping = setInterval(() => socket.readyState === WebSocket.OPEN ? send({ type: 6 }) : clearInterval(ping), 15000);
+        const connection = new signalR.HubConnectionBuilder().withUrl('/dataEventHub').withAutomaticReconnect().build();
+        Object.entries(this.handlers).forEach(([target, handlers]) =>
+            connection.on(target, (...args) => handlers.forEach(handler => handler(...args))));
+        await connection.start();
+        await Promise.all([...this.sections].map(section => connection.invoke('Subscribe', section)));
         return this;
     }
 }
