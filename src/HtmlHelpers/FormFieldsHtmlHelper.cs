@@ -1,0 +1,132 @@
+using Microsoft.AspNetCore.Html;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Microsoft.AspNetCore.Mvc.ViewFeatures;
+
+namespace Master.HtmlHelpers;
+
+/// <summary>
+/// Renders any view model for the shared Create/Edit/Delete/Details views: an input per simple
+/// property, one level into nested models, and a select where the model or ViewData carries the
+/// choices (X, SelectedX, XId, XIds matched by a sibling XList, XsList, XSelectList or ViewData["X..."]).
+/// </summary>
+public static class FormFieldsHtmlHelper
+{
+    private enum Mode { Edit, Display, Hidden }
+
+    public static IHtmlContent FormFields(this IHtmlHelper html) => Render(html, Mode.Edit);
+
+    public static IHtmlContent DisplayFields(this IHtmlHelper html) => Render(html, Mode.Display);
+
+    public static IHtmlContent HiddenFields(this IHtmlHelper html) => Render(html, Mode.Hidden);
+
+    private static IHtmlContent Render(IHtmlHelper html, Mode mode)
+    {
+        var content = new HtmlContentBuilder();
+        if (html.ViewData.Model == null) return content;
+        var explorer = html.ViewData.ModelExplorer;
+        var sources = new Dictionary<string, IEnumerable<SelectListItem>>(StringComparer.OrdinalIgnoreCase);
+        foreach (var (key, value) in html.ViewData)
+            if (value is IEnumerable<SelectListItem> items) sources[Key(key)] = items;
+        foreach (var p in explorer.Properties)
+            if (p.Model is IEnumerable<SelectListItem> items) sources[Key(p.Metadata.PropertyName!)] = items;
+        Walk(html, explorer, "", sources, mode, content);
+        return content;
+    }
+
+    private static void Walk(IHtmlHelper html, ModelExplorer explorer, string prefix,
+        Dictionary<string, IEnumerable<SelectListItem>> sources, Mode mode, HtmlContentBuilder content)
+    {
+        foreach (var p in explorer.Properties)
+        {
+            var m = p.Metadata;
+            var name = prefix + m.PropertyName;
+            var type = m.UnderlyingOrModelType;
+            if (typeof(IEnumerable<SelectListItem>).IsAssignableFrom(m.ModelType)) continue;
+            sources.TryGetValue(Key(m.PropertyName!), out var choices);
+            var isFile = typeof(IFormFile).IsAssignableFrom(type) || typeof(IEnumerable<IFormFile>).IsAssignableFrom(type);
+            if (isFile)
+            {
+                if (mode == Mode.Edit)
+                    content.AppendHtml(Row(html, name, new HtmlString($"<input type=\"file\" class=\"form-control\" name=\"{name}\" id=\"{html.GenerateIdFromName(name)}\"{(m.IsEnumerableType ? " multiple" : "")} />")));
+                continue;
+            }
+            if (m.IsComplexType && !m.IsEnumerableType)
+            {
+                if (prefix.Length == 0 && type.Namespace?.Contains("Master") == true)
+                    Walk(html, p, name + ".", sources, mode, content);
+                continue;
+            }
+            if (m.IsEnumerableType && type != typeof(string) && choices == null) continue;
+            if (m.IsReadOnly && mode != Mode.Display) continue;
+            if (name.EndsWith("AccessGroupId") && html.ViewData["CanSetAccessGroups"] is false) continue;
+            if (mode == Mode.Hidden || (mode == Mode.Edit && (m.PropertyName == "Id" || m.HideSurroundingHtml)))
+            {
+                if (!m.IsEnumerableType || type == typeof(string)) content.AppendHtml(html.Hidden(name));
+                continue;
+            }
+            if (mode == Mode.Display)
+            {
+                if (m.PropertyName == "Id" || name.Contains("Password")) continue;
+                var text = choices == null ? Convert.ToString(p.Model)
+                    : string.Join(", ", choices.Where(c => Values(p.Model).Contains(c.Value)).Select(c => c.Text));
+                content.AppendHtml(new HtmlString($"<dt class=\"col-sm-3\">{html.Encode(m.GetDisplayName())}</dt><dd class=\"col-sm-9\">{html.Encode(text)}</dd>"));
+                continue;
+            }
+            content.AppendHtml(Row(html, name, Input(html, m, name, type, choices)));
+        }
+    }
+
+    private static IHtmlContent Input(IHtmlHelper html, ModelMetadata m, string name, Type type, IEnumerable<SelectListItem>? choices)
+    {
+        var attrs = new Dictionary<string, object> { ["class"] = "form-control" };
+        if (choices != null)
+            return m.IsEnumerableType && type != typeof(string) ? html.ListBox(name, choices, attrs) : html.DropDownList(name, choices, "", attrs);
+        if (type.IsEnum)
+            return html.DropDownList(name, html.GetEnumSelectList(type), m.IsNullableValueType ? "" : null, attrs);
+        if (type == typeof(bool))
+            return m.IsNullableValueType
+                ? html.DropDownList(name, new[] { new SelectListItem("true", "true"), new SelectListItem("false", "false") }, "", attrs)
+                : html.CheckBox(name, new { @class = "form-check-input" });
+        if (name.Contains("Password"))
+            return html.Password(name, null, new { @class = "form-control", autocomplete = "new-password" });
+        if (m.DataTypeName == "MultilineText" || name.EndsWith("Description") || name.EndsWith("Body"))
+            return html.TextArea(name, null, 3, 0, attrs);
+        if (type == typeof(DateTime) || type == typeof(DateTimeOffset))
+        {
+            attrs["type"] = "datetime-local";
+            return html.TextBox(name, null, "{0:yyyy-MM-ddTHH:mm}", attrs);
+        }
+        if (type.IsPrimitive || type == typeof(decimal))
+        {
+            attrs["type"] = "number";
+            if (type == typeof(double) || type == typeof(float) || type == typeof(decimal)) attrs["step"] = "any";
+        }
+        return html.TextBox(name, null, attrs);
+    }
+
+    private static IHtmlContent Row(IHtmlHelper html, string name, IHtmlContent input)
+    {
+        var row = new HtmlContentBuilder();
+        row.AppendHtml("<div class=\"row form-group mb-2\"><div class=\"col-md-3\">");
+        row.AppendHtml(html.Label(name, null, new { @class = "control-label" }));
+        row.AppendHtml("</div><div class=\"col-md-6\">");
+        row.AppendHtml(input);
+        row.AppendHtml(html.ValidationMessage(name, null, new { @class = "text-danger" }));
+        return row.AppendHtml("</div></div>");
+    }
+
+    private static HashSet<string?> Values(object? model) =>
+        model is System.Collections.IEnumerable list and not string
+            ? list.Cast<object>().Select(Convert.ToString).ToHashSet()
+            : [Convert.ToString(model)];
+
+    /// <summary>AccessGroupId, AccessGroupsList, SelectedAgentGroupIds and AgentGroupsSelectList share the key of their stem.</summary>
+    private static string Key(string name)
+    {
+        if (name.StartsWith("Selected")) name = name["Selected".Length..];
+        foreach (var suffix in new[] { "SelectList", "List", "Ids", "Id" })
+            if (name.EndsWith(suffix) && name.Length > suffix.Length) { name = name[..^suffix.Length]; break; }
+        return name.EndsWith('s') ? name[..^1] : name;
+    }
+}
