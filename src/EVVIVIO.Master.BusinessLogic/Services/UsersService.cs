@@ -99,7 +99,7 @@ public class UsersService : IUsersService
     {
         var userId = Guid.Parse(user.Id);
         var current = await GetUserGroupsAsync(user);
-        var wanted = userGroupIds.Distinct().ToList();
+        var wanted = (userGroupIds ?? []).Distinct().ToList();
         var changed = current.Except(wanted).Union(wanted.Except(current)).ToList();
         if (changed.Count == 0)
         {
