@@ -42,6 +42,8 @@ public static class FormFieldsHtmlHelper
             var m = p.Metadata;
             var name = prefix + m.PropertyName;
             var type = m.UnderlyingOrModelType;
+            // A nested model's field that the outer model also carries is posted by the outer one.
+            if (prefix.Length > 0 && html.ViewData.ModelMetadata.Properties[m.PropertyName!] != null) continue;
             if (typeof(IEnumerable<SelectListItem>).IsAssignableFrom(m.ModelType)) continue;
             sources.TryGetValue(Key(m.PropertyName!), out var choices);
             var isFile = typeof(IFormFile).IsAssignableFrom(type) || typeof(IEnumerable<IFormFile>).IsAssignableFrom(type);
@@ -70,6 +72,7 @@ public static class FormFieldsHtmlHelper
                 if (m.PropertyName == "Id" || name.Contains("Password")) continue;
                 var text = choices == null ? Convert.ToString(p.Model)
                     : string.Join(", ", choices.Where(c => Values(p.Model).Contains(c.Value)).Select(c => c.Text));
+                if (string.IsNullOrEmpty(text)) continue;
                 content.AppendHtml(new HtmlString($"<dt class=\"col-sm-3\">{html.Encode(m.GetDisplayName())}</dt><dd class=\"col-sm-9\">{html.Encode(text)}</dd>"));
                 continue;
             }
@@ -124,7 +127,8 @@ public static class FormFieldsHtmlHelper
     /// <summary>AccessGroupId, AccessGroupsList, SelectedAgentGroupIds and AgentGroupsSelectList share the key of their stem.</summary>
     private static string Key(string name)
     {
-        if (name.StartsWith("Selected")) name = name["Selected".Length..];
+        foreach (var prefix in new[] { "Selected", "Used" })
+            if (name.StartsWith(prefix)) name = name[prefix.Length..];
         foreach (var suffix in new[] { "SelectList", "List", "Ids", "Id" })
             if (name.EndsWith(suffix) && name.Length > suffix.Length) { name = name[..^suffix.Length]; break; }
         return name.EndsWith('s') ? name[..^1] : name;
