@@ -61,8 +61,12 @@ public static class FormFieldsHtmlHelper
             }
             if (m.IsEnumerableType && type != typeof(string) && choices == null) continue;
             if (m.IsReadOnly && mode != Mode.Display) continue;
+            // Nothing to pick (a list the user may not use, a feature that is off): no field.
+            if (choices != null && !choices.Any() && mode == Mode.Edit) continue;
             if (name.EndsWith("AccessGroupId") && html.ViewData["CanSetAccessGroups"] is false) continue;
-            if (mode == Mode.Hidden || (mode == Mode.Edit && (m.PropertyName == "Id" || m.HideSurroundingHtml)))
+            // An id with no choices to pick from (the item's own or its parent's) travels hidden.
+            var fixedId = choices == null && m.PropertyName!.EndsWith("Id") && (type == typeof(int) || type == typeof(long));
+            if (mode == Mode.Hidden || (mode == Mode.Edit && (fixedId || m.HideSurroundingHtml)))
             {
                 if (!m.IsEnumerableType || type == typeof(string)) content.AppendHtml(html.Hidden(name));
                 continue;
@@ -127,7 +131,7 @@ public static class FormFieldsHtmlHelper
     /// <summary>AccessGroupId, AccessGroupsList, SelectedAgentGroupIds and AgentGroupsSelectList share the key of their stem.</summary>
     private static string Key(string name)
     {
-        foreach (var prefix in new[] { "Selected", "Used" })
+        foreach (var prefix in new[] { "Selected", "Used", "Available" })
             if (name.StartsWith(prefix)) name = name[prefix.Length..];
         foreach (var suffix in new[] { "SelectList", "List", "Ids", "Id" })
             if (name.EndsWith(suffix) && name.Length > suffix.Length) { name = name[..^suffix.Length]; break; }
