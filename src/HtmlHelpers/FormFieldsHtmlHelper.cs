@@ -65,7 +65,7 @@ public static class FormFieldsHtmlHelper
             if (choices != null && !choices.Any() && mode == Mode.Edit) continue;
             if (name.EndsWith("AccessGroupId") && html.ViewData["CanSetAccessGroups"] is false) continue;
             // An id with no choices to pick from (the item's own or its parent's) travels hidden.
-            var fixedId = choices == null && m.PropertyName!.EndsWith("Id") && (type == typeof(int) || type == typeof(long));
+            var fixedId = m.PropertyName == "Id" || choices == null && m.PropertyName!.EndsWith("Id") && (type == typeof(int) || type == typeof(long));
             if (mode == Mode.Hidden || (mode == Mode.Edit && (fixedId || m.HideSurroundingHtml)))
             {
                 if (!m.IsEnumerableType || type == typeof(string)) content.AppendHtml(html.Hidden(name));
