@@ -14,13 +14,15 @@ public static class FormFieldsHtmlHelper
 {
     private enum Mode { Edit, Display, Hidden }
 
-    public static IHtmlContent FormFields(this IHtmlHelper html) => Render(html, Mode.Edit);
+    /// <summary>The fields of the model, or of its nested model <paramref name="property"/> alone; nested models are walked unless told not to.</summary>
+    public static IHtmlContent FormFields(this IHtmlHelper html, string? property = null, bool nested = true) =>
+        Render(html, Mode.Edit, property, nested);
 
     public static IHtmlContent DisplayFields(this IHtmlHelper html) => Render(html, Mode.Display);
 
     public static IHtmlContent HiddenFields(this IHtmlHelper html) => Render(html, Mode.Hidden);
 
-    private static IHtmlContent Render(IHtmlHelper html, Mode mode)
+    private static IHtmlContent Render(IHtmlHelper html, Mode mode, string? property = null, bool nested = true)
     {
         var content = new HtmlContentBuilder();
         if (html.ViewData.Model == null) return content;
@@ -30,12 +32,15 @@ public static class FormFieldsHtmlHelper
             if (value is IEnumerable<SelectListItem> items) sources[Key(key)] = items;
         foreach (var p in explorer.Properties)
             if (p.Model is IEnumerable<SelectListItem> items) sources[Key(p.Metadata.PropertyName!)] = items;
-        Walk(html, explorer, "", sources, mode, content);
+        if (property != null)
+            Walk(html, explorer.GetExplorerForProperty(property), property + ".", sources, mode, content, false);
+        else
+            Walk(html, explorer, "", sources, mode, content, nested);
         return content;
     }
 
     private static void Walk(IHtmlHelper html, ModelExplorer explorer, string prefix,
-        Dictionary<string, IEnumerable<SelectListItem>> sources, Mode mode, HtmlContentBuilder content)
+        Dictionary<string, IEnumerable<SelectListItem>> sources, Mode mode, HtmlContentBuilder content, bool nested)
     {
         foreach (var p in explorer.Properties)
         {
@@ -43,7 +48,7 @@ public static class FormFieldsHtmlHelper
             var name = prefix + m.PropertyName;
             var type = m.UnderlyingOrModelType;
             // A nested model's field that the outer model also carries is posted by the outer one.
-            if (prefix.Length > 0 && html.ViewData.ModelMetadata.Properties[m.PropertyName!] != null) continue;
+            if (prefix.Length > 0 && nested && html.ViewData.ModelMetadata.Properties[m.PropertyName!] != null) continue;
             if (typeof(IEnumerable<SelectListItem>).IsAssignableFrom(m.ModelType)) continue;
             sources.TryGetValue(Key(m.PropertyName!), out var choices);
             var isFile = typeof(IFormFile).IsAssignableFrom(type) || typeof(IEnumerable<IFormFile>).IsAssignableFrom(type);
@@ -55,8 +60,8 @@ public static class FormFieldsHtmlHelper
             }
             if (m.IsComplexType && !m.IsEnumerableType)
             {
-                if (prefix.Length == 0 && type.Namespace?.Contains("Master") == true)
-                    Walk(html, p, name + ".", sources, mode, content);
+                if (prefix.Length == 0 && nested && type.Namespace?.Contains("Master") == true)
+                    Walk(html, p, name + ".", sources, mode, content, true);
                 continue;
             }
             if (m.IsEnumerableType && type != typeof(string) && choices == null) continue;
@@ -68,7 +73,8 @@ public static class FormFieldsHtmlHelper
             var fixedId = m.PropertyName == "Id" || choices == null && m.PropertyName!.EndsWith("Id") && (type == typeof(int) || type == typeof(long));
             if (mode == Mode.Hidden || (mode == Mode.Edit && (fixedId || m.HideSurroundingHtml)))
             {
-                if (!m.IsEnumerableType || type == typeof(string)) content.AppendHtml(html.Hidden(name));
+                if ((!m.IsEnumerableType || type == typeof(string)) && !(mode == Mode.Hidden && name.Contains("Password")))
+                    content.AppendHtml(html.Hidden(name));
                 continue;
             }
             if (mode == Mode.Display)
