@@ -73,13 +73,13 @@ public static class FormFieldsHtmlHelper
             var fixedId = m.PropertyName == "Id" || choices == null && m.PropertyName!.EndsWith("Id") && (type == typeof(int) || type == typeof(long));
             if (mode == Mode.Hidden || (mode == Mode.Edit && (fixedId || m.HideSurroundingHtml)))
             {
-                if ((!m.IsEnumerableType || type == typeof(string)) && !(mode == Mode.Hidden && name.Contains("Password")))
+                if ((!m.IsEnumerableType || type == typeof(string)) && !(mode == Mode.Hidden && Secret(name)))
                     content.AppendHtml(html.Hidden(name));
                 continue;
             }
             if (mode == Mode.Display)
             {
-                if (m.PropertyName == "Id" || name.Contains("Password")) continue;
+                if (m.PropertyName == "Id" || Secret(name)) continue;
                 var text = choices == null ? Convert.ToString(p.Model)
                     : string.Join(", ", choices.Where(c => Values(p.Model).Contains(c.Value)).Select(c => c.Text));
                 if (string.IsNullOrEmpty(text)) continue;
@@ -101,7 +101,7 @@ public static class FormFieldsHtmlHelper
             return m.IsNullableValueType
                 ? html.DropDownList(name, new[] { new SelectListItem("true", "true"), new SelectListItem("false", "false") }, "", attrs)
                 : html.CheckBox(name, new { @class = "form-check-input" });
-        if (name.Contains("Password"))
+        if (Secret(name))
             return html.Password(name, null, new { @class = "form-control", autocomplete = "new-password" });
         if (m.DataTypeName == "MultilineText" || name.EndsWith("Description") || name.EndsWith("Body"))
             return html.TextArea(name, null, 3, 0, attrs);
@@ -128,6 +128,8 @@ public static class FormFieldsHtmlHelper
         row.AppendHtml(html.ValidationMessage(name, null, new { @class = "text-danger" }));
         return row.AppendHtml("</div></div>");
     }
+
+    private static bool Secret(string name) => name.Contains("Password") || name.Contains("Secret");
 
     private static HashSet<string?> Values(object? model) =>
         model is System.Collections.IEnumerable list and not string

@@ -42,6 +42,7 @@ public class CleanerHostedService(
                 {
                     unit.Delete(done);
                 }
+                await unit.CommitAsync(cancellationToken);
             }, cancellationToken);
             logger.LogInformation("Log clean-up {Id} started by {Login} deleted {Count} work item logs", process.Id, process.Login, deleted);
         }
