@@ -30,12 +30,14 @@ public sealed class ApiSmokeFixture : IDisposable
                 ["ConnectionStrings:DefaultConnection"] = connection.ConnectionString,
                 ["Quartz:quartz.scheduler.instanceName"] = nameof(ApiSmokeTests),
             }));
-        Server = new TestServer(builder);
+        Server = Master.Tests.Startup.ProgramFixture.Start(builder);
     }
 
     public void Dispose() => Server.Dispose();
 }
 
+// One test host at a time: Quartz keeps its log provider in a static, which a host disposed in parallel breaks.
+[Collection("Database")]
 public sealed class ApiSmokeTests(ApiSmokeFixture fixture) : IClassFixture<ApiSmokeFixture>
 {
     private async Task<HttpClient> AdminClientAsync()

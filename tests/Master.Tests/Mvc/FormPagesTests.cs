@@ -10,6 +10,7 @@ namespace Master.Tests.Mvc;
 /// <summary>
 /// The shared generic Create view: a signed-in administrator creates an agent group through its form.
 /// </summary>
+[Collection("Database")]
 public sealed class FormPagesTests : IDisposable
 {
     private readonly string _connection = new NpgsqlConnectionStringBuilder(
@@ -18,7 +19,7 @@ public sealed class FormPagesTests : IDisposable
     private readonly TestServer _server;
     private readonly Dictionary<string, string> _cookies = [];
 
-    public FormPagesTests() => _server = new TestServer(Program.CreateWebHostBuilder([])
+    public FormPagesTests() => _server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
         .UseEnvironment("Development")
         .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
         {

@@ -16,6 +16,7 @@ namespace Master.Tests.Mvc;
 /// The list pages through the program's own host: the shared Index page of a controller without
 /// its own view, and the page of rows its table loads from the List action.
 /// </summary>
+[Collection("Database")]
 public sealed class ListPagesTests : IDisposable
 {
     private static readonly Regex Token = new("name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
@@ -28,7 +29,7 @@ public sealed class ListPagesTests : IDisposable
         var connection = new NpgsqlConnectionStringBuilder(
             Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
             ?? "Host=localhost;Username=master;Password=master") { Database = "master_list_pages_tests" };
-        _server = new TestServer(Program.CreateWebHostBuilder([])
+        _server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
             .UseEnvironment("Development")
             .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
             {

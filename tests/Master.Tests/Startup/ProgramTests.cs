@@ -28,12 +28,23 @@ public sealed class ProgramFixture : IDisposable
                 // Quartz keeps its schedulers by name in the process; other tests have their own.
                 ["Quartz:quartz.scheduler.instanceName"] = nameof(ProgramTests),
             }));
-        Server = new TestServer(builder);
+        Server = Start(builder);
+    }
+
+    /// <summary>
+    /// Quartz keeps its log provider in a static: a host disposed before leaves it on a disposed
+    /// logger factory, so each test host starts with a fresh one.
+    /// </summary>
+    public static TestServer Start(IWebHostBuilder builder)
+    {
+        Quartz.Logging.LogContext.SetCurrentLogProvider(Microsoft.Extensions.Logging.Abstractions.NullLoggerFactory.Instance);
+        return new TestServer(builder);
     }
 
     public void Dispose() => Server.Dispose();
 }
 
+[Collection("Database")]
 public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<ProgramFixture>
 {
     [Fact]

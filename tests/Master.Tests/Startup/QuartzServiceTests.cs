@@ -11,10 +11,12 @@ namespace Master.Tests.Startup;
 /// <summary>
 /// Start-up clears a group of jobs and then schedules its periodic jobs by cron (Startup.Configure).
 /// </summary>
+[Collection("Database")]
 public class QuartzServiceTests
 {
     private static async Task<(QuartzService Service, IScheduler Scheduler)> CreateAsync()
     {
+        Quartz.Logging.LogContext.SetCurrentLogProvider(Microsoft.Extensions.Logging.Abstractions.NullLoggerFactory.Instance);
         var factory = new StdSchedulerFactory(new System.Collections.Specialized.NameValueCollection
         {
             ["quartz.scheduler.instanceName"] = "test-" + Guid.NewGuid().ToString("N")
