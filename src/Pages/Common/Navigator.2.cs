@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 
 namespace Master.Pages.Common;
 
-[Route("/Navigator")]
+[Microsoft.AspNetCore.Components.Route("/Navigator")]
 public partial class Navigator
 {
 	public Navigator()

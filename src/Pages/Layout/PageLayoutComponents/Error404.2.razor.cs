@@ -11,7 +11,7 @@ namespace Master.Pages.Layout.PageLayoutComponents;
 /// Reached directly by this route; it is not in the main layout, since the page styles body and
 /// fills the whole viewport itself.
 /// </summary>
-[Route("/Error/404")]
+[Microsoft.AspNetCore.Components.Route("/Error/404")]
 public class Error404 : ComponentBase
 {
 	/// <summary>

@@ -28,7 +28,7 @@ using Fluxor;
 
 namespace Master.Pages.Workflows.Pages;
 
-[Route("/WorkflowSchemas/Edit/{WorkflowSchemaId:long?}")]
+[Microsoft.AspNetCore.Components.Route("/WorkflowSchemas/Edit/{WorkflowSchemaId:long?}")]
 [Layout(typeof(WorkflowsLayout))]
 public sealed partial class Edit : FluxorComponent
 {
