@@ -11,7 +11,7 @@ using Master.Shared;
 
 namespace Master.Pages.Workflows.Components.ActivityPicker;
 
-public sealed partial class WorkflowActivityPicker : FluxorComponent, IDisposable
+public sealed partial class WorkflowActivityPicker : FluxorComponent
 {
     [Inject] private IFileVersionProvider FileVersionProvider { get; set; } = null!;
     [Inject] private IState<ActivityDefinitionsCacheState> ActivityDefinitionsCache { get; set; } = null!;
@@ -121,11 +121,12 @@ public sealed partial class WorkflowActivityPicker : FluxorComponent, IDisposabl
                 });
     }
 
-    public void Dispose()
+    protected override void Dispose(bool disposing)
     {
         // Unsubscribing keeps the shared state from holding this component and calling into it
         // after disposal.
         ActivityDefinitionsCache.StateChanged -= OnActivityDefinitionsChanged;
+        base.Dispose(disposing);
     }
 
     private void ReloadActivities()
