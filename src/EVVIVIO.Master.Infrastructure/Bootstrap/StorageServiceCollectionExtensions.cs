@@ -15,11 +15,12 @@ public static class StorageServiceCollectionExtensions
 {
     /// <summary>
     /// The warehouse (outside storage of files): IWarehouseSettingsProvider,
-    /// IWarehouseSettingsToEntityService; IWarehouseConnectionFactory joins when it is written.
+    /// IWarehouseSettingsToEntityService, IWarehouseConnectionFactory.
     /// </summary>
     public static IServiceCollection AddAppWarehouse(this IServiceCollection services) => services
         .AddScoped<EVVIVIO.Master.BusinessLogic.Abstractions.Services.IWarehouseSettingsProvider, EVVIVIO.Master.BusinessLogic.Services.WarehouseSettingsProvider>()
-        .AddScoped<EVVIVIO.Master.BusinessLogic.Abstractions.Services.IWarehouseSettingsToEntityService, EVVIVIO.Master.BusinessLogic.Services.WarehouseSettingsToEntityService>();
+        .AddScoped<EVVIVIO.Master.BusinessLogic.Abstractions.Services.IWarehouseSettingsToEntityService, EVVIVIO.Master.BusinessLogic.Services.WarehouseSettingsToEntityService>()
+        .AddScoped<IWarehouseConnectionFactory, WarehouseConnectionFactory>();
 
     /// <summary>
     /// The NuGet feed (/api/nuget/v3), its screens and the personal access tokens.

@@ -41,7 +41,9 @@ public static class AppServiceCollectionExtensions
         services.AddControllersWithViews(options => options.ModelMetadataDetailsProviders.Add(new LocalizedValidationMetadataProvider()))
             .AddViewLocalization()
             .AddDataAnnotationsLocalization(options =>
-                options.DataAnnotationLocalizerProvider = (_, factory) => factory.Create(typeof(SharedResource)));
+                options.DataAnnotationLocalizerProvider = (_, factory) => factory.Create(typeof(SharedResource)))
+            // Views/RpaParameters/Index.cshtml is the other version's grid (left out): the main list stands in Main/.
+            .AddRazorOptions(options => options.ViewLocationFormats.Add("/Views/{1}/Main/{0}.cshtml"));
         services.AddRazorPages();
         // The projects screen keeps per-user page choices in the session.
         services.AddSession();

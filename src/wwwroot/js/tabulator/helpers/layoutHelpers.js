@@ -133,9 +133,8 @@ function postListRequest(url, params, table) {
         body.append(`Sorters[${i}].Field`, s.field);
         body.append(`Sorters[${i}].Dir`, s.dir === 'desc' ? 'Descending' : 'Ascending');
     });
-    if (table.filterSet?.searchTerm) {
-        body.append('FiltersSet.SearchTerm', table.filterSet.searchTerm);
-    }
+    // Always sent: the List actions read the filter set they are posted.
+    body.append('FiltersSet.SearchTerm', table.filterSet?.searchTerm ?? '');
     const token = document.querySelector('input[name="__RequestVerificationToken"]');
     if (token) {
         body.append(token.name, token.value);
@@ -146,7 +145,9 @@ function postListRequest(url, params, table) {
                 throw new Error(`${url}: ${response.status}`);
             }
             return response.json();
-        });
+        })
+        // Some lists answer { items, total } or leave out last_page.
+        .then(json => ({ ...json, data: json.data ?? json.items ?? [], last_page: json.last_page ?? Math.ceil((json.total ?? 0) / (params.size ?? 20)) }));
 }
 
 class TableLayoutConstructor {
