@@ -40,7 +40,7 @@ public class AutoFileVersionTagHelper : TagHelper
         var path = attribute.Value switch
         {
             string text => text,
-            Microsoft.AspNetCore.Html.IHtmlContent content => content.ToString(),
+            Microsoft.AspNetCore.Html.IHtmlContent content => Written(content),
             _ => null,
         };
         if (string.IsNullOrEmpty(path) || path.Contains("v=") || path.Contains("//"))
@@ -55,5 +55,13 @@ public class AutoFileVersionTagHelper : TagHelper
         }
 
         output.Attributes.SetAttribute(name, _fileVersionProvider.AddFileVersionToPath(pathBase, path));
+    }
+
+    // The "~/" address the URL tag helper resolved is content to write, not to ToString().
+    private static string Written(Microsoft.AspNetCore.Html.IHtmlContent content)
+    {
+        using var writer = new StringWriter();
+        content.WriteTo(writer, System.Text.Encodings.Web.HtmlEncoder.Default);
+        return System.Net.WebUtility.HtmlDecode(writer.ToString());
     }
 }
