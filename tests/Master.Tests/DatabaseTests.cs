@@ -32,9 +32,6 @@ public class DatabaseTests(DatabaseFixture fixture)
         Assert.NotNull(admin);
         Assert.True(await users.CheckPasswordAsync(admin, "Admin123!"));
         Assert.Equal(["Admin"], await users.GetRolesAsync(admin));
-        var roles = scope.ServiceProvider.GetRequiredService<RoleManager<MasterAppRole>>();
-        Assert.Equal(Enum.GetNames<EVVIVIO.Master.Common.Enums.PermissionEnum>().Length,
-            (await roles.GetClaimsAsync((await roles.FindByNameAsync("Admin"))!)).Count);
         Assert.Equal(1, await Factory.CountAsync<Setting>(s => s.SettingType == SettingType.CsvExportRecordsLimit));
         await using var context = fixture.CreateContext();
         Assert.Equal(3, await context.Roles.CountAsync());

@@ -5,6 +5,7 @@ using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.UserAuth;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 
@@ -129,10 +130,16 @@ public class MasterUserCacheService : IMasterUserCacheService
     }
 
     /// <summary>
-    /// The permissions granted by the roles: their role claims of type RolePermission.
+    /// The permissions granted by the roles: their role claims of type RolePermission; the Admin role
+    /// grants every permission.
     /// </summary>
     private async Task<List<PermissionEnum>> GetPermissionsAsync(List<string> roleIds)
     {
+        if (await _databaseFactory.HasAnyAsync<MasterAppRole>(r => roleIds.Contains(r.Id) && r.Name == "Admin"))
+        {
+            return [.. Enum.GetValues<PermissionEnum>()];
+        }
+
         var values = await _databaseFactory.QueryAsync<IdentityRoleClaim<string>, List<string?>>(q => q
             .Where(c => roleIds.Contains(c.RoleId) && c.ClaimType == RoleReadService.PermissionClaimType)
             .Select(c => c.ClaimValue).ToListAsync());

@@ -52,16 +52,7 @@ public class DbInitializer : IDbInitializer
 
         foreach (var role in BuiltInRoles.Where(role => !_roleManager.Roles.Any(r => r.Name == role)))
         {
-            var created = new MasterAppRole(role);
-            Check(await _roleManager.CreateAsync(created));
-            if (role == "Admin")
-            {
-                // The administrator role holds every permission, so the navigation shows it every section.
-                foreach (var permission in Enum.GetNames<EVVIVIO.Master.Common.Enums.PermissionEnum>())
-                {
-                    Check(await _roleManager.AddClaimAsync(created, new System.Security.Claims.Claim(EVVIVIO.Master.BusinessLogic.Services.RoleReadService.PermissionClaimType, permission)));
-                }
-            }
+            Check(await _roleManager.CreateAsync(new MasterAppRole(role)));
         }
 
         var login = _configuration["DefaultAdmin:Login"];

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 
 namespace Master.Tests.Startup;
@@ -78,6 +79,16 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
 
         body = new StringContent($"{{\"grant_type\":\"authorization_code\",\"code\":\"{code}\"}}", System.Text.Encoding.UTF8, "application/json");
         Assert.NotEqual(HttpStatusCode.OK, (await client.PostAsync("/api/v2/auth/token", body)).StatusCode);
+    }
+
+    [Fact]
+    public async Task SeededAdministratorHoldsEveryPermissionForTheNavigation()
+    {
+        using var scope = fixture.Server.Services.CreateScope();
+        var admin = await scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Identity.UserManager<EVVIVIO.Master.Common.UserAuth.MasterAppUser>>().FindByNameAsync("admin");
+        var cache = await scope.ServiceProvider.GetRequiredService<EVVIVIO.Master.BusinessLogic.Abstractions.Cache.IMasterUserCacheService>().GetOrCreateAsync(admin!.Id);
+
+        Assert.Equal(Enum.GetValues<EVVIVIO.Master.Common.Enums.PermissionEnum>().Length, cache.UserRolesPermissionList.Count);
     }
 
     private static async Task<HttpResponseMessage> SignInAsync(HttpClient client, string loginPath)
