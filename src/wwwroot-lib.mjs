@@ -1,4 +1,5 @@
-// Copies the front-end libraries from node_modules into wwwroot/lib, under the paths the pages link.
+// Copies the front-end libraries from node_modules into wwwroot/lib (Font Awesome into wwwroot/css),
+// under the paths the pages link.
 import { cpSync } from 'node:fs';
 
 const copies = {
@@ -17,6 +18,8 @@ const copies = {
   'select2/dist': 'select2/dist',
   '@microsoft/signalr/dist/browser': 'signalr',
   'tabulator-tables/dist': 'tabulator',
+  '@fortawesome/fontawesome-free/css': '../css/font-awesome/css',
+  '@fortawesome/fontawesome-free/webfonts': '../css/font-awesome/webfonts',
 };
 
 for (const [from, to] of Object.entries(copies)) {

@@ -3,6 +3,7 @@ using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Auth;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.UserAuth;
 using EVVIVIO.Master.Infrastructure.UserAuth;
 using Master.Common;
@@ -16,7 +17,8 @@ namespace EVVIVIO.Master.BusinessLogic.Auth;
 /// Issues API tokens: a JWT signed with the server's key (lifetime SecurityConfiguration
 /// ExpirationTimeMinutes) and a refresh token. Authorization codes are read from the distributed
 /// cache under <see cref="AuthorizationCodeKeyPrefix"/> (value: the user id) and can be used once.
-/// A refresh token is used once: refreshing revokes it and issues a new pair.
+/// A refresh token is used once: refreshing revokes it and issues a new pair. The access token
+/// carries the claims of the V1 token (roles, target "api", the user's own claims).
 /// </summary>
 public class TokenService : ITokenIssuer, ITokenRevocationService
 {
@@ -30,10 +32,15 @@ public class TokenService : ITokenIssuer, ITokenRevocationService
     private readonly SymmetricSecurityKey _key;
     private readonly SecurityConfiguration _securityConfiguration;
     private readonly IDateTimeProvider _dateTimeProvider;
+    private readonly IUserReadService _userReadService;
+    private readonly IClaimService _claimService;
 
     public TokenService(IDistributedCache cache, UserManager<MasterAppUser> userManager, SymmetricSecurityKey key,
-        SecurityConfiguration securityConfiguration, IDateTimeProvider dateTimeProvider)
+        SecurityConfiguration securityConfiguration, IDateTimeProvider dateTimeProvider,
+        IUserReadService userReadService, IClaimService claimService)
     {
+        _userReadService = userReadService;
+        _claimService = claimService;
         _cache = cache;
         _userManager = userManager;
         _key = key;
@@ -93,8 +100,10 @@ public class TokenService : ITokenIssuer, ITokenRevocationService
             claims: new[]
             {
                 new Claim(ClaimTypes.NameIdentifier, user.Id),
-                new Claim(ClaimTypes.Name, user.UserName ?? string.Empty)
-            },
+                new Claim(ClaimTypes.Name, user.UserName ?? string.Empty),
+                new Claim(ClaimTypes.Role, string.Join(",", await _userReadService.GetRolesAsync(user.Id))),
+                new Claim("target", "api")
+            }.Concat(await _claimService.GetClaimsAsync(user.Id)),
             notBefore: _dateTimeProvider.Now,
             expires: _dateTimeProvider.Now.Add(lifetime),
             signingCredentials: new SigningCredentials(_key, SecurityAlgorithms.HmacSha256));

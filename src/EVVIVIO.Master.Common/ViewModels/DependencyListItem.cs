@@ -15,10 +15,10 @@ public class DependencyListItem
     public string Description { get; set; }
 
     [ColumnDefinition]
-    public string LastVersion { get; set; }
+    public string FileType { get; set; }
 
     [ColumnDefinition]
-    public string FileType { get; set; }
+    public string LastVersion { get; set; }
 
     [ColumnDefinition]
     public List<string> Authors { get; set; }

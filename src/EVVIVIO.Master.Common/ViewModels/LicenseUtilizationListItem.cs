@@ -9,25 +9,25 @@ public class LicenseUtilizationListItem
     public long Id { get; set; }
 
     [ColumnDefinition]
-    public string LicenseName { get; set; }
-
-    [ColumnDefinition]
     public string LicenseUID { get; set; }
 
     [ColumnDefinition]
-    public string WorkDefentionName { get; set; }
+    public string LicenseName { get; set; }
 
     [ColumnDefinition]
     public string UserID { get; set; }
-
-    [ColumnDefinition]
-    public string LicenseRequester { get; set; }
 
     [ColumnDefinition]
     public DateTime? UtilizeStartTime { get; set; }
 
     [ColumnDefinition]
     public DateTime? UtilizeEndTime { get; set; }
+
+    [ColumnDefinition]
+    public string LicenseRequester { get; set; }
+
+    [ColumnDefinition]
+    public string WorkDefentionName { get; set; }
 
     [ColumnDefinition]
     public string ServiceField { get; set; }

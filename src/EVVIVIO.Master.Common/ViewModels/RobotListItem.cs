@@ -11,10 +11,16 @@ public class RobotListItem
     public long Id { get; set; }
 
     [ColumnDefinition]
-    public string Name { get; set; }
+    public string LicenseUID { get; set; }
 
     [ColumnDefinition]
-    public string LicenseUID { get; set; }
+    public DateTime ExpirationDateStart { get; set; }
+
+    [ColumnDefinition]
+    public DateTime ExpirationDateEnd { get; set; }
+
+    [ColumnDefinition]
+    public string Name { get; set; }
 
     [ColumnDefinition]
     public string LicenseType { get; set; }
@@ -24,12 +30,6 @@ public class RobotListItem
 
     [ColumnDefinition]
     public bool IsFree { get; set; }
-
-    [ColumnDefinition]
-    public DateTime ExpirationDateStart { get; set; }
-
-    [ColumnDefinition]
-    public DateTime ExpirationDateEnd { get; set; }
 
     [ColumnDefinition]
     public IdNameItem AccessGroup { get; set; }

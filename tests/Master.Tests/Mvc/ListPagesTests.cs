@@ -28,7 +28,7 @@ public sealed class ListPagesTests : IDisposable
     {
         var connection = new NpgsqlConnectionStringBuilder(
             Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-            ?? "Host=localhost;Username=master;Password=master") { Database = "master_list_pages_tests" };
+            ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("list_pages") };
         _server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
             .UseEnvironment("Development")
             .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
@@ -67,6 +67,64 @@ public sealed class ListPagesTests : IDisposable
         using var json = JsonDocument.Parse(list);
         Assert.Equal(1, json.RootElement.GetProperty("last_page").GetInt32());
         Assert.Equal(name, json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("agent").GetProperty("name").GetString());
+    }
+
+    /// <summary>
+    /// The header of an export is drawn from the list's row type, its values from the controller's
+    /// delegates: for a known row of each list, the title of a column names the value in it.
+    /// </summary>
+    [Fact]
+    public async Task EachExportWritesItsValuesUnderTheirTitles()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        long dataQueueId;
+        await using (var db = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync())
+        {
+            var now = DateTime.UtcNow;
+            var queue = new WorkQueue { Name = "wq-" + tag, Description = "wq-desc-" + tag, CreatedOn = now };
+            var project = new RpaProject { Name = "pr-" + tag, CreatedOn = now };
+            var work = new WorkDefinition { Name = "wd-" + tag, Description = "wd-desc-" + tag, Project = project, WorkQueue = queue };
+            var dataQueue = new DataQueue { Name = "dq-" + tag, CreatedOn = now };
+            db.AddRange(new Host { Name = "host-" + tag, Description = "host-desc-" + tag, Key = Guid.NewGuid(), CreatedOn = now, Version = "1.2" },
+                new RpaProjectTemplate { Name = "tpl-" + tag, CreatedBy = "author-" + tag, TemplateType = default, CreatedOn = now },
+                new RobotLicense { Name = "lic-" + tag, LicenseUid = "uid-" + tag, ExpirationDateStart = now, ExpirationDateEnd = now },
+                new WorkItem { WorkDefinition = work, WorkQueue = queue, AgentVersion = "ver-" + tag, CreationTime = now },
+                new DataQueueItem { Queue = dataQueue, Reference = "ref-" + tag, Comment = "comment-" + tag, CreationTime = now });
+            await db.SaveChangesAsync();
+            dataQueueId = dataQueue.Id;
+        }
+        var login = await SendAsync(HttpMethod.Get, "/Identity/Account/Login");
+        await SendAsync(HttpMethod.Post, "/Identity/Account/Login", new()
+        {
+            ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = TokenOf(login),
+        });
+        var token = TokenOf(await SendAsync(HttpMethod.Get, "/Agents"));
+
+        var exports = new (string Path, string ListName, Dictionary<string, string> Values)[]
+        {
+            ("/Hosts/ExportToCsv", "hosts", new() { ["Host"] = "host-" + tag, ["Description"] = "host-desc-" + tag, ["Version"] = "1.2" }),
+            ("/WorkQueues/ExportToCsv", "workQueues", new() { ["WorkQueueName"] = "wq-" + tag, ["WorkQueueDescription"] = "wq-desc-" + tag, ["AccessGroup"] = "" }),
+            ("/ProjectTemplates/ExportToCsv", "projectTemplates", new() { ["Name"] = "tpl-" + tag, ["Author"] = "author-" + tag }),
+            ("/RobotLicenses/ExportToCsv?showAllLicenses=true", "robotLicenses", new() { ["LicenseUID"] = "uid-" + tag, ["Name"] = "lic-" + tag }),
+            ("/WorkDefinitions/ExportToCsv", "workDefinitions", new() { ["Name"] = "wd-" + tag, ["Description"] = "wd-desc-" + tag, ["Project"] = "pr-" + tag, ["Queue"] = "wq-" + tag }),
+            ("/WorkItems/ExportToCsv", "workItems", new() { ["WorkDefinition"] = "wd-" + tag, ["Queue"] = "wq-" + tag, ["AgentVersion"] = "ver-" + tag }),
+            ($"/QueueItems/ExportToCsv?dataQueueId={dataQueueId}", "queueItems", new() { ["Reference"] = "ref-" + tag, ["Comment"] = "comment-" + tag }),
+        };
+        foreach (var (path, listName, values) in exports)
+        {
+            var lines = (await SendAsync(HttpMethod.Post, path, new()
+            {
+                ["FiltersSet.ListName"] = listName, ["FiltersSet.SearchTerm"] = tag, ["__RequestVerificationToken"] = token,
+            })).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var header = lines[0].TrimStart('\uFEFF').Split(';');
+            var row = lines.Select(l => l.Split(';')).SingleOrDefault(r => r.Any(v => v.Contains(tag)));
+            Assert.True(row != null, $"{path}: {string.Join(" / ", lines)}");
+            Assert.True(header.Length == row.Length, $"{path}: {header.Length} titles, {row.Length} values");
+            foreach (var (title, value) in values)
+            {
+                Assert.True(value == row[Array.IndexOf(header, title)], $"{path}: {title} in {lines[0]} / {string.Join(";", row)}");
+            }
+        }
     }
 
     private static string TokenOf(string page) => Token.Match(page).Groups[1].Value;

@@ -1,5 +1,6 @@
 using System.Text;
 using EVVIVIO.Master.BusinessLogic.Auth;
+using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.Common.UserAuth;
 using EVVIVIO.Master.Infrastructure.MasterLockLib.InMemory.SemaphoreSlim;
 using EVVIVIO.Master.Infrastructure.UserAuth;
@@ -49,7 +50,9 @@ public class TokenServiceTests(DatabaseFixture fixture)
 
         var cache = new MemoryDistributedCache(Options.Create(new MemoryDistributedCacheOptions()));
         var service = new TokenService(cache, userManager, new SymmetricSecurityKey(Encoding.UTF8.GetBytes(new string('k', 32))),
-            new SecurityConfiguration { ExpirationTimeMinutes = 10 }, new DateTimeProvider());
+            new SecurityConfiguration { ExpirationTimeMinutes = 10 }, new DateTimeProvider(),
+            new UserReadService(fixture.Services.GetRequiredService<IServiceScopeFactory>()),
+            new ClaimService(fixture.Services.GetRequiredService<IServiceScopeFactory>(), null));
         await cache.SetStringAsync(TokenService.AuthorizationCodeKeyPrefix + "code1", user.Id);
 
         var first = await service.ExchangeAuthorizationCodeAsync("code1", default);

@@ -20,7 +20,7 @@ public sealed class ProgramFixture : IDisposable
     {
         var connection = new NpgsqlConnectionStringBuilder(
             Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-            ?? "Host=localhost;Username=master;Password=master") { Database = "master_program_tests" };
+            ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("program") };
         var builder = Program.CreateWebHostBuilder([])
             .UseEnvironment("Development")
             .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
@@ -43,6 +43,13 @@ public sealed class ProgramFixture : IDisposable
     }
 
     public void Dispose() => Server.Dispose();
+
+    /// <summary>
+    /// A database of the test's own beside the one the environment names (master_tests gives
+    /// master_tests_program), so that two checkouts can run their tests at once.
+    /// </summary>
+    public static string Database(string name) => new NpgsqlConnectionStringBuilder(
+        Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection") ?? "Database=master_tests").Database + "_" + name;
 }
 
 [Collection("Database")]
@@ -60,7 +67,14 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
         var response = await client.SendAsync(monitoring);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Contains("_framework/blazor.web.js", await response.Content.ReadAsStringAsync());
+        var html = await response.Content.ReadAsStringAsync();
+        Assert.Contains("_framework/blazor.web.js", html);
+        var images = Regex.Matches(html, "(?:src|href)=\"/?(Images/[^\"?]+)").Select(m => m.Groups[1].Value).Distinct().ToList();
+        Assert.NotEmpty(images);
+        foreach (var image in images)
+        {
+            Assert.True((await client.GetAsync("/" + image)).IsSuccessStatusCode, image);
+        }
     }
 
     [Fact]
@@ -75,10 +89,23 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
         var body = new StringContent($"{{\"grant_type\":\"authorization_code\",\"code\":\"{code}\"}}", System.Text.Encoding.UTF8, "application/json");
         var tokens = await client.PostAsync("/api/v2/auth/token", body);
         Assert.Equal(HttpStatusCode.OK, tokens.StatusCode);
-        Assert.Contains("access_token", await tokens.Content.ReadAsStringAsync());
+        var pair = System.Text.Json.JsonDocument.Parse(await tokens.Content.ReadAsStringAsync()).RootElement;
+        await AssertOpensV2ListAsync(client, pair.GetProperty("access_token").GetString());
 
         body = new StringContent($"{{\"grant_type\":\"authorization_code\",\"code\":\"{code}\"}}", System.Text.Encoding.UTF8, "application/json");
         Assert.NotEqual(HttpStatusCode.OK, (await client.PostAsync("/api/v2/auth/token", body)).StatusCode);
+
+        body = new StringContent($"{{\"grant_type\":\"refresh_token\",\"refresh_token\":\"{pair.GetProperty("refresh_token").GetString()}\"}}", System.Text.Encoding.UTF8, "application/json");
+        var refreshed = await client.PostAsync("/api/v2/auth/token", body);
+        Assert.Equal(HttpStatusCode.OK, refreshed.StatusCode);
+        await AssertOpensV2ListAsync(client, System.Text.Json.JsonDocument.Parse(await refreshed.Content.ReadAsStringAsync()).RootElement.GetProperty("access_token").GetString());
+    }
+
+    private static async Task AssertOpensV2ListAsync(HttpClient client, string accessToken)
+    {
+        var agents = new HttpRequestMessage(HttpMethod.Get, "/api/v2/agents");
+        agents.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
+        Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(agents)).StatusCode);
     }
 
     [Fact]

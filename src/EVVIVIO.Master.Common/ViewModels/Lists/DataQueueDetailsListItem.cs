@@ -17,19 +17,7 @@ public class DataQueueDetailsListItem
     public QueueItemPriority Priority { get; set; }
 
     [ColumnDefinition]
-    public string Reference { get; set; }
-
-    [ColumnDefinition]
-    public string Comment { get; set; }
-
-    [ColumnDefinition]
     public int? CurrentRetryAmount { get; set; }
-
-    [ColumnDefinition]
-    public DateTime CreationTime { get; set; }
-
-    [ColumnDefinition]
-    public DateTime UpdateTime { get; set; }
 
     [ColumnDefinition]
     public DateTime? DeadlineTime { get; set; }
@@ -38,7 +26,19 @@ public class DataQueueDetailsListItem
     public DateTime? PostponeTime { get; set; }
 
     [ColumnDefinition]
+    public DateTime CreationTime { get; set; }
+
+    [ColumnDefinition]
+    public DateTime UpdateTime { get; set; }
+
+    [ColumnDefinition]
     public DateTime? ProcessEndTime { get; set; }
+
+    [ColumnDefinition]
+    public string Comment { get; set; }
+
+    [ColumnDefinition]
+    public string Reference { get; set; }
 
     [ColumnDefinition]
     public QueueItemErrorType? ErrorType { get; set; }

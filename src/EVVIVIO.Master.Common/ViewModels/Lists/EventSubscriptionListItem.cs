@@ -15,22 +15,7 @@ public class EventSubscriptionListItem
     public string Description { get; set; }
 
     [ColumnDefinition]
-    public bool IsActive { get; set; }
-
-    [ColumnDefinition]
     public string Author { get; set; }
-
-    [ColumnDefinition]
-    public string AccessGroup { get; set; }
-
-    [ColumnDefinition]
-    public DateTime CreatedOn { get; set; }
-
-    [ColumnDefinition]
-    public DateTime? ModifiedOn { get; set; }
-
-    [ColumnDefinition]
-    public string ServiceField { get; set; }
 
     /// <summary>
     /// The internal message the subscription listens to (such as "WorkStateChangedMessage").
@@ -38,17 +23,32 @@ public class EventSubscriptionListItem
     [ColumnDefinition(Visible = false)]
     public string EventType { get; set; }
 
-    [ColumnDefinition(Visible = false)]
-    public string ObservableEntityId { get; set; }
-
-    [ColumnDefinition(Visible = false)]
-    public string ObservableEntityStatusName { get; set; }
+    [ColumnDefinition]
+    public bool IsActive { get; set; }
 
     /// <summary>
     /// The action's name (such as "StartWorkflow").
     /// </summary>
     [ColumnDefinition(Visible = false)]
     public string HandlerType { get; set; }
+
+    [ColumnDefinition]
+    public string AccessGroup { get; set; }
+
+    [ColumnDefinition]
+    public string ServiceField { get; set; }
+
+    [ColumnDefinition]
+    public DateTime CreatedOn { get; set; }
+
+    [ColumnDefinition(Visible = false)]
+    public string ObservableEntityId { get; set; }
+
+    [ColumnDefinition(Visible = false)]
+    public string ObservableEntityStatusName { get; set; }
+
+    [ColumnDefinition]
+    public DateTime? ModifiedOn { get; set; }
 
     [ColumnDefinition(Visible = false)]
     public string HandlerEntityId { get; set; }

@@ -8,20 +8,20 @@ public class HostListItem
     [ColumnDefinition(Visible = false)]
     public long Id { get; set; }
 
-    [ColumnDefinition]
+    [ColumnDefinition(Visible = false)]
     public string Name { get; set; }
 
     [ColumnDefinition]
     public HostFacadeListHostItem Host { get; set; }
 
     [ColumnDefinition]
-    public string Version { get; set; }
+    public List<HostFacadeListAgentItem> Agents { get; set; }
 
     [ColumnDefinition]
     public string Description { get; set; }
 
     [ColumnDefinition]
-    public List<HostFacadeListAgentItem> Agents { get; set; }
+    public string Version { get; set; }
 
     [ColumnDefinition]
     public IdNameItem AccessGroup { get; set; }

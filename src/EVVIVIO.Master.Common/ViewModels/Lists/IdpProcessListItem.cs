@@ -12,9 +12,6 @@ public class IdpProcessListItem
     public string Name { get; set; }
 
     [ColumnDefinition]
-    public string Status { get; set; }
-
-    [ColumnDefinition]
     public int TotalFilesCount { get; set; }
 
     [ColumnDefinition]
@@ -28,6 +25,9 @@ public class IdpProcessListItem
 
     [ColumnDefinition]
     public int FilesErrorCount { get; set; }
+
+    [ColumnDefinition]
+    public string Status { get; set; }
 
     [ColumnDefinition]
     public DateTime CreatedOn { get; set; }

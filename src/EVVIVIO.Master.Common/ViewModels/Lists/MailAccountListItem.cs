@@ -9,13 +9,10 @@ public class MailAccountListItem
     public long Id { get; set; }
 
     [ColumnDefinition]
+    public bool DefaultMailAccountHeader { get; set; }
+
+    [ColumnDefinition]
     public string Name { get; set; }
-
-    [ColumnDefinition]
-    public string Description { get; set; }
-
-    [ColumnDefinition]
-    public string AuthenticationType { get; set; }
 
     [ColumnDefinition]
     public List<string> Logins { get; set; }
@@ -27,7 +24,10 @@ public class MailAccountListItem
     public List<string> MailServers { get; set; }
 
     [ColumnDefinition]
-    public bool DefaultMailAccountHeader { get; set; }
+    public string AuthenticationType { get; set; }
+
+    [ColumnDefinition]
+    public string Description { get; set; }
 
     [ColumnDefinition]
     public IdNameItem AccessGroup { get; set; }

@@ -17,10 +17,10 @@ public class ProjectTemplateListItem
     public string Description { get; set; }
 
     [ColumnDefinition]
-    public string Author { get; set; }
+    public ProjectTemplateType ProjectTemplateType { get; set; }
 
     [ColumnDefinition]
-    public ProjectTemplateType ProjectTemplateType { get; set; }
+    public string Author { get; set; }
 
     [ColumnDefinition]
     public ActualVersionInfo ActualVersion { get; set; }

@@ -14,13 +14,13 @@ public class RpaParameterListItem
     public string Key { get; set; }
 
     [ColumnDefinition]
+    public string Description { get; set; }
+
+    [ColumnDefinition]
     public DataType Type { get; set; }
 
     [ColumnDefinition]
     public string Value { get; set; }
-
-    [ColumnDefinition]
-    public string Description { get; set; }
 
     [ColumnDefinition]
     public IdNameItem AccessGroup { get; set; }

@@ -9,19 +9,19 @@ public class SchedulerListItem
     public long Id { get; set; }
 
     [ColumnDefinition]
+    public bool IsActive { get; set; }
+
+    [ColumnDefinition]
     public IdNameItem WorkDefinition { get; set; }
 
     [ColumnDefinition]
     public IdNameItem WorkflowDefinition { get; set; }
 
-    [ColumnDefinition]
-    public SchedulerListScheduleDefinitionItem ScheduleDefinition { get; set; }
-
     [ColumnDefinition(Visible = false)]
     public string? JobId { get; set; }
 
     [ColumnDefinition]
-    public bool IsActive { get; set; }
+    public SchedulerListScheduleDefinitionItem ScheduleDefinition { get; set; }
 
     [ColumnDefinition]
     public DateTime? NextExecutionTime { get; set; }

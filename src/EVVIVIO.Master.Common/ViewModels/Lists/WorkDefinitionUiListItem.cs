@@ -17,22 +17,22 @@ public class WorkDefinitionUiListItem
     public string Description { get; set; }
 
     [ColumnDefinition]
+    public int RelatedAgentGroupCount { get; set; }
+
+    [ColumnDefinition]
     public IdNameItem Project { get; set; }
 
     [ColumnDefinition]
     public IdNameItem Queue { get; set; }
 
     [ColumnDefinition]
+    public int Success { get; set; }
+
+    [ColumnDefinition]
     public WorkStatus? Status { get; set; }
 
     [ColumnDefinition]
     public DateTime? StatusTime { get; set; }
-
-    [ColumnDefinition]
-    public int Success { get; set; }
-
-    [ColumnDefinition]
-    public int RelatedAgentGroupCount { get; set; }
 
     [ColumnDefinition]
     public IdNameItem AccessGroup { get; set; }

@@ -11,6 +11,24 @@ public class WorkItemListItem
     public long Id { get; set; }
 
     [ColumnDefinition]
+    public StartType StartType { get; set; }
+
+    [ColumnDefinition]
+    public WorkStatus WorkStatus { get; set; }
+
+    [ColumnDefinition]
+    public DateTime EntryTime { get; set; }
+
+    [ColumnDefinition]
+    public DateTime? LastStartTime { get; set; }
+
+    [ColumnDefinition]
+    public DateTime? ProcessEndTime { get; set; }
+
+    [ColumnDefinition]
+    public WorkItemsListUserLaunchItem UserLaunch { get; set; }
+
+    [ColumnDefinition]
     public WorkItemsListWorkDefinitionItem WorkDefinition { get; set; }
 
     [ColumnDefinition]
@@ -21,24 +39,6 @@ public class WorkItemListItem
 
     [ColumnDefinition]
     public string AgentVersion { get; set; }
-
-    [ColumnDefinition]
-    public WorkStatus WorkStatus { get; set; }
-
-    [ColumnDefinition]
-    public StartType StartType { get; set; }
-
-    [ColumnDefinition]
-    public WorkItemsListUserLaunchItem UserLaunch { get; set; }
-
-    [ColumnDefinition]
-    public DateTime EntryTime { get; set; }
-
-    [ColumnDefinition]
-    public DateTime? LastStartTime { get; set; }
-
-    [ColumnDefinition]
-    public DateTime? ProcessEndTime { get; set; }
 
     [ColumnDefinition]
     public string ServiceField { get; set; }

@@ -23,10 +23,10 @@ public class WorkQueueListItem
     public List<string> LicenseNames { get; set; }
 
     [ColumnDefinition]
-    public QueueStateInfo State { get; set; }
+    public IdNameItem AccessGroup { get; set; }
 
     [ColumnDefinition]
-    public IdNameItem AccessGroup { get; set; }
+    public QueueStateInfo State { get; set; }
 
     [ColumnDefinition]
     public DateTime CreatedOn { get; set; }

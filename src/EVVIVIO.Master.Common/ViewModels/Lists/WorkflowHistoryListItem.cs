@@ -11,7 +11,7 @@ public class WorkflowHistoryListItem
     [ColumnDefinition]
     public string WorkflowName { get; set; }
 
-    [ColumnDefinition]
+    [ColumnDefinition(Visible = false)]
     public bool IsWorkflowDeleted { get; set; }
 
     [ColumnDefinition]

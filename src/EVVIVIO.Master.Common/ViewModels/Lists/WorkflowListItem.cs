@@ -16,23 +16,23 @@ public class WorkflowListItem
     [ColumnDefinition]
     public string Description { get; set; }
 
-    [ColumnDefinition]
+    [ColumnDefinition(Visible = false)]
     public Guid? LastInstanceId { get; set; }
+
+    [ColumnDefinition]
+    public DateTime CreatedOn { get; set; }
+
+    [ColumnDefinition(Visible = false)]
+    public DateTime? LastStatusTime { get; set; }
+
+    [ColumnDefinition]
+    public DateTime? ModifiedOn { get; set; }
 
     [ColumnDefinition]
     public WorkflowStatuses? LastStatus { get; set; }
 
     [ColumnDefinition]
-    public DateTime? LastStatusTime { get; set; }
-
-    [ColumnDefinition]
     public string AccessGroupName { get; set; }
-
-    [ColumnDefinition]
-    public DateTime CreatedOn { get; set; }
-
-    [ColumnDefinition]
-    public DateTime? ModifiedOn { get; set; }
 
     [ColumnDefinition]
     public string ServiceField { get; set; }

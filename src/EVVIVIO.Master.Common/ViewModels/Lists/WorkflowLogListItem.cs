@@ -14,26 +14,26 @@ public class WorkflowLogListItem
     [ColumnDefinition]
     public string WorkflowName { get; set; }
 
-    [ColumnDefinition]
+    [ColumnDefinition(Visible = false)]
     public bool IsWorkflowDeleted { get; set; }
 
     [ColumnDefinition]
-    public Guid ActivityId { get; set; }
-
-    [ColumnDefinition]
-    public string ActivityName { get; set; }
+    public string User { get; set; }
 
     [ColumnDefinition]
     public string StartType { get; set; }
-
-    [ColumnDefinition]
-    public string User { get; set; }
 
     [ColumnDefinition]
     public DateTime? StartTime { get; set; }
 
     [ColumnDefinition]
     public DateTime? EndTime { get; set; }
+
+    [ColumnDefinition]
+    public string ActivityName { get; set; }
+
+    [ColumnDefinition]
+    public Guid ActivityId { get; set; }
 
     [ColumnDefinition]
     public string Comment { get; set; }
