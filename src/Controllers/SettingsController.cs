@@ -20,6 +20,8 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Master.UserAuth.Permissions;
+using Master.ViewModels;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 
 namespace Master.Controllers
 {
@@ -79,6 +81,33 @@ namespace Master.Controllers
             _mailAccountListService = mailAccountListService;
             _redirectPaths = redirectPaths;
             _user = user;
+        }
+
+        /// <summary>
+        /// The settings page: the current values, which its controls change through the actions below.
+        /// </summary>
+        [PermissionAuthorize(PermissionEnum.GetSettings)]
+        [HttpGet]
+        public async Task<IActionResult> Index()
+        {
+            async Task<int> IntAsync(SettingType type) => int.TryParse(await _settingsService.GetSettingsRecordAsync(type), out var value) ? value : 0;
+            async Task<bool> BoolAsync(SettingType type) => bool.TryParse(await _settingsService.GetSettingsRecordAsync(type), out var value) && value;
+
+            var mailAccounts = (await _mailAccountListService.ListAsync(null, [], 0, int.MaxValue)).Items;
+            var warehouseSettings = (await _warehouseSettingsProvider.List(null, [], 0, 0, int.MaxValue)).Items;
+            return View(new SettingsViewModel
+            {
+                NotifyAboutRobotErrors = await BoolAsync(SettingType.NotifyAboutRobotErrors),
+                DefaultDataQueueItemAwaitingTime = await IntAsync(SettingType.DefaultDataQueueItemAwaitingTime),
+                CsvExportRecordsLimit = await IntAsync(SettingType.CsvExportRecordsLimit),
+                UseCsvExportRecordsLimit = await BoolAsync(SettingType.UseCsvExportRecordsLimit),
+                AdMinimumFilterLength = await IntAsync(SettingType.AdMinimumFilterLength),
+                AdGroupsSynchronization = await BoolAsync(SettingType.ADGroupsSynchronization),
+                DefaultMailAccountId = mailAccounts.FirstOrDefault(m => m.DefaultMailAccountHeader)?.Id,
+                MailAccounts = mailAccounts.Select(m => new IdNameItem(m.Id, m.Name)).ToList(),
+                WarehouseSettings = warehouseSettings.Select(w => new IdNameItem(w.Id, w.Name)).ToList(),
+                WarehouseEntities = Enum.GetValues<WarehouseEntities>(),
+            });
         }
 
         [PermissionAuthorize(PermissionEnum.EditSettings)]

@@ -1,31 +1,31 @@
-using System.Collections.Generic;
-using Microsoft.AspNetCore.Mvc.Rendering;
-using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.Enums.WarehouseStatic;
+using EVVIVIO.Master.Common.ViewModels.Lists;
 
 namespace Master.ViewModels;
 
-public record SettingsViewModel
+/// <summary>
+/// The settings page: the current value of each single setting, the mail accounts to choose the
+/// default from, and the warehouse settings that each stored entity can be kept in.
+/// </summary>
+public class SettingsViewModel
 {
-    public bool IsDisabled { get; set; }
-    /// <summary>
-    /// One string value per SettingType key; a type missing from the dictionary has no entry to
-    /// show.
-    /// </summary>
-    public Dictionary<SettingType, string> Settings { get; set; }
-    public List<SelectListItem> WarehouseSettings { get; set; }
-    public List<SelectListItem> AttachmentFilesWarehouseSettings { get; set; }
-    public List<SelectListItem> SmtpMailAccountSettings { get; set; }
-    /// <summary>
-    /// Each nullable id is the chosen option from the matching list; null means nothing is
-    /// selected.
-    /// </summary>
-    public long? ProjectsWarehouseSettingsId { get; set; }
-    public long? ProjectTemplatesWarehouseSettingsId { get; set; }
-    public long? DependenciesWarehouseSettingsId { get; set; }
-    public long? AttachmentFilesWarehouseSettingsId { get; set; }
-    public long? DefaultMailAccountSettingsId { get; set; }
-    /// <summary>
-    /// Kept as a string, not a flag.
-    /// </summary>
-    public string MigrationInProcess { get; set; }
+    public bool NotifyAboutRobotErrors { get; set; }
+
+    public int DefaultDataQueueItemAwaitingTime { get; set; }
+
+    public int CsvExportRecordsLimit { get; set; }
+
+    public bool UseCsvExportRecordsLimit { get; set; }
+
+    public int AdMinimumFilterLength { get; set; }
+
+    public bool AdGroupsSynchronization { get; set; }
+
+    public long? DefaultMailAccountId { get; set; }
+
+    public List<IdNameItem> MailAccounts { get; set; } = [];
+
+    public List<IdNameItem> WarehouseSettings { get; set; } = [];
+
+    public WarehouseEntities[] WarehouseEntities { get; set; } = [];
 }

@@ -47,6 +47,18 @@ public sealed class FormPagesTests : IDisposable
         Assert.Equal("made by the form", await query.ExecuteScalarAsync());
     }
 
+    [Fact]
+    public async Task SettingsPageShowsTheValueItsControlStored()
+    {
+        await Post("/Identity/Account/Login", new() { ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!" });
+        var limit = Random.Shared.Next(100, 10000).ToString();
+
+        Assert.True((await Request(HttpMethod.Get, "/Settings/UpdateCsvExportRecordsLimit?limit=" + limit, null)).IsSuccessStatusCode);
+
+        Assert.Contains($"id=\"csvExportRecordsLimit\" value=\"{limit}\"", await Send(HttpMethod.Get, "/Settings"));
+        Assert.Contains("/Settings/GetMaintenanceStatus", await Send(HttpMethod.Get, "/Maintenance"));
+    }
+
     private async Task<HttpResponseMessage> Post(string url, Dictionary<string, string> fields)
     {
         var form = await Send(HttpMethod.Get, url);
