@@ -12,10 +12,11 @@ using Microsoft.EntityFrameworkCore;
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
 /// <summary>
-/// Recognition with IDP templates over the text layer of PDF pages: a document fits the sample of
-/// the template whose anchor texts it contains, and each field of that sample takes the words
-/// inside its area (moved by the offset at which the first anchor was found). Scanned images have
-/// no text layer and would need OCR, which no served package provides.
+/// Recognition with IDP templates over the words of a document: the text layer of a PDF page, or
+/// the words that OCR finds on a scanned image (after the image processing options of the template's
+/// first sample). A document fits the sample of the template whose anchor texts it contains, and
+/// each field of that sample takes the words inside its area (moved by the offset at which the first
+/// anchor was found).
 /// </summary>
 public class IdpTemplatesService : IIdpTemplatesService
 {
@@ -37,7 +38,9 @@ public class IdpTemplatesService : IIdpTemplatesService
             return null;
         }
 
-        var page = ReadDocument(file, string.Equals(extension, ".pdf", StringComparison.OrdinalIgnoreCase) || PdfReader.IsPdf(file));
+        var options = template.TemplateSamples.OrderBy(s => s.Id).Select(s => s.ImageProcessingString).FirstOrDefault(o => !string.IsNullOrEmpty(o));
+        var page = ReadDocument(file, string.Equals(extension, ".pdf", StringComparison.OrdinalIgnoreCase) || PdfReader.IsPdf(file),
+            options == null ? null : JsonSerializer.Deserialize<ImageProcessingOptions>(options));
         var structures = template.TemplateSamples.OrderBy(s => s.Id)
             .Select(s => string.IsNullOrEmpty(s.TemplateString) ? null : JsonSerializer.Deserialize<IdpTemplateStructure>(s.TemplateString))
             .OfType<IdpTemplateStructure>();
@@ -51,38 +54,29 @@ public class IdpTemplatesService : IIdpTemplatesService
 
     public IdpTemplateResult TestTemplate(IdpTemplateStructure templateStructure, List<LanguageOptions> languages, ImageProcessingOptions? imageProcessingOptions, byte[] image)
     {
-        var page = ReadDocument(image, PdfReader.IsPdf(image));
+        var page = ReadDocument(image, PdfReader.IsPdf(image), imageProcessingOptions);
         var offset = FindOffset(templateStructure, page.Words);
         return Result(page, offset == null ? [] : ReadFields(templateStructure, page.Words, offset.Value));
     }
 
     public IdpPreviewImageResponse PreviewImageProcessing(IdpTemplateStructure templateStructure, ImageProcessingOptions? imageProcessingOptions, byte[] image)
     {
-        throw new NotImplementedException();
+        var (png, width, height) = ImageReader.Process(image, imageProcessingOptions);
+        return new IdpPreviewImageResponse { ResultImageBase64Data = Convert.ToBase64String(png), ResultImageWidth = width, ResultImageHeight = height };
     }
 
     public List<IdpTextElement> GetWordPositions(byte[] image, List<LanguageOptions> languages, ImageProcessingOptions? imageProcessingOptions)
-        => ReadDocument(image, PdfReader.IsPdf(image)).Words;
+        => ReadDocument(image, PdfReader.IsPdf(image), imageProcessingOptions).Words;
 
     public IdpTableLayout RecognizeTableLayout(byte[] image, IdpTablePropsElement tableProperties)
-    {
-        throw new NotImplementedException();
-    }
+        => ImageReader.ReadTable(ReadDocument(image, PdfReader.IsPdf(image), null).Words, tableProperties);
 
     public string GetImageFromPdf(byte[] pdf, int? pageNumber = null) => Convert.ToBase64String(GetImageBytesFromPdf(pdf, pageNumber));
 
     public byte[] GetImageBytesFromPdf(byte[] pdf, int? pageNumber = null) => PdfReader.ReadPage(pdf, (pageNumber ?? 1) - 1).Png;
 
-    private static (byte[] Png, int Width, int Height, List<IdpTextElement> Words) ReadDocument(byte[] file, bool isPdf)
-    {
-        if (!isPdf)
-        {
-            // An image has no text layer: its words need OCR.
-            throw new NotImplementedException("Recognition of scanned images needs OCR, which is not available.");
-        }
-
-        return PdfReader.ReadPage(file, 0);
-    }
+    private static (byte[] Png, int Width, int Height, List<IdpTextElement> Words) ReadDocument(byte[] file, bool isPdf, ImageProcessingOptions? options)
+        => isPdf ? PdfReader.ReadPage(file, 0) : ImageReader.ReadImage(file, options);
 
     private static IdpTemplateResult Result((byte[] Png, int Width, int Height, List<IdpTextElement> Words) page, List<IdpTextElement> fields) => new()
     {

@@ -100,6 +100,44 @@ public class IdpServicesTests(DatabaseFixture fixture)
     }
 
     [Fact]
+    public async Task AScannedImageIsReadByOcrWithTheSampleWhoseAnchorItContains()
+    {
+        var templateId = await CreateInvoiceTemplateAsync("idp-scanned-invoices");
+        // A PNG drawn from the page has no text layer: its words come from OCR.
+        var scan = _recognizer.GetImageBytesFromPdf(Pdf([("INVOICE", 50, 150), ("67890", 130, 120)]));
+
+        var result = await _recognizer.ApplyTemplate(templateId, ".png", scan);
+
+        var field = Assert.Single(result!.TextElements);
+        Assert.Equal(("Number", "67890"), (field.Name, field.Text));
+    }
+
+    [Fact]
+    public void ATableAreaIsSplitIntoRowsAndColumnsByTheRecognizedWords()
+    {
+        var scan = _recognizer.GetImageBytesFromPdf(Pdf([("Item", 20, 170), ("Price", 200, 170), ("Apples", 20, 140), ("12", 200, 140), ("Pears", 20, 110), ("30", 200, 110)]));
+
+        var layout = _recognizer.RecognizeTableLayout(scan, new() { X = 0, Y = 0, Width = 600, Height = 400 });
+
+        Assert.Equal(2, layout.RowBorders.Count);
+        Assert.Single(layout.ColumnBorders);
+        Assert.Equal(["0:0 Item", "0:1 Price", "1:0 Apples", "1:1 12", "2:0 Pears", "2:1 30"], layout.Cells.Select(c => $"{c.Row}:{c.Column} {c.Text}"));
+    }
+
+    [Fact]
+    public void ThePreviewShowsTheImageAsTheProcessingOptionsLeaveIt()
+    {
+        var scan = _recognizer.GetImageBytesFromPdf(Pdf([("INVOICE", 50, 150)]));
+
+        var preview = _recognizer.PreviewImageProcessing(new(), new ImageProcessingOptions { Grayscale = true, Binarize = true, Deskew = true }, scan);
+
+        using var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Rgba32>(Convert.FromBase64String(preview.ResultImageBase64Data!));
+        var values = new HashSet<byte>();
+        image.ProcessPixelRows(rows => { for (var y = 0; y < rows.Height; y++) foreach (var p in rows.GetRowSpan(y)) values.Add(p.R); });
+        Assert.Equal(new byte[] { 0, 255 }, values.Order());
+    }
+
+    [Fact]
     public async Task ThePagesOfAPdfSentToAProcessAreRecognizedAndTakenInTurn()
     {
         var templateId = await CreateInvoiceTemplateAsync("idp-queue-invoices");

@@ -1,8 +1,17 @@
 namespace EVVIVIO.Master.IDP.Core.SerializationTypes.Table;
 
 /// <summary>
-/// Properties of a table drawn in the template editor, as JSON. No caller reads a member yet.
+/// The area of a table on the image, as drawn on the template screen.
 /// </summary>
 public class IdpTablePropsElement
 {
+    public string? Name { get; set; }
+
+    public int X { get; set; }
+
+    public int Y { get; set; }
+
+    public int Width { get; set; }
+
+    public int Height { get; set; }
 }
