@@ -19,6 +19,11 @@ public class EFNugetDependency
     /// </summary>
     public string? Tags { get; set; }
 
+    /// <summary>
+    /// The tags of <see cref="Tags"/>, one each.
+    /// </summary>
+    public ICollection<EFNugetTag> NugetTags { get; set; } = new List<EFNugetTag>();
+
     public DateTime CreatedOn { get; set; }
 
     public ICollection<EFNugetDependencyVersion> Versions { get; set; } = new List<EFNugetDependencyVersion>();

@@ -22,6 +22,11 @@ public class EFNugetDependencyVersion
     public string? Authors { get; set; }
 
     /// <summary>
+    /// The authors of <see cref="Authors"/>, one each.
+    /// </summary>
+    public ICollection<EFNugetAuthor> NugetAuthors { get; set; } = new List<EFNugetAuthor>();
+
+    /// <summary>
     /// The manifest's dependency groups as the registration resource gives them (JSON).
     /// </summary>
     public string? DependencyGroups { get; set; }

@@ -47,8 +47,9 @@ public static class FormFieldsHtmlHelper
             var m = p.Metadata;
             var name = prefix + m.PropertyName;
             var type = m.UnderlyingOrModelType;
-            // A nested model's field that the outer model also carries is posted by the outer one.
-            if (prefix.Length > 0 && nested && html.ViewData.ModelMetadata.Properties[m.PropertyName!] != null) continue;
+            // A nested model's field that the outer model also carries is posted by the outer one;
+            // the nested model's own Id, and a field named like an outer nested model, are its own.
+            if (prefix.Length > 0 && nested && m.PropertyName != "Id" && html.ViewData.ModelMetadata.Properties[m.PropertyName!] is { IsComplexType: false }) continue;
             if (typeof(IEnumerable<SelectListItem>).IsAssignableFrom(m.ModelType)) continue;
             sources.TryGetValue(Key(m.PropertyName!), out var choices);
             var isFile = typeof(IFormFile).IsAssignableFrom(type) || typeof(IEnumerable<IFormFile>).IsAssignableFrom(type);

@@ -138,7 +138,8 @@ public class DependenciesService : IDependenciesService
         });
     }
 
-    /// <exception cref="ArgumentException">the dependency has that version, or it is not a version number</exception>
+    /// <exception cref="DbUpdateException">the dependency has that version</exception>
+    /// <exception cref="ArgumentException">the version is not a version number</exception>
     public async Task UploadVersionAsync(long dependencyId, DependencyVersionModelNew model)
     {
         await _database.RunInTransactionAsync(async db =>
@@ -159,7 +160,8 @@ public class DependenciesService : IDependenciesService
         await _database.QuerySingleAsync<DependencyVersion>(q => q.FirstOrDefaultAsync(v => v.Dependency.Name == dependencyName && v.Version == version), VersionRelations)
         ?? throw new EntityNotFoundException($"Version {version} of dependency {dependencyName} not found");
 
-    /// <exception cref="ArgumentException">another version of the dependency has that version, or it is not a version number</exception>
+    /// <exception cref="DbUpdateException">another version of the dependency has that version</exception>
+    /// <exception cref="ArgumentException">the version is not a version number</exception>
     public async Task UpdateVersionAsync(DependencyVersionModelEdit model)
     {
         await _database.RunInTransactionAsync(async db =>
@@ -209,7 +211,7 @@ public class DependenciesService : IDependenciesService
         var normalized = Parse(version)?.ToNormalizedString() ?? throw new ArgumentException($"{version} is not a version number", nameof(version));
         if (dependency.Versions.Any(v => Parse(v.Version) == Parse(normalized)))
         {
-            throw new ArgumentException($"Dependency {dependency.Name} has version {normalized}", nameof(version));
+            throw new DbUpdateException($"Dependency {dependency.Name} has version {normalized}");
         }
 
         return normalized;

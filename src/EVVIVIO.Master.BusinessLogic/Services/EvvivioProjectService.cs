@@ -37,23 +37,23 @@ public class EvvivioProjectService : IEvvivioProjectService
 
     /// <summary>
     /// The parameters the entry point declares: the "Params" element under its XML root, one
-    /// "Parameter" (Name, DefaultValueExpression, Description) each. Null when the package is no zip
-    /// archive or its entry point is missing, not XML or declares no parameters.
+    /// "Parameter" (Name, DefaultValueExpression, Description) each; a single project file is its own
+    /// entry point. Null when the entry point is missing, not XML or declares no parameters.
     /// </summary>
     public async Task<ProjectParametersModel?> GetParametersAsync(Stream stream, string entryPoint)
     {
         try
         {
-            using var archive = new ZipArchive(stream, ZipArchiveMode.Read, true);
+            using var archive = new ZipService.ZipService().GetArchiveType(stream) == ArchiveType.Zip ? new ZipArchive(stream, ZipArchiveMode.Read, true) : null;
             var wanted = entryPoint?.Replace('\\', '/').TrimStart('/');
-            var entry = archive.Entries.FirstOrDefault(e => string.Equals(e.FullName.Replace('\\', '/'), wanted, StringComparison.OrdinalIgnoreCase));
-            if (entry == null)
+            var entry = archive?.Entries.FirstOrDefault(e => string.Equals(e.FullName.Replace('\\', '/'), wanted, StringComparison.OrdinalIgnoreCase));
+            if (archive != null && entry == null)
             {
                 return null;
             }
 
-            await using var content = entry.Open();
-            var document = await XDocument.LoadAsync(content, LoadOptions.None, CancellationToken.None);
+            await using var content = entry?.Open();
+            var document = await XDocument.LoadAsync(content ?? stream, LoadOptions.None, CancellationToken.None);
             var declared = document.Root?.Elements().FirstOrDefault(e => e.Name.LocalName == "Params");
             return declared == null
                 ? null

@@ -7,6 +7,7 @@ using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.UserAuth;
 using EVVIVIO.Master.EventHandling.Core.Data.Models;
+using EVVIVIO.Master.Infrastructure;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Core.Data.Models;
 using EVVIVIO.Utilities.QLicenseCore;
@@ -107,16 +108,18 @@ public class FiltersService : IFiltersService
             q => q.Where(t => t.DependencyId == baseEntityId), true);
 
     /// <summary>
-    /// NuGet authors are the manifests' free text, stored without ids; the choices need ids that no
-    /// entity of the feed gives.
+    /// The authors of the feed's versions; with <paramref name="baseEntityId"/>, of that package's versions.
     /// </summary>
-    public Task<List<IdTitlePair>> ListNugetAuthorAsync(string? searchTerm, long? id, long? baseEntityId) => throw new NotImplementedException();
+    public Task<List<IdTitlePair>> ListNugetAuthorAsync(string? searchTerm, long? id, long? baseEntityId) =>
+        LookupAsync<EFNugetAuthor>(a => new IdTitlePair { Id = a.Id, Title = a.Name }, searchTerm, id,
+            q => q.Where(a => a.Versions.Any(v => baseEntityId == null || v.NugetDependencyId == baseEntityId)));
 
     /// <summary>
-    /// NuGet tags are the manifests' free text, stored without ids; the choices need ids that no
-    /// entity of the feed gives.
+    /// The tags of the feed's packages; with <paramref name="baseEntityId"/>, of that package.
     /// </summary>
-    public Task<List<IdTitlePair>> ListNugetTagAsync(string? searchTerm, long? id, long? baseEntityId) => throw new NotImplementedException();
+    public Task<List<IdTitlePair>> ListNugetTagAsync(string? searchTerm, long? id, long? baseEntityId) =>
+        LookupAsync<EFNugetTag>(t => new IdTitlePair { Id = t.Id, Title = t.Name }, searchTerm, id,
+            q => q.Where(t => t.Dependencies.Any(d => baseEntityId == null || d.Id == baseEntityId)));
 
     public Task<List<TextIdTitlePair>> ListUserAsync(string? searchTerm, string? id) => ListUsersAsync(searchTerm, id);
 

@@ -4,6 +4,7 @@ using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
+using EVVIVIO.Master.Common.ViewModels;
 using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.Infrastructure;
 using Microsoft.EntityFrameworkCore;
@@ -26,8 +27,15 @@ public class NugetDependencyListService : INugetDependencyListService
 
     public async Task<ListItemsResult<NugetDependencyListItem>> ListAsync(NugetDependencyListFilter? filters, ListSortingModel[] sorters, int skip, int take)
     {
-        var packages = await _database.QueryAsync<EFNugetDependency>(q => q.ToListAsync(), q => q.Include(p => p.Versions));
-        return await packages.Select(ToItem).AsQueryable().SearchAll(filters).Filter(filters)
+        var packages = await _database.QueryAsync<EFNugetDependency>(q => q.ToListAsync(),
+            q => q.Include(p => p.Versions).ThenInclude(v => v.NugetAuthors).Include(p => p.NugetTags).AsSplitQuery());
+        // The author and tag filters choose by id: the authors of the last version, the package's tags.
+        var authorIds = filters.Ids(nameof(NugetDependencyModel.AuthorsId));
+        var tagIds = filters.Ids(nameof(NugetDependencyModel.TagsId));
+        return await packages
+            .Where(p => authorIds.Count == 0 || p.Versions.MaxBy(v => NuGetVersion.Parse(v.Version))!.NugetAuthors.Any(a => authorIds.Contains(a.Id)))
+            .Where(p => tagIds.Count == 0 || p.NugetTags.Any(t => tagIds.Contains(t.Id)))
+            .Select(ToItem).AsQueryable().SearchAll(filters).Filter(filters)
             .Sort(sorters, nameof(NugetDependencyListItem.Name)).ToPageAsync(skip, take);
     }
 

@@ -6,4 +6,9 @@ namespace EVVIVIO.Master.Common.Enums;
 public enum FileType
 {
     Zip,
+
+    /// <summary>
+    /// A single project file (*.evvivio), uploaded as it is rather than in an archive.
+    /// </summary>
+    Evvivio,
 }

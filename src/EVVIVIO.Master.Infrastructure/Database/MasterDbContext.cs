@@ -66,5 +66,7 @@ public class MasterDbContext : IdentityDbContext<MasterAppUser, MasterAppRole, s
         builder.Entity<PersonalAccessToken>().HasIndex(t => t.TokenHash).IsUnique();
         builder.Entity<EFNugetDependency>().HasIndex(d => d.Name).IsUnique();
         builder.Entity<EFNugetDependencyVersion>().HasIndex(v => new { v.NugetDependencyId, v.Version }).IsUnique();
+        builder.Entity<EFNugetAuthor>().HasIndex(a => a.Name).IsUnique();
+        builder.Entity<EFNugetTag>().HasIndex(t => t.Name).IsUnique();
     }
 }

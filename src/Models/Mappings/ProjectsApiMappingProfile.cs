@@ -18,10 +18,12 @@ public class ProjectsApiMappingProfile : AutoMapper.Profile
 		   .ForMember(m => m.ActiveVersionId, m => m.MapFrom(p => p.ActiveVersionId))
 		   .AfterMap((a, b, _) =>
 		   {
-			   // Single throws unless exactly one version matches ActiveVersionId, including when
-			   // the list is empty.
-			   var actual = b.ProjectVersions.Single(b1 => b1.Id == a.ActiveVersionId);
-			   actual.IsActual = true;
+			   // A project with no version yet (added on the projects screen) has no active version to mark.
+			   var actual = b.ProjectVersions.SingleOrDefault(b1 => b1.Id == a.ActiveVersionId);
+			   if (actual != null)
+			   {
+				   actual.IsActual = true;
+			   }
 		   });
 
 		_ = CreateMap<EVVIVIO.Master.Common.Models.Entities.RpaProjectVersion, ProjectVersionApiData>()

@@ -7,7 +7,7 @@ namespace EVVIVIO.Master.BusinessLogic.Services.ZipService;
 
 /// <summary>
 /// Package archives. A package is a zip archive; its entry point is named by the "main" property of
-/// the manifest "project.json" at its root.
+/// the manifest "project.json" at its root. A project may also be uploaded as its single file.
 /// </summary>
 public class ZipService : IZipService
 {
@@ -26,10 +26,14 @@ public class ZipService : IZipService
 
     public FileType GetFileType(Stream stream) => GetFileType(GetArchiveType(stream));
 
-    /// <exception cref="NotSupportedException">the archive is not a zip archive</exception>
+    /// <summary>
+    /// A zip archive is a package; anything else is taken as a single project file.
+    /// </summary>
+    /// <exception cref="NotSupportedException">the archive type is none of these</exception>
     public FileType GetFileType(ArchiveType archiveType) => archiveType switch
     {
         ArchiveType.Zip => FileType.Zip,
+        ArchiveType.Unknown => FileType.Evvivio,
         _ => throw new NotSupportedException($"Archive type {archiveType} is not supported"),
     };
 

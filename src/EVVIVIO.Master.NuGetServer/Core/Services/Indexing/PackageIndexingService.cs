@@ -3,6 +3,7 @@ using System.Text.Json.Serialization;
 using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Infrastructure;
+using Microsoft.EntityFrameworkCore;
 using NuGet.Packaging;
 
 namespace EVVIVIO.Master.NuGetServer.Core.Services.Indexing;
@@ -43,7 +44,7 @@ public class PackageIndexingService : IPackageIndexingService
         var result = PackageIndexingResult.Success;
         await _database.RunInTransactionAsync(async db =>
         {
-            var package = await db.FindAsync<EFNugetDependency>(p => p.Name.ToLower() == id.ToLower(), cancellationToken: cancellationToken);
+            var package = await db.FindAsync<EFNugetDependency>(p => p.Name.ToLower() == id.ToLower(), q => q.Include(p => p.NugetTags), cancellationToken);
             if (package != null && await db.FindAsync<EFNugetDependencyVersion>(
                     v => v.NugetDependencyId == package.Id && v.Version.ToLower() == version.ToLower(), cancellationToken: cancellationToken) != null)
             {
@@ -59,9 +60,22 @@ public class PackageIndexingService : IPackageIndexingService
 
             package.Description = nuspec.GetDescription();
             package.Tags = nuspec.GetTags();
+            package.NugetTags.Clear();
+            foreach (var name in Names(package.Tags, ' ', ',', ';'))
+            {
+                package.NugetTags.Add(await db.FindAsync<EFNugetTag>(t => t.Name == name, cancellationToken: cancellationToken) ?? new EFNugetTag { Name = name });
+            }
+
+            var authors = new List<EFNugetAuthor>();
+            foreach (var name in Names(nuspec.GetAuthors(), ','))
+            {
+                authors.Add(await db.FindAsync<EFNugetAuthor>(a => a.Name == name, cancellationToken: cancellationToken) ?? new EFNugetAuthor { Name = name });
+            }
+
             buffer.Position = 0;
             db.Insert(new EFNugetDependencyVersion
             {
+                NugetAuthors = authors,
                 NugetDependency = package,
                 Version = version,
                 Authors = nuspec.GetAuthors(),
@@ -73,6 +87,9 @@ public class PackageIndexingService : IPackageIndexingService
         }, cancellationToken);
         return result;
     }
+
+    private static IEnumerable<string> Names(string? value, params char[] separators) =>
+        (value ?? string.Empty).Split(separators, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Distinct();
 
     private static string DependencyGroups(NuspecReader nuspec) => JsonSerializer.Serialize(nuspec.GetDependencyGroups().Select(g => new
     {
