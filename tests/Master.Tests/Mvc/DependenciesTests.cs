@@ -27,7 +27,7 @@ public class DependenciesTests(DatabaseFixture fixture)
         var model = new DependencyModelNew { Name = "Robot.Tools." + Guid.NewGuid(), FileType = "NuGet", Tags = ["rpa"], Version = Version("1.10.0") };
         await service.CreateAsync(model);
         await service.UploadVersionAsync(model.Id, Version("1.9.0"));
-        await Assert.ThrowsAsync<ArgumentException>(() => service.UploadVersionAsync(model.Id, Version("1.10")));
+        await Assert.ThrowsAsync<Microsoft.EntityFrameworkCore.DbUpdateException>(() => service.UploadVersionAsync(model.Id, Version("1.10")));
 
         var row = (await service.ListAsync(null, null, 0, 0)).Items.Single(d => d.Id == model.Id);
         Assert.Equal(("1.10.0", "Ann|Bob", "rpa"), (row.LastVersion, string.Join('|', row.Authors), string.Join('|', row.Tags)));

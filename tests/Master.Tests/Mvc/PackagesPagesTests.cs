@@ -1,0 +1,271 @@
+using System.IO.Compression;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Npgsql;
+
+namespace Master.Tests.Mvc;
+
+/// <summary>
+/// The program as Program builds it, in a database of its own, for the package screens and APIs.
+/// </summary>
+public sealed class PackagesFixture : IDisposable
+{
+    public string Connection { get; } = new NpgsqlConnectionStringBuilder(
+        Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
+        ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("packages") }.ConnectionString;
+
+    public TestServer Server { get; }
+
+    public PackagesFixture() => Server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
+        .UseEnvironment("Development")
+        .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ConnectionStrings:DefaultConnection"] = Connection,
+            ["Quartz:quartz.scheduler.instanceName"] = nameof(PackagesPagesTests),
+        })));
+
+    public void Dispose() => Server.Dispose();
+}
+
+/// <summary>
+/// Projects, templates, dependencies and the NuGet feed used as an administrator uses them: screens
+/// signed in with the cookie, V1 calls with a bearer token.
+/// </summary>
+[Collection("Database")]
+public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<PackagesFixture>
+{
+    private static readonly Regex Token = new("name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
+    private static readonly byte[] ProjectFile = Encoding.UTF8.GetBytes("<Project><Params /></Project>");
+    private readonly Dictionary<string, string> _cookies = [];
+    private string _token = "";
+
+    [Fact]
+    public async Task ASingleProjectFileIsAcceptedAsAVersionAndDownloadsAsEvvivio()
+    {
+        var projectId = await AddProjectAsync();
+
+        await PostAsync($"/ProjectVersions/Create/{projectId}", Form(("ProjectId", projectId), ("Version", "1.0.0"), ("EntryPoint", "main.evvivio")), ("FormFile", "main.evvivio", ProjectFile));
+
+        var download = await SendAsync(HttpMethod.Get, $"/ProjectVersions/Download?id={await ScalarAsync("select \"ActiveVersionId\" from \"RpaProject\" where \"Id\" = @id", projectId)}");
+        Assert.EndsWith(".evvivio", download.Content.Headers.ContentDisposition?.FileName);
+    }
+
+    [Fact]
+    public async Task TheTemplateVersionsPageListsTheTemplatesVersionsAndLinksItsCreateForm()
+    {
+        var templateId = await CreateTemplateAsync();
+
+        var page = await ReadAsync($"/ProjectTemplateVersions/{templateId}");
+        Assert.Contains($"href=\"/ProjectTemplateVersions/Create/{templateId}\"", page);
+        var list = await ReadAsync($"/ProjectTemplateVersions/List?templateId={templateId}", Form(("Page", "1"), ("Size", "20"), ("FiltersSet.TemplateId", templateId)));
+        Assert.Equal(1, JsonDocument.Parse(list).RootElement.GetProperty("total").GetInt32());
+    }
+
+    [Fact]
+    public async Task TemplateVersionAndTemplateAreDeletedThroughTheirDeletePages()
+    {
+        var templateId = await CreateTemplateAsync();
+        await PostAsync($"/ProjectTemplateVersions/Create/{templateId}", Form(("Id", "0"), ("TemplateId", templateId), ("FileName", "main.evvivio"), ("Version", "1.1.0")), ("FormFile", "main.evvivio", ProjectFile));
+        var oldVersion = await ScalarAsync("select min(\"Id\") from \"RpaProjectTemplateVersion\" where \"ProjectTemplateId\" = @id", templateId);
+        await ReadAsync("/ProjectTemplateVersions/SetActiveVersion", Form(("templateId", templateId), ("selectedActiveVersionId", (long)(await ScalarAsync("select max(\"Id\") from \"RpaProjectTemplateVersion\" where \"ProjectTemplateId\" = @id", templateId))!)));
+
+        await PostAsync(await FormActionAsync($"/ProjectTemplateVersions/Delete/{oldVersion}"), Form(("id", oldVersion!)));
+        Assert.Equal(1L, await ScalarAsync("select count(*) from \"RpaProjectTemplateVersion\" where \"ProjectTemplateId\" = @id", templateId));
+        await PostAsync(await FormActionAsync($"/ProjectTemplates/Delete/{templateId}"), Form(("id", templateId)));
+
+        Assert.Equal(0L, await ScalarAsync("select count(*) from \"RpaProjectTemplate\" where \"Id\" = @id", templateId));
+    }
+
+    [Fact]
+    public async Task DependencyFormsCarryTheNestedVersionAndTheDependencyOfAVersion()
+    {
+        await SignInAsync();
+        Assert.Contains("name=\"Version.Version\"", await ReadAsync("/Dependencies/Create"));
+        var name = "Dep." + Guid.NewGuid().ToString("N")[..8];
+        await PostAsync("/Dependencies/Create", Form(("Id", "0"), ("Name", name), ("FileType", "0"), ("Version.Version", "1.0.0")), ("Version.File", name + ".nupkg", ProjectFile));
+
+        var dependencyId = await ScalarAsync("select \"Id\" from \"Dependency\" where \"Name\" = @id", name);
+        var versionId = await ScalarAsync("select \"Id\" from \"DependencyVersion\" where \"DependencyId\" = @id", dependencyId!);
+        Assert.Matches($"name=\"Dependency.Id\" type=\"hidden\" value=\"{dependencyId}\"", await ReadAsync($"/DependencyVersions/Edit/{versionId}"));
+    }
+
+    [Fact]
+    public async Task DependencyAndNugetPackageVersionListPagesShowAndLoadTheirVersions()
+    {
+        await SignInAsync();
+        var name = await UploadDependencyAsync("1.0.0");
+        var dependencyId = await ScalarAsync("select \"Id\" from \"Dependency\" where \"Name\" = @id", name);
+        var package = await CreateNugetPackageAsync("Ann", "rpa");
+
+        Assert.Contains("DependencyVersions/Create?dependencyId=", await ReadAsync($"/DependencyVersions?dependencyId={dependencyId}"));
+        Assert.Contains("NugetDependencyVersions/Create?nugetDependencyName=", await ReadAsync($"/NugetDependencyVersions?id={package}"));
+        var list = await ReadAsync("/DependencyVersions/List", Form(("Page", "1"), ("Size", "20"), ("BaseEntityId", dependencyId!)));
+        Assert.Equal("1.0.0", JsonDocument.Parse(list).RootElement.GetProperty("data")[0].GetProperty("version").GetString());
+    }
+
+    [Fact]
+    public async Task V1UploadOfAnExistingDependencyVersionIsAConflict()
+    {
+        var name = await UploadDependencyAsync("1.0.0");
+
+        var again = await UploadDependencyAsync("1.0", name, HttpStatusCode.Conflict);
+
+        Assert.Equal(name, again);
+    }
+
+    [Fact]
+    public async Task V1ProjectListIncludesAProjectWithoutVersions()
+    {
+        var projectId = await AddProjectAsync();
+
+        var list = await (await ApiClientAsync()).GetFromJsonAsync<JsonElement>("/api/Projects/GetProjectList");
+
+        Assert.Contains(list.GetProperty("projects").EnumerateArray(), p => p.GetProperty("id").GetInt64() == (long)projectId);
+    }
+
+    [Fact]
+    public async Task NugetPackagesAreFilteredByAuthorAndTagChosenById()
+    {
+        await SignInAsync();
+        var author = "Author" + Guid.NewGuid().ToString("N")[..8];
+        var tag = "tag" + Guid.NewGuid().ToString("N")[..8];
+        var tagged = await CreateNugetPackageAsync(author, tag);
+        await CreateNugetPackageAsync(author, "other");
+
+        var authorId = await ChoiceAsync("ListNugetAuthor", author);
+        var tagId = await ChoiceAsync("ListNugetTag", tag);
+        var list = await ReadAsync("/NugetDependencies/List", Form(("Page", "1"), ("Size", "20"),
+            ("FiltersSet.CustomFilters[0].FieldId", "AuthorsId"), ("FiltersSet.CustomFilters[0].Value", authorId),
+            ("FiltersSet.CustomFilters[1].FieldId", "TagsId"), ("FiltersSet.CustomFilters[1].Value", tagId)));
+
+        Assert.Equal([tagged], JsonDocument.Parse(list).RootElement.GetProperty("data").EnumerateArray().Select(p => p.GetProperty("name").GetString()));
+    }
+
+    private async Task<object> AddProjectAsync()
+    {
+        await SignInAsync();
+        var name = "p-" + Guid.NewGuid().ToString("N")[..8];
+        await PostAsync("/Projects/Add", Form(("Name", name), ("IsPrivate", "false")));
+        return (await ScalarAsync("select \"Id\" from \"RpaProject\" where \"Name\" = @id", name))!;
+    }
+
+    private async Task<object> CreateTemplateAsync()
+    {
+        await SignInAsync();
+        var name = "t-" + Guid.NewGuid().ToString("N")[..8];
+        await PostAsync("/ProjectTemplates/Create", Form(("Id", "0"), ("Name", name), ("FileName", "main.evvivio"), ("Version", "1.0.0"),
+            ("LastEditDate", "2026-01-01T00:00"), ("TemplateType", "0")), ("TemplateRepository", "main.evvivio", ProjectFile));
+        return (await ScalarAsync("select \"Id\" from \"RpaProjectTemplate\" where \"Name\" = @id", name))!;
+    }
+
+    private async Task<string> CreateNugetPackageAsync(string authors, string tags)
+    {
+        var id = "Pkg." + Guid.NewGuid().ToString("N")[..8];
+        var nupkg = new MemoryStream();
+        using (var zip = new ZipArchive(nupkg, ZipArchiveMode.Create, true))
+        await using (var nuspec = new StreamWriter(zip.CreateEntry(id + ".nuspec").Open()))
+        {
+            await nuspec.WriteAsync($"<package><metadata><id>{id}</id><version>1.0.0</version><authors>{authors}</authors><description>d</description><tags>{tags}</tags></metadata></package>");
+        }
+
+        await PostAsync("/NugetDependencies/Create", Form(("Name", id)), ("Version.File", id + ".nupkg", nupkg.ToArray()));
+        return id;
+    }
+
+    private async Task<string> UploadDependencyAsync(string version, string? name = null, HttpStatusCode expected = HttpStatusCode.OK)
+    {
+        name ??= "Dep." + Guid.NewGuid().ToString("N")[..8];
+        var content = new MultipartFormDataContent { { new StringContent("NuGet"), "FileType" }, { new StringContent(name), "Name" }, { new StringContent(version), "Version" } };
+        content.Add(new ByteArrayContent(ProjectFile), "File", name + ".nupkg");
+        Assert.Equal(expected, (await (await ApiClientAsync()).PostAsync("/api/Dependencies/Upload", content)).StatusCode);
+        return name;
+    }
+
+    private async Task<HttpClient> ApiClientAsync()
+    {
+        var client = fixture.Server.CreateClient();
+        var response = await client.PostAsJsonAsync("/api/TokenByBodyData", new { userName = "admin", password = "Admin123!" });
+        var token = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return client;
+    }
+
+    private async Task<string> ChoiceAsync(string lookup, string title) =>
+        JsonDocument.Parse(await ReadAsync($"/Filters/{lookup}?searchTerm={title}")).RootElement.GetProperty("items").EnumerateArray()
+            .Single(i => i.GetProperty("title").GetString() == title).GetProperty("id").GetInt64().ToString();
+
+    private async Task<string> FormActionAsync(string page) =>
+        WebUtility.HtmlDecode(Regex.Match(await ReadAsync(page), "<form[^>]*action=\"([^\"]*DeleteConfirmed)\"").Groups[1].Value);
+
+    private async Task<object?> ScalarAsync(string sql, object id)
+    {
+        await using var db = new NpgsqlConnection(fixture.Connection);
+        await db.OpenAsync();
+        await using var query = new NpgsqlCommand(sql, db);
+        query.Parameters.AddWithValue("id", id);
+        return await query.ExecuteScalarAsync();
+    }
+
+    private static Dictionary<string, string> Form(params (string Key, object Value)[] fields) => fields.ToDictionary(f => f.Key, f => f.Value.ToString()!);
+
+    private async Task SignInAsync()
+    {
+        if (_cookies.Count == 0)
+        {
+            await ReadAsync("/Identity/Account/Login");
+            await PostAsync("/Identity/Account/Login", Form(("Input.Email", "admin"), ("Input.Password", "Admin123!")));
+            await ReadAsync("/Projects/Add");
+        }
+    }
+
+    /// <summary>
+    /// Posts the form (multipart with a file) with the page's antiforgery token; the action answers with a redirect.
+    /// </summary>
+    private async Task PostAsync(string path, Dictionary<string, string> fields, (string Name, string FileName, byte[] Content)? file = null)
+    {
+        fields["__RequestVerificationToken"] = _token;
+        HttpContent content = new FormUrlEncodedContent(fields);
+        if (file is { } f)
+        {
+            var multipart = new MultipartFormDataContent();
+            foreach (var (key, value) in fields) multipart.Add(new StringContent(value), key);
+            multipart.Add(new ByteArrayContent(f.Content), f.Name, f.FileName);
+            content = multipart;
+        }
+
+        var response = await SendAsync(HttpMethod.Post, path, content);
+        Assert.True(response.StatusCode == HttpStatusCode.Redirect, $"{path}: {response.StatusCode} {await response.Content.ReadAsStringAsync()}");
+    }
+
+    private async Task<string> ReadAsync(string path, Dictionary<string, string>? form = null)
+    {
+        if (form != null) form["__RequestVerificationToken"] = _token;
+        var response = await SendAsync(form == null ? HttpMethod.Get : HttpMethod.Post, path, form == null ? null : new FormUrlEncodedContent(form));
+        Assert.True(response.StatusCode == HttpStatusCode.OK, $"{path}: {response.StatusCode}");
+        var text = await response.Content.ReadAsStringAsync();
+        var token = Token.Match(text);
+        if (token.Success) _token = token.Groups[1].Value;
+        return text;
+    }
+
+    private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, HttpContent? content = null)
+    {
+        var request = new HttpRequestMessage(method, path) { Content = content };
+        if (_cookies.Count > 0) request.Headers.Add("Cookie", string.Join("; ", _cookies.Select(c => $"{c.Key}={c.Value}")));
+        var response = await fixture.Server.CreateClient().SendAsync(request);
+        foreach (var cookie in response.Headers.TryGetValues("Set-Cookie", out var set) ? set : [])
+        {
+            var pair = cookie.Split(';')[0].Split('=', 2);
+            _cookies[pair[0]] = pair[1];
+        }
+
+        return response;
+    }
+}
