@@ -664,7 +664,7 @@ namespace Master.Controllers
         {
             PrepareModelStateErrors(result);
             await AddAuditRecord(LoggableAction.CreateUser, default(long?), "Attempt to create user failed", "");
-            return _securityConfiguration.ActiveDirectoryOnly
+            return userData is InputModelAD
                 ? View("CreateUserAD", userData)
                 : View("CreateUser", userData);
         }
@@ -1205,7 +1205,7 @@ namespace Master.Controllers
                         return RedirectToRoute("Identity", new { area = "Identity", controller = "Account", action = "Logout" });
                     }
                     else
-                        return RedirectToAction("Home/Index");
+                        return RedirectToAction("Index", "Home");
                 }
                 else
                 {

@@ -32,6 +32,10 @@ public static class FormFieldsHtmlHelper
             if (value is IEnumerable<SelectListItem> items) sources[Key(key)] = items;
         foreach (var p in explorer.Properties)
             if (p.Model is IEnumerable<SelectListItem> items) sources[Key(p.Metadata.PropertyName!)] = items;
+        // The users a model may take (AssignableUsers) are the choices of its user lists (Users, UserGroupAdmins).
+        if (explorer.Properties.FirstOrDefault(p => p.Metadata.PropertyName == "AssignableUsers")?.Model is IEnumerable<SelectListItem> users)
+            foreach (var p in explorer.Properties.Where(p => p.Metadata.ModelType == typeof(List<Guid>)))
+                sources.TryAdd(Key(p.Metadata.PropertyName!), users);
         if (property != null)
             Walk(html, explorer.GetExplorerForProperty(property), property + ".", sources, mode, content, false);
         else

@@ -35,23 +35,15 @@ public static class SecurityServiceCollectionExtensions
     }
 
     /// <summary>
-    /// ASP.NET Identity over the database, with lockout after SecurityConfiguration
-    /// MaxFailedLoginAttempts failures for UserLockoutMinutes.
+    /// ASP.NET Identity over the database. Identity only counts failed sign-ins: the lockout after
+    /// SecurityConfiguration MaxFailedLoginAttempts failures is LockOutManager's.
     /// </summary>
     public static IServiceCollection AddAppIdentity(this IServiceCollection services, IConfiguration configuration)
     {
-        var security = configuration.GetSection("SecurityConfiguration").Get<SecurityConfiguration>() ?? new SecurityConfiguration();
         services.AddIdentity<MasterAppUser, MasterAppRole>(options =>
             {
                 options.User.RequireUniqueEmail = false;
-                if (security.MaxFailedLoginAttempts > 0)
-                {
-                    options.Lockout.MaxFailedAccessAttempts = security.MaxFailedLoginAttempts;
-                }
-                if (security.UserLockoutMinutes > 0)
-                {
-                    options.Lockout.DefaultLockoutTimeSpan = TimeSpan.FromMinutes(security.UserLockoutMinutes);
-                }
+                options.Lockout.MaxFailedAccessAttempts = int.MaxValue;
             })
             .AddEntityFrameworkStores<MasterDbContext>()
             .AddDefaultTokenProviders();

@@ -10,7 +10,8 @@ namespace EVVIVIO.Master.Infrastructure.Database;
 
 /// <summary>
 /// Creates the schema and the rows the program needs: the built-in roles, the administrator whose
-/// login and password come from the "DefaultAdmin" configuration section, and default settings.
+/// login and password come from the "DefaultAdmin" configuration section with its employee card,
+/// and default settings.
 /// Rows that already exist are left as they are.
 /// </summary>
 public class DbInitializer : IDbInitializer
@@ -65,6 +66,11 @@ public class DbInitializer : IDbInitializer
         var admin = new MasterAppUser { UserName = login, Email = _configuration["DefaultAdmin:Email"], EmailConfirmed = true };
         Check(await _userManager.CreateAsync(admin, password));
         Check(await _userManager.AddToRoleAsync(admin, "Admin"));
+
+        // The administrator's employee card, as the users screen gives every user it creates.
+        await using var cardContext = await _contextFactory.CreateDbContextAsync();
+        cardContext.Add(new EmployeeCard { IdentityUserId = admin.Id });
+        await cardContext.SaveChangesAsync();
     }
 
     private static void Check(IdentityResult result)

@@ -3,6 +3,7 @@ using System.Globalization;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Auth;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.BusinessLogic.Services;
+using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Helpers;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.UserAuth;
@@ -19,13 +20,15 @@ using EVVIVIO.Master.UserAuthentication.Core;
 namespace Master.Areas.Identity.Pages.Account;
 
 /// <summary>
-/// Signs a user in with a local password. Failed passwords count toward the lockout of
+/// Signs a user in with a password checked by the active authentication strategies (directory,
+/// local), as the token API does. Failed passwords count toward the lockout of
 /// <see cref="ILockOutManager"/>; a locked-out user is sent to the Lockout page whatever the password.
 /// </summary>
 [AllowAnonymous]
 public class LoginModel(
     SignInManager<MasterAppUser> signInManager,
-    ILockOutManager lockOutManager,
+    IAuthenticationMethodManager authenticationMethodManager,
+    IAuthenticationManager authenticationManager,
     IClaimService claimService,
     ISignInStateService signInStateService,
     IAuditService auditService,
@@ -99,24 +102,27 @@ public class LoginModel(
             return Page();
         }
 
-        var user = await signInManager.UserManager.FindByNameAsync(Input.Email);
+        var context = new AuthenticationContext(Input.Email, Input.Password, false, IpAddressHelper.Get(Request),
+            Request.Headers.UserAgent.ToString());
+        MasterAppUser? user = null;
+        foreach (var strategy in await authenticationMethodManager.GetActiveStrategiesAsync(false))
+        {
+            var result = await authenticationManager.TryAuthenticateAsync(strategy, context);
+            if (result.State == AuthenticationState.Lockout)
+            {
+                return RedirectToPage("./Lockout");
+            }
+
+            if (result.State == AuthenticationState.Authenticated)
+            {
+                user = result.CurrentUser;
+                break;
+            }
+        }
+
         if (user == null)
         {
             return await FailAsync();
-        }
-
-        if (lockOutManager.IsLockedOut(user))
-        {
-            return RedirectToPage("./Lockout");
-        }
-
-        var result = await signInManager.CheckPasswordSignInAsync(user, Input.Password, lockoutOnFailure: false);
-        if (!result.Succeeded)
-        {
-            var context = new AuthenticationContext(Input.Email, string.Empty, false, IpAddressHelper.Get(Request),
-                Request.Headers.UserAgent.ToString());
-            var failed = await lockOutManager.HandleFailedLoginAttemptAsync(user, result, false, context);
-            return failed.IsLockedOut ? RedirectToPage("./Lockout") : await FailAsync();
         }
 
         // The new session id goes into the stored claims before the cookie is made, so the cookie

@@ -1,0 +1,194 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.Common.UserAuth;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+
+namespace Master.Tests.Mvc;
+
+/// <summary>
+/// The program as Program builds it, in a database of its own, for the sign-in and people screens.
+/// </summary>
+public sealed class PeoplePagesFixture : IDisposable
+{
+    public TestServer Server { get; }
+
+    public PeoplePagesFixture() => Server = Start("people");
+
+    /// <summary>The program on a fresh database named after the environment's with <paramref name="name"/> added, with more settings.</summary>
+    public static TestServer Start(string name, Dictionary<string, string?>? settings = null)
+    {
+        var connection = new NpgsqlConnectionStringBuilder(
+            Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
+            ?? "Host=localhost;Database=master_tests;Username=master;Password=master");
+        connection.Database += "_" + name;
+        // A fresh database, so that what the program seeds at its start is seen.
+        using (var db = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(connection.ConnectionString) { Database = "postgres" }.ConnectionString))
+        {
+            db.Open();
+            new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{connection.Database}\" WITH (FORCE)", db).ExecuteNonQuery();
+        }
+        var values = new Dictionary<string, string?>
+        {
+            ["ConnectionStrings:DefaultConnection"] = connection.ConnectionString,
+            ["Quartz:quartz.scheduler.instanceName"] = name,
+        };
+        foreach (var (key, value) in settings ?? []) values[key] = value;
+        return Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
+            .UseEnvironment("Development")
+            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(values)));
+    }
+
+    /// <summary>A user made as the users screen makes one, with its id.</summary>
+    public async Task<MasterAppUser> CreateUserAsync(string password, bool passwordChangeRequired = false, string? role = null)
+    {
+        using var scope = Server.Services.CreateScope();
+        var user = new MasterAppUser { UserName = $"u{Guid.NewGuid():N}"[..12] };
+        var writer = scope.ServiceProvider.GetRequiredService<IUserWriteService>();
+        Assert.True((await writer.CreateAsync(user, password, passwordChangeRequired)).Succeeded);
+        if (role != null) Assert.True((await writer.AddToRolesAsync(user.Id, [role])).Succeeded);
+        return user;
+    }
+
+    public void Dispose() => Server.Dispose();
+}
+
+[Collection("Database")]
+public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture<PeoplePagesFixture>
+{
+    private async Task<PeopleSession> AdminAsync()
+    {
+        var session = new PeopleSession(fixture.Server);
+        Assert.Equal(HttpStatusCode.Redirect, (await session.SignInAsync("admin", "Admin123!")).StatusCode);
+        return session;
+    }
+
+    private async Task<string> IdOfAsync(string userName)
+    {
+        using var scope = fixture.Server.Services.CreateScope();
+        return (await scope.ServiceProvider.GetRequiredService<UserManager<MasterAppUser>>().FindByNameAsync(userName))!.Id;
+    }
+
+    [Fact]
+    public async Task UserToldToChangeThePasswordSetsANewOneAndGoesOn()
+    {
+        var user = await fixture.CreateUserAsync("Secret123!", passwordChangeRequired: true);
+        var session = new PeopleSession(fixture.Server);
+        await session.SignInAsync(user.UserName!, "Secret123!");
+
+        var sent = await session.SendAsync(HttpMethod.Get, "/Home/Privacy", null);
+        Assert.Equal("/Identity/Account/SetNewPassword", sent.Headers.Location?.OriginalString);
+        var set = await session.PostAsync("/Identity/Account/SetNewPassword", "/Identity/Account/SetNewPassword",
+            new() { ["Input.Password"] = "Secret456!", ["Input.ConfirmPassword"] = "Secret456!" });
+        Assert.Equal(HttpStatusCode.Redirect, set.StatusCode);
+
+        Assert.Equal(HttpStatusCode.OK, (await session.SendAsync(HttpMethod.Get, "/Home/Privacy", null)).StatusCode);
+        var changed = await session.PostAsync("/Identity/Account/ChangePassword", "/Identity/Account/ChangePassword?returnUrl=/Home/Privacy",
+            new() { ["Input.OldPassword"] = "Secret456!", ["Input.Password"] = "Secret789!", ["Input.ConfirmPassword"] = "Secret789!" });
+        Assert.Equal("/Home/Privacy", changed.Headers.Location?.OriginalString);
+    }
+
+    [Fact]
+    public async Task TheFifthWrongPasswordLocksTheUserOutAndIsRecorded()
+    {
+        var user = await fixture.CreateUserAsync("Secret123!");
+        var session = new PeopleSession(fixture.Server);
+        for (var i = 0; i < 4; i++)
+        {
+            Assert.Equal(HttpStatusCode.OK, (await session.SignInAsync(user.UserName!, "Wrong123!")).StatusCode);
+        }
+
+        Assert.Equal("/Identity/Account/Lockout", (await session.SignInAsync(user.UserName!, "Wrong123!")).Headers.Location?.OriginalString);
+        Assert.Equal("/Identity/Account/Lockout", (await session.SignInAsync(user.UserName!, "Secret123!")).Headers.Location?.OriginalString);
+        using var scope = fixture.Server.Services.CreateScope();
+        var history = await scope.ServiceProvider.GetRequiredService<IAdminHistoryListService>().ListAsync(null, [], 0, 10, user.Id);
+        Assert.Single(history.Items);
+    }
+
+    [Fact]
+    public async Task RefusedDirectoryUserCreationShowsTheDirectoryForm()
+    {
+        var session = await AdminAsync();
+
+        var refused = await session.PostAsync("/Admin/CreateUser", "/Admin/CreateAD", new() { ["Email"] = "nobody@localhost" });
+
+        Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
+        var page = await refused.Content.ReadAsStringAsync();
+        Assert.Contains("action=\"/Admin/CreateAD\"", page);
+        Assert.Contains("GetADUsersJson", page);
+    }
+
+    [Fact]
+    public async Task SavingAnotherUsersProfileLeadsHome()
+    {
+        var session = await AdminAsync();
+        var user = await fixture.CreateUserAsync("Secret123!");
+
+        var saved = await session.PostAsync($"/Admin/Profile/{user.Id}", "/Admin/Profile",
+            new() { ["Id"] = user.Id, ["UserName"] = user.UserName!, ["Email"] = "profile@localhost" });
+
+        Assert.Equal("/", saved.Headers.Location?.OriginalString);
+    }
+
+    [Fact]
+    public async Task RefusedRoleDeletionShowsWhoHoldsTheRole()
+    {
+        var session = await AdminAsync();
+        var role = $"r{Guid.NewGuid():N}"[..12];
+        using (var scope = fixture.Server.Services.CreateScope())
+        {
+            Assert.True((await scope.ServiceProvider.GetRequiredService<RoleManager<MasterAppRole>>().CreateAsync(new MasterAppRole(role))).Succeeded);
+        }
+        var user = await fixture.CreateUserAsync("Secret123!", role: role);
+        using (var scope = fixture.Server.Services.CreateScope())
+        {
+            var id = (await scope.ServiceProvider.GetRequiredService<RoleManager<MasterAppRole>>().FindByNameAsync(role))!.Id;
+            var refused = await session.PostAsync($"/Roles/Delete/{id}", $"/Roles/Delete/{id}", []);
+
+            Assert.Contains(user.UserName!, await refused.Content.ReadAsStringAsync());
+        }
+    }
+
+    [Fact]
+    public async Task UserGroupFormsOfferTheirUsers()
+    {
+        var session = await AdminAsync();
+        var user = await fixture.CreateUserAsync("Secret123!");
+        var name = $"g{Guid.NewGuid():N}"[..12];
+
+        var created = await session.PostAsync("/UserGroups/Create", "/UserGroups/Create",
+            new() { ["Name"] = name, ["Description"] = "group", ["UserGroupAdmins"] = user.Id });
+        Assert.Equal(HttpStatusCode.Redirect, created.StatusCode);
+
+        await using var db = new NpgsqlConnection(fixture.Server.Services.GetRequiredService<IConfiguration>().GetConnectionString("DefaultConnection"));
+        await db.OpenAsync();
+        await using var query = new NpgsqlCommand("select g.\"Id\" from \"UserGroup\" g join \"UserGroupAdmin\" a on a.\"UserGroupId\" = g.\"Id\" where g.\"Name\" = @name", db);
+        query.Parameters.AddWithValue("name", name);
+        var groupId = await query.ExecuteScalarAsync();
+        Assert.NotNull(groupId);
+        Assert.Contains("name=\"Users\"", await session.GetStringAsync($"/UserGroupFacades/Edit/{groupId}"));
+    }
+
+    [Fact]
+    public async Task SeededAdministratorHasAnEmployeeCardToFill()
+    {
+        var session = await AdminAsync();
+
+        var card = await session.GetStringAsync($"/EmployeeCard/Edit/{await IdOfAsync("admin")}");
+
+        Assert.Contains("name=\"EmployeeFullName\"", card);
+    }
+
+    [Fact]
+    public async Task PrivacyPageAnswers()
+    {
+        var response = await (await AdminAsync()).SendAsync(HttpMethod.Get, "/Home/Privacy", null);
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+    }
+}
