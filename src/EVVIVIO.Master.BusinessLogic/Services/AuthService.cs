@@ -53,6 +53,8 @@ public class AuthService : IAuthService
             return Failed("ExternalLoginKeyRequired", $"The {providerName} account of the user is not given.");
         }
 
+        // The callers' user comes from other scopes: the one of this scope is updated (the user validator loads it here).
+        user = await _userManager.FindByIdAsync(user.Id) ?? user;
         var logins = (await _userManager.GetLoginsAsync(user)).Where(l => l.LoginProvider == providerName).ToList();
         if (!logins.Any(l => l.ProviderKey == providerKey))
         {
@@ -84,6 +86,7 @@ public class AuthService : IAuthService
     /// </summary>
     public async Task<MasterUserOperationResult> RemoveAuthentication(MasterAppUser user, string providerName)
     {
+        user = await _userManager.FindByIdAsync(user.Id) ?? user;
         foreach (var login in (await _userManager.GetLoginsAsync(user)).Where(l => l.LoginProvider == providerName))
         {
             var removed = await _userManager.RemoveLoginAsync(user, login.LoginProvider, login.ProviderKey);

@@ -124,6 +124,24 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
     }
 
     [Fact]
+    public async Task UserMadeOnTheUsersScreenIsLinkedToItsDirectoryAccount()
+    {
+        var session = await AdminAsync();
+        var name = $"d{Guid.NewGuid():N}"[..12];
+
+        var created = await session.PostAsync("/Admin/CreateUser", "/Admin/Create", new()
+        {
+            ["UserName"] = name, ["UserRoles"] = "Developer", ["Password"] = "Secret123!", ["ConfirmPassword"] = "Secret123!",
+            ["ActiveDirectoryAuthentication"] = "true", ["ActiveDirectoryUserSid"] = Guid.NewGuid().ToString(), ["ActiveDirectoryUserName"] = name,
+        });
+
+        Assert.Equal("/Admin", created.Headers.Location?.OriginalString);
+        using var scope = fixture.Server.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserManager<MasterAppUser>>();
+        Assert.Equal(name, Assert.Single(await users.GetLoginsAsync((await users.FindByNameAsync(name))!)).ProviderDisplayName);
+    }
+
+    [Fact]
     public async Task SavingAnotherUsersProfileLeadsHome()
     {
         var session = await AdminAsync();
