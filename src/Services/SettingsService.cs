@@ -119,7 +119,7 @@ public class SettingsService(
             AgentsCount = await _databaseFactory.CountAsync<EVVIVIO.Master.Common.Models.Entities.Agent>(c => true),
             ConnectedAgentsCount = (await _agentConnectionsService.GetConnectedAgentsAsync()).Count,
             ProcessesCount = await _databaseFactory.CountAsync<EVVIVIO.Master.Workflows.Core.Data.Models.WorkflowSchema>(p => !p.IsDeleted),
-            ProcessesInWorkCount = await _databaseFactory.CountAsync<EVVIVIO.Master.Workflows.Core.Data.Models.WorkflowSchema>(ph => ph.LastStatus == EVVIVIO.Master.Workflows.Contracts.Models.WorkflowStatuses.Running),
+            ProcessesInWorkCount = await _databaseFactory.CountAsync<EVVIVIO.Master.Workflows.Core.Data.Models.WorkflowSchema>(ph => ph.LastStatus == EVVIVIO.Master.Workflows.Contracts.Models.WorkflowStatuses.Executing),
             MaintenanceModeHardStopTime = mode == MaintenanceMode.MaintenanceHardStop
                 ? GetMaintenanceModeHartStopTime()
                 : null,

@@ -2,19 +2,21 @@ using System.Globalization;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Enums;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
+using EVVIVIO.Master.Workflows.Contracts.Models.Presentation;
 using EVVIVIO.Master.Workflows.Core.Engine;
 
 namespace EVVIVIO.Master.Workflows.Activities;
 
 /// <summary>
-/// Goes on over its Success port when all its conditions hold, else over its Failure port. A
-/// condition compares a result of an earlier activity with a value; numbers compare as numbers.
+/// Goes on over its right port when all its conditions hold, else over its left (Failure) port:
+/// the conditional block draws its side ports only. A condition compares a result of an earlier
+/// activity with a value; numbers compare as numbers.
 /// </summary>
 public sealed class ConditionActivity : IActivity
 {
     public ActivityDefinition Definition { get; } = ActivityDefinitions.Create<ConditionActivity>("Condition", "Chooses a branch by comparing a result with a value",
-        [ActivityDefinitions.In, ActivityDefinitions.Success, ActivityDefinitions.No],
-        [new ActivityParameter.ConditionParameter("Condition", true, null!, ComparisonOperators.Equal) { DisplayOnBlock = true }],
+        [ActivityDefinitions.In, new(ActivityPortAlignment.Right, PortOutcomes.Undefined), new(ActivityPortAlignment.Left, PortOutcomes.Failure)],
+        [new ActivityParameter.ConditionParameter("Condition", true, new ActivityResultParameter { ResultName = string.Empty }, ComparisonOperators.Equal) { DisplayOnBlock = true }],
         composition: PortCompositions.Conditional);
 
     public Task<PortOutcomes> ExecuteAsync(ActivityContext context)

@@ -20,8 +20,8 @@ public class WorkflowResourcesCleaner : IWorkflowResourcesCleaner
     public async Task CleanAsync()
     {
         var now = DateTime.UtcNow;
-        var runs = await _database.QueryAsync<WorkflowHistory, List<Guid>>(q => q.Where(h => h.Status == WorkflowStatuses.Running).Select(h => h.Id).ToListAsync());
-        var schemas = await _database.QueryAsync<WorkflowSchema, List<long>>(q => q.Where(s => s.LastStatus == WorkflowStatuses.Running).Select(s => s.Id).ToListAsync());
+        var runs = await _database.QueryAsync<WorkflowHistory, List<Guid>>(q => q.Where(h => h.Status == WorkflowStatuses.Executing).Select(h => h.Id).ToListAsync());
+        var schemas = await _database.QueryAsync<WorkflowSchema, List<long>>(q => q.Where(s => s.LastStatus == WorkflowStatuses.Executing).Select(s => s.Id).ToListAsync());
         await _database.RunInTransactionAsync(async db =>
         {
             foreach (var id in runs)

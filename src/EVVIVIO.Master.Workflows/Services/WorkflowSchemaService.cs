@@ -93,7 +93,7 @@ public class WorkflowSchemaService : IWorkflowSchemaService
         await _database.RunInTransactionAsync(async db =>
         {
             var schema = await db.FindAsync<WorkflowSchema>(s => s.Id == id) ?? throw new ItemNotFoundException($"Workflow {id} not found");
-            if (schema.LastStatus == WorkflowStatuses.Running)
+            if (schema.LastStatus == WorkflowStatuses.Executing)
             {
                 throw new WorkflowEditRunningException($"Workflow {schema.Name} runs and cannot be deleted.");
             }

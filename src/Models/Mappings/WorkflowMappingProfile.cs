@@ -166,7 +166,7 @@ namespace Master.Models.Mappings
                         : wStatus == WorkflowStatuses.Failure
                             ? ProcessStatus.Faulted
 
-                            : wStatus == WorkflowStatuses.Running
+                            : wStatus == WorkflowStatuses.Executing
                                 ? ProcessStatus.Running
 
                                 : wStatus == WorkflowStatuses.Success

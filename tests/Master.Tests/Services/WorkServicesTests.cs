@@ -83,13 +83,13 @@ public class WorkServicesTests(DatabaseFixture fixture)
     public async Task TheProcessesWidgetCountsTheVisibleWorkflowsByTheStateOfTheirLastRun()
     {
         var mine = await InsertAsync(new AccessGroup { Name = "widget-mine" });
-        await InsertAsync(new WorkflowSchema { Name = "widget-running", ActivitySequence = "", AccessGroupId = mine.Id, LastStatus = WorkflowStatuses.Running });
-        await InsertAsync(new WorkflowSchema { Name = "widget-hidden", ActivitySequence = "", AccessGroup = new AccessGroup { Name = "widget-other" }, LastStatus = WorkflowStatuses.Running });
-        await InsertAsync(new WorkflowSchema { Name = "widget-deleted", ActivitySequence = "", AccessGroupId = mine.Id, IsDeleted = true, LastStatus = WorkflowStatuses.Running });
+        await InsertAsync(new WorkflowSchema { Name = "widget-running", ActivitySequence = "", AccessGroupId = mine.Id, LastStatus = WorkflowStatuses.Executing });
+        await InsertAsync(new WorkflowSchema { Name = "widget-hidden", ActivitySequence = "", AccessGroup = new AccessGroup { Name = "widget-other" }, LastStatus = WorkflowStatuses.Executing });
+        await InsertAsync(new WorkflowSchema { Name = "widget-deleted", ActivitySequence = "", AccessGroupId = mine.Id, IsDeleted = true, LastStatus = WorkflowStatuses.Executing });
 
         var data = await new ProcessesWidgetService(Factory, TestUser.Create(false, mine.Id)).GetProcessesCurrentStateDataAsync(CancellationToken.None);
 
-        Assert.Equal(1, data.Single(d => d.Label == nameof(WorkflowStatuses.Running)).Value);
+        Assert.Equal(1, data.Single(d => d.Label == nameof(WorkflowStatuses.Executing)).Value);
     }
 
     [Fact]

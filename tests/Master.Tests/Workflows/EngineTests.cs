@@ -49,7 +49,7 @@ public class EngineTests(DatabaseFixture fixture)
         new() { Id = Guid.NewGuid(), SourceId = from.Id, TargetId = to.Id, SourcePort = port.ToValidString(), TargetPort = PortOutcomes.Completed.ToValidString() };
 
     private static Task<WorkflowStateChangedNotification> EndOf(IWorkflowNotificationService notifications, long schemaId) =>
-        notifications.WorkflowStateChangedStream.Where(n => n.WorkflowSchemaId == schemaId && n.Status != WorkflowStatuses.Running)
+        notifications.WorkflowStateChangedStream.Where(n => n.WorkflowSchemaId == schemaId && n.Status != WorkflowStatuses.Executing)
             .FirstAsync().Timeout(TimeSpan.FromSeconds(30)).ToTask();
 
     [Fact]

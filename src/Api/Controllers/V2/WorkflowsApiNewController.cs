@@ -258,9 +258,9 @@ public class WorkflowsApiNewController : AbstractApiController
             return StatusCode((int)HttpStatusCode.Forbidden);
         }
 
-        // Only a workflow whose last status is Running can be stopped. Any other status returns
+        // Only a workflow whose last status is Executing can be stopped. Any other status returns
         // 400 with no body.
-        if (workflow.LastStatus == WorkflowStatuses.Running)
+        if (workflow.LastStatus == WorkflowStatuses.Executing)
         {
             await _workflowListService.StopWorkflowAsync(id, true);
             return Ok("Workflow stopped successfully.");

@@ -18,7 +18,7 @@ public class ProcessesWidgetService : IProcessesWidgetService
 {
     private static readonly (WorkflowStatuses Status, System.Drawing.Color Color)[] States =
     [
-        (WorkflowStatuses.Running, MonitoringSectorColor.Violet),
+        (WorkflowStatuses.Executing, MonitoringSectorColor.Violet),
         (WorkflowStatuses.Success, MonitoringSectorColor.Green),
         (WorkflowStatuses.Failure, MonitoringSectorColor.Orchid),
         (WorkflowStatuses.Stopped, MonitoringSectorColor.Gray),

@@ -7,14 +7,16 @@ namespace EVVIVIO.Master.Workflows.Core.Engine;
 
 /// <summary>
 /// Builds the definitions of the activities: an inbound port on top (it takes every outcome), the
-/// success port at the bottom, a "no" port (Failure) on the right, an error port on the left.
+/// success port at the bottom, a "no" port (Failure) on the right, an error port on the left. The
+/// designer counts Completed, Success and Error as inbound outcomes, so the outgoing ports carry
+/// outbound ones: Undefined for the plain way on, Unexpected for the error path.
 /// </summary>
 public static class ActivityDefinitions
 {
     public static readonly ActivityPort In = new(ActivityPortAlignment.Top, PortOutcomes.Completed);
-    public static readonly ActivityPort Success = new(ActivityPortAlignment.Bottom, PortOutcomes.Success);
+    public static readonly ActivityPort Success = new(ActivityPortAlignment.Bottom, PortOutcomes.Undefined);
     public static readonly ActivityPort No = new(ActivityPortAlignment.Right, PortOutcomes.Failure);
-    public static readonly ActivityPort Error = new(ActivityPortAlignment.Left, PortOutcomes.Error);
+    public static readonly ActivityPort Error = new(ActivityPortAlignment.Left, PortOutcomes.Unexpected);
 
     public static ActivityDefinition Create<TActivity>(string name, string description, ActivityPort[] ports,
         ActivityParameter[]? parameters = null, ActivityResult[]? results = null, PortCompositions composition = PortCompositions.XOR) => new()

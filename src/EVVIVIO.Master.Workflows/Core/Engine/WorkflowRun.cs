@@ -24,7 +24,10 @@ public sealed class WorkflowRun
         Parameters = sequence.Parameters.Where(p => parameters.All(g => g.Name != p.Name)).Concat(parameters).ToList();
     }
 
-    public Guid InstanceId { get; } = Guid.NewGuid();
+    /// <summary>
+    /// Time-ordered (version 7), so a newer run sorts after an older one by id.
+    /// </summary>
+    public Guid InstanceId { get; } = Guid.CreateVersion7();
     public long SchemaId { get; }
     public WorkflowStartTypes StartType { get; }
     public ActivitySequenceModel Sequence { get; }

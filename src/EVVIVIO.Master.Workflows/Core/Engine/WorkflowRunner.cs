@@ -71,17 +71,17 @@ public sealed class WorkflowRunner
         {
             db.Insert(new WorkflowHistory
             {
-                Id = run.InstanceId, WorkflowSchemaId = schemaId, StartType = startType, Status = WorkflowStatuses.Running, StartTime = now,
+                Id = run.InstanceId, WorkflowSchemaId = schemaId, StartType = startType, Status = WorkflowStatuses.Executing, StartTime = now,
                 UserId = user?.Id, UserName = user?.Login,
             });
             var stored = await db.FindAsync<WorkflowSchema>(s => s.Id == schemaId);
-            stored!.LastStatus = WorkflowStatuses.Running;
+            stored!.LastStatus = WorkflowStatuses.Executing;
             stored.LastInstanceId = run.InstanceId;
             stored.LastStartTime = now;
             stored.LastEndTime = null;
             await db.CommitAsync();
         }, CancellationToken.None);
-        _notifications.Publish(new WorkflowStateChangedNotification(schemaId, run.InstanceId, WorkflowStatuses.Running, now));
+        _notifications.Publish(new WorkflowStateChangedNotification(schemaId, run.InstanceId, WorkflowStatuses.Executing, now));
 
         _ = Task.Run(() => RunAsync(run, start, cancellationToken, ended), CancellationToken.None);
         return run.InstanceId;
@@ -232,10 +232,16 @@ public sealed class WorkflowRunner
 
     /// <summary>
     /// A link leaves a port by the outcome's name ("Success", "Error", "Completed" for both); a
-    /// link with no port name leaves on success.
+    /// link with no port name or from a plain port (Undefined) leaves on success, one from an error
+    /// port (Unexpected) on error.
     /// </summary>
     private static bool Matches(string? port, PortOutcomes outcome) =>
-        string.IsNullOrEmpty(port) ? outcome == PortOutcomes.Success : Enum.TryParse<PortOutcomes>(port, true, out var value) && (value & outcome) != 0;
+        string.IsNullOrEmpty(port) ? outcome == PortOutcomes.Success : Enum.TryParse<PortOutcomes>(port, true, out var value) && value switch
+        {
+            PortOutcomes.Undefined => outcome == PortOutcomes.Success,
+            PortOutcomes.Unexpected => outcome == PortOutcomes.Error,
+            _ => (value & outcome) != 0,
+        };
 
     private Task WriteLogAsync(WorkflowLog log, ActivityStatuses status, string? comment)
     {
