@@ -91,6 +91,23 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
         Assert.Equal(Enum.GetValues<EVVIVIO.Master.Common.Enums.PermissionEnum>().Length, cache.UserRolesPermissionList.Count);
     }
 
+    [Fact]
+    public void CustomActivitiesAreRegisteredAtStart()
+    {
+        var registry = fixture.Server.Services.GetRequiredService<EVVIVIO.Master.Workflows.Core.Engine.ActivityRegistry>();
+
+        Assert.NotNull(registry.Find(typeof(EVVIVIO.Master.Workflows.Activities.HttpRequestActivity).FullName));
+    }
+
+    [Fact]
+    public async Task TheStylesheetPlacesThePortsOfActivityNodes()
+    {
+        var css = await fixture.Server.CreateClient().GetStringAsync("/css/blazor-style.css");
+
+        Assert.Contains(".activity-node .diagram-port.top", css);
+        Assert.Contains(".activity-node__activity-port {", css);
+    }
+
     private static async Task<HttpResponseMessage> SignInAsync(HttpClient client, string loginPath)
     {
         var page = await client.GetAsync(loginPath);

@@ -14,6 +14,7 @@ using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 using EVVIVIO.Master.Workflows.Core.Data.Models;
 using EVVIVIO.Master.Workflows.Core.Engine;
 using EVVIVIO.Master.Workflows.Services.Contracts;
+using Master.McpServer.Data;
 using Master.Tests.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
@@ -67,7 +68,7 @@ public class EngineTests(DatabaseFixture fixture)
             ActivitySequence = new ActivitySequenceModel
             {
                 Activities = [start, condition, yes, no],
-                Connections = [Link(start, condition, PortOutcomes.Success), Link(condition, yes, PortOutcomes.Success), Link(condition, no, PortOutcomes.Failure)],
+                Connections = [Link(start, condition, PortOutcomes.Undefined), Link(condition, yes, PortOutcomes.Undefined), Link(condition, no, PortOutcomes.Failure)],
                 Parameters = [new ActivityParameter.PlainTextParameter("Mode") { Value = "fast" }],
             },
         }))!.Value;
@@ -104,10 +105,31 @@ public class EngineTests(DatabaseFixture fixture)
         var token = await cache.TryToAddWorkflowCancellationTokenAsync(id);
         await service.RunWorkflowAsync(id, WorkflowStartTypes.Manual, [], token!.Token);
         await waiting;
+        Assert.Equal(WorkflowStatuses.Executing, (await service.GetByIdAsync(id)).LastStatus);
         await service.StopWorkflowAsync(id, true);
 
         Assert.Equal(WorkflowStatuses.Stopped, (await end).Status);
         var history = await Factory.QueryAsync<WorkflowHistory, WorkflowHistory>(q => q.SingleAsync(h => h.WorkflowSchemaId == id));
         Assert.Equal(WorkflowStatuses.Stopped, history.Status);
+    }
+
+    [Fact]
+    public async Task McpStatusReadsTheNewestRun()
+    {
+        var (service, cache, notifications) = await CreateAsync();
+        var id = (await service.CreateAsync(new WorkflowModelNew
+        {
+            Name = "engine-newest", ActivitySequence = new ActivitySequenceModel { Activities = [Activity<StartActivity>()] },
+        }))!.Value;
+        for (var run = 0; run < 4; run++)
+        {
+            var end = EndOf(notifications, id);
+            var token = await cache.TryToAddWorkflowCancellationTokenAsync(id);
+            await service.RunWorkflowAsync(id, WorkflowStartTypes.Manual, [], token!.Token);
+            await end;
+        }
+
+        var newest = await Factory.QueryAsync<WorkflowHistory, DateTime>(q => q.Where(h => h.WorkflowSchemaId == id).MaxAsync(h => h.StartTime));
+        Assert.Equal(newest, (await new McpRepository(Factory).GetLatestWorkflowStatusAsync(id))!.StartTime);
     }
 }

@@ -1,7 +1,10 @@
+using EVVIVIO.Master.Workflows.Activities;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models.Enums;
 using EVVIVIO.Master.Workflows.Contracts.Models.Parameters;
 using EVVIVIO.Master.Workflows.Contracts.Models.Presentation;
+using Fluxor;
+using Master.Models.Workflows.Diagrams.Models;
 using Master.Services.WorkflowsUI.Diagram;
 using Master.Store.Enums;
 using Master.Store.WorkflowCanvasUseCase;
@@ -29,6 +32,12 @@ public class WorkflowStoreTests
             PortComposition = PortCompositions.XOR
         }
     };
+
+    private sealed class CurrentState(WorkflowSequenceState value) : IState<WorkflowSequenceState>
+    {
+        public WorkflowSequenceState Value { get; } = value;
+        public event EventHandler StateChanged { add { } remove { } }
+    }
 
     private static (WorkflowSequenceState State, ActivityState Activity) AddActivity(WorkflowSequenceState state)
     {
@@ -76,6 +85,32 @@ public class WorkflowStoreTests
         Assert.Empty(state.ActivityLinksContainer.Ids);
         state = WorkflowSequenceActivitiesReducers.ReduceCascadeRemoveActivityByIdAction(state, new CascadeRemoveActivityByIdAction(b.Id));
         Assert.Empty(state.ActivitiesContainer.Ids);
+    }
+
+    [Fact]
+    public void ALinkIsDrawnFromTheStartPortToTheInboundPortOfTheNextBlockAndNotBack()
+    {
+        var start = ActivityState.CreateFromDefinition(new StartActivity().Definition);
+        var wait = ActivityState.CreateFromDefinition(new WaitActivity().Definition);
+        var state = new CurrentState(new[] { start, wait }.Aggregate(new WorkflowSequenceState(),
+            (s, created) => WorkflowSequenceActivitiesReducers.AddActivityFromDefinitionAction(s, new AddActivityFromDefinitionAction(created))));
+        ActivityPortModel Port(ActivityState.ActivityCreationResult block, ActivityPortAlignment alignment) =>
+            new(block.Ports.Single(p => p.PortAlignment == alignment).Id.ToString(), new RegularActivityNodeModel(Guid.NewGuid().ToString(), block.Activity.Id), state);
+
+        var startOut = Port(start, ActivityPortAlignment.Bottom);
+        var waitIn = Port(wait, ActivityPortAlignment.Top);
+
+        Assert.True(startOut.CanAttachTo(waitIn));
+        Assert.False(waitIn.CanAttachTo(startOut));
+    }
+
+    [Fact]
+    public void AConditionBlockIsMadeFromItsDefinitionWithNoResultChosen()
+    {
+        var created = ActivityState.CreateFromDefinition(new ConditionActivity().Definition);
+
+        var condition = Assert.IsType<ActivityParameterState.Condition>(Assert.Single(created.Parameters));
+        Assert.Equal(Guid.Empty, condition.ResultParameter!.ActivityId);
     }
 
     [Fact]
