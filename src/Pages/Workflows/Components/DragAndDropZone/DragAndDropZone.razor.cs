@@ -88,7 +88,10 @@ public sealed class DragAndDropZone : ComponentBase, IAsyncDisposable
         // Add activity to canvas
         var isTranslationWithinParse = canvasParameters.TryGetValue(TranslateStyle.Translate, out var translation);
         var isScaleWithinParse = canvasParameters.TryGetValue(TranslateStyle.Scale, out var scale);
-        var position = new BlockPosition(e.OffsetX, e.OffsetY);
+        // The pointer is taken from the canvas's corner: the offset of the event is from the element
+        // under the pointer, which is a block when the drop lands on one.
+        var origin = await _module.InvokeAsync<double[]>("getCanvasOrigin");
+        var position = new BlockPosition(e.ClientX - origin[0], e.ClientY - origin[1]);
         
         // Without both a translate and a scale entry the raw pointer offset is used unchanged, so
         // the block's corner, not its centre, lands at the pointer.
