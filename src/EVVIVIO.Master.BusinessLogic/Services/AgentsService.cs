@@ -30,5 +30,6 @@ public class AgentsService : IAgentsService
             q => q.Include(a => a.Detailed));
 
     public Task<Agent?> GetAgentByKeyAndHostIdAsync(long hostId, Guid key) =>
-        _database.QuerySingleAsync<Agent>(q => q.FirstOrDefaultAsync(a => !a.IsDeleted && a.HostId == hostId && a.Key == key));
+        _database.QuerySingleAsync<Agent>(q => q.FirstOrDefaultAsync(a => !a.IsDeleted && a.HostId == hostId && a.Key == key),
+            q => q.Include(a => a.Detailed));
 }

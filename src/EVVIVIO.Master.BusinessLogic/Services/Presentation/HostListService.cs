@@ -55,7 +55,8 @@ public class HostListService : IHostListService
             Description = model.Description,
             MaxAgentsCount = model.AgentsLimit,
             AccessGroupId = model.AccessGroupId,
-            Key = Guid.NewGuid(),
+            // The key the form sends, a new one only where it sends none.
+            Key = model.Key != Guid.Empty ? model.Key : Guid.NewGuid(),
             CreatedOn = DateTime.UtcNow,
         };
         await _database.RunInTransactionAsync(async db =>
@@ -73,7 +74,9 @@ public class HostListService : IHostListService
         await _database.RunInTransactionAsync(async db =>
         {
             var host = await db.FindAsync<Host>(h => h.Id == model.Id) ?? throw new ItemNotFoundException($"Host {model.Id} not found");
-            changed = host.Name != model.Name || host.Description != model.Description
+            // A key left out (Guid.Empty, as the V2 API sends) keeps the stored one.
+            var key = model.Key != Guid.Empty ? model.Key : host.Key;
+            changed = host.Name != model.Name || host.Description != model.Description || host.Key != key
                       || host.MaxAgentsCount != model.AgentsLimit || host.AccessGroupId != model.AccessGroupId;
             if (!changed)
             {
@@ -82,6 +85,7 @@ public class HostListService : IHostListService
 
             host.Name = model.Name;
             host.Description = model.Description;
+            host.Key = key;
             host.MaxAgentsCount = model.AgentsLimit;
             host.AccessGroupId = model.AccessGroupId;
             host.ModifiedOn = DateTime.UtcNow;
@@ -124,12 +128,13 @@ public class HostListService : IHostListService
     {
         var host = await _database.QuerySingleAsync<Host>(q => q.FirstOrDefaultAsync(h => h.Key == hostKey))
                    ?? throw new ItemNotFoundException("Host not found");
-        // A hub token ("target" hub) whose user is the host id, so the host hub knows the caller
-        // and commands reach it by its id.
+        // A hub token ("target" hub) whose user is the host id (its name claim is SignalR's user
+        // id), so the host hub knows the caller and commands reach it by its id.
+        var id = host.Id.ToString(CultureInfo.InvariantCulture);
         var identity = new ClaimsIdentity(
         [
-            new Claim(ClaimTypes.NameIdentifier, host.Id.ToString(CultureInfo.InvariantCulture)),
-            new Claim(ClaimTypes.Name, host.Name),
+            new Claim(ClaimTypes.NameIdentifier, id),
+            new Claim(ClaimTypes.Name, id),
             new Claim("target", "hub"),
         ], "Bearer");
         return new HostTokenModel { Token = _identityService.BuildTokenByClaims(identity), Username = host.Name };
