@@ -46,8 +46,9 @@ public static class Machine
     };
 
     /// <summary>
-    /// The answer to RequestDiagnosticData: this machine, its largest processCount processes by memory
-    /// and the last logCount lines of the stand-in's log, as JSON.
+    /// The answer to RequestDiagnosticData, as JSON in the form of the server's DiagnosticData: the share
+    /// of memory in use, this machine's largest processCount processes by memory (working set in MB), and
+    /// the last logCount lines of the stand-in's log as the application event log (it reads no system log).
     /// </summary>
     public static string Diagnostics(int processCount, int logCount)
     {
@@ -58,7 +59,7 @@ public static class Machine
                 {
                     try
                     {
-                        return new { p.Id, Name = p.ProcessName, WorkingSetBytes = p.WorkingSet64 };
+                        return new { p.ProcessName, p.WorkingSet64 };
                     }
                     catch (Exception e) when (e is InvalidOperationException or System.ComponentModel.Win32Exception)
                     {
@@ -67,19 +68,29 @@ public static class Machine
                 }
             })
             .Where(p => p != null)
-            .OrderByDescending(p => p!.WorkingSetBytes)
+            .OrderByDescending(p => p!.WorkingSet64)
             .Take(Math.Max(0, processCount))
+            .Select(p => new { Name = p!.ProcessName, WorkingSetSize = Math.Round(p.WorkingSet64 / 1048576.0, 1) })
             .ToList();
+        // The memory load is the one the last collection saw: one is made now, so that there is one.
+        GC.Collect(0);
+        var memory = GC.GetGCMemoryInfo();
+        var lines = Log.Last(logCount);
         return JsonSerializer.Serialize(new
         {
-            Environment.MachineName,
-            OperationSystem = RuntimeInformation.OSDescription,
-            Environment.ProcessorCount,
-            UptimeSeconds = Environment.TickCount64 / 1000,
-            TotalMemoryBytes = GC.GetGCMemoryInfo().TotalAvailableMemoryBytes,
-            AgentVersion = Version,
-            Processes = processes,
-            Logs = Log.Last(logCount),
+            AllocatedMemoryPercent = memory.TotalAvailableMemoryBytes > 0
+                ? (100.0 * memory.MemoryLoadBytes / memory.TotalAvailableMemoryBytes).ToString("0.#", System.Globalization.CultureInfo.InvariantCulture)
+                : string.Empty,
+            TopConsumingProcesses = processes,
+            LastMessagesFromSystemEventLog = Array.Empty<object>(),
+            LastMessagesFromApplicationEventLog = lines.Select((line, i) => new
+            {
+                TimeGenerated = line.Split(' ', 2)[0],
+                EventType = "Information",
+                SourceName = "RobotAgent",
+                Message = line.Split(' ', 2).ElementAtOrDefault(1) ?? string.Empty,
+                RecordNumber = (uint)(i + 1),
+            }),
         });
     }
 
