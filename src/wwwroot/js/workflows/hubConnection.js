@@ -14,6 +14,7 @@ class DataEventsHubHandler {
 
     onAgentStatusUpdate(handler) { return this.on('AgentStatusUpdate', 'agents', handler); }
     onAgentActionUpdate(handler) { return this.on('AgentActionUpdate', 'agents', handler); }
+    onHostStatusUpdate(handler) { return this.on('HostStatusUpdate', 'hosts', handler); }
     onWorkDefinitionStatusUpdate(handler) { return this.on('WorkDefinitionStatusUpdate', 'workdefinitions', handler); }
     onWorkQueuesStatusUpdate(handler) { return this.on('WorkQueuesStatusUpdate', 'workqueues', handler); }
     onProcessHistoryUpdate(handler) { return this.on('ProcessHistoryUpdate', 'processes', handler); }
