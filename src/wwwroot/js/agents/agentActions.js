@@ -3,7 +3,12 @@
 // (AgentsController), the start and stop of an agent on its host (HostsController). The lists show
 // their page again on the data event hub's status updates.
 class AgentActionListDefinitions extends ListDefinitions {
+    // The actions wrap within the service column.
     links(row) {
+        return `<div class="text-wrap">${this.actionLinks(row)}</div>`;
+    }
+
+    actionLinks(row) {
         const pages = super.links(row);
         if (this.listName === 'hosts') {
             return [pages, ...(row.agents ?? []).map(a => `${AgentActionListDefinitions.text(a.name)}: `
