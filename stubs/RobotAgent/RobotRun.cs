@@ -56,14 +56,14 @@ public sealed class RobotRun
 
             var project = await _project(_stop.Token);
             var entryPoint = ReadEntryPoint(project, _entryPoint, out var lines);
-            await LogAsync("Info", $"Running entry point {entryPoint} ({lines} lines) with parameters: {DescribeParameters(_parameters)}");
+            await LogAsync("Information", $"Running entry point {entryPoint} ({lines} lines) with parameters: {DescribeParameters(_parameters)}");
 
             var end = DateTime.UtcNow + _runTime;
             do
             {
                 if (await _hub.InvokeAsync<bool>("CheckSoftStopFlag", _stop.Token))
                 {
-                    await LogAsync("Info", $"Soft stop requested: entry point {entryPoint} ends early");
+                    await LogAsync("Information", $"Soft stop requested: entry point {entryPoint} ends early");
                     await _hub.InvokeAsync("OnRobotFinished", "Soft stopped");
                     return;
                 }
@@ -76,7 +76,7 @@ public sealed class RobotRun
             } while (DateTime.UtcNow < end);
 
             _stop.Token.ThrowIfCancellationRequested();
-            await LogAsync("Info", $"Entry point {entryPoint} finished successfully");
+            await LogAsync("Information", $"Entry point {entryPoint} finished successfully");
             await _hub.InvokeAsync("OnRobotFinished", "Success");
         }
         catch (OperationCanceledException) when (_stop.IsCancellationRequested)
@@ -102,6 +102,10 @@ public sealed class RobotRun
         }
     }
 
+    /// <summary>
+    /// One log line of the run; its level is a name of the server's LogLevel (Information, Warning, ...),
+    /// as the server's log mapping reads it.
+    /// </summary>
     private async Task LogAsync(string level, string message)
     {
         _log.Write(message);
