@@ -154,7 +154,17 @@ public sealed class RobotHubsTests : IDisposable
         var (_, agent) = await HostedAgentAsync();
         var hub = await ConnectAsync("/agentHub", "/token", "machineKey", agent.Key);
         var item = await DeployedWorkItemAsync(agent);
+        var runs = new List<string>();
+        hub.On<string, string, string, string>("RunRobotWithoutProjectBinary", (fileId, _, _, _) => { lock (runs) runs.Add(fileId); });
+        using (var scope = _server.Services.CreateScope())
+        {
+            // The dispatch's send, as it addresses the agent.
+            await scope.ServiceProvider.GetRequiredService<EVVIVIO.Master.Common.Services.Abstractions.IAgentHubService>()
+                .RunRobotWithoutProjectBinaryAsync(agent.ClientId, "file", "hash", "main", "{}");
+        }
 
+        await WaitAsync(() => runs.Count == 1);
+        Assert.Equal(["file"], runs);
         Assert.NotEmpty(await hub.InvokeAsync<string>("GetLicense"));
         Assert.Equal(WorkStatus.InWork, (await Factory.GetByIdAsync<WorkItem>(item.Id))!.WorkStatus);
         await hub.InvokeAsync("SendLogMessages", new { LogMessages = new[] { new { Date = DateTime.UtcNow, Level = "Information", Message = "robot ran" } } });
