@@ -36,7 +36,7 @@ public sealed class RobotHubsTests : IDisposable
         {
             ["ConnectionStrings:DefaultConnection"] = new NpgsqlConnectionStringBuilder(
                 Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-                ?? "Host=localhost;Username=master;Password=master") { Database = "master_robot_hub_tests" }.ConnectionString,
+                ?? "Host=localhost;Username=master;Password=master") { Database = ProgramFixture.Database("robot_hubs") }.ConnectionString,
             ["Quartz:quartz.scheduler.instanceName"] = nameof(RobotHubsTests),
         })));
 
