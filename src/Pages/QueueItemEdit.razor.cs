@@ -31,7 +31,7 @@ using Microsoft.AspNetCore.Mvc.ViewFeatures;
 namespace Master.Pages
 {
     [Authorize]
-    [Route("/QueueItems/Edit/{queueItemId:int}")] 
+    [Microsoft.AspNetCore.Components.Route("/QueueItems/Edit/{queueItemId:int}")] 
     public class QueueItemEdit : ComponentBase, IDisposable
     {
         const int MaxSizeFileUloadInBytes = 1024 * 1024 * 1024; //1 GB
