@@ -376,9 +376,9 @@ public class MailAccountsController : AbstractTabulatorController, IPresentation
     
         return new RazorComponentResult<CheckEmailConnectivity>(new
         {
-            Success = true,
+            IsChecked = true,
             Errors = errors,
-            ConnectionCheckResult = connectivityResult
+            Results = connectivityResult
         });
     }
 
@@ -401,13 +401,11 @@ public class MailAccountsController : AbstractTabulatorController, IPresentation
                         string.Empty : 
                         _sharedLocalizer[p.Value].Value);
 
-        // Success is always true here; the actual outcome per protocol is carried in
-        // ConnectionCheckResult.
+        // The outcome per protocol is carried in Results, shown in the list's modal.
         return new RazorComponentResult<CheckEmailConnectivity>(new
         {
-            Success = true,
-            Errors = true,
-            ConnectionCheckResult = connectivityResult
+            IsModal = true,
+            Results = connectivityResult
         });
     }
 }
