@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Razor.Hosting;
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Agents_Edit), "mvc.1.0.view", "/Views/Agents/Edit.cshtml")]
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Agents__DiagnosticData), "mvc.1.0.view", "/Views/Agents/_DiagnosticData.cshtml")]
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Agents__Screenshot), "mvc.1.0.view", "/Views/Agents/_Screenshot.cshtml")]
+[assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_QueueItems__QueueDashboard), "mvc.1.0.view", "/Views/QueueItems/_QueueDashboard.cshtml")]
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Shared__ImageProcessingOptions), "mvc.1.0.view", "/Views/Shared/_ImageProcessingOptions.cshtml")]
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_WorkDefinitions__Table), "mvc.1.0.view", "/Views/WorkDefinitions/_Table.cshtml")]
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_WorkflowHistories_Index), "mvc.1.0.view", "/Views/WorkflowHistories/Index.cshtml")]

@@ -25,7 +25,7 @@ using Master.Shared;
 #nullable disable
 #nullable restore
 #line 3 "C:\Git\ePIX\src\Presentation\Client.WebApp.Master\Views\QueueItems\_QueueDashboard.cshtml"
-using PIX.Master.Common.Enums;
+using EVVIVIO.Master.Common.Enums;
 
 #line default
 #line hidden
@@ -52,35 +52,32 @@ using Master.Extensions;
 #nullable disable
 #nullable restore
 #line 7 "C:\Git\ePIX\src\Presentation\Client.WebApp.Master\Views\QueueItems\_QueueDashboard.cshtml"
-using PIX.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Entities;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 8 "C:\Git\ePIX\src\Presentation\Client.WebApp.Master\Views\QueueItems\_QueueDashboard.cshtml"
-using PIX.Master.Common.Extensions;
+using EVVIVIO.Master.Common.Extensions;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 9 "C:\Git\ePIX\src\Presentation\Client.WebApp.Master\Views\QueueItems\_QueueDashboard.cshtml"
-using PIX.Master.WebApp.TagHelpers;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 10 "C:\Git\ePIX\src\Presentation\Client.WebApp.Master\Views\QueueItems\_QueueDashboard.cshtml"
-using ServiceStack.Text;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 11 "C:\Git\ePIX\src\Presentation\Client.WebApp.Master\Views\QueueItems\_QueueDashboard.cshtml"
-using Master.Extensions.Filter;
 
 #line default
 #line hidden
@@ -108,7 +105,6 @@ using Master.ViewModels.DataQueueItems;
 #nullable disable
 #nullable restore
 #line 15 "C:\Git\ePIX\src\Presentation\Client.WebApp.Master\Views\QueueItems\_QueueDashboard.cshtml"
-using Master.Views.Components;
 
 #line default
 #line hidden
@@ -129,7 +125,7 @@ using Microsoft.FeatureManagement;
 #nullable disable
 #nullable restore
 #line 18 "C:\Git\ePIX\src\Presentation\Client.WebApp.Master\Views\QueueItems\_QueueDashboard.cshtml"
-using PIX.Master.Common.Filters;
+using EVVIVIO.Master.Common.Filters;
 
 #line default
 #line hidden
@@ -143,7 +139,6 @@ using System.Security.Claims;
 #nullable disable
 #nullable restore
 #line 20 "C:\Git\ePIX\src\Presentation\Client.WebApp.Master\Views\_ViewImports.cshtml"
-using Master.WebApp.TagHelpers;
 
 #line default
 #line hidden
