@@ -24,5 +24,6 @@ public class PageRoutesTests
         Assert.Contains("/WorkflowSchemas/Edit/{WorkflowSchemaId:long?}", routes);
         Assert.Contains("/Navigator", routes);
         Assert.Contains("/Error/404", routes);
+        Assert.Contains("/QueueItems/Edit/{queueItemId:int}", routes);
     }
 }
