@@ -225,6 +225,15 @@ namespace Master.Services
             return jobTriggers.FirstOrDefault()?.StartTimeUtc;
         }
 
+        public async Task<DateTimeOffset?> GetNextFireTimeByJobKeyAsync(JobKey jobKey)
+        {
+            var scheduler = await _scheduleFactory.GetScheduler().ConfigureAwait(false);
+
+            var jobTriggers = await scheduler.GetTriggersOfJob(jobKey);
+
+            return jobTriggers.Select(t => t.GetNextFireTimeUtc()).Where(t => t.HasValue).Min();
+        }
+
         /// <summary>
         /// Builds the job detail. An existing job under the same key is interrupted and deleted
         /// first so that ScheduleJob does not fail on a duplicate key.

@@ -51,7 +51,7 @@ namespace Master.Services
         {
             await _quartzService.ClearAllJobsByGroupAsync("masterScheduler");
 
-            var schedulers = await _databaseFactory.QueryAsync<Scheduler, List<Scheduler>>(x => x.Where(x => x.IsActive).ToListAsync(),
+            var schedulers = await _databaseFactory.QueryAsync<Scheduler, List<Scheduler>>(x => x.Where(x => x.IsActive).Include(x => x.ScheduleDefinition).ToListAsync(),
                 null, SystemMasterUser.Create());
 
             foreach (var scheduler in schedulers.ToList())
@@ -120,6 +120,9 @@ namespace Master.Services
                     break;
             }
         }
+
+        public async Task<DateTime?> GetNextExecutionTimeAsync(long schedulerId) =>
+            (await _quartzService.GetNextFireTimeByJobKeyAsync(CreateShedulerJobKey(schedulerId)))?.UtcDateTime;
 
         public async Task RemoveJobAsync(long schedulerId)
         {

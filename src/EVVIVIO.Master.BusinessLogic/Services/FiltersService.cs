@@ -5,6 +5,7 @@ using EVVIVIO.Master.Common.Filters.Models.Filters;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.UserAuth;
 using EVVIVIO.Master.EventHandling.Core.Data.Models;
 using EVVIVIO.Master.Workflows.Contracts.Models;
@@ -76,10 +77,9 @@ public class FiltersService : IFiltersService
         LookupAsync<UserGroup>(g => new IdTitlePair { Id = g.Id, Title = g.Name }, searchTerm, long.TryParse(id, out var groupId) ? groupId : null);
 
     /// <summary>
-    /// The choices come from the enum IsFree that the robot licence filter names, and no member of it
-    /// is known.
+    /// The two choices of the robot licence filter on IsFree.
     /// </summary>
-    public Task<List<IdTitlePair>> ListIsFreeAsync(string? searchTerm, string? id) => throw new NotImplementedException();
+    public Task<List<IdTitlePair>> ListIsFreeAsync(string? searchTerm, string? id) => Task.FromResult(EnumLookup<IsFree>(searchTerm, id));
 
     public Task<List<IdTitlePair>> ListWorkflowStartTypeAsync(string? searchTerm, string? id) => Task.FromResult(EnumLookup<WorkflowStartTypes>(searchTerm, id));
 

@@ -32,12 +32,20 @@ public class SchedulerListService : ISchedulerListService
         _schedulerService = schedulerService;
     }
 
-    /// <remarks>The next execution time is the Quartz job's and is not read here. The access group
+    /// <remarks>The next execution time is read from the scheduler's Quartz trigger for the rows of the
+    /// page; sorted by it, every filtered row is read and the page is cut in memory. The access group
     /// comes as the filter's AccessGroup or as "AccessGroup" custom filters (ids).</remarks>
-    public Task<ListItemsResult<SchedulerListItem>> ListAsync(SchedulerListFilter? filters, ListSortingModel[]? sorters = null, int skip = 0, int take = int.MaxValue)
+    public async Task<ListItemsResult<SchedulerListItem>> ListAsync(SchedulerListFilter? filters, ListSortingModel[]? sorters = null, int skip = 0, int take = int.MaxValue)
     {
         var accessGroups = filters.Ids("AccessGroup");
-        return _databaseFactory.QueryAsync<Scheduler, ListItemsResult<SchedulerListItem>>(q => q
+        var byNextExecution = sorters?.Any(s => string.Equals(s.Field, nameof(SchedulerListItem.NextExecutionTime), StringComparison.OrdinalIgnoreCase)) == true;
+        var sortFields = new Dictionary<string, string>
+        {
+            ["WorkDefinition"] = "WorkDefinition.Name",
+            ["ScheduleDefinition"] = "ScheduleDefinition.Name",
+            ["AccessGroup"] = "AccessGroup.Name",
+        };
+        var list = await _databaseFactory.QueryAsync<Scheduler, ListItemsResult<SchedulerListItem>>(q => q
             .Where(s => filters == null || filters.AccessGroup == null || s.AccessGroupId == filters.AccessGroup)
             .Where(s => accessGroups.Count == 0 || (s.AccessGroupId != null && accessGroups.Contains(s.AccessGroupId.Value)))
             .Select(s => new SchedulerListItem
@@ -59,13 +67,17 @@ public class SchedulerListService : ISchedulerListService
                 ["WorkDefinition"] = "WorkDefinition.Id",
                 ["ScheduleDefinition"] = "ScheduleDefinition.Id",
             })
-            .Sort(sorters, nameof(SchedulerListItem.Id), true, new Dictionary<string, string>
-            {
-                ["WorkDefinition"] = "WorkDefinition.Name",
-                ["ScheduleDefinition"] = "ScheduleDefinition.Name",
-                ["AccessGroup"] = "AccessGroup.Name",
-            })
-            .ToPageAsync(skip, take), user: _user);
+            .Sort(byNextExecution ? null : sorters, nameof(SchedulerListItem.Id), true, sortFields)
+            .ToPageAsync(byNextExecution ? 0 : skip, byNextExecution ? int.MaxValue : take), user: _user);
+
+        foreach (var item in list.Items)
+        {
+            item.NextExecutionTime = await _schedulerService.GetNextExecutionTimeAsync(item.Id);
+        }
+
+        return byNextExecution
+            ? await list.Items.AsQueryable().Sort(sorters, nameof(SchedulerListItem.Id), true, sortFields).ToPageAsync(skip, take)
+            : list;
     }
 
     public async Task<SchedulerModelEdit> GetByIdAsync(long id)

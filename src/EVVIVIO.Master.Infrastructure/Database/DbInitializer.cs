@@ -47,6 +47,13 @@ public class DbInitializer : IDbInitializer
             var existing = await context.Set<Setting>().Select(s => s.SettingType).ToListAsync();
             context.AddRange(DefaultSettings.Where(s => !existing.Contains(s.Key))
                 .Select(s => new Setting { SettingType = s.Key, Value = s.Value }));
+            // The default work queue: a work definition without a queue goes to queue 1, which the
+            // first queue of a fresh database is.
+            if (!await context.Set<WorkQueue>().AnyAsync())
+            {
+                context.Add(new WorkQueue { Name = "Default", Type = WorkQueueType.Global, CreatedOn = DateTime.UtcNow });
+            }
+
             await context.SaveChangesAsync();
         }
 

@@ -22,7 +22,7 @@ public sealed class ApiSmokeFixture : IDisposable
     {
         var connection = new NpgsqlConnectionStringBuilder(
             Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-            ?? "Host=localhost;Username=master;Password=master") { Database = "master_api_smoke_tests" };
+            ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("api_smoke") };
         var builder = Program.CreateWebHostBuilder([])
             .UseEnvironment("Development")
             .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>

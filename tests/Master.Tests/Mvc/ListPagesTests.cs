@@ -28,7 +28,7 @@ public sealed class ListPagesTests : IDisposable
     {
         var connection = new NpgsqlConnectionStringBuilder(
             Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-            ?? "Host=localhost;Username=master;Password=master") { Database = "master_list_pages_tests" };
+            ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("list_pages") };
         _server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
             .UseEnvironment("Development")
             .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>

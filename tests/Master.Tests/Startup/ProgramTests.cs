@@ -20,7 +20,7 @@ public sealed class ProgramFixture : IDisposable
     {
         var connection = new NpgsqlConnectionStringBuilder(
             Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-            ?? "Host=localhost;Username=master;Password=master") { Database = "master_program_tests" };
+            ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("program") };
         var builder = Program.CreateWebHostBuilder([])
             .UseEnvironment("Development")
             .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
@@ -43,6 +43,13 @@ public sealed class ProgramFixture : IDisposable
     }
 
     public void Dispose() => Server.Dispose();
+
+    /// <summary>
+    /// A database of the test's own beside the one the environment names (master_tests gives
+    /// master_tests_program), so that two checkouts can run their tests at once.
+    /// </summary>
+    public static string Database(string name) => new NpgsqlConnectionStringBuilder(
+        Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection") ?? "Database=master_tests").Database + "_" + name;
 }
 
 [Collection("Database")]

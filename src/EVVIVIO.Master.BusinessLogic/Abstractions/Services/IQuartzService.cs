@@ -30,4 +30,9 @@ public interface IQuartzService
     /// Next fire time of the job; null when it is not scheduled.
     /// </summary>
     Task<DateTimeOffset?> GetStartTimeByJobKeyAsync(JobKey jobKey);
+
+    /// <summary>
+    /// The earliest next fire time of the job's triggers; null when it is not scheduled.
+    /// </summary>
+    Task<DateTimeOffset?> GetNextFireTimeByJobKeyAsync(JobKey jobKey);
 }

@@ -18,6 +18,11 @@ public interface ISchedulerService
     Task RemoveJobAsync(long schedulerId);
 
     /// <summary>
+    /// The next fire time (UTC) of the scheduler's Quartz trigger; null when it has no job.
+    /// </summary>
+    Task<DateTime?> GetNextExecutionTimeAsync(long schedulerId);
+
+    /// <summary>
     /// Books the next start of a calendar scheduler.
     /// </summary>
     Task ScheduleCalendarJobAsync(ScheduleServiceModel scheduler);
