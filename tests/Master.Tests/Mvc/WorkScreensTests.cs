@@ -1,0 +1,286 @@
+using System.IO.Compression;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+
+namespace Master.Tests.Mvc;
+
+/// <summary>
+/// One program for the work screens' tests, signed in as the administrator (cookie and API token),
+/// with the V2 secret parameters feature on, in a database of its own.
+/// </summary>
+public sealed class WorkScreensFixture : IDisposable
+{
+    public string Connection { get; } = new NpgsqlConnectionStringBuilder(
+        Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
+        ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("work_screens") }.ConnectionString;
+
+    public TestServer Server { get; }
+
+    public Dictionary<string, string> Cookies { get; } = [];
+
+    /// <summary>
+    /// The database is made afresh, as on a first start.
+    /// </summary>
+    public WorkScreensFixture()
+    {
+        NpgsqlConnection.ClearAllPools();
+        using (var db = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Connection) { Database = "postgres" }.ConnectionString))
+        {
+            db.Open();
+            using var drop = new NpgsqlCommand($"drop database if exists \"{new NpgsqlConnectionStringBuilder(Connection).Database}\" with (force)", db);
+            drop.ExecuteNonQuery();
+        }
+
+        Server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
+            .UseEnvironment("Development")
+            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["ConnectionStrings:DefaultConnection"] = Connection,
+                ["Quartz:quartz.scheduler.instanceName"] = nameof(WorkScreensTests),
+                ["FeatureManagement:RpaParametersSecretApiV2Controller"] = "true",
+            })));
+    }
+
+    public void Dispose() => Server.Dispose();
+}
+
+[Collection("Database")]
+public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture<WorkScreensFixture>
+{
+    private static readonly Regex Token = new("name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
+
+    [Fact]
+    public async Task SchedulersAreScheduledAgainAsAtARestart()
+    {
+        var scheduler = await CreateSchedulerAsync();
+        using (var scope = fixture.Server.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<ISchedulerService>().CheckScheduleAsync();
+        }
+
+        Assert.NotNull(await NextExecutionTimeAsync(scheduler));
+    }
+
+    [Fact]
+    public async Task SchedulerListsGiveTheNextExecutionTimeAndSortByIt()
+    {
+        var scheduler = await CreateSchedulerAsync();
+
+        var list = await Screen(HttpMethod.Post, "/Schedulers/List", new()
+        {
+            ["Page"] = "1", ["Size"] = "100", ["Sorters[0].Field"] = "NextExecutionTime", ["Sorters[0].Dir"] = "Descending",
+        });
+
+        Assert.NotNull(await NextExecutionTimeAsync(scheduler));
+        Assert.Equal(HttpStatusCode.OK, list.StatusCode);
+        var row = JsonDocument.Parse(await list.Content.ReadAsStringAsync()).RootElement.GetProperty("data").EnumerateArray()
+            .Single(r => r.GetProperty("id").GetInt64() == scheduler);
+        Assert.Equal(JsonValueKind.String, row.GetProperty("nextExecutionTime").ValueKind);
+    }
+
+    [Fact]
+    public async Task SchedulerCreatePageHasTheScriptsItsListsCall()
+    {
+        var page = await Text("/Schedulers/Create");
+
+        Assert.Contains("function customizeSelect2List", page);
+        Assert.Contains("function radioButtonChanged", await Text("/js/Scheduler/schedulerScript.js"));
+    }
+
+    [Fact]
+    public async Task AWorkDefinitionWithoutAQueueGoesToTheSeededDefaultQueue()
+    {
+        var id = await CreateWorkDefinitionAsync();
+
+        Assert.Equal(1L, await ScalarAsync("select \"WorkQueueId\" from \"WorkDefinition\" where \"Id\" = @id", id));
+    }
+
+    [Fact]
+    public async Task WorkDefinitionEditDrawsTheStoredParametersSoThatSavingKeepsThem()
+    {
+        var id = await CreateWorkDefinitionAsync();
+
+        var page = await Text($"/WorkDefinitions/Edit/{id}");
+
+        Assert.Contains("hx-post=\"/WorkDefinitions/LoadProjectParameters\"", page);
+        Assert.Matches("name=\"WorkDefinitionParams\\[0\\]\\.Name\"[^>]*value=\"Greeting\"|value=\"Greeting\"[^>]*name=\"WorkDefinitionParams\\[0\\]\\.Name\"", page);
+    }
+
+    [Fact]
+    public async Task WorkListsOfferTheirRowActions()
+    {
+        var workDefinition = await CreateWorkDefinitionAsync();
+        var started = await Screen(HttpMethod.Post, "/WorkDefinitions/StartWork", new() { ["id"] = workDefinition.ToString() });
+        var workItem = JsonDocument.Parse(await started.Content.ReadAsStringAsync()).RootElement.GetProperty("workItemId").GetInt64();
+
+        var cancelled = await Screen(HttpMethod.Post, "/WorkItems/CancelWorkItem", new() { ["id"] = workItem.ToString() });
+
+        Assert.Contains("postWorkDefinitionAction('${action}'", await Text("/js/workDefinitions/workDefinitionsListDefinitions.js"));
+        Assert.Contains("new WorkItemListDefinitions(true)", await Text("/WorkItems"));
+        Assert.Equal(HttpStatusCode.OK, cancelled.StatusCode);
+    }
+
+    [Fact]
+    public async Task RpaParameterCreatePageLoadsItsValueScript()
+    {
+        Assert.Contains("js/rpaParameters/rpaParameter.js", await Text("/RpaParameters/Create"));
+        var script = await Text("/js/rpaParameters/rpaParameter.js");
+
+        Assert.Contains("function ChangeValueControlType", script);
+        Assert.Contains("function addRow", script);
+    }
+
+    [Fact]
+    public async Task RobotLicencesAreFilteredByWhetherTheyAreFree()
+    {
+        var name = $"lic-{Guid.NewGuid():N}";
+        await ScalarAsync("insert into \"RobotLicense\" (\"Name\", \"LicenseUid\", \"ExpirationDateStart\", \"ExpirationDateEnd\", \"LicenseType\")"
+                          + " values (@name || '-free', @name || '-1', now(), now() + interval '1 day', 1), (@name || '-busy', @name || '-2', now(), now() + interval '1 day', 1);"
+                          + " insert into \"LicenseUtilization\" (\"RobotLicenseId\", \"UtilizeStartTime\") select \"Id\", now() from \"RobotLicense\" where \"Name\" = @name || '-busy'", name: name);
+
+        var choices = await Text("/Filters/ListIsFree");
+        var list = await Screen(HttpMethod.Post, "/RobotLicenses/List", new()
+        {
+            ["Page"] = "1", ["Size"] = "100", ["FiltersSet.SearchTerm"] = name,
+            ["FiltersSet.CustomFilters[0].FieldId"] = "IsFree", ["FiltersSet.CustomFilters[0].ValueType"] = "MultipleSelect", ["FiltersSet.CustomFilters[0].Value"] = "0",
+        });
+
+        Assert.Contains("\"title\":\"Free\"", choices);
+        Assert.Contains("\"fieldId\":\"IsFree\"", await Text("/Filters/ListFilterFields?listName=RobotLicenses"));
+        var rows = JsonDocument.Parse(await list.Content.ReadAsStringAsync()).RootElement.GetProperty("data").EnumerateArray();
+        Assert.Equal([name + "-busy"], rows.Select(r => r.GetProperty("name").GetString()));
+    }
+
+    [Fact]
+    public async Task SecretParametersAnswerWhenTheirFeatureIsOn()
+    {
+        var client = await ApiClientAsync();
+        var created = await client.PostAsJsonAsync("/api/v2/parameters",
+            new { key = $"secret-{Guid.NewGuid():N}", type = "Credential", login = "robot", password = "s3cret" });
+        var id = (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt64();
+
+        var secret = await client.GetFromJsonAsync<JsonElement>($"/api/v2/secretparameters/{id}");
+
+        Assert.Equal("s3cret", secret.GetProperty("password").GetString());
+    }
+
+    private async Task<long> CreateSchedulerAsync()
+    {
+        var client = await ApiClientAsync();
+        var name = $"every-minute-{Guid.NewGuid():N}";
+        async Task<long> Create(string url, object body) =>
+            (await (await client.PostAsJsonAsync(url, body)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt64();
+        var definition = await Create("/api/v2/scheduleDefinitions", new { name, scheduleMode = "Cron", cronExpression = "* * * * *" });
+        var workflow = await Create("/api/v2/workflows", new { name });
+        return await Create("/api/v2/schedulers", new { scheduleDefinitionId = definition, workflowSchemaId = workflow, authorTimeZoneOffset = 0, isActive = true });
+    }
+
+    private async Task<string?> NextExecutionTimeAsync(long scheduler)
+    {
+        var list = await (await ApiClientAsync()).GetFromJsonAsync<JsonElement>("/api/v2/schedulers");
+        var row = list.GetProperty("items").EnumerateArray().Single(r => r.GetProperty("id").GetInt64() == scheduler);
+        return row.GetProperty("nextExecutionTime").ValueKind == JsonValueKind.Null ? null : row.GetProperty("nextExecutionTime").GetString();
+    }
+
+    /// <summary>
+    /// A project whose entry point declares the parameter Greeting, and a work definition of it
+    /// without a queue, with that parameter, made through the Create form.
+    /// </summary>
+    private async Task<long> CreateWorkDefinitionAsync()
+    {
+        var package = new MemoryStream();
+        using (var zip = new ZipArchive(package, ZipArchiveMode.Create, true))
+        await using (var entry = new StreamWriter(zip.CreateEntry("Main.xaml").Open()))
+        {
+            await entry.WriteAsync("<Activity><Params><Parameter><Name>Greeting</Name></Parameter></Params></Activity>");
+        }
+
+        var name = $"work-{Guid.NewGuid():N}"[..30];
+        var upload = new MultipartFormDataContent
+        {
+            { new StringContent(name), "Name" }, { new StringContent("1.0.0"), "VersionNumber" }, { new StringContent("Main.xaml"), "VersionEntryPoint" },
+            { new ByteArrayContent(package.ToArray()), "File", "main.zip" },
+        };
+        var project = (await (await (await ApiClientAsync()).PostAsync("/api/v2/projects", upload)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt64();
+
+        var saved = await Screen(HttpMethod.Post, "/WorkDefinitions/Create", new()
+        {
+            ["Name"] = name, ["ProjectId"] = project.ToString(), ["LoggingMode"] = "NotLogging",
+            ["WorkDefinitionParams[0].Name"] = "Greeting", ["WorkDefinitionParams[0].Type"] = "custom", ["WorkDefinitionParams[0].ParameterValue"] = "hello",
+        }, "/WorkDefinitions/Create");
+        Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
+        return (long)(await ScalarAsync("select \"Id\" from \"WorkDefinition\" where \"Name\" = @name", name: name))!;
+    }
+
+    private async Task<HttpClient> ApiClientAsync()
+    {
+        var client = fixture.Server.CreateClient();
+        var response = await client.PostAsJsonAsync("/api/TokenByBodyData", new { userName = "admin", password = "Admin123!" });
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer",
+            (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString());
+        return client;
+    }
+
+    private async Task<string> Text(string url) => await (await Screen(HttpMethod.Get, url)).Content.ReadAsStringAsync();
+
+    /// <summary>
+    /// A request of the signed-in administrator's browser; a post carries the antiforgery token of
+    /// <paramref name="formPage"/> (the work definitions list by default).
+    /// </summary>
+    private async Task<HttpResponseMessage> Screen(HttpMethod method, string url, Dictionary<string, string>? form = null, string formPage = "/WorkDefinitions")
+    {
+        if (fixture.Cookies.Count == 0)
+        {
+            var login = Token.Match(await (await Send(HttpMethod.Get, "/Identity/Account/Login", null)).Content.ReadAsStringAsync()).Groups[1].Value;
+            await Send(HttpMethod.Post, "/Identity/Account/Login", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = login,
+            }));
+        }
+
+        if (form != null)
+        {
+            form["__RequestVerificationToken"] = Token.Match(await (await Send(HttpMethod.Get, formPage, null)).Content.ReadAsStringAsync()).Groups[1].Value;
+        }
+
+        return await Send(method, url, form == null ? null : new FormUrlEncodedContent(form));
+    }
+
+    private async Task<HttpResponseMessage> Send(HttpMethod method, string url, HttpContent? content)
+    {
+        var request = new HttpRequestMessage(method, url) { Content = content };
+        request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+        if (fixture.Cookies.Count > 0)
+        {
+            request.Headers.Add("Cookie", string.Join("; ", fixture.Cookies.Select(c => $"{c.Key}={c.Value}")));
+        }
+
+        var response = await fixture.Server.CreateClient().SendAsync(request);
+        foreach (var cookie in response.Headers.TryGetValues("Set-Cookie", out var set) ? set : [])
+        {
+            var pair = cookie.Split(';')[0].Split('=', 2);
+            fixture.Cookies[pair[0]] = pair[1];
+        }
+
+        return response;
+    }
+
+    private async Task<object?> ScalarAsync(string sql, long? id = null, string? name = null)
+    {
+        await using var db = new NpgsqlConnection(fixture.Connection);
+        await db.OpenAsync();
+        await using var command = new NpgsqlCommand(sql, db);
+        command.Parameters.AddWithValue("id", id ?? 0);
+        command.Parameters.AddWithValue("name", name ?? string.Empty);
+        return await command.ExecuteScalarAsync();
+    }
+}
