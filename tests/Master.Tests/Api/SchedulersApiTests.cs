@@ -79,7 +79,8 @@ public class SchedulersApiTests(DatabaseFixture fixture)
             await db.CommitAsync();
         });
         var mapper = new MapperConfiguration(c => c.AddProfile<SchedulerApiMappingProfile>()).CreateMapper();
-        var controller = new SchedulersApiNewController(new SchedulerListService(factory, TestUser.Create(true), new DateTimeProvider(), null!),
+        var controller = new SchedulersApiNewController(new SchedulerListService(factory, TestUser.Create(true), new DateTimeProvider(),
+                Fake<ISchedulerService>.With(new() { ["GetNextExecutionTimeAsync"] = _ => Task.FromResult<DateTime?>(null) })),
             null!, null!, null!, null!, TestUser.Create(true), NoAudit, null!, null!, mapper);
 
         var list = (SchedulerListResponse)((OkObjectResult)await controller.List(new SchedulerListRequest { AccessGroupId = own.Id })).Value!;
