@@ -551,6 +551,7 @@ namespace Master.Controllers
             {
                 form.HandlerTypeList = Enum.GetValues<EventHandlerActionTypes>()
                     .Where(c => c != 0)
+                    .Distinct()
                     .Select(x => new SelectListItem(x.ToString(), x.ToString(), x == form.Data.HandlerType))
                     .ToList();
                 if (string.IsNullOrEmpty(form.Data.ActionEntityId))

@@ -63,7 +63,9 @@ internal sealed class EventHandlingApiMappingProfile : Profile
             .ForMember(dest => dest.ObservableEntityType,
                 opt => opt.MapFrom(src => ToObservableEntityType(src.InternalEventMessageName)))
             .ForMember(dest => dest.ActionParameters,
-                opt => opt.MapFrom(src => GetActionParameters(src.HandlerConfiguration)));
+                opt => opt.MapFrom(src => GetActionParameters(src.HandlerConfiguration)))
+            .ForMember(dest => dest.HandlerType,
+                opt => opt.MapFrom(src => ToHandlerActionType(src.HandlerType)));
 
         CreateMap<EventSubscriptionModelEdit, ViewModels.EventSubscription.EventSubscriptionDeleteViewModel>();
 
@@ -197,6 +199,8 @@ internal sealed class EventHandlingApiMappingProfile : Profile
         {
             EventHandlerActionTypes.Procedure => EventHandlerTypes.Procedure,
             EventHandlerActionTypes.Http => EventHandlerTypes.Http,
+            EventHandlerActionTypes.StartWorkItem => EventHandlerTypes.WorkItem,
+            EventHandlerActionTypes.StartWorkflow => EventHandlerTypes.Workflow,
             _ => throw new ArgumentOutOfRangeException(nameof(actionType), actionType, null)
         };
     }
@@ -207,6 +211,8 @@ internal sealed class EventHandlingApiMappingProfile : Profile
         {
             EventHandlerTypes.Procedure => EventHandlerActionTypes.Procedure,
             EventHandlerTypes.Http => EventHandlerActionTypes.Http,
+            EventHandlerTypes.WorkItem => EventHandlerActionTypes.StartWorkItem,
+            EventHandlerTypes.Workflow => EventHandlerActionTypes.StartWorkflow,
             _ => throw new ArgumentOutOfRangeException(nameof(handlerType), handlerType, null)
         };
     }

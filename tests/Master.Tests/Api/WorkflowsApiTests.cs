@@ -15,6 +15,8 @@ using EVVIVIO.Master.Contracts.Responses.V2.Workflows;
 using EVVIVIO.Master.EventHandling.Abstractions.Models;
 using EVVIVIO.Master.EventHandling.Abstractions.Services;
 using EVVIVIO.Master.EventHandling.Contracts.Models;
+using EVVIVIO.Master.EventHandling.Services;
+using Master.Models.EventHandling.Response;
 using EVVIVIO.Master.Infrastructure.Bootstrap;
 using Master.Api.Validators;
 using EVVIVIO.Master.Workflows.Core.Engine;
@@ -141,5 +143,33 @@ public class WorkflowsApiTests(DatabaseFixture fixture)
         Assert.IsType<OkObjectResult>(created);
         Assert.Equal("WorkStateChangedMessage", Assert.Single(stored).InternalEventMessageName);
         await Assert.ThrowsAsync<ArgumentException>(() => controller.Create(Request(WorkStatus.None), null));
+    }
+
+    private EventSubscriptionsApiController SubscriptionsController(IEventSubscriptionService service) =>
+        WithContext(new EventSubscriptionsApiController(Mapper, service, Fake<IEventSubscriptionListService>.With(new()),
+            new EventSubscriptionCreateRequestValidator(), new EventSubscriptionUpdateRequestValidator(), NullLogger<EventSubscriptionsApiController>.Instance,
+            Fake<IAuditService>.With(new()), WorkTests.TestUser.Create(true), Fake<IFeatureManager>.With(new()), Fake<IAccessGroupsService>.With(new())));
+
+    private EventSubscriptionService StoredSubscriptions() =>
+        new(Factory, new EventBus(Factory, NullLogger<EventBus>.Instance), WorkTests.TestUser.Create(true), new Master.Common.DateTimeProvider());
+
+    [Fact]
+    public async Task SubscriptionsThatStartWorkOrAWorkflowAreStoredAndReadBackWithTheirKind()
+    {
+        await InitializeAsync();
+        var controller = SubscriptionsController(StoredSubscriptions());
+
+        async Task<EventHandlerActionTypes> RoundTripAsync(EventHandlerActionTypes kind)
+        {
+            var created = (EventSubscriptionDetailsResponse)((ObjectResult)await controller.Create(new EventSubscriptionCreateRequest
+            {
+                Name = "kind " + kind, ObservableEntityType = ObservableEntityTypes.Workflow, ObservableEntityId = "3",
+                ObservableEntityStatus = 13, HandlerType = kind, ActionEntityId = "8",
+            }, null)).Value!;
+            return ((EventSubscriptionDetailsResponse)((OkObjectResult)await controller.GetById(created.Id)).Value!).HandlerType;
+        }
+
+        Assert.Equal(EventHandlerActionTypes.StartWorkItem, await RoundTripAsync(EventHandlerActionTypes.StartWorkItem));
+        Assert.Equal(EventHandlerActionTypes.StartWorkflow, await RoundTripAsync(EventHandlerActionTypes.StartWorkflow));
     }
 }

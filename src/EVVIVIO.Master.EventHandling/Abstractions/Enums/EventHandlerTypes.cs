@@ -8,4 +8,9 @@ public enum EventHandlerTypes
     Workflow,
     Http,
     Procedure,
+
+    /// <summary>
+    /// Starts a work item of a work definition.
+    /// </summary>
+    WorkItem,
 }

@@ -1,15 +1,16 @@
 namespace EVVIVIO.Master.EventHandling.Contracts.Models;
 
 /// <summary>
-/// What an event subscription does when its event fires.
+/// What an event subscription does when its event fires. Unknown and WorkDefinition are other
+/// spellings of None and StartWorkItem (each kind has one value and one name in lists).
 /// </summary>
 public enum EventHandlerActionTypes
 {
     None,
-    Unknown,
     StartWorkItem,
     StartWorkflow,
-    WorkDefinition,
     Http,
     Procedure,
+    Unknown = None,
+    WorkDefinition = StartWorkItem,
 }
