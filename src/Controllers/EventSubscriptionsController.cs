@@ -538,6 +538,7 @@ namespace Master.Controllers
             {
                 form.EntityTypeList = Enum.GetValues<ObservableEntityTypes>()
                     .Where(c => c != 0)
+                    .Distinct()
                     .Select(x => new SelectListItem(x.ToString(), x.ToString(), x == form.Data.ObservableEntityType))
                     .ToList();
                 if (string.IsNullOrEmpty(form.Data.ObservableEntityId))

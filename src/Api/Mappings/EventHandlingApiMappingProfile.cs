@@ -125,8 +125,7 @@ internal sealed class EventHandlingApiMappingProfile : Profile
     }
 
     /// <summary>
-    /// Each message name has one member in ToObservableEntityType; the other spellings of a kind
-    /// (those the API validation and the screens use) map here too. A subscription stored with a
+    /// This and ToObservableEntityType must stay exact inverses. A subscription stored with a
     /// message name missing from the reverse switch can be saved but then throws when mapped back
     /// to a response or update request.
     /// </summary>
@@ -134,9 +133,9 @@ internal sealed class EventHandlingApiMappingProfile : Profile
     {
         return observableEntityType switch
         {
-            ObservableEntityTypes.TransactionItem or ObservableEntityTypes.DataQueueWork or ObservableEntityTypes.WorkDefinition => "WorkStateChangedMessage",
+            ObservableEntityTypes.TransactionItem => "WorkStateChangedMessage",
             ObservableEntityTypes.Workflow => "WorkflowStateChangedMessage",
-            ObservableEntityTypes.DataQueueItem or ObservableEntityTypes.DataQueue => "DataQueueStateChangedMessage",
+            ObservableEntityTypes.DataQueueItem => "DataQueueStateChangedMessage",
             _ => throw new ArgumentOutOfRangeException(nameof(observableEntityType), observableEntityType, null)
         };
     }

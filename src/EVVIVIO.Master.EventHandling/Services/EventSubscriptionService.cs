@@ -32,6 +32,9 @@ public class EventSubscriptionService(
             Description = subscription.Description,
             InternalEventMessageName = subscription.InternalEventMessageName,
             HandlerType = subscription.HandlerType,
+            ObservableEntityId = subscription.ObservableEntityId?.ToString(),
+            ObservableEntityStatus = subscription.ObservableEntityStatus,
+            ActionEntityId = subscription.ActionEntityId?.ToString(),
             HandlerConfiguration = Deserialize(subscription.HandlerConfiguration),
             IsActive = subscription.IsActive,
             AccessGroupId = subscription.AccessGroupId,
@@ -50,6 +53,9 @@ public class EventSubscriptionService(
             Description = model.Description,
             InternalEventMessageName = model.InternalEventMessageName,
             HandlerType = model.HandlerType,
+            ObservableEntityId = ToId(model.ObservableEntityId),
+            ObservableEntityStatus = model.ObservableEntityStatus,
+            ActionEntityId = ToId(model.ActionEntityId),
             HandlerConfiguration = JsonSerializer.Serialize(model.HandlerConfiguration ?? new()),
             IsActive = model.IsActive,
             AccessGroupId = model.AccessGroupId,
@@ -76,6 +82,9 @@ public class EventSubscriptionService(
             subscription.Description = model.Description;
             subscription.InternalEventMessageName = model.InternalEventMessageName;
             subscription.HandlerType = model.HandlerType;
+            subscription.ObservableEntityId = ToId(model.ObservableEntityId);
+            subscription.ObservableEntityStatus = model.ObservableEntityStatus;
+            subscription.ActionEntityId = ToId(model.ActionEntityId);
             subscription.HandlerConfiguration = JsonSerializer.Serialize(model.HandlerConfiguration ?? new());
             subscription.IsActive = model.IsActive;
             subscription.AccessGroupId = model.AccessGroupId;
@@ -100,26 +109,17 @@ public class EventSubscriptionService(
     }
 
     /// <summary>
-    /// A subscription uses the entity when an entry of its handler configuration named "...EntityId"
-    /// (the observed or the started entity) holds the id, as a number or as text.
+    /// A subscription uses the entity when it observes it or, where a handler type is named, when
+    /// its handler of that type starts it.
     /// </summary>
-    public async Task<Dictionary<long, string>> ListSubscriptionsByUsedEntityIdAsync(long entityId, string messageName, EventHandlerTypes? handlerType = null)
-    {
-        var subscriptions = await databaseFactory.QueryAsync<EventSubscription, List<EventSubscription>>(q => q
+    public Task<Dictionary<long, string>> ListSubscriptionsByUsedEntityIdAsync(long entityId, string messageName, EventHandlerTypes? handlerType = null) =>
+        databaseFactory.QueryAsync<EventSubscription, Dictionary<long, string>>(q => q
             .Where(s => s.InternalEventMessageName == messageName && (handlerType == null || s.HandlerType == handlerType))
-            .ToListAsync());
-        return subscriptions
-            .Where(s => Deserialize(s.HandlerConfiguration).Any(e => e.Key.EndsWith("EntityId", StringComparison.OrdinalIgnoreCase) && IsId(e.Value, entityId)))
-            .ToDictionary(s => s.Id, s => s.Name);
-    }
+            .Where(s => s.ObservableEntityId == entityId || (handlerType != null && s.ActionEntityId == entityId))
+            .ToDictionaryAsync(s => s.Id, s => s.Name));
 
     private static Dictionary<string, object> Deserialize(string json) =>
         string.IsNullOrWhiteSpace(json) ? new() : JsonSerializer.Deserialize<Dictionary<string, object>>(json) ?? new();
 
-    private static bool IsId(object value, long id) => value is JsonElement element && element.ValueKind switch
-    {
-        JsonValueKind.Number => element.TryGetInt64(out var number) && number == id,
-        JsonValueKind.String => long.TryParse(element.GetString(), out var text) && text == id,
-        _ => false,
-    };
+    private static long? ToId(string? id) => long.TryParse(id, out var value) ? value : null;
 }

@@ -172,4 +172,30 @@ public class WorkflowsApiTests(DatabaseFixture fixture)
         Assert.Equal(EventHandlerActionTypes.StartWorkItem, await RoundTripAsync(EventHandlerActionTypes.StartWorkItem));
         Assert.Equal(EventHandlerActionTypes.StartWorkflow, await RoundTripAsync(EventHandlerActionTypes.StartWorkflow));
     }
+
+    [Fact]
+    public async Task ASubscriptionKeepsItsWatchedEntityAndTargetAndTheScreensEntityTypesPass()
+    {
+        await InitializeAsync();
+        var service = StoredSubscriptions();
+        var controller = SubscriptionsController(service);
+        var queueId = Random.Shared.NextInt64(1_000_000, long.MaxValue);
+
+        var created = (EventSubscriptionDetailsResponse)((ObjectResult)await controller.Create(new EventSubscriptionCreateRequest
+        {
+            Name = "on new item", ObservableEntityType = ObservableEntityTypes.DataQueue, ObservableEntityId = queueId.ToString(),
+            ObservableEntityStatus = (int)DataQueueStatus.New, HandlerType = EventHandlerActionTypes.StartWorkItem, ActionEntityId = "12",
+        }, null)).Value!;
+        var onWork = await controller.Create(new EventSubscriptionCreateRequest
+        {
+            Name = "on failed work", ObservableEntityType = ObservableEntityTypes.WorkDefinition, ObservableEntityId = "4",
+            ObservableEntityStatus = (int)WorkStatus.Failed, HandlerType = EventHandlerActionTypes.StartWorkItem, ActionEntityId = "12",
+        }, null);
+        var read = (EventSubscriptionDetailsResponse)((OkObjectResult)await controller.GetById(created.Id)).Value!;
+
+        Assert.Equal((ObservableEntityTypes.DataQueue, queueId.ToString(), (int?)0, "12"),
+            (read.ObservableEntityType, read.ObservableEntityId, read.ObservableEntityStatus, read.ActionEntityId));
+        Assert.IsAssignableFrom<ObjectResult>(onWork);
+        Assert.Equal([created.Id], (await service.ListSubscriptionsByUsedEntityIdAsync(queueId, "DataQueueStateChangedMessage")).Keys);
+    }
 }

@@ -36,9 +36,10 @@ public class EventServicesTests(DatabaseFixture fixture)
         var created = await service.CreateAsync(new EventSubscriptionModelNew
         {
             Name = "on queue change", InternalEventMessageName = "DataQueueStateChangedMessage", HandlerType = EventHandlerTypes.Http,
-            HandlerConfiguration = new() { ["ObservableEntityId"] = entityId.ToString() }, IsActive = true,
+            ObservableEntityId = entityId.ToString(), ObservableEntityStatus = 0, ActionEntityId = "7", IsActive = true,
         });
 
+        Assert.Equal((entityId.ToString(), "7"), (created.ObservableEntityId, created.ActionEntityId));
         Assert.Equal([created.Id], (await service.ListSubscriptionsByUsedEntityIdAsync(entityId, "DataQueueStateChangedMessage")).Keys);
         Assert.Empty(await service.ListSubscriptionsByUsedEntityIdAsync(entityId, "WorkflowStateChangedMessage"));
         Assert.Empty(await service.ListSubscriptionsByUsedEntityIdAsync(entityId - 1, "DataQueueStateChangedMessage"));

@@ -4,8 +4,11 @@ using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
+using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels.Lists;
+using EVVIVIO.Master.EventHandling.Abstractions.Enums;
 using EVVIVIO.Master.EventHandling.Core.Data.Models;
+using EVVIVIO.Master.Workflows.Contracts.Models;
 using Microsoft.EntityFrameworkCore;
 
 namespace EVVIVIO.Master.BusinessLogic.Services.Presentation;
@@ -31,12 +34,12 @@ public class EventSubscriptionListService : IEventSubscriptionListService
         _user = user;
     }
 
-    public Task<ListItemsResult<EventSubscriptionListItem>> ListAsync(EventSubscriptionListFilter? filter, IEnumerable<ListSortingModel>? sorters,
+    public async Task<ListItemsResult<EventSubscriptionListItem>> ListAsync(EventSubscriptionListFilter? filter, IEnumerable<ListSortingModel>? sorters,
         int skip, int take, CancellationToken cancellationToken = default)
     {
         var allowed = filter?.AllowedAccessGroupIds?.Select(id => (long?)id).ToList();
         var withoutGroup = filter?.IncludeSubscriptionsWithoutAccessGroup ?? false;
-        return _database.QueryAsync<EventSubscription, ListItemsResult<EventSubscriptionListItem>>(q => q
+        var page = await _database.QueryAsync<EventSubscription, ListItemsResult<EventSubscriptionListItem>>(q => q
                 .Where(s => allowed == null || allowed.Contains(s.AccessGroupId) || (withoutGroup && s.AccessGroupId == null))
                 .Search(filter?.SearchTerm, s => s.Name, s => s.Description, s => s.Author)
                 .Filter(filter, Fields)
@@ -52,10 +55,37 @@ public class EventSubscriptionListService : IEventSubscriptionListService
                     CreatedOn = s.CreatedOn,
                     ModifiedOn = s.ModifiedOn,
                     EventType = s.InternalEventMessageName,
+                    ObservableEntityId = s.ObservableEntityId.ToString()!,
+                    ObservableEntityStatusName = s.ObservableEntityStatus.ToString()!,
+                    HandlerType = s.HandlerType.ToString(),
+                    HandlerEntityId = s.ActionEntityId.ToString()!,
                 })
                 .ToPageAsync(skip, take),
             user: _user, cancellationToken: cancellationToken);
+        foreach (var item in page.Items)
+        {
+            item.ObservableEntityStatusName = StatusName(item.EventType, item.ObservableEntityStatusName);
+            item.HandlerType = item.HandlerType switch
+            {
+                nameof(EventHandlerTypes.WorkItem) => "StartWorkItem",
+                nameof(EventHandlerTypes.Workflow) => "StartWorkflow",
+                _ => item.HandlerType,
+            };
+        }
+
+        return page;
     }
+
+    /// <summary>
+    /// The name of a status code in the status enum of the message's entity.
+    /// </summary>
+    private static string StatusName(string messageName, string? code) => !int.TryParse(code, out var value) ? code! : messageName switch
+    {
+        "WorkStateChangedMessage" => ((WorkStatus)value).ToString(),
+        "WorkflowStateChangedMessage" => ((WorkflowStatuses)value).ToString(),
+        "DataQueueStateChangedMessage" => ((DataQueueStatus)value).ToString(),
+        _ => code,
+    };
 
     public async IAsyncEnumerable<EventSubscriptionListItem> StreamAsync(EventSubscriptionListFilter? filter, IEnumerable<ListSortingModel>? sorters)
     {

@@ -21,6 +21,21 @@ public class EventSubscriptionModelEdit
     public EventHandlerTypes HandlerType { get; set; }
 
     /// <summary>
+    /// Id of the observed entity, as text that parses as a long.
+    /// </summary>
+    public string? ObservableEntityId { get; set; }
+
+    /// <summary>
+    /// The status code that fires the subscription.
+    /// </summary>
+    public int? ObservableEntityStatus { get; set; }
+
+    /// <summary>
+    /// Id of the entity the handler starts, as text that parses as a long.
+    /// </summary>
+    public string? ActionEntityId { get; set; }
+
+    /// <summary>
     /// Settings of the handler, by name.
     /// </summary>
     public Dictionary<string, object> HandlerConfiguration { get; set; } = new();

@@ -1,7 +1,9 @@
 namespace EVVIVIO.Master.EventHandling.Contracts.Models;
 
 /// <summary>
-/// Kinds of entities an event subscription observes.
+/// Kinds of entities an event subscription observes. The work of a work definition, the runs of a
+/// workflow and the items of a data queue each have one value; DataQueueWork and TransactionItem
+/// (work) and DataQueueItem (data queue) are other spellings of it.
 /// </summary>
 public enum ObservableEntityTypes
 {
@@ -9,7 +11,7 @@ public enum ObservableEntityTypes
     Workflow,
     WorkDefinition,
     DataQueue,
-    DataQueueWork,
-    DataQueueItem,
-    TransactionItem,
+    DataQueueWork = WorkDefinition,
+    DataQueueItem = DataQueue,
+    TransactionItem = WorkDefinition,
 }

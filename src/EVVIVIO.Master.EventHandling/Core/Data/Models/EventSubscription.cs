@@ -23,6 +23,21 @@ public class EventSubscription : IEntity, IRestrictedEntity
     public EventHandlerTypes HandlerType { get; set; }
 
     /// <summary>
+    /// The observed entity (a work definition, a workflow schema or a data queue, by the message).
+    /// </summary>
+    public long? ObservableEntityId { get; set; }
+
+    /// <summary>
+    /// The status code (of the observed entity's status enum) that fires the subscription.
+    /// </summary>
+    public int? ObservableEntityStatus { get; set; }
+
+    /// <summary>
+    /// The entity the handler starts (a work definition or a workflow schema).
+    /// </summary>
+    public long? ActionEntityId { get; set; }
+
+    /// <summary>
     /// The handler's settings as JSON.
     /// </summary>
     public string HandlerConfiguration { get; set; } = string.Empty;
