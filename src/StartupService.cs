@@ -35,6 +35,8 @@ public class StartupService : IHostedService
             // Passes CancellationToken.None, so host shutdown during startup does not abort the
             // subscription refresh.
             await eventBus.RefreshInternalSubscriptionsAsync(CancellationToken.None);
+            // Events left Pending by the last stop are handled in the background.
+            _ = Task.Run(() => eventBus.HandlePendingEventsAsync(CancellationToken.None));
         }
     }
 

@@ -2,6 +2,7 @@ using EVVIVIO.Master.BusinessLogic.Abstractions.Services.EventHandling;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.EventHandling.Abstractions.Enums;
+using EVVIVIO.Master.EventHandling.Abstractions.Services;
 using EVVIVIO.Master.EventHandling.Core.Data.Models;
 using Master.Models.EventHandling.Response;
 using Microsoft.EntityFrameworkCore;
@@ -15,7 +16,7 @@ namespace EVVIVIO.Master.EventHandling.Services;
 /// <summary>
 /// The received events with the runs of their handlers.
 /// </summary>
-public class EventLogService(IMasterDatabaseFactory databaseFactory) : IEventLogService
+public class EventLogService(IMasterDatabaseFactory databaseFactory, IEventBus? eventBus = null) : IEventLogService
 {
     public async Task<EventLogDetailsResponse?> GetByIdAsync(long id)
     {
@@ -41,27 +42,34 @@ public class EventLogService(IMasterDatabaseFactory databaseFactory) : IEventLog
 
     /// <summary>
     /// Puts a failed event back to Pending (its error cleared) and counts a retry on each of its
-    /// failed handler runs.
+    /// failed handler runs; the event bus then runs those handlers again.
     /// </summary>
-    public Task RetryAsync(long id) => databaseFactory.RunInTransactionAsync(async db =>
+    public async Task RetryAsync(long id)
     {
-        var log = await db.FindAsync<EventLog>(l => l.Id == id, q => q.Include(l => l.HandlerLogs))
-                  ?? throw new ItemNotFoundException($"Event log {id} not found");
-        if (log.Status != EventStatus.Failed)
+        await databaseFactory.RunInTransactionAsync(async db =>
         {
-            throw new InvalidOperationException($"Event log {id} has not failed");
-        }
+            var log = await db.FindAsync<EventLog>(l => l.Id == id, q => q.Include(l => l.HandlerLogs))
+                      ?? throw new ItemNotFoundException($"Event log {id} not found");
+            if (log.Status != EventStatus.Failed)
+            {
+                throw new InvalidOperationException($"Event log {id} has not failed");
+            }
 
-        log.Status = EventStatus.Pending;
-        log.Error = null;
-        log.ProcessedDate = null;
-        foreach (var handler in log.HandlerLogs.Where(h => h.Status == EventHandlerStatuses.Failed))
+            log.Status = EventStatus.Pending;
+            log.Error = null;
+            log.ProcessedDate = null;
+            foreach (var handler in log.HandlerLogs.Where(h => h.Status == EventHandlerStatuses.Failed))
+            {
+                handler.RetryCount++;
+            }
+
+            await db.CommitAsync();
+        });
+        if (eventBus != null)
         {
-            handler.RetryCount++;
+            _ = Task.Run(() => eventBus.HandlePendingEventsAsync(CancellationToken.None));
         }
-
-        await db.CommitAsync();
-    });
+    }
 
     /// <summary>
     /// Records a system event (its entity as JSON, the message and caller side as metadata) as handled.

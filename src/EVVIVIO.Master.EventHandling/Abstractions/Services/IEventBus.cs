@@ -9,4 +9,10 @@ public interface IEventBus
     /// Reloads the active subscriptions to internal events.
     /// </summary>
     Task RefreshInternalSubscriptionsAsync(CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Handles the Pending events (retried, or left by a stop): runs their handlers that have not
+    /// succeeded yet.
+    /// </summary>
+    Task HandlePendingEventsAsync(CancellationToken cancellationToken);
 }
