@@ -1,0 +1,78 @@
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Npgsql;
+
+namespace Master.Tests.Mvc;
+
+/// <summary>
+/// The event subscription Create screen (feature EventSubscriptions on) is the wizard, whose last
+/// step stores the subscription.
+/// </summary>
+[Collection("Database")]
+public sealed class EventSubscriptionScreenTests : IDisposable
+{
+    private readonly string _connection = new NpgsqlConnectionStringBuilder(
+        Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
+        ?? "Host=localhost;Username=master;Password=master") { Database = "master_event_screen_tests" }.ConnectionString;
+    private readonly TestServer _server;
+    private readonly Dictionary<string, string> _cookies = [];
+
+    public EventSubscriptionScreenTests() => _server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
+        .UseEnvironment("Development")
+        .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ConnectionStrings:DefaultConnection"] = _connection,
+            ["Quartz:quartz.scheduler.instanceName"] = nameof(EventSubscriptionScreenTests),
+            ["FeatureManagement:EventSubscriptions"] = "true",
+        })));
+
+    public void Dispose() => _server.Dispose();
+
+    [Fact]
+    public async Task TheCreateScreenIsTheWizardAndItsLastStepStoresTheSubscription()
+    {
+        var login = await Send(HttpMethod.Get, "/Identity/Account/Login");
+        await Request(HttpMethod.Post, "/Identity/Account/Login", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!",
+            ["__RequestVerificationToken"] = Regex.Match(login, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value,
+        }));
+        var name = $"wizard-{Guid.NewGuid():N}";
+
+        var page = await Send(HttpMethod.Get, "/EventSubscriptions/Create");
+        var finished = await Request(HttpMethod.Post, "/EventSubscriptions/WizardFinish", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["WizardId"] = Regex.Match(page, "name=\"WizardId\" value=\"([^\"]+)\"").Groups[1].Value, ["CurrentStepIndex"] = "2",
+            ["Data.Name"] = name, ["Data.IsActive"] = "true", ["Data.ObservableEntityType"] = "DataQueue", ["Data.ObservableEntityId"] = "7",
+            ["Data.ObservableEntityStatus"] = "0", ["Data.HandlerType"] = "StartWorkItem", ["Data.ActionEntityId"] = "9",
+        }));
+
+        Assert.Contains("name=\"Data.Name\"", page);
+        Assert.DoesNotContain("name=\"NavigationUrl\"", page);
+        Assert.Equal("/EventSubscriptions", finished.Headers.GetValues("HX-Redirect").Single());
+        await using var db = new NpgsqlConnection(_connection);
+        await db.OpenAsync();
+        await using var query = new NpgsqlCommand(
+            "select \"InternalEventMessageName\" || ' ' || \"ObservableEntityId\" || ' ' || \"ActionEntityId\" from \"EventSubscription\" where \"Name\" = @name", db);
+        query.Parameters.AddWithValue("name", name);
+        Assert.Equal("DataQueueStateChangedMessage 7 9", await query.ExecuteScalarAsync());
+    }
+
+    private async Task<string> Send(HttpMethod method, string url) =>
+        await (await Request(method, url, null)).Content.ReadAsStringAsync();
+
+    private async Task<HttpResponseMessage> Request(HttpMethod method, string url, HttpContent? content)
+    {
+        var request = new HttpRequestMessage(method, url) { Content = content };
+        if (_cookies.Count > 0) request.Headers.Add("Cookie", string.Join("; ", _cookies.Select(c => $"{c.Key}={c.Value}")));
+        var response = await _server.CreateClient().SendAsync(request);
+        foreach (var cookie in response.Headers.TryGetValues("Set-Cookie", out var set) ? set : [])
+        {
+            var pair = cookie.Split(';')[0].Split('=', 2);
+            _cookies[pair[0]] = pair[1];
+        }
+        return response;
+    }
+}
