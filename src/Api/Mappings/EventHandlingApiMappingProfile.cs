@@ -63,7 +63,9 @@ internal sealed class EventHandlingApiMappingProfile : Profile
             .ForMember(dest => dest.ObservableEntityType,
                 opt => opt.MapFrom(src => ToObservableEntityType(src.InternalEventMessageName)))
             .ForMember(dest => dest.ActionParameters,
-                opt => opt.MapFrom(src => GetActionParameters(src.HandlerConfiguration)));
+                opt => opt.MapFrom(src => GetActionParameters(src.HandlerConfiguration)))
+            .ForMember(dest => dest.HandlerType,
+                opt => opt.MapFrom(src => ToHandlerActionType(src.HandlerType)));
 
         CreateMap<EventSubscriptionModelEdit, ViewModels.EventSubscription.EventSubscriptionDeleteViewModel>();
 
@@ -123,8 +125,7 @@ internal sealed class EventHandlingApiMappingProfile : Profile
     }
 
     /// <summary>
-    /// Each message name has one member in ToObservableEntityType; the other spellings of a kind
-    /// (those the API validation and the screens use) map here too. A subscription stored with a
+    /// This and ToObservableEntityType must stay exact inverses. A subscription stored with a
     /// message name missing from the reverse switch can be saved but then throws when mapped back
     /// to a response or update request.
     /// </summary>
@@ -132,9 +133,9 @@ internal sealed class EventHandlingApiMappingProfile : Profile
     {
         return observableEntityType switch
         {
-            ObservableEntityTypes.TransactionItem or ObservableEntityTypes.DataQueueWork or ObservableEntityTypes.WorkDefinition => "WorkStateChangedMessage",
+            ObservableEntityTypes.TransactionItem => "WorkStateChangedMessage",
             ObservableEntityTypes.Workflow => "WorkflowStateChangedMessage",
-            ObservableEntityTypes.DataQueueItem or ObservableEntityTypes.DataQueue => "DataQueueStateChangedMessage",
+            ObservableEntityTypes.DataQueueItem => "DataQueueStateChangedMessage",
             _ => throw new ArgumentOutOfRangeException(nameof(observableEntityType), observableEntityType, null)
         };
     }
@@ -197,6 +198,8 @@ internal sealed class EventHandlingApiMappingProfile : Profile
         {
             EventHandlerActionTypes.Procedure => EventHandlerTypes.Procedure,
             EventHandlerActionTypes.Http => EventHandlerTypes.Http,
+            EventHandlerActionTypes.StartWorkItem => EventHandlerTypes.WorkItem,
+            EventHandlerActionTypes.StartWorkflow => EventHandlerTypes.Workflow,
             _ => throw new ArgumentOutOfRangeException(nameof(actionType), actionType, null)
         };
     }
@@ -207,6 +210,8 @@ internal sealed class EventHandlingApiMappingProfile : Profile
         {
             EventHandlerTypes.Procedure => EventHandlerActionTypes.Procedure,
             EventHandlerTypes.Http => EventHandlerActionTypes.Http,
+            EventHandlerTypes.WorkItem => EventHandlerActionTypes.StartWorkItem,
+            EventHandlerTypes.Workflow => EventHandlerActionTypes.StartWorkflow,
             _ => throw new ArgumentOutOfRangeException(nameof(handlerType), handlerType, null)
         };
     }
