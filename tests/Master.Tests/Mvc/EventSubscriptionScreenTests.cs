@@ -15,7 +15,7 @@ public sealed class EventSubscriptionScreenTests : IDisposable
 {
     private readonly string _connection = new NpgsqlConnectionStringBuilder(
         Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-        ?? "Host=localhost;Username=master;Password=master") { Database = "master_event_screen_tests" }.ConnectionString;
+        ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("event_screen") }.ConnectionString;
     private readonly TestServer _server;
     private readonly Dictionary<string, string> _cookies = [];
 

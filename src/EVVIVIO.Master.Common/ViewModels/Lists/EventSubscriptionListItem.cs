@@ -20,7 +20,7 @@ public class EventSubscriptionListItem
     /// <summary>
     /// The internal message the subscription listens to (such as "WorkStateChangedMessage").
     /// </summary>
-    [ColumnDefinition(Visible = false)]
+    [ColumnDefinition]
     public string EventType { get; set; }
 
     [ColumnDefinition]
@@ -29,26 +29,26 @@ public class EventSubscriptionListItem
     /// <summary>
     /// The action's name (such as "StartWorkflow").
     /// </summary>
-    [ColumnDefinition(Visible = false)]
+    [ColumnDefinition]
     public string HandlerType { get; set; }
 
     [ColumnDefinition]
     public string AccessGroup { get; set; }
 
     [ColumnDefinition]
-    public string ServiceField { get; set; }
+    public DateTime CreatedOn { get; set; }
 
     [ColumnDefinition]
-    public DateTime CreatedOn { get; set; }
+    public DateTime? ModifiedOn { get; set; }
+
+    [ColumnDefinition]
+    public string ServiceField { get; set; }
 
     [ColumnDefinition(Visible = false)]
     public string ObservableEntityId { get; set; }
 
     [ColumnDefinition(Visible = false)]
     public string ObservableEntityStatusName { get; set; }
-
-    [ColumnDefinition]
-    public DateTime? ModifiedOn { get; set; }
 
     [ColumnDefinition(Visible = false)]
     public string HandlerEntityId { get; set; }
