@@ -2,7 +2,14 @@ using System.Net;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.Models.Idp.Entities;
+using EVVIVIO.Master.Common.UserAuth;
+using EVVIVIO.Master.EventHandling.Core.Data.Models;
+using EVVIVIO.Master.IDP.Core.Models.Entities;
+using EVVIVIO.Master.Infrastructure;
 using EVVIVIO.Master.Infrastructure.Database;
+using EVVIVIO.Master.Workflows.Core.Data.Models;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
@@ -35,6 +42,8 @@ public sealed class ListPagesTests : IDisposable
             {
                 ["ConnectionStrings:DefaultConnection"] = connection.ConnectionString,
                 ["Quartz:quartz.scheduler.instanceName"] = nameof(ListPagesTests),
+                ["FeatureManagement:EventSubscriptions"] = "true",
+                ["FeatureManagement:Idp"] = "true",
             })));
         _client = _server.CreateClient();
     }
@@ -84,12 +93,32 @@ public sealed class ListPagesTests : IDisposable
             var queue = new WorkQueue { Name = "wq-" + tag, Description = "wq-desc-" + tag, CreatedOn = now };
             var project = new RpaProject { Name = "pr-" + tag, CreatedOn = now };
             var work = new WorkDefinition { Name = "wd-" + tag, Description = "wd-desc-" + tag, Project = project, WorkQueue = queue };
-            var dataQueue = new DataQueue { Name = "dq-" + tag, CreatedOn = now };
-            db.AddRange(new Host { Name = "host-" + tag, Description = "host-desc-" + tag, Key = Guid.NewGuid(), CreatedOn = now, Version = "1.2" },
+            var dataQueue = new DataQueue { Name = "dq-" + tag, Description = "dq-desc-" + tag, CreatedOn = now };
+            var host = new Host { Name = "host-" + tag, Description = "host-desc-" + tag, Key = Guid.NewGuid(), CreatedOn = now, Version = "1.2" };
+            var agent = new Agent { Name = "agent-" + tag, Host = host, Key = Guid.NewGuid(), CreatedOn = now };
+            var license = new RobotLicense { Name = "lic-" + tag, LicenseUid = "uid-" + tag, ExpirationDateStart = now, ExpirationDateEnd = now };
+            var workItem = new WorkItem { WorkDefinition = work, WorkQueue = queue, Agent = agent, AgentVersion = "ver-" + tag, CreationTime = now };
+            var workflow = new WorkflowSchema { Name = "wf-" + tag, Description = "wf-desc-" + tag, ActivitySequence = "[]", CreatedOn = now };
+            var history = new WorkflowHistory { Id = Guid.NewGuid(), WorkflowSchema = workflow, StartTime = now, Comment = "wh-comment-" + tag };
+            db.AddRange(host, agent, workItem,
                 new RpaProjectTemplate { Name = "tpl-" + tag, CreatedBy = "author-" + tag, TemplateType = default, CreatedOn = now },
-                new RobotLicense { Name = "lic-" + tag, LicenseUid = "uid-" + tag, ExpirationDateStart = now, ExpirationDateEnd = now },
-                new WorkItem { WorkDefinition = work, WorkQueue = queue, AgentVersion = "ver-" + tag, CreationTime = now },
-                new DataQueueItem { Queue = dataQueue, Reference = "ref-" + tag, Comment = "comment-" + tag, CreationTime = now });
+                new DataQueueItem { Queue = dataQueue, Reference = "ref-" + tag, Comment = "comment-" + tag, CreationTime = now },
+                new MasterAppUser { UserName = "user-" + tag, Email = "mail-" + tag + "@example.org" },
+                new UserStatusHistory { UserId = "u-" + tag, UserName = "hist-" + tag, ActionTime = now, IsEnabled = true, Comment = "hist-comment-" + tag },
+                new AuditLogLine { User = "audit-" + tag, Section = "section-" + tag, ActionTime = now, Comment = "audit-comment-" + tag },
+                new AccessGroup { Name = "ag-" + tag, Description = "ag-desc-" + tag, CreatedOn = now },
+                new Dependency { Name = "dep-" + tag, Description = "dep-desc-" + tag, FileType = "Zip", CreatedOn = now },
+                new EFNugetDependency { Name = "nuget-" + tag, Description = "nuget-desc-" + tag, CreatedOn = now },
+                new EventSubscription { Name = "es-" + tag, Description = "es-desc-" + tag, Author = "es-author-" + tag, IsActive = true, CreatedOn = now },
+                new IdpProcess { Name = "idp-" + tag, Template = new IdpTemplate { Name = "idpt-" + tag, Description = "idpt-desc-" + tag, CreatedOn = now }, CreatedOn = now },
+                new LicenseUtilization { RobotLicense = license, WorkDefinition = work, LicenseRequester = "agent-" + tag, UtilizeStartTime = now },
+                new MailAccountSettings { Name = "mail-" + tag, Description = "mail-desc-" + tag, CreatedOn = now },
+                new RpaParameter { Key = "key-" + tag, Description = "par-desc-" + tag, Value = "val-" + tag, CreatedOn = now },
+                new MasterAppRole("role-" + tag) { NormalizedName = "ROLE-" + tag },
+                new ScheduleDefinition { Name = "sd-" + tag, ScheduleMode = ScheduleMode.Cron, CronExpression = "0 0 * * *", CalendarStartTimes = "", CreatedOn = now },
+                new UserGroup { Name = "ug-" + tag, Description = "ug-desc-" + tag },
+                new WorkflowLog { WorkflowInstance = history, ActivityId = Guid.NewGuid(), ActivityName = "act-" + tag, StartTime = now, Comment = "wl-comment-" + tag },
+                new WorkItemLog { WorkItem = workItem, Time = now, Message = "log-" + tag });
             await db.SaveChangesAsync();
             dataQueueId = dataQueue.Id;
         }
@@ -109,6 +138,28 @@ public sealed class ListPagesTests : IDisposable
             ("/WorkDefinitions/ExportToCsv", "workDefinitions", new() { ["Name"] = "wd-" + tag, ["Description"] = "wd-desc-" + tag, ["Project"] = "pr-" + tag, ["Queue"] = "wq-" + tag }),
             ("/WorkItems/ExportToCsv", "workItems", new() { ["WorkDefinition"] = "wd-" + tag, ["Queue"] = "wq-" + tag, ["AgentVersion"] = "ver-" + tag }),
             ($"/QueueItems/ExportToCsv?dataQueueId={dataQueueId}", "queueItems", new() { ["Reference"] = "ref-" + tag, ["Comment"] = "comment-" + tag }),
+            ("/HostFacades/ExportToCsv", "hostFacades", new() { ["Host"] = "host-" + tag, ["Agents"] = "agent-" + tag, ["Version"] = "1.2" }),
+            ("/Agents/ExportToCsv", "agents", new() { ["Agent"] = "agent-" + tag, ["Host"] = "host-" + tag }),
+            ("/Admin/ExportToCsv", "admin", new() { ["Name"] = "user-" + tag, ["Email"] = "mail-" + tag + "@example.org" }),
+            ("/AdminHistory/ExportToCsv", "adminHistory", new() { ["Name"] = "hist-" + tag, ["Status"] = "Active", ["Comment"] = "hist-comment-" + tag }),
+            ("/Audit/ExportToCsv", "audit", new() { ["User"] = "audit-" + tag, ["Section"] = "section-" + tag, ["Comment"] = "audit-comment-" + tag }),
+            ("/AccessGroups/ExportToCsv", "accessGroups", new() { ["Name"] = "ag-" + tag, ["Description"] = "ag-desc-" + tag }),
+            ("/Dependencies/ExportToCsv", "dependencies", new() { ["Name"] = "dep-" + tag, ["FileType"] = "Zip" }),
+            ("/NugetDependencies/ExportToCsv", "nugetDependencies", new() { ["Name"] = "nuget-" + tag, ["Description"] = "nuget-desc-" + tag }),
+            ("/EventSubscriptions/ExportToCsv", "eventSubscriptions", new() { ["Name"] = "es-" + tag, ["Author"] = "es-author-" + tag, ["IsActive"] = "True" }),
+            ("/IdpProcesses/ExportToCsv", "idpProcesses", new() { ["Name"] = "idp-" + tag, ["TotalFilesCount"] = "0" }),
+            ("/IdpTemplates/ExportToCsv", "idpTemplates", new() { ["Name"] = "idpt-" + tag, ["Description"] = "idpt-desc-" + tag }),
+            ("/LicenseUtilization/ExportToCsv", "licenseUtilization", new() { ["LicenseUID"] = "uid-" + tag, ["LicenseRequester"] = "agent-" + tag, ["WorkDefentionName"] = "wd-" + tag }),
+            ("/MailAccounts/ExportToCsv", "mailAccounts", new() { ["Name"] = "mail-" + tag, ["Description"] = "mail-desc-" + tag }),
+            ("/Queues/ExportToCsv", "queues", new() { ["Name"] = "dq-" + tag, ["Description"] = "dq-desc-" + tag }),
+            ("/RpaParameters/ExportToCsv", "rpaParameters", new() { ["Key"] = "key-" + tag, ["Description"] = "par-desc-" + tag, ["Value"] = "val-" + tag }),
+            ("/Roles/ExportToCsv", "roles", new() { ["Name"] = "role-" + tag, ["NormalizedName"] = "ROLE-" + tag }),
+            ("/ScheduleTypes/ExportToCsv", "scheduleTypes", new() { ["Name"] = "sd-" + tag, ["ScheduleMode"] = "Cron" }),
+            ("/UserGroupFacades/ExportToCsv", "userGroupFacades", new() { ["Name"] = "ug-" + tag, ["Description"] = "ug-desc-" + tag, ["IsActiveDirectoryGroup"] = "False" }),
+            ("/WorkflowSchemas/ExportToCsv", "workflowSchemas", new() { ["Name"] = "wf-" + tag, ["Description"] = "wf-desc-" + tag }),
+            ("/WorkflowHistories/ExportToCsv", "workflowHistories", new() { ["WorkflowName"] = "wf-" + tag, ["Message"] = "wh-comment-" + tag }),
+            ("/WorkflowLogs/ExportToCsv", "workflowLogs", new() { ["WorkflowName"] = "wf-" + tag, ["ActivityName"] = "act-" + tag, ["Comment"] = "wl-comment-" + tag }),
+            ("/WorkItemLogs/ExportToCsv", "workItemLogs", new() { ["Message"] = "log-" + tag, ["WorkDefinition"] = "wd-" + tag, ["Project"] = "pr-" + tag, ["Agent"] = "agent-" + tag }),
         };
         foreach (var (path, listName, values) in exports)
         {

@@ -20,7 +20,7 @@ public class EventSubscriptionListItem
     /// <summary>
     /// The internal message the subscription listens to (such as "WorkStateChangedMessage").
     /// </summary>
-    [ColumnDefinition(Visible = false)]
+    [ColumnDefinition]
     public string EventType { get; set; }
 
     [ColumnDefinition]
@@ -29,7 +29,7 @@ public class EventSubscriptionListItem
     /// <summary>
     /// The action's name (such as "StartWorkflow").
     /// </summary>
-    [ColumnDefinition(Visible = false)]
+    [ColumnDefinition]
     public string HandlerType { get; set; }
 
     [ColumnDefinition]
