@@ -40,6 +40,14 @@ public class SchedulerListService : ISchedulerListService
         return _databaseFactory.QueryAsync<Scheduler, ListItemsResult<SchedulerListItem>>(q => q
             .Where(s => filters == null || filters.AccessGroup == null || s.AccessGroupId == filters.AccessGroup)
             .Where(s => accessGroups.Count == 0 || (s.AccessGroupId != null && accessGroups.Contains(s.AccessGroupId.Value)))
+            // On the schedulers themselves: the database does not filter the rows made of them.
+            .Search(filters?.SearchTerm, s => s.WorkDefinition!.Name, s => s.ScheduleDefinition.Name)
+            .Filter(filters, new Dictionary<string, string>
+            {
+                ["WorkDefinition"] = "WorkDefinitionId",
+                ["ScheduleDefinition"] = "ScheduleDefinitionId",
+                ["WorkflowSchema"] = "WorkflowSchemaId",
+            })
             .Select(s => new SchedulerListItem
             {
                 Id = s.Id,
@@ -52,12 +60,6 @@ public class SchedulerListService : ISchedulerListService
                 AccessGroup = s.AccessGroup == null ? null : new IdNameItem(s.AccessGroup.Id, s.AccessGroup.Name),
                 CreatedOn = s.CreatedOn,
                 ModifiedOn = s.ModifiedOn,
-            })
-            .Search(filters?.SearchTerm, s => s.WorkDefinition.Name, s => s.ScheduleDefinition.Name)
-            .Filter(filters, new Dictionary<string, string>
-            {
-                ["WorkDefinition"] = "WorkDefinition.Id",
-                ["ScheduleDefinition"] = "ScheduleDefinition.Id",
             })
             .Sort(sorters, nameof(SchedulerListItem.Id), true, new Dictionary<string, string>
             {
