@@ -69,6 +69,48 @@ public sealed class ListPagesTests : IDisposable
         Assert.Equal(name, json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("agent").GetProperty("name").GetString());
     }
 
+    [Fact]
+    public async Task AStoredFilterSetGivesTheAgentsListItsRows()
+    {
+        var name = $"filter-host-{Guid.NewGuid():N}";
+        var host = new Host { Name = name, Key = Guid.NewGuid(), CreatedOn = DateTime.UtcNow };
+        await using (var db = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync())
+        {
+            db.Add(host);
+            db.Add(new Agent { Name = $"{name}-on", Key = Guid.NewGuid(), CreatedOn = DateTime.UtcNow, Host = host });
+            db.Add(new Agent { Name = $"{name}-off", Key = Guid.NewGuid(), CreatedOn = DateTime.UtcNow });
+            await db.SaveChangesAsync();
+        }
+
+        var login = await SendAsync(HttpMethod.Get, "/Identity/Account/Login");
+        await SendAsync(HttpMethod.Post, "/Identity/Account/Login", new()
+        {
+            ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = TokenOf(login),
+        });
+
+        // The filter panel stores the set as the form of Filters/Update, then reads it back by its id.
+        var id = await SendAsync(HttpMethod.Post, "/Filters/Update", new()
+        {
+            ["FilterSet.Name"] = name, ["FilterSet.ListName"] = "Agents", ["FilterSet.SearchTerm"] = name,
+            ["FilterSet.CustomFilters[0].FieldId"] = "Host", ["FilterSet.CustomFilters[0].ValueType"] = "List",
+            ["FilterSet.CustomFilters[0].FilterElement"] = "Host", ["FilterSet.CustomFilters[0].Value"] = host.Id.ToString(),
+        });
+        using var stored = JsonDocument.Parse(await SendAsync(HttpMethod.Get, $"/Filters/GetStoredFilterById?id={id}&listName=Agents"));
+        var set = stored.RootElement.GetProperty("filterSet");
+        var condition = set.GetProperty("customFilters").EnumerateArray().Single();
+
+        var list = await SendAsync(HttpMethod.Post, "/Agents/List", new()
+        {
+            ["Page"] = "1", ["Size"] = "5", ["FiltersSet.ListName"] = "Agents", ["FiltersSet.SearchTerm"] = set.GetProperty("searchTerm").GetString()!,
+            ["FiltersSet.CustomFilters[0].FieldId"] = condition.GetProperty("fieldId").GetString()!,
+            ["FiltersSet.CustomFilters[0].ValueType"] = condition.GetProperty("valueType").ToString(),
+            ["FiltersSet.CustomFilters[0].FilterElement"] = condition.GetProperty("filterElement").ToString(),
+            ["FiltersSet.CustomFilters[0].Value"] = condition.GetProperty("value").GetString()!,
+        });
+        using var json = JsonDocument.Parse(list);
+        Assert.Equal($"{name}-on", json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("agent").GetProperty("name").GetString());
+    }
+
     private static string TokenOf(string page) => Token.Match(page).Groups[1].Value;
 
     /// <summary>

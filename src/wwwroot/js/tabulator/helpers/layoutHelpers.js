@@ -812,7 +812,8 @@ class TableLayoutConstructor {
             paginationInitialPage: paginationConfig?.page ?? 1,
             paginationSizeSelector: [10, 20, 50, 100],
             sortMode: 'remote',
-            initialSort: (sorters ?? []).filter(s => (tabulatorColumnDefinitions[listName] ?? []).some(c => c.field === s.field)),
+            initialSort: (sorters ?? []).filter(s => (tabulatorColumnDefinitions[listName] ?? []).some(c => c.field === s.field))
+                .map(s => ({ column: s.field, dir: s.dir })),
             ajaxURL: `/${controllerOf(listName)}/List${query ?? ''}`,
             ajaxRequestFunc: (url, config, params) => postListRequest(url, params, table, listName)
         });
