@@ -48,6 +48,14 @@ public class SchedulerListService : ISchedulerListService
         var list = await _databaseFactory.QueryAsync<Scheduler, ListItemsResult<SchedulerListItem>>(q => q
             .Where(s => filters == null || filters.AccessGroup == null || s.AccessGroupId == filters.AccessGroup)
             .Where(s => accessGroups.Count == 0 || (s.AccessGroupId != null && accessGroups.Contains(s.AccessGroupId.Value)))
+            // On the schedulers themselves: the database does not filter the rows made of them.
+            .Search(filters?.SearchTerm, s => s.WorkDefinition!.Name, s => s.ScheduleDefinition.Name)
+            .Filter(filters, new Dictionary<string, string>
+            {
+                ["WorkDefinition"] = "WorkDefinitionId",
+                ["ScheduleDefinition"] = "ScheduleDefinitionId",
+                ["WorkflowSchema"] = "WorkflowSchemaId",
+            })
             .Select(s => new SchedulerListItem
             {
                 Id = s.Id,
@@ -60,12 +68,6 @@ public class SchedulerListService : ISchedulerListService
                 AccessGroup = s.AccessGroup == null ? null : new IdNameItem(s.AccessGroup.Id, s.AccessGroup.Name),
                 CreatedOn = s.CreatedOn,
                 ModifiedOn = s.ModifiedOn,
-            })
-            .Search(filters?.SearchTerm, s => s.WorkDefinition.Name, s => s.ScheduleDefinition.Name)
-            .Filter(filters, new Dictionary<string, string>
-            {
-                ["WorkDefinition"] = "WorkDefinition.Id",
-                ["ScheduleDefinition"] = "ScheduleDefinition.Id",
             })
             .Sort(byNextExecution ? null : sorters, nameof(SchedulerListItem.Id), true, sortFields)
             .ToPageAsync(byNextExecution ? 0 : skip, byNextExecution ? int.MaxValue : take), user: _user);
