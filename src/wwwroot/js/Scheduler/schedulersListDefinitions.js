@@ -1,4 +1,11 @@
-// The scheduler list: its rows link to their Edit and Delete pages.
+// The scheduler list: its rows link to their Edit and Delete pages, and its IsActive column is a
+// switch (schedulerService.js).
 class SchedulerListDefinitions {
-    constructor() { return new ListDefinitions('schedulers'); }
+    constructor() {
+        const definitions = new ListDefinitions('schedulers');
+        const columns = definitions.columns.bind(definitions);
+        definitions.columns = list => columns(list)
+            .map(c => c.field === 'isActive' ? { ...c, formatter: cell => SchedulerService.activeSwitch(cell) } : c);
+        return definitions;
+    }
 }
