@@ -8,6 +8,7 @@ using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.ViewModels.Lists;
+using EVVIVIO.Master.Workflows.Core.Data.Models;
 using Master.Common;
 using Microsoft.EntityFrameworkCore;
 
@@ -72,9 +73,17 @@ public class SchedulerListService : ISchedulerListService
             .Sort(byNextExecution ? null : sorters, nameof(SchedulerListItem.Id), true, sortFields)
             .ToPageAsync(byNextExecution ? 0 : skip, byNextExecution ? int.MaxValue : take), user: _user);
 
+        // The workflow schemas are not linked to the scheduler entity: their names are read by id.
+        var workflowIds = list.Items.Where(i => i.WorkflowDefinition != null).Select(i => i.WorkflowDefinition!.Id!.Value).ToList();
+        var workflowNames = workflowIds.Count == 0 ? [] : await _databaseFactory.QueryAsync<WorkflowSchema, Dictionary<long, string>>(
+            q => q.Where(w => workflowIds.Contains(w.Id)).ToDictionaryAsync(w => w.Id, w => w.Name), user: _user);
         foreach (var item in list.Items)
         {
             item.NextExecutionTime = await _schedulerService.GetNextExecutionTimeAsync(item.Id);
+            if (item.WorkflowDefinition != null)
+            {
+                item.WorkflowDefinition = new IdNameItem(item.WorkflowDefinition.Id, workflowNames.GetValueOrDefault(item.WorkflowDefinition.Id!.Value));
+            }
         }
 
         return byNextExecution

@@ -65,8 +65,10 @@ public class SchedulersApiTests(DatabaseFixture fixture)
         var own = new AccessGroup { Name = "v2-schedulers-own" };
         var other = new AccessGroup { Name = "v2-schedulers-other" };
         var definition = new ScheduleDefinition { Name = "hourly-for-scheduler-list", ScheduleMode = ScheduleMode.Cron, CronExpression = "0 * * * *", CalendarStartTimes = "" };
+        var workflow = new WorkflowSchema { Name = "workflow-for-scheduler-list", ActivitySequence = ActivitySequenceSerializer.Serialize(new ActivitySequenceModel()) };
         await factory.RunInTransactionAsync(async db =>
         {
+            db.Insert(workflow);
             db.Insert(own);
             db.Insert(other);
             db.Insert(definition);
@@ -74,7 +76,7 @@ public class SchedulersApiTests(DatabaseFixture fixture)
         });
         await factory.RunInTransactionAsync(async db =>
         {
-            db.Insert(new Scheduler { ScheduleDefinitionId = definition.Id, AccessGroupId = own.Id });
+            db.Insert(new Scheduler { ScheduleDefinitionId = definition.Id, AccessGroupId = own.Id, WorkflowSchemaId = workflow.Id });
             db.Insert(new Scheduler { ScheduleDefinitionId = definition.Id, AccessGroupId = other.Id });
             await db.CommitAsync();
         });
@@ -85,7 +87,8 @@ public class SchedulersApiTests(DatabaseFixture fixture)
 
         var list = (SchedulerListResponse)((OkObjectResult)await controller.List(new SchedulerListRequest { AccessGroupId = own.Id })).Value!;
 
-        Assert.Equal(own.Id, Assert.Single(list.Items).AccessGroupId);
+        var item = Assert.Single(list.Items);
+        Assert.Equal((own.Id, "workflow-for-scheduler-list"), (item.AccessGroupId, item.WorkflowDefinition!.Name));
     }
 
     [Fact]
