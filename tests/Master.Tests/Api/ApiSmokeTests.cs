@@ -3,10 +3,8 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
-using Microsoft.AspNetCore.Hosting;
+using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.Configuration;
-using Npgsql;
 
 namespace Master.Tests.Api;
 
@@ -16,22 +14,7 @@ namespace Master.Tests.Api;
 /// </summary>
 public sealed class ApiSmokeFixture : IDisposable
 {
-    public TestServer Server { get; }
-
-    public ApiSmokeFixture()
-    {
-        var connection = new NpgsqlConnectionStringBuilder(
-            Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-            ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("api_smoke") };
-        var builder = Program.CreateWebHostBuilder([])
-            .UseEnvironment("Development")
-            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
-            {
-                ["ConnectionStrings:DefaultConnection"] = connection.ConnectionString,
-                ["Quartz:quartz.scheduler.instanceName"] = nameof(ApiSmokeTests),
-            }));
-        Server = Master.Tests.Startup.ProgramFixture.Start(builder);
-    }
+    public TestServer Server { get; } = ProgramFixture.Start("api_smoke");
 
     public void Dispose() => Server.Dispose();
 }
@@ -40,14 +23,7 @@ public sealed class ApiSmokeFixture : IDisposable
 [Collection("Database")]
 public sealed class ApiSmokeTests(ApiSmokeFixture fixture) : IClassFixture<ApiSmokeFixture>
 {
-    private async Task<HttpClient> AdminClientAsync()
-    {
-        var client = fixture.Server.CreateClient();
-        var response = await client.PostAsJsonAsync("/api/TokenByBodyData", new { userName = "admin", password = "Admin123!" });
-        var token = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        return client;
-    }
+    private Task<HttpClient> AdminClientAsync() => ProgramFixture.ApiClientAsync(fixture.Server);
 
     [Fact]
     public async Task BearerTokenUserIsTheCurrentUser()

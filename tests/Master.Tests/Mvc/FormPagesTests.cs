@@ -1,8 +1,6 @@
 using System.Net;
-using System.Text.RegularExpressions;
-using Microsoft.AspNetCore.Hosting;
+using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.Configuration;
 using Npgsql;
 
 namespace Master.Tests.Mvc;
@@ -13,34 +11,26 @@ namespace Master.Tests.Mvc;
 [Collection("Database")]
 public sealed class FormPagesTests : IDisposable
 {
-    private readonly string _connection = new NpgsqlConnectionStringBuilder(
-        Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-        ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("form") }.ConnectionString;
-    private readonly TestServer _server;
-    private readonly Dictionary<string, string> _cookies = [];
+    private readonly TestServer _server = ProgramFixture.Start("form");
+    private readonly BrowserSession _browser;
 
-    public FormPagesTests() => _server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
-        .UseEnvironment("Development")
-        .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ConnectionStrings:DefaultConnection"] = _connection,
-            ["Quartz:quartz.scheduler.instanceName"] = nameof(FormPagesTests),
-        })));
+    public FormPagesTests() => _browser = new BrowserSession(_server);
 
     public void Dispose() => _server.Dispose();
 
     [Fact]
     public async Task AdministratorCreatesAnAgentGroupThroughItsForm()
     {
-        await Post("/Identity/Account/Login", new() { ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!" });
+        await _browser.AdminAsync();
         var name = $"form-{Guid.NewGuid():N}";
 
-        var page = await Send(HttpMethod.Get, "/AgentGroups/Create");
+        var page = await _browser.ReadAsync("/AgentGroups/Create");
         Assert.Contains("name=\"Name\"", page);
-        var saved = await Post("/AgentGroups/Create", new() { ["Id"] = "0", ["Name"] = name, ["Description"] = "made by the form" });
+        var saved = await _browser.PostAsync("/AgentGroups/Create", "/AgentGroups/Create", new() { ["Id"] = "0", ["Name"] = name, ["Description"] = "made by the form" });
 
+        Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
         Assert.Equal("/AgentGroups", saved.Headers.Location?.OriginalString);
-        await using var db = new NpgsqlConnection(_connection);
+        await using var db = new NpgsqlConnection(ProgramFixture.Connection("form"));
         await db.OpenAsync();
         await using var query = new NpgsqlCommand("select \"Description\" from \"AgentGroup\" where \"Name\" = @name", db);
         query.Parameters.AddWithValue("name", name);
@@ -50,37 +40,12 @@ public sealed class FormPagesTests : IDisposable
     [Fact]
     public async Task SettingsPageShowsTheValueItsControlStored()
     {
-        await Post("/Identity/Account/Login", new() { ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!" });
+        await _browser.AdminAsync();
         var limit = Random.Shared.Next(100, 10000).ToString();
 
-        Assert.True((await Request(HttpMethod.Get, "/Settings/UpdateCsvExportRecordsLimit?limit=" + limit, null)).IsSuccessStatusCode);
+        Assert.True((await _browser.SendAsync(HttpMethod.Get, "/Settings/UpdateCsvExportRecordsLimit?limit=" + limit)).IsSuccessStatusCode);
 
-        Assert.Contains($"id=\"csvExportRecordsLimit\" value=\"{limit}\"", await Send(HttpMethod.Get, "/Settings"));
-        Assert.Contains("/Settings/GetMaintenanceStatus", await Send(HttpMethod.Get, "/Maintenance"));
-    }
-
-    private async Task<HttpResponseMessage> Post(string url, Dictionary<string, string> fields)
-    {
-        var form = await Send(HttpMethod.Get, url);
-        fields["__RequestVerificationToken"] = Regex.Match(form, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        var response = await Request(HttpMethod.Post, url, new FormUrlEncodedContent(fields));
-        Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
-        return response;
-    }
-
-    private async Task<string> Send(HttpMethod method, string url) =>
-        await (await Request(method, url, null)).Content.ReadAsStringAsync();
-
-    private async Task<HttpResponseMessage> Request(HttpMethod method, string url, HttpContent? content)
-    {
-        var request = new HttpRequestMessage(method, url) { Content = content };
-        if (_cookies.Count > 0) request.Headers.Add("Cookie", string.Join("; ", _cookies.Select(c => $"{c.Key}={c.Value}")));
-        var response = await _server.CreateClient().SendAsync(request);
-        foreach (var cookie in response.Headers.TryGetValues("Set-Cookie", out var set) ? set : [])
-        {
-            var pair = cookie.Split(';')[0].Split('=', 2);
-            _cookies[pair[0]] = pair[1];
-        }
-        return response;
+        Assert.Contains($"id=\"csvExportRecordsLimit\" value=\"{limit}\"", await _browser.ReadAsync("/Settings"));
+        Assert.Contains("/Settings/GetMaintenanceStatus", await _browser.ReadAsync("/Maintenance"));
     }
 }

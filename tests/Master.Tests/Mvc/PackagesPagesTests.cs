@@ -1,13 +1,11 @@
 using System.IO.Compression;
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using Microsoft.AspNetCore.Hosting;
+using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.Configuration;
 using Npgsql;
 
 namespace Master.Tests.Mvc;
@@ -17,19 +15,7 @@ namespace Master.Tests.Mvc;
 /// </summary>
 public sealed class PackagesFixture : IDisposable
 {
-    public string Connection { get; } = new NpgsqlConnectionStringBuilder(
-        Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-        ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("packages") }.ConnectionString;
-
-    public TestServer Server { get; }
-
-    public PackagesFixture() => Server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
-        .UseEnvironment("Development")
-        .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ConnectionStrings:DefaultConnection"] = Connection,
-            ["Quartz:quartz.scheduler.instanceName"] = nameof(PackagesPagesTests),
-        })));
+    public TestServer Server { get; } = ProgramFixture.Start("packages");
 
     public void Dispose() => Server.Dispose();
 }
@@ -41,9 +27,8 @@ public sealed class PackagesFixture : IDisposable
 [Collection("Database")]
 public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<PackagesFixture>
 {
-    private static readonly Regex Token = new("name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
     private static readonly byte[] ProjectFile = Encoding.UTF8.GetBytes("<Project><Params /></Project>");
-    private readonly Dictionary<string, string> _cookies = [];
+    private readonly BrowserSession _browser = new(fixture.Server);
     private string _token = "";
 
     [Fact]
@@ -53,7 +38,7 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
 
         await PostAsync($"/ProjectVersions/Create/{projectId}", Form(("ProjectId", projectId), ("Version", "1.0.0"), ("EntryPoint", "main.evvivio")), ("FormFile", "main.evvivio", ProjectFile));
 
-        var download = await SendAsync(HttpMethod.Get, $"/ProjectVersions/Download?id={await ScalarAsync("select \"ActiveVersionId\" from \"RpaProject\" where \"Id\" = @id", projectId)}");
+        var download = await _browser.SendAsync(HttpMethod.Get, $"/ProjectVersions/Download?id={await ScalarAsync("select \"ActiveVersionId\" from \"RpaProject\" where \"Id\" = @id", projectId)}");
         Assert.EndsWith(".evvivio", download.Content.Headers.ContentDisposition?.FileName);
     }
 
@@ -188,14 +173,7 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
         return name;
     }
 
-    private async Task<HttpClient> ApiClientAsync()
-    {
-        var client = fixture.Server.CreateClient();
-        var response = await client.PostAsJsonAsync("/api/TokenByBodyData", new { userName = "admin", password = "Admin123!" });
-        var token = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        return client;
-    }
+    private Task<HttpClient> ApiClientAsync() => ProgramFixture.ApiClientAsync(fixture.Server);
 
     private async Task<string> ChoiceAsync(string lookup, string title) =>
         JsonDocument.Parse(await ReadAsync($"/Filters/{lookup}?searchTerm={title}")).RootElement.GetProperty("items").EnumerateArray()
@@ -206,7 +184,7 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
 
     private async Task<object?> ScalarAsync(string sql, object id)
     {
-        await using var db = new NpgsqlConnection(fixture.Connection);
+        await using var db = new NpgsqlConnection(ProgramFixture.Connection("packages"));
         await db.OpenAsync();
         await using var query = new NpgsqlCommand(sql, db);
         query.Parameters.AddWithValue("id", id);
@@ -217,12 +195,8 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
 
     private async Task SignInAsync()
     {
-        if (_cookies.Count == 0)
-        {
-            await ReadAsync("/Identity/Account/Login");
-            await PostAsync("/Identity/Account/Login", Form(("Input.Email", "admin"), ("Input.Password", "Admin123!")));
-            await ReadAsync("/Projects/Add");
-        }
+        await _browser.AdminAsync();
+        await ReadAsync("/Projects/Add");
     }
 
     /// <summary>
@@ -240,32 +214,17 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
             content = multipart;
         }
 
-        var response = await SendAsync(HttpMethod.Post, path, content);
+        var response = await _browser.SendAsync(HttpMethod.Post, path, content);
         Assert.True(response.StatusCode == HttpStatusCode.Redirect, $"{path}: {response.StatusCode} {await response.Content.ReadAsStringAsync()}");
     }
 
     private async Task<string> ReadAsync(string path, Dictionary<string, string>? form = null)
     {
         if (form != null) form["__RequestVerificationToken"] = _token;
-        var response = await SendAsync(form == null ? HttpMethod.Get : HttpMethod.Post, path, form == null ? null : new FormUrlEncodedContent(form));
+        var response = await _browser.SendAsync(form == null ? HttpMethod.Get : HttpMethod.Post, path, form == null ? null : new FormUrlEncodedContent(form));
         Assert.True(response.StatusCode == HttpStatusCode.OK, $"{path}: {response.StatusCode}");
         var text = await response.Content.ReadAsStringAsync();
-        var token = Token.Match(text);
-        if (token.Success) _token = token.Groups[1].Value;
+        if (BrowserSession.TokenOf(text) is { Length: > 0 } token) _token = token;
         return text;
-    }
-
-    private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, HttpContent? content = null)
-    {
-        var request = new HttpRequestMessage(method, path) { Content = content };
-        if (_cookies.Count > 0) request.Headers.Add("Cookie", string.Join("; ", _cookies.Select(c => $"{c.Key}={c.Value}")));
-        var response = await fixture.Server.CreateClient().SendAsync(request);
-        foreach (var cookie in response.Headers.TryGetValues("Set-Cookie", out var set) ? set : [])
-        {
-            var pair = cookie.Split(';')[0].Split('=', 2);
-            _cookies[pair[0]] = pair[1];
-        }
-
-        return response;
     }
 }

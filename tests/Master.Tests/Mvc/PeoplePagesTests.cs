@@ -1,8 +1,7 @@
 using System.Net;
-using System.Text.RegularExpressions;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.UserAuth;
-using Microsoft.AspNetCore.Hosting;
+using Master.Tests.Startup;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
@@ -16,33 +15,10 @@ namespace Master.Tests.Mvc;
 /// </summary>
 public sealed class PeoplePagesFixture : IDisposable
 {
-    public TestServer Server { get; }
+    public TestServer Server { get; } = Start("people");
 
-    public PeoplePagesFixture() => Server = Start("people");
-
-    /// <summary>The program on a fresh database named after the environment's with <paramref name="name"/> added, with more settings.</summary>
-    public static TestServer Start(string name, Dictionary<string, string?>? settings = null)
-    {
-        var connection = new NpgsqlConnectionStringBuilder(
-            Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-            ?? "Host=localhost;Database=master_tests;Username=master;Password=master");
-        connection.Database += "_" + name;
-        // A fresh database, so that what the program seeds at its start is seen.
-        using (var db = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(connection.ConnectionString) { Database = "postgres" }.ConnectionString))
-        {
-            db.Open();
-            new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{connection.Database}\" WITH (FORCE)", db).ExecuteNonQuery();
-        }
-        var values = new Dictionary<string, string?>
-        {
-            ["ConnectionStrings:DefaultConnection"] = connection.ConnectionString,
-            ["Quartz:quartz.scheduler.instanceName"] = name,
-        };
-        foreach (var (key, value) in settings ?? []) values[key] = value;
-        return Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
-            .UseEnvironment("Development")
-            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(values)));
-    }
+    /// <summary>The program on a fresh database of its own, with more settings.</summary>
+    public static TestServer Start(string name, Dictionary<string, string?>? settings = null) => ProgramFixture.Start(name, settings, fresh: true);
 
     /// <summary>A user made as the users screen makes one, with its id.</summary>
     public async Task<MasterAppUser> CreateUserAsync(string password, bool passwordChangeRequired = false, string? role = null)
@@ -61,9 +37,9 @@ public sealed class PeoplePagesFixture : IDisposable
 [Collection("Database")]
 public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture<PeoplePagesFixture>
 {
-    private async Task<PeopleSession> AdminAsync()
+    private async Task<BrowserSession> AdminAsync()
     {
-        var session = new PeopleSession(fixture.Server);
+        var session = new BrowserSession(fixture.Server);
         Assert.Equal(HttpStatusCode.Redirect, (await session.SignInAsync("admin", "Admin123!")).StatusCode);
         return session;
     }
@@ -78,7 +54,7 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
     public async Task UserToldToChangeThePasswordSetsANewOneAndGoesOn()
     {
         var user = await fixture.CreateUserAsync("Secret123!", passwordChangeRequired: true);
-        var session = new PeopleSession(fixture.Server);
+        var session = new BrowserSession(fixture.Server);
         await session.SignInAsync(user.UserName!, "Secret123!");
 
         var sent = await session.SendAsync(HttpMethod.Get, "/Home/Privacy", null);
@@ -97,7 +73,7 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
     public async Task TheFifthWrongPasswordLocksTheUserOutAndIsRecorded()
     {
         var user = await fixture.CreateUserAsync("Secret123!");
-        var session = new PeopleSession(fixture.Server);
+        var session = new BrowserSession(fixture.Server);
         for (var i = 0; i < 4; i++)
         {
             Assert.Equal(HttpStatusCode.OK, (await session.SignInAsync(user.UserName!, "Wrong123!")).StatusCode);
@@ -189,7 +165,7 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
         query.Parameters.AddWithValue("name", name);
         var groupId = await query.ExecuteScalarAsync();
         Assert.NotNull(groupId);
-        Assert.Contains("name=\"Users\"", await session.GetStringAsync($"/UserGroupFacades/Edit/{groupId}"));
+        Assert.Contains("name=\"Users\"", await session.ReadAsync($"/UserGroupFacades/Edit/{groupId}"));
     }
 
     [Fact]
@@ -197,7 +173,7 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
     {
         var session = await AdminAsync();
 
-        var card = await session.GetStringAsync($"/EmployeeCard/Edit/{await IdOfAsync("admin")}");
+        var card = await session.ReadAsync($"/EmployeeCard/Edit/{await IdOfAsync("admin")}");
 
         Assert.Contains("name=\"EmployeeFullName\"", card);
     }

@@ -1,13 +1,10 @@
 using System.IO.Compression;
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
-using Microsoft.AspNetCore.Hosting;
+using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 
@@ -19,36 +16,14 @@ namespace Master.Tests.Mvc;
 /// </summary>
 public sealed class WorkScreensFixture : IDisposable
 {
-    public string Connection { get; } = new NpgsqlConnectionStringBuilder(
-        Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-        ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("work_screens") }.ConnectionString;
-
-    public TestServer Server { get; }
-
-    public Dictionary<string, string> Cookies { get; } = [];
-
     /// <summary>
     /// The database is made afresh, as on a first start.
     /// </summary>
-    public WorkScreensFixture()
-    {
-        NpgsqlConnection.ClearAllPools();
-        using (var db = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(Connection) { Database = "postgres" }.ConnectionString))
-        {
-            db.Open();
-            using var drop = new NpgsqlCommand($"drop database if exists \"{new NpgsqlConnectionStringBuilder(Connection).Database}\" with (force)", db);
-            drop.ExecuteNonQuery();
-        }
+    public TestServer Server { get; } = ProgramFixture.Start("work_screens", new() { ["FeatureManagement:RpaParametersSecretApiV2Controller"] = "true" }, fresh: true);
 
-        Server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
-            .UseEnvironment("Development")
-            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
-            {
-                ["ConnectionStrings:DefaultConnection"] = Connection,
-                ["Quartz:quartz.scheduler.instanceName"] = nameof(WorkScreensTests),
-                ["FeatureManagement:RpaParametersSecretApiV2Controller"] = "true",
-            })));
-    }
+    public BrowserSession Browser { get; }
+
+    public WorkScreensFixture() => Browser = new BrowserSession(Server, ajax: true);
 
     public void Dispose() => Server.Dispose();
 }
@@ -56,8 +31,6 @@ public sealed class WorkScreensFixture : IDisposable
 [Collection("Database")]
 public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture<WorkScreensFixture>
 {
-    private static readonly Regex Token = new("name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
-
     [Fact]
     public async Task SchedulersAreScheduledAgainAsAtARestart()
     {
@@ -75,7 +48,7 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
     {
         var scheduler = await CreateSchedulerAsync();
 
-        var list = await Screen(HttpMethod.Post, "/Schedulers/List", new()
+        var list = await Screen("/Schedulers/List", new()
         {
             ["Page"] = "1", ["Size"] = "100", ["Sorters[0].Field"] = "NextExecutionTime", ["Sorters[0].Dir"] = "Descending",
         });
@@ -119,10 +92,10 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
     public async Task WorkListsOfferTheirRowActions()
     {
         var workDefinition = await CreateWorkDefinitionAsync();
-        var started = await Screen(HttpMethod.Post, "/WorkDefinitions/StartWork", new() { ["id"] = workDefinition.ToString() });
+        var started = await Screen("/WorkDefinitions/StartWork", new() { ["id"] = workDefinition.ToString() });
         var workItem = JsonDocument.Parse(await started.Content.ReadAsStringAsync()).RootElement.GetProperty("workItemId").GetInt64();
 
-        var cancelled = await Screen(HttpMethod.Post, "/WorkItems/CancelWorkItem", new() { ["id"] = workItem.ToString() });
+        var cancelled = await Screen("/WorkItems/CancelWorkItem", new() { ["id"] = workItem.ToString() });
 
         Assert.Contains("postWorkDefinitionAction('${action}'", await Text("/js/workDefinitions/workDefinitionsListDefinitions.js"));
         Assert.Contains("new WorkItemListDefinitions(true)", await Text("/WorkItems"));
@@ -148,7 +121,7 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
                           + " insert into \"LicenseUtilization\" (\"RobotLicenseId\", \"UtilizeStartTime\") select \"Id\", now() from \"RobotLicense\" where \"Name\" = @name || '-busy'", name: name);
 
         var choices = await Text("/Filters/ListIsFree");
-        var list = await Screen(HttpMethod.Post, "/RobotLicenses/List", new()
+        var list = await Screen("/RobotLicenses/List", new()
         {
             ["Page"] = "1", ["Size"] = "100", ["FiltersSet.SearchTerm"] = name,
             ["FiltersSet.CustomFilters[0].FieldId"] = "IsFree", ["FiltersSet.CustomFilters[0].ValueType"] = "MultipleSelect", ["FiltersSet.CustomFilters[0].Value"] = "0",
@@ -212,7 +185,7 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
         };
         var project = (await (await (await ApiClientAsync()).PostAsync("/api/v2/projects", upload)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt64();
 
-        var saved = await Screen(HttpMethod.Post, "/WorkDefinitions/Create", new()
+        var saved = await Screen("/WorkDefinitions/Create", new()
         {
             ["Name"] = name, ["ProjectId"] = project.ToString(), ["LoggingMode"] = "NotLogging",
             ["WorkDefinitionParams[0].Name"] = "Greeting", ["WorkDefinitionParams[0].Type"] = "custom", ["WorkDefinitionParams[0].ParameterValue"] = "hello",
@@ -221,62 +194,23 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
         return (long)(await ScalarAsync("select \"Id\" from \"WorkDefinition\" where \"Name\" = @name", name: name))!;
     }
 
-    private async Task<HttpClient> ApiClientAsync()
-    {
-        var client = fixture.Server.CreateClient();
-        var response = await client.PostAsJsonAsync("/api/TokenByBodyData", new { userName = "admin", password = "Admin123!" });
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer",
-            (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString());
-        return client;
-    }
+    private Task<HttpClient> ApiClientAsync() => ProgramFixture.ApiClientAsync(fixture.Server);
 
-    private async Task<string> Text(string url) => await (await Screen(HttpMethod.Get, url)).Content.ReadAsStringAsync();
+    private async Task<string> Text(string url) => await (await Screen(url)).Content.ReadAsStringAsync();
 
     /// <summary>
-    /// A request of the signed-in administrator's browser; a post carries the antiforgery token of
-    /// <paramref name="formPage"/> (the work definitions list by default).
+    /// A request of the signed-in administrator's browser: a GET, or a post of the form with the antiforgery
+    /// token of <paramref name="formPage"/> (the work definitions list by default).
     /// </summary>
-    private async Task<HttpResponseMessage> Screen(HttpMethod method, string url, Dictionary<string, string>? form = null, string formPage = "/WorkDefinitions")
+    private async Task<HttpResponseMessage> Screen(string url, Dictionary<string, string>? form = null, string formPage = "/WorkDefinitions")
     {
-        if (fixture.Cookies.Count == 0)
-        {
-            var login = Token.Match(await (await Send(HttpMethod.Get, "/Identity/Account/Login", null)).Content.ReadAsStringAsync()).Groups[1].Value;
-            await Send(HttpMethod.Post, "/Identity/Account/Login", new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = login,
-            }));
-        }
-
-        if (form != null)
-        {
-            form["__RequestVerificationToken"] = Token.Match(await (await Send(HttpMethod.Get, formPage, null)).Content.ReadAsStringAsync()).Groups[1].Value;
-        }
-
-        return await Send(method, url, form == null ? null : new FormUrlEncodedContent(form));
-    }
-
-    private async Task<HttpResponseMessage> Send(HttpMethod method, string url, HttpContent? content)
-    {
-        var request = new HttpRequestMessage(method, url) { Content = content };
-        request.Headers.Add("X-Requested-With", "XMLHttpRequest");
-        if (fixture.Cookies.Count > 0)
-        {
-            request.Headers.Add("Cookie", string.Join("; ", fixture.Cookies.Select(c => $"{c.Key}={c.Value}")));
-        }
-
-        var response = await fixture.Server.CreateClient().SendAsync(request);
-        foreach (var cookie in response.Headers.TryGetValues("Set-Cookie", out var set) ? set : [])
-        {
-            var pair = cookie.Split(';')[0].Split('=', 2);
-            fixture.Cookies[pair[0]] = pair[1];
-        }
-
-        return response;
+        await fixture.Browser.AdminAsync();
+        return form == null ? await fixture.Browser.SendAsync(HttpMethod.Get, url) : await fixture.Browser.PostAsync(formPage, url, form);
     }
 
     private async Task<object?> ScalarAsync(string sql, long? id = null, string? name = null)
     {
-        await using var db = new NpgsqlConnection(fixture.Connection);
+        await using var db = new NpgsqlConnection(ProgramFixture.Connection("work_screens"));
         await db.OpenAsync();
         await using var command = new NpgsqlCommand(sql, db);
         command.Parameters.AddWithValue("id", id ?? 0);

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
@@ -14,22 +15,30 @@ namespace Master.Tests.Startup;
 /// </summary>
 public sealed class ProgramFixture : IDisposable
 {
-    public TestServer Server { get; }
+    public TestServer Server { get; } = Start("program");
 
-    public ProgramFixture()
+    /// <summary>
+    /// The program as Program builds it on the test's own database <paramref name="name"/> (see <see cref="Database"/>),
+    /// with more settings; <paramref name="fresh"/> drops the database first, so that what the program seeds at its start is seen.
+    /// </summary>
+    public static TestServer Start(string name, Dictionary<string, string?>? settings = null, bool fresh = false)
     {
-        var connection = new NpgsqlConnectionStringBuilder(
-            Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-            ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("program") };
-        var builder = Program.CreateWebHostBuilder([])
+        var connection = Connection(name);
+        if (fresh)
+        {
+            NpgsqlConnection.ClearAllPools();
+            using var db = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(connection) { Database = "postgres" }.ConnectionString);
+            db.Open();
+            using var drop = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{Database(name)}\" WITH (FORCE)", db);
+            drop.ExecuteNonQuery();
+        }
+        settings ??= [];
+        settings["ConnectionStrings:DefaultConnection"] = connection;
+        // Quartz keeps its schedulers by name in the process; each test host has its own.
+        settings["Quartz:quartz.scheduler.instanceName"] = name;
+        return Start(Program.CreateWebHostBuilder([])
             .UseEnvironment("Development")
-            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
-            {
-                ["ConnectionStrings:DefaultConnection"] = connection.ConnectionString,
-                // Quartz keeps its schedulers by name in the process; other tests have their own.
-                ["Quartz:quartz.scheduler.instanceName"] = nameof(ProgramTests),
-            }));
-        Server = Start(builder);
+            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(settings)));
     }
 
     /// <summary>
@@ -50,6 +59,21 @@ public sealed class ProgramFixture : IDisposable
     /// </summary>
     public static string Database(string name) => new NpgsqlConnectionStringBuilder(
         Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection") ?? "Database=master_tests").Database + "_" + name;
+
+    /// <summary>The connection string of the test's own database <paramref name="name"/>.</summary>
+    public static string Connection(string name) => new NpgsqlConnectionStringBuilder(
+        Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
+        ?? "Host=localhost;Username=master;Password=master") { Database = Database(name) }.ConnectionString;
+
+    /// <summary>A client of the V1 and V2 APIs with the administrator's bearer token.</summary>
+    public static async Task<HttpClient> ApiClientAsync(TestServer server)
+    {
+        var client = server.CreateClient();
+        var response = await client.PostAsJsonAsync("/api/TokenByBodyData", new { userName = "admin", password = "Admin123!" });
+        var token = (await response.Content.ReadFromJsonAsync<System.Text.Json.JsonElement>()).GetProperty("access_token").GetString();
+        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+        return client;
+    }
 }
 
 [Collection("Database")]
@@ -58,13 +82,10 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
     [Fact]
     public async Task SeededAdministratorSignsInAndReachesMonitoring()
     {
-        var client = fixture.Server.CreateClient();
-        var signedIn = await SignInAsync(client, "/Identity/Account/Login");
-        Assert.Equal(HttpStatusCode.Redirect, signedIn.StatusCode);
+        var browser = new BrowserSession(fixture.Server);
+        Assert.Equal(HttpStatusCode.Redirect, (await browser.SignInAsync()).StatusCode);
 
-        var monitoring = new HttpRequestMessage(HttpMethod.Get, "/monitoring");
-        monitoring.Headers.Add("Cookie", Cookies(signedIn));
-        var response = await client.SendAsync(monitoring);
+        var response = await browser.SendAsync(HttpMethod.Get, "/monitoring");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         var html = await response.Content.ReadAsStringAsync();
@@ -73,7 +94,7 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
         Assert.NotEmpty(images);
         foreach (var image in images)
         {
-            Assert.True((await client.GetAsync("/" + image)).IsSuccessStatusCode, image);
+            Assert.True((await fixture.Server.CreateClient().GetAsync("/" + image)).IsSuccessStatusCode, image);
         }
     }
 
@@ -81,7 +102,7 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
     public async Task DesktopSignInHandsOverACodeThatBuysOneTokenPair()
     {
         var client = fixture.Server.CreateClient();
-        var signedIn = await SignInAsync(client, "/Identity/Account/Login?returnUrl=" + Uri.EscapeDataString("http://127.0.0.1:5999/callback"));
+        var signedIn = await new BrowserSession(fixture.Server).SignInAsync(path: "/Identity/Account/Login?returnUrl=" + Uri.EscapeDataString("http://127.0.0.1:5999/callback"));
 
         var callback = signedIn.Headers.Location!.OriginalString;
         Assert.StartsWith("/Identity/Account/DesktopCallback", callback);
@@ -134,25 +155,6 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
         Assert.Contains(".activity-node .diagram-port.top", css);
         Assert.Contains(".activity-node__activity-port {", css);
     }
-
-    private static async Task<HttpResponseMessage> SignInAsync(HttpClient client, string loginPath)
-    {
-        var page = await client.GetAsync(loginPath);
-        Assert.Equal(HttpStatusCode.OK, page.StatusCode);
-        var token = Regex.Match(await page.Content.ReadAsStringAsync(), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        var login = new HttpRequestMessage(HttpMethod.Post, loginPath)
-        {
-            Content = new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = token,
-            }),
-        };
-        login.Headers.Add("Cookie", Cookies(page));
-        return await client.SendAsync(login);
-    }
-
-    private static string Cookies(HttpResponseMessage response) =>
-        string.Join("; ", response.Headers.GetValues("Set-Cookie").Select(c => c.Split(';')[0]));
 
     [Fact]
     public async Task AnonymousScreenRequestIsSentToSignIn()

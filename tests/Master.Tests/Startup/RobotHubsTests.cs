@@ -6,14 +6,11 @@ using EVVIVIO.Master.BusinessLogic.Services.Presentation;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Npgsql;
 using static Master.Tests.Services.WorkTests;
 using Host = EVVIVIO.Master.Common.Models.Entities.Host;
 
@@ -26,19 +23,11 @@ namespace Master.Tests.Startup;
 [Collection("Database")]
 public sealed class RobotHubsTests : IDisposable
 {
-    private readonly TestServer _server;
-    private readonly Dictionary<string, string> _cookies = [];
+    private readonly TestServer _server = ProgramFixture.Start("robot_hubs");
+    private readonly BrowserSession _browser;
     private readonly List<HubConnection> _hubs = [];
 
-    public RobotHubsTests() => _server = ProgramFixture.Start(Program.CreateWebHostBuilder([])
-        .UseEnvironment("Development")
-        .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["ConnectionStrings:DefaultConnection"] = new NpgsqlConnectionStringBuilder(
-                Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-                ?? "Host=localhost;Username=master;Password=master") { Database = ProgramFixture.Database("robot_hubs") }.ConnectionString,
-            ["Quartz:quartz.scheduler.instanceName"] = nameof(RobotHubsTests),
-        })));
+    public RobotHubsTests() => _browser = new BrowserSession(_server);
 
     public void Dispose()
     {
@@ -60,7 +49,7 @@ public sealed class RobotHubsTests : IDisposable
         var hub = await ConnectAsync("/hostHub", "/Hosts/Token", "machinekey", host.Key);
         hub.On<Guid>("StartAgent", key => { lock (commands) commands.Add($"start {key}"); });
         hub.On<Guid>("StopAgent", key => { lock (commands) commands.Add($"stop {key}"); });
-        await SignInAsync();
+        await _browser.AdminAsync();
 
         Assert.Equal(HttpStatusCode.OK, (await PostAsync("/Hosts/StartAgent", new() { ["agentId"] = $"{agent.Id}" })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await PostAsync("/Hosts/StopAgent", new() { ["agentId"] = $"{agent.Id}" })).StatusCode);
@@ -84,10 +73,10 @@ public sealed class RobotHubsTests : IDisposable
     [Fact]
     public async Task AHostSignsInWithTheKeyTypedOnItsForm()
     {
-        await SignInAsync();
+        await _browser.AdminAsync();
         var key = Guid.NewGuid();
 
-        var saved = await PostFormAsync("/Hosts/Create", new() { ["Id"] = "0", ["Name"] = $"host-{key:N}"[..20], ["HostKey"] = $"{key}", ["AgentsLimit"] = "1" });
+        var saved = await _browser.PostAsync("/Hosts/Create", "/Hosts/Create", new() { ["Id"] = "0", ["Name"] = $"host-{key:N}"[..20], ["HostKey"] = $"{key}", ["AgentsLimit"] = "1" });
 
         Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
         var token = await _server.CreateClient().PostAsync("/Hosts/Token", new FormUrlEncodedContent(new Dictionary<string, string> { ["machinekey"] = $"{key}" }));
@@ -98,10 +87,10 @@ public sealed class RobotHubsTests : IDisposable
     public async Task TheDiagnosticDataAndScreenshotPagesShowTheirPartialsForTheAgent()
     {
         var (_, agent) = await HostedAgentAsync();
-        await SignInAsync();
+        await _browser.AdminAsync();
 
-        var diagnostics = await SendAsync(HttpMethod.Get, $"/Agents/DiagnosticData/{agent.Id}");
-        var screenshot = await SendAsync(HttpMethod.Get, $"/Agents/Screenshot/{agent.Id}");
+        var diagnostics = await _browser.SendAsync(HttpMethod.Get, $"/Agents/DiagnosticData/{agent.Id}");
+        var screenshot = await _browser.SendAsync(HttpMethod.Get, $"/Agents/Screenshot/{agent.Id}");
 
         Assert.Equal(HttpStatusCode.OK, diagnostics.StatusCode);
         Assert.Contains("id=\"LastMessagesFromApplicationEventLog\"", await diagnostics.Content.ReadAsStringAsync());
@@ -111,9 +100,9 @@ public sealed class RobotHubsTests : IDisposable
     [Fact]
     public async Task TheAgentsListRowsOfferTheLiveAgentActions()
     {
-        await SignInAsync();
+        await _browser.AdminAsync();
 
-        var page = await (await SendAsync(HttpMethod.Get, "/Agents")).Content.ReadAsStringAsync();
+        var page = await _browser.ReadAsync("/Agents");
         var script = await _server.CreateClient().GetStringAsync(Regex.Match(page, "src=\"(/js/agents/agentActions.js[^\"]*)\"").Groups[1].Value);
 
         Assert.Contains("new AgentActionListDefinitions('agents'", page);
@@ -124,9 +113,9 @@ public sealed class RobotHubsTests : IDisposable
     [Fact]
     public async Task TheHostsListFollowsTheHostStatusUpdates()
     {
-        await SignInAsync();
+        await _browser.AdminAsync();
 
-        var page = await (await SendAsync(HttpMethod.Get, "/Hosts")).Content.ReadAsStringAsync();
+        var page = await _browser.ReadAsync("/Hosts");
 
         Assert.Contains("/js/workflows/hubConnection.js", page);
         Assert.Contains("AgentActionListDefinitions.followStatusUpdates('hosts')", page);
@@ -136,9 +125,9 @@ public sealed class RobotHubsTests : IDisposable
     public async Task TheHostFacadeDetailsLinkNoMissingEdit()
     {
         var (host, _) = await HostedAgentAsync();
-        await SignInAsync();
+        await _browser.AdminAsync();
 
-        var page = await SendAsync(HttpMethod.Get, $"/HostFacades/Details/{host.Id}");
+        var page = await _browser.SendAsync(HttpMethod.Get, $"/HostFacades/Details/{host.Id}");
 
         Assert.Equal(HttpStatusCode.OK, page.StatusCode);
         Assert.DoesNotContain("/HostFacades/Edit", await page.Content.ReadAsStringAsync());
@@ -247,29 +236,6 @@ public sealed class RobotHubsTests : IDisposable
         }
     }
 
-    private Task SignInAsync() => PostFormAsync("/Identity/Account/Login", new() { ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!" });
-
-    private async Task<HttpResponseMessage> PostFormAsync(string url, Dictionary<string, string> fields)
-    {
-        var form = await (await SendAsync(HttpMethod.Get, url)).Content.ReadAsStringAsync();
-        fields["__RequestVerificationToken"] = Regex.Match(form, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        return await PostAsync(url, fields);
-    }
-
     private Task<HttpResponseMessage> PostAsync(string url, Dictionary<string, string> fields) =>
-        SendAsync(HttpMethod.Post, url, new FormUrlEncodedContent(fields));
-
-    private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string url, HttpContent? content = null)
-    {
-        var request = new HttpRequestMessage(method, url) { Content = content };
-        if (_cookies.Count > 0) request.Headers.Add("Cookie", string.Join("; ", _cookies.Select(c => $"{c.Key}={c.Value}")));
-        var response = await _server.CreateClient().SendAsync(request);
-        foreach (var cookie in response.Headers.TryGetValues("Set-Cookie", out var set) ? set : [])
-        {
-            var pair = cookie.Split(';')[0].Split('=', 2);
-            _cookies[pair[0]] = pair[1];
-        }
-
-        return response;
-    }
+        _browser.SendAsync(HttpMethod.Post, url, new FormUrlEncodedContent(fields));
 }
