@@ -1,6 +1,5 @@
 using System.Net;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.Idp.Entities;
@@ -10,12 +9,10 @@ using EVVIVIO.Master.IDP.Core.Models.Entities;
 using EVVIVIO.Master.Infrastructure;
 using EVVIVIO.Master.Infrastructure.Database;
 using EVVIVIO.Master.Workflows.Core.Data.Models;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Npgsql;
+using Master.Tests.Startup;
 
 namespace Master.Tests.Mvc;
 
@@ -26,27 +23,14 @@ namespace Master.Tests.Mvc;
 [Collection("Database")]
 public sealed class ListPagesTests : IDisposable
 {
-    private static readonly Regex Token = new("name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
-    private readonly TestServer _server;
-    private readonly HttpClient _client;
-    private readonly Dictionary<string, string> _cookies = [];
-
-    public ListPagesTests()
+    private readonly TestServer _server = ProgramFixture.Start("list_pages", new()
     {
-        var connection = new NpgsqlConnectionStringBuilder(
-            Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
-            ?? "Host=localhost;Username=master;Password=master") { Database = Master.Tests.Startup.ProgramFixture.Database("list_pages") };
-        _server = Master.Tests.Startup.ProgramFixture.Start(Program.CreateWebHostBuilder([])
-            .UseEnvironment("Development")
-            .ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string>
-            {
-                ["ConnectionStrings:DefaultConnection"] = connection.ConnectionString,
-                ["Quartz:quartz.scheduler.instanceName"] = nameof(ListPagesTests),
-                ["FeatureManagement:EventSubscriptions"] = "true",
-                ["FeatureManagement:Idp"] = "true",
-            })));
-        _client = _server.CreateClient();
-    }
+        ["FeatureManagement:EventSubscriptions"] = "true",
+        ["FeatureManagement:Idp"] = "true",
+    });
+    private readonly BrowserSession _session;
+
+    public ListPagesTests() => _session = new BrowserSession(_server);
 
     [Fact]
     public async Task SignedInAdminSeesTheAgentsPageAndItsListGivesAPageOfRows()
@@ -58,20 +42,16 @@ public sealed class ListPagesTests : IDisposable
             await db.SaveChangesAsync();
         }
 
-        var login = await SendAsync(HttpMethod.Get, "/Identity/Account/Login");
-        await SendAsync(HttpMethod.Post, "/Identity/Account/Login", new()
-        {
-            ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = TokenOf(login),
-        });
+        await _session.AdminAsync();
 
-        var page = await SendAsync(HttpMethod.Get, "/Agents");
+        var page = await _session.ReadAsync("/Agents");
         Assert.Contains("id=\"agents-table\"", page);
         Assert.Contains("var tabulatorColumnDefinitions = {\"agents\":", page);
 
-        var list = await SendAsync(HttpMethod.Post, "/Agents/List", new()
+        var list = await _session.ReadAsync("/Agents/List", new()
         {
             ["Page"] = "1", ["Size"] = "5", ["Sorters[0].Field"] = "createdOn", ["Sorters[0].Dir"] = "Descending",
-            ["FiltersSet.ListName"] = "agents", ["FiltersSet.SearchTerm"] = name, ["__RequestVerificationToken"] = TokenOf(page),
+            ["FiltersSet.ListName"] = "agents", ["FiltersSet.SearchTerm"] = name, ["__RequestVerificationToken"] = BrowserSession.TokenOf(page),
         });
         using var json = JsonDocument.Parse(list);
         Assert.Equal(1, json.RootElement.GetProperty("last_page").GetInt32());
@@ -122,12 +102,8 @@ public sealed class ListPagesTests : IDisposable
             await db.SaveChangesAsync();
             dataQueueId = dataQueue.Id;
         }
-        var login = await SendAsync(HttpMethod.Get, "/Identity/Account/Login");
-        await SendAsync(HttpMethod.Post, "/Identity/Account/Login", new()
-        {
-            ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = TokenOf(login),
-        });
-        var token = TokenOf(await SendAsync(HttpMethod.Get, "/Agents"));
+        await _session.AdminAsync();
+        var token = BrowserSession.TokenOf(await _session.ReadAsync("/Agents"));
 
         var exports = new (string Path, string ListName, Dictionary<string, string> Values)[]
         {
@@ -163,7 +139,7 @@ public sealed class ListPagesTests : IDisposable
         };
         foreach (var (path, listName, values) in exports)
         {
-            var lines = (await SendAsync(HttpMethod.Post, path, new()
+            var lines = (await _session.ReadAsync(path, new()
             {
                 ["FiltersSet.ListName"] = listName, ["FiltersSet.SearchTerm"] = tag, ["__RequestVerificationToken"] = token,
             })).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -191,24 +167,20 @@ public sealed class ListPagesTests : IDisposable
             await db.SaveChangesAsync();
         }
 
-        var login = await SendAsync(HttpMethod.Get, "/Identity/Account/Login");
-        await SendAsync(HttpMethod.Post, "/Identity/Account/Login", new()
-        {
-            ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!", ["__RequestVerificationToken"] = TokenOf(login),
-        });
+        await _session.AdminAsync();
 
         // The filter panel stores the set as the form of Filters/Update, then reads it back by its id.
-        var id = await SendAsync(HttpMethod.Post, "/Filters/Update", new()
+        var id = await _session.ReadAsync("/Filters/Update", new()
         {
             ["FilterSet.Name"] = name, ["FilterSet.ListName"] = "Agents", ["FilterSet.SearchTerm"] = name,
             ["FilterSet.CustomFilters[0].FieldId"] = "Host", ["FilterSet.CustomFilters[0].ValueType"] = "List",
             ["FilterSet.CustomFilters[0].FilterElement"] = "Host", ["FilterSet.CustomFilters[0].Value"] = host.Id.ToString(),
         });
-        using var stored = JsonDocument.Parse(await SendAsync(HttpMethod.Get, $"/Filters/GetStoredFilterById?id={id}&listName=Agents"));
+        using var stored = JsonDocument.Parse(await _session.ReadAsync($"/Filters/GetStoredFilterById?id={id}&listName=Agents"));
         var set = stored.RootElement.GetProperty("filterSet");
         var condition = set.GetProperty("customFilters").EnumerateArray().Single();
 
-        var list = await SendAsync(HttpMethod.Post, "/Agents/List", new()
+        var list = await _session.ReadAsync("/Agents/List", new()
         {
             ["Page"] = "1", ["Size"] = "5", ["FiltersSet.ListName"] = "Agents", ["FiltersSet.SearchTerm"] = set.GetProperty("searchTerm").GetString()!,
             ["FiltersSet.CustomFilters[0].FieldId"] = condition.GetProperty("fieldId").GetString()!,
@@ -220,32 +192,5 @@ public sealed class ListPagesTests : IDisposable
         Assert.Equal($"{name}-on", json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("agent").GetProperty("name").GetString());
     }
 
-    private static string TokenOf(string page) => Token.Match(page).Groups[1].Value;
-
-    /// <summary>
-    /// Sends the request with the cookies gathered so far; a redirect counts as success.
-    /// </summary>
-    private async Task<string> SendAsync(HttpMethod method, string path, Dictionary<string, string>? form = null)
-    {
-        var request = new HttpRequestMessage(method, path) { Content = form == null ? null : new FormUrlEncodedContent(form) };
-        if (_cookies.Count > 0)
-        {
-            request.Headers.Add("Cookie", string.Join("; ", _cookies.Select(c => $"{c.Key}={c.Value}")));
-        }
-        var response = await _client.SendAsync(request);
-        Assert.True(response.StatusCode is HttpStatusCode.OK or HttpStatusCode.Redirect, $"{path}: {response.StatusCode}");
-        foreach (var cookie in response.Headers.TryGetValues("Set-Cookie", out var values) ? values : [])
-        {
-            var pair = cookie.Split(';')[0].Split('=', 2);
-            _cookies[pair[0]] = pair[1];
-        }
-
-        return await response.Content.ReadAsStringAsync();
-    }
-
-    public void Dispose()
-    {
-        _client.Dispose();
-        _server.Dispose();
-    }
+    public void Dispose() => _server.Dispose();
 }

@@ -1,5 +1,6 @@
 using System.Net;
 using Master.Areas.Identity.Pages.Account;
+using Master.Tests.Startup;
 
 namespace Master.Tests.Mvc;
 
@@ -12,8 +13,8 @@ public class LoginTests
     [Fact]
     public async Task WithDirectorySignInOnlyTheLocalPasswordIsRefused()
     {
-        using var server = PeoplePagesFixture.Start("directory_only", new() { ["SecurityConfiguration:ActiveDirectoryOnly"] = "true" });
-        var session = new PeopleSession(server);
+        using var server = ProgramFixture.Start("directory_only", new() { ["SecurityConfiguration:ActiveDirectoryOnly"] = "true" }, fresh: true);
+        var session = new BrowserSession(server);
 
         var response = await session.SignInAsync("admin", "Admin123!");
 

@@ -15,10 +15,7 @@ namespace Master.Tests.Mvc;
 /// </summary>
 public sealed class PeoplePagesFixture : IDisposable
 {
-    public TestServer Server { get; } = Start("people");
-
-    /// <summary>The program on a fresh database of its own, with more settings.</summary>
-    public static TestServer Start(string name, Dictionary<string, string?>? settings = null) => ProgramFixture.Start(name, settings, fresh: true);
+    public TestServer Server { get; } = ProgramFixture.Start("people", fresh: true);
 
     /// <summary>A user made as the users screen makes one, with its id.</summary>
     public async Task<MasterAppUser> CreateUserAsync(string password, bool passwordChangeRequired = false, string? role = null)

@@ -1,5 +1,3 @@
-// LoginTests still names the session as the people screens' tests first did.
-global using PeopleSession = Master.Tests.Startup.BrowserSession;
 using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.TestHost;
