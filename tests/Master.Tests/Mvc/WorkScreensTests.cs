@@ -70,6 +70,14 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
     }
 
     [Fact]
+    public async Task SchedulerListSwitchesASchedulerThroughChangeStatus()
+    {
+        Assert.Contains("js/Scheduler/schedulerService.js", await Text("/Schedulers"));
+
+        Assert.Contains("fetch('/Schedulers/ChangeStatus'", await Text("/js/Scheduler/schedulerService.js"));
+    }
+
+    [Fact]
     public async Task AWorkDefinitionWithoutAQueueGoesToTheSeededDefaultQueue()
     {
         var id = await CreateWorkDefinitionAsync();
