@@ -18,8 +18,16 @@ public static class ImageReader
 {
     private static readonly Lazy<RapidOcr> Ocr = new(() =>
     {
+        // The package's model paths are relative; the models lie next to the program, not in the working directory.
+        var models = RapidOcrModelSet.PPOCRv5Latin;
         var ocr = new RapidOcr();
-        ocr.InitModels();
+        ocr.InitModels(models with
+        {
+            DetModelPath = Path.Combine(AppContext.BaseDirectory, models.DetModelPath),
+            ClsModelPath = Path.Combine(AppContext.BaseDirectory, models.ClsModelPath),
+            RecModelPath = Path.Combine(AppContext.BaseDirectory, models.RecModelPath),
+            KeysPath = Path.Combine(AppContext.BaseDirectory, models.KeysPath),
+        });
         return ocr;
     });
 
