@@ -14,8 +14,23 @@ using static Master.Tests.Services.WorkTests;
 namespace Master.Tests.Services;
 
 [Collection("Database")]
-public class IdpServicesTests(DatabaseFixture fixture)
+public class IdpServicesTests(DatabaseFixture fixture) : IDisposable
 {
+    /// <summary>
+    /// The tests run in another working directory than the program's, as a server started from
+    /// elsewhere does (the OCR models lie next to the program).
+    /// </summary>
+    private readonly string _directory = SwapDirectory(Path.GetTempPath());
+
+    public void Dispose() => SwapDirectory(_directory);
+
+    private static string SwapDirectory(string directory)
+    {
+        var previous = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = directory;
+        return previous;
+    }
+
     private IMasterDatabaseFactory Factory => fixture.Services.GetRequiredService<IMasterDatabaseFactory>();
 
     private readonly IdpTemplatesService _recognizer = new(fixture.Services.GetRequiredService<IMasterDatabaseFactory>(), TestUser.Create(true));
