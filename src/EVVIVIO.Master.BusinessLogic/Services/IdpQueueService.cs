@@ -10,8 +10,8 @@ using Microsoft.Extensions.Logging;
 namespace EVVIVIO.Master.BusinessLogic.Services;
 
 /// <summary>
-/// The queue of documents sent to IDP processes. A PDF page is recognized with the process's
-/// template as it is queued; an image stays Created, as its words need OCR.
+/// The queue of documents sent to IDP processes. A PDF page or a scanned image is recognized with
+/// the process's template as it is queued.
 /// </summary>
 public class IdpQueueService : IIdpQueueService
 {
@@ -39,14 +39,9 @@ public class IdpQueueService : IIdpQueueService
             CreatedDate = DateTime.UtcNow,
         };
         await SaveAsync(item, true);
-        if (!PdfReader.IsPdf(file.Content))
-        {
-            return item;
-        }
-
         try
         {
-            var result = await _templates.ApplyTemplate(process.TemplateId, ".pdf", file.Content);
+            var result = await _templates.ApplyTemplate(process.TemplateId, Path.GetExtension(file.FileName), file.Content);
             item.Status = result == null ? IdpQueueItemStatus.CompleteWithError : IdpQueueItemStatus.Complete;
             item.ResultJson = result == null ? null : JsonSerializer.Serialize(result);
         }

@@ -153,6 +153,23 @@ public class IdpServicesTests(DatabaseFixture fixture) : IDisposable
     }
 
     [Fact]
+    public async Task AScannedImageSentToAProcessIsRecognizedByOcr()
+    {
+        var templateId = await CreateInvoiceTemplateAsync("idp-queue-scans");
+        var processes = new IdpProcessesService(Factory, TestUser.Create(true));
+        await processes.CreateProcess(new IdpProcessInputModel { Name = "idp-scans", TemplateId = templateId });
+        var queue = new IdpQueueService(Factory, _recognizer, NullLogger<IdpQueueService>.Instance);
+        var scan = _recognizer.GetImageBytesFromPdf(Pdf([("INVOICE", 50, 150), ("67890", 130, 120)]));
+
+        // As api/Idp/Files does with an image.
+        await queue.AddItem((await processes.GetProcessIdByName("idp-scans"))!.Value, await new IdpStorageService(Factory).UploadFileAsync(scan, "scan.png"));
+
+        var item = await queue.GetItem(IdpQueueItemStatus.Complete, IdpQueueItemStatus.CompleteWithError, CancellationToken.None, "idp-scans");
+        Assert.Equal(IdpQueueItemStatus.Complete, item!.Status);
+        Assert.Equal("67890", JsonSerializer.Deserialize<IdpTemplateResult>(item.ResultJson!)!.TextElements.Single().Text);
+    }
+
+    [Fact]
     public async Task ThePagesOfAPdfSentToAProcessAreRecognizedAndTakenInTurn()
     {
         var templateId = await CreateInvoiceTemplateAsync("idp-queue-invoices");
