@@ -59,6 +59,17 @@ public sealed class FormPagesTests : IDisposable
         Assert.Contains("/Settings/GetMaintenanceStatus", await Send(HttpMethod.Get, "/Maintenance"));
     }
 
+    [Fact]
+    public async Task PagesOfTheSharedLayoutHaveJQueryUiForTheirDialogs()
+    {
+        await Post("/Identity/Account/Login", new() { ["Input.Email"] = "admin", ["Input.Password"] = "Admin123!" });
+
+        // The IDP process page shows a queue item's result with jQuery UI's dialog().
+        var script = Regex.Match(await Send(HttpMethod.Get, "/Maintenance"), "<script src=\"(/lib/jqueryui/jquery-ui.min.js[^\"]*)\"");
+        Assert.True(script.Success);
+        Assert.Contains("ui.dialog", await Send(HttpMethod.Get, script.Groups[1].Value));
+    }
+
     private async Task<HttpResponseMessage> Post(string url, Dictionary<string, string> fields)
     {
         var form = await Send(HttpMethod.Get, url);
