@@ -16,7 +16,7 @@ namespace EVVIVIO.Master.BusinessLogic.Services;
 /// the words that OCR finds on a scanned image (after the image processing options of the template's
 /// first sample). A document fits the sample of the template whose anchor texts it contains, and
 /// each field of that sample takes the words inside its area (moved by the offset at which the first
-/// anchor was found).
+/// anchor was found), and each table area is split into cells the same way.
 /// </summary>
 public class IdpTemplatesService : IIdpTemplatesService
 {
@@ -49,14 +49,13 @@ public class IdpTemplatesService : IIdpTemplatesService
             .Where(m => m.Offset != null)
             .OrderByDescending(m => m.Structure.Anchors.Count)
             .FirstOrDefault();
-        return Result(page, best.Structure == null ? [] : ReadFields(best.Structure, page.Words, best.Offset!.Value));
+        return Result(page, best.Structure, best.Offset);
     }
 
     public IdpTemplateResult TestTemplate(IdpTemplateStructure templateStructure, List<LanguageOptions> languages, ImageProcessingOptions? imageProcessingOptions, byte[] image)
     {
         var page = ReadDocument(image, PdfReader.IsPdf(image), imageProcessingOptions);
-        var offset = FindOffset(templateStructure, page.Words);
-        return Result(page, offset == null ? [] : ReadFields(templateStructure, page.Words, offset.Value));
+        return Result(page, templateStructure, FindOffset(templateStructure, page.Words));
     }
 
     public IdpPreviewImageResponse PreviewImageProcessing(IdpTemplateStructure templateStructure, ImageProcessingOptions? imageProcessingOptions, byte[] image)
@@ -78,9 +77,13 @@ public class IdpTemplatesService : IIdpTemplatesService
     private static (byte[] Png, int Width, int Height, List<IdpTextElement> Words) ReadDocument(byte[] file, bool isPdf, ImageProcessingOptions? options)
         => isPdf ? PdfReader.ReadPage(file, 0) : ImageReader.ReadImage(file, options);
 
-    private static IdpTemplateResult Result((byte[] Png, int Width, int Height, List<IdpTextElement> Words) page, List<IdpTextElement> fields) => new()
+    private static IdpTemplateResult Result((byte[] Png, int Width, int Height, List<IdpTextElement> Words) page, IdpTemplateStructure? structure, (int X, int Y)? offset) => new()
     {
-        TextElements = fields,
+        TextElements = structure == null || offset == null ? [] : ReadFields(structure, page.Words, offset.Value),
+        TableElements = structure == null || offset == null ? [] : structure.TableElements.Select(table => new IdpTableElement
+        {
+            Cells = ImageReader.ReadTable(page.Words, new IdpTablePropsElement { Name = table.Name, X = table.X + offset.Value.X, Y = table.Y + offset.Value.Y, Width = table.Width, Height = table.Height }).Cells,
+        }).ToList(),
         ResultImageBase64Data = Convert.ToBase64String(page.Png),
         ResultImageWidth = page.Width,
         ResultImageHeight = page.Height,

@@ -140,6 +140,22 @@ public class IdpServicesTests(DatabaseFixture fixture) : IDisposable
     }
 
     [Fact]
+    public void ATableAreaOfTheTemplateIsReadIntoCellsOfAMovedDocument()
+    {
+        var anchor = _recognizer.GetWordPositions(Pdf([("INVOICE", 20, 170)]), [], null).Single();
+        var structure = new IdpTemplateStructure
+        {
+            Anchors = [anchor],
+            TableElements = [new() { Name = "Items", X = 0, Y = anchor.Y + anchor.Height, Width = 500, Height = 200 }],
+        };
+
+        // The same layout, 30 points to the right and 20 lower.
+        var result = _recognizer.TestTemplate(structure, [], null, Pdf([("INVOICE", 50, 150), ("Apples", 50, 120), ("12", 230, 120), ("Pears", 50, 90), ("30", 230, 90)]));
+
+        Assert.Equal(["0:0 Apples", "0:1 12", "1:0 Pears", "1:1 30"], Assert.Single(result.TableElements).Cells.Select(c => $"{c.Row}:{c.Column} {c.Text}"));
+    }
+
+    [Fact]
     public void ThePreviewShowsTheImageAsTheProcessingOptionsLeaveIt()
     {
         var scan = _recognizer.GetImageBytesFromPdf(Pdf([("INVOICE", 50, 150)]));
