@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
 using Npgsql;
@@ -47,5 +48,16 @@ public sealed class FormPagesTests : IDisposable
 
         Assert.Contains($"id=\"csvExportRecordsLimit\" value=\"{limit}\"", await _browser.ReadAsync("/Settings"));
         Assert.Contains("/Settings/GetMaintenanceStatus", await _browser.ReadAsync("/Maintenance"));
+    }
+
+    [Fact]
+    public async Task PagesOfTheSharedLayoutHaveJQueryUiForTheirDialogs()
+    {
+        await _browser.AdminAsync();
+
+        // The IDP process page shows a queue item's result with jQuery UI's dialog().
+        var script = Regex.Match(await _browser.ReadAsync("/Maintenance"), "<script src=\"(/lib/jqueryui/jquery-ui.min.js[^\"]*)\"");
+        Assert.True(script.Success);
+        Assert.Contains("ui.dialog", await _browser.ReadAsync(script.Groups[1].Value));
     }
 }

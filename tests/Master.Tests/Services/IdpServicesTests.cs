@@ -14,8 +14,23 @@ using static Master.Tests.Services.WorkTests;
 namespace Master.Tests.Services;
 
 [Collection("Database")]
-public class IdpServicesTests(DatabaseFixture fixture)
+public class IdpServicesTests(DatabaseFixture fixture) : IDisposable
 {
+    /// <summary>
+    /// The tests run in another working directory than the program's, as a server started from
+    /// elsewhere does (the OCR models lie next to the program).
+    /// </summary>
+    private readonly string _directory = SwapDirectory(Path.GetTempPath());
+
+    public void Dispose() => SwapDirectory(_directory);
+
+    private static string SwapDirectory(string directory)
+    {
+        var previous = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = directory;
+        return previous;
+    }
+
     private IMasterDatabaseFactory Factory => fixture.Services.GetRequiredService<IMasterDatabaseFactory>();
 
     private readonly IdpTemplatesService _recognizer = new(fixture.Services.GetRequiredService<IMasterDatabaseFactory>(), TestUser.Create(true));
@@ -125,6 +140,22 @@ public class IdpServicesTests(DatabaseFixture fixture)
     }
 
     [Fact]
+    public void ATableAreaOfTheTemplateIsReadIntoCellsOfAMovedDocument()
+    {
+        var anchor = _recognizer.GetWordPositions(Pdf([("INVOICE", 20, 170)]), [], null).Single();
+        var structure = new IdpTemplateStructure
+        {
+            Anchors = [anchor],
+            TableElements = [new() { Name = "Items", X = 0, Y = anchor.Y + anchor.Height, Width = 500, Height = 200 }],
+        };
+
+        // The same layout, 30 points to the right and 20 lower.
+        var result = _recognizer.TestTemplate(structure, [], null, Pdf([("INVOICE", 50, 150), ("Apples", 50, 120), ("12", 230, 120), ("Pears", 50, 90), ("30", 230, 90)]));
+
+        Assert.Equal(["0:0 Apples", "0:1 12", "1:0 Pears", "1:1 30"], Assert.Single(result.TableElements).Cells.Select(c => $"{c.Row}:{c.Column} {c.Text}"));
+    }
+
+    [Fact]
     public void ThePreviewShowsTheImageAsTheProcessingOptionsLeaveIt()
     {
         var scan = _recognizer.GetImageBytesFromPdf(Pdf([("INVOICE", 50, 150)]));
@@ -135,6 +166,23 @@ public class IdpServicesTests(DatabaseFixture fixture)
         var values = new HashSet<byte>();
         image.ProcessPixelRows(rows => { for (var y = 0; y < rows.Height; y++) foreach (var p in rows.GetRowSpan(y)) values.Add(p.R); });
         Assert.Equal(new byte[] { 0, 255 }, values.Order());
+    }
+
+    [Fact]
+    public async Task AScannedImageSentToAProcessIsRecognizedByOcr()
+    {
+        var templateId = await CreateInvoiceTemplateAsync("idp-queue-scans");
+        var processes = new IdpProcessesService(Factory, TestUser.Create(true));
+        await processes.CreateProcess(new IdpProcessInputModel { Name = "idp-scans", TemplateId = templateId });
+        var queue = new IdpQueueService(Factory, _recognizer, NullLogger<IdpQueueService>.Instance);
+        var scan = _recognizer.GetImageBytesFromPdf(Pdf([("INVOICE", 50, 150), ("67890", 130, 120)]));
+
+        // As api/Idp/Files does with an image.
+        await queue.AddItem((await processes.GetProcessIdByName("idp-scans"))!.Value, await new IdpStorageService(Factory).UploadFileAsync(scan, "scan.png"));
+
+        var item = await queue.GetItem(IdpQueueItemStatus.Complete, IdpQueueItemStatus.CompleteWithError, CancellationToken.None, "idp-scans");
+        Assert.Equal(IdpQueueItemStatus.Complete, item!.Status);
+        Assert.Equal("67890", JsonSerializer.Deserialize<IdpTemplateResult>(item.ResultJson!)!.TextElements.Single().Text);
     }
 
     [Fact]
