@@ -1,3 +1,5 @@
+using EVVIVIO.Master.Common.Enums;
+
 namespace EVVIVIO.Master.Common.ViewModels;
 
 /// <summary>
@@ -22,9 +24,9 @@ public class MailAccountSettingsViewModel : MailAccessSettingsModel
 
     public bool UseSmtpAdjustments { get; set; }
 
-    public MailProtocolSettingsModel SmtpAdjustments { get; set; }
+    public MailProtocolSettingsModel SmtpAdjustments { get; set; } = new() { Protocol = MailProtocols.Smtp };
 
     public bool UseImapAdjustments { get; set; }
 
-    public MailProtocolSettingsModel ImapAdjustments { get; set; }
+    public MailProtocolSettingsModel ImapAdjustments { get; set; } = new() { Protocol = MailProtocols.Imap };
 }

@@ -39,6 +39,23 @@ public sealed class FormPagesTests : IDisposable
     }
 
     [Fact]
+    public async Task AdministratorCreatesAMailAccountWithTheHiddenFieldsOfItsForm()
+    {
+        await _browser.AdminAsync();
+        var page = await _browser.ReadAsync("/MailAccounts/Create");
+        var fields = Regex.Matches(page, "<input[^>]*name=\"((?:Smtp|Imap)Adjustments\\.Id)\"[^>]*value=\"([^\"]*)\"")
+            .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+        Assert.Equal(2, fields.Count);
+        fields["Id"] = "0";
+        fields["Name"] = $"mail-{Guid.NewGuid():N}";
+        fields["Email"] = "robot@example.com";
+
+        var saved = await _browser.PostAsync("/MailAccounts/Create", "/MailAccounts/Create", fields);
+
+        Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
+    }
+
+    [Fact]
     public async Task SettingsPageShowsTheValueItsControlStored()
     {
         await _browser.AdminAsync();
