@@ -33,6 +33,17 @@ public sealed class ListPagesTests : IDisposable
     public ListPagesTests() => _session = new BrowserSession(_server);
 
     [Fact]
+    public async Task WorkflowListLinksTheDesignerToCreateAndEditAWorkflow()
+    {
+        await _session.AdminAsync();
+
+        var page = await _session.ReadAsync("/WorkflowSchemas");
+
+        Assert.Contains("href=\"/WorkflowSchemas/Edit\"", page);
+        Assert.Contains("{ actions: [\"Edit\",\"Delete\"] }", page);
+    }
+
+    [Fact]
     public async Task SignedInAdminSeesTheAgentsPageAndItsListGivesAPageOfRows()
     {
         var name = $"list-agent-{Guid.NewGuid():N}";
