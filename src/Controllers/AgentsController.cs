@@ -240,10 +240,9 @@ namespace Master.Controllers
                 }
             }
 
-            var agentModel = Mapper.Map<AgentModelNew>(agentInput);
-            
             if (ModelState.IsValid)
             {
+                var agentModel = Mapper.Map<AgentModelNew>(agentInput);
                 try
                 {
                     var id = await _agentListService.CreateAsync(agentModel);

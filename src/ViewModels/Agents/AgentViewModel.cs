@@ -22,10 +22,10 @@ namespace Master.ViewModels.Agents
         public string Name { get; set; }
 
         /// <summary>
-        /// StringLength caps the key at 36 characters, but no lower bound is set, so any non-empty
-        /// shorter value also passes validation.
+        /// The agent's machine key: a Guid, with or without its hyphens.
         /// </summary>
         [Display(Name = "Agent_Key")]
+        [RegularExpression(@"^[0-9A-Fa-f]{8}(-?[0-9A-Fa-f]{4}){3}-?[0-9A-Fa-f]{12}$")]
         [StringLength(36)]
         [Required]
         public string AgentKey { get; set; }

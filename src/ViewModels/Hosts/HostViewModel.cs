@@ -65,6 +65,7 @@ public record HostViewModel : IHasAccessGroupChoice
     /// <summary>
     /// Host unique key identifier.
     /// </summary>
+    [RegularExpression(@"^[0-9A-Fa-f]{8}(-?[0-9A-Fa-f]{4}){3}-?[0-9A-Fa-f]{12}$")]
     [Required]
     [StringLength(36)]
     [Display(Name = "HostKey")]

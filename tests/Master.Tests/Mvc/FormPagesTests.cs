@@ -55,6 +55,19 @@ public sealed class FormPagesTests : IDisposable
         Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
     }
 
+    [Theory]
+    [InlineData("/Agents/Create", "AgentKey")]
+    [InlineData("/Hosts/Create", "HostKey")]
+    public async Task AKeyThatIsNoGuidIsShownAsAFormErrorNotAServerError(string url, string keyField)
+    {
+        await _browser.AdminAsync();
+
+        var saved = await _browser.PostAsync(url, url, new() { ["Id"] = "0", ["Name"] = $"key-{Guid.NewGuid():N}", [keyField] = "not-a-key" });
+
+        Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
+        Assert.Contains($"field-validation-error\" data-valmsg-for=\"{keyField}\"", await saved.Content.ReadAsStringAsync());
+    }
+
     [Fact]
     public async Task SettingsPageShowsTheValueItsControlStored()
     {
