@@ -40,7 +40,7 @@ public sealed class ListPagesTests : IDisposable
         var page = await _session.ReadAsync("/WorkflowSchemas");
 
         Assert.Contains("href=\"/WorkflowSchemas/Edit\"", page);
-        Assert.Contains("{ actions: [\"Edit\",\"Delete\"] }", page);
+        Assert.Contains("{ actions: [\"Edit\",\"Delete\"],", page);
     }
 
     [Fact]

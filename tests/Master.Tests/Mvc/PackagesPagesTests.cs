@@ -96,6 +96,16 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
     }
 
     [Fact]
+    public async Task NugetPackageListLinksItsRowsPagesByThePackageName()
+    {
+        await SignInAsync();
+        var package = await CreateNugetPackageAsync("Ann", "rpa");
+
+        Assert.Contains("key: 'name'", await ReadAsync("/NugetDependencies"));
+        Assert.Contains(package, await ReadAsync($"/NugetDependencies/Edit/{package}"));
+    }
+
+    [Fact]
     public async Task V1UploadOfAnExistingDependencyVersionIsAConflict()
     {
         var name = await UploadDependencyAsync("1.0.0");

@@ -692,6 +692,8 @@ class ListDefinitions {
     constructor(listName, options) {
         this.listName = listName;
         this.actions = options?.actions ?? ['Edit', 'Delete'];
+        // The row field the pages are addressed by (the NuGet packages' pages take the package name).
+        this.key = options?.key ?? 'id';
     }
 
     columns(definitions) {
@@ -715,7 +717,7 @@ class ListDefinitions {
         const words = typeof translations !== 'undefined' ? translations : {};
         const path = `/${controllerOf(this.listName)}`;
         return this.actions
-            .map(a => `<a href="${path}/${a}/${encodeURIComponent(row.id)}">${words[`${a.charAt(0).toLowerCase()}${a.slice(1)}Link`] ?? a}</a>`)
+            .map(a => `<a href="${path}/${a}/${encodeURIComponent(row[this.key])}">${words[`${a.charAt(0).toLowerCase()}${a.slice(1)}Link`] ?? a}</a>`)
             .join(' ');
     }
 }
