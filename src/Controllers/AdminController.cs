@@ -986,7 +986,7 @@ namespace Master.Controllers
 
                     if (editedUserIsCurrent)
                     {
-                        return RedirectToRoute("Identity", new { area = "Identity", controller = "Account", action = "Logout" });
+                        return RedirectToPage("/Account/Logout", new { area = "Identity" });
                     }
                     else
                         return RedirectToAction(nameof(Index));
@@ -1202,7 +1202,7 @@ namespace Master.Controllers
                     await _claimService.UpdateClaimAsync(user.Id, "Kerberos", userData.KerberosAuthentication.ToString());
                     if (editedUserIsCurrent)
                     {
-                        return RedirectToRoute("Identity", new { area = "Identity", controller = "Account", action = "Logout" });
+                        return RedirectToPage("/Account/Logout", new { area = "Identity" });
                     }
                     else
                         return RedirectToAction("Index", "Home");

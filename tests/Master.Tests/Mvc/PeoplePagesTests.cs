@@ -127,6 +127,19 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
     }
 
     [Fact]
+    public async Task SavingOwnProfileSignsOut()
+    {
+        var user = await fixture.CreateUserAsync("Secret123!", role: "Admin");
+        var session = new BrowserSession(fixture.Server);
+        Assert.Equal(HttpStatusCode.Redirect, (await session.SignInAsync(user.UserName!, "Secret123!")).StatusCode);
+
+        var saved = await session.PostAsync($"/Admin/Profile/{user.Id}", "/Admin/Profile",
+            new() { ["Id"] = user.Id, ["UserName"] = user.UserName!, ["Email"] = "own-profile@localhost" });
+
+        Assert.Equal("/Identity/Account/Logout", saved.Headers.Location?.OriginalString);
+    }
+
+    [Fact]
     public async Task RefusedRoleDeletionShowsWhoHoldsTheRole()
     {
         var session = await AdminAsync();
