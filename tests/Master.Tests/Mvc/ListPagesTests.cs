@@ -44,6 +44,15 @@ public sealed class ListPagesTests : IDisposable
     }
 
     [Fact]
+    public async Task DataQueueListRowsOpenTheQueueItemsPage()
+    {
+        await _session.AdminAsync();
+
+        Assert.Contains("new QueuesListDefinitions('queues'", await _session.ReadAsync("/Queues"));
+        Assert.Contains("href=\"/QueueItems/Index/${", await _session.ReadAsync("/js/tabulator/helpers/layoutHelpers.js"));
+    }
+
+    [Fact]
     public async Task SignedInAdminSeesTheAgentsPageAndItsListGivesAPageOfRows()
     {
         var name = $"list-agent-{Guid.NewGuid():N}";

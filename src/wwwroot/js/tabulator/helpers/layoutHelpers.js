@@ -722,6 +722,14 @@ class ListDefinitions {
     }
 }
 
+// A data queue's row also opens the queue's items page.
+class QueuesListDefinitions extends ListDefinitions {
+    links(row) {
+        const word = typeof translations !== 'undefined' ? translations.queueItemsLink : 'QueueItems';
+        return `<a href="/QueueItems/Index/${encodeURIComponent(row.id)}">${word}</a> ${super.links(row)}`;
+    }
+}
+
 // Audit lines are read only: no row links.
 class AuditListDefinitions {
     constructor() { return new ListDefinitions('audit', { actions: [] }); }
