@@ -53,6 +53,14 @@ public sealed class ListPagesTests : IDisposable
     }
 
     [Fact]
+    public async Task AccessGroupListRowsOpenTheirUserAndAgentGroupsPage()
+    {
+        await _session.AdminAsync();
+
+        Assert.Contains("{ actions: [\"Edit\",\"Delete\",\"EditUserGroups\"],", await _session.ReadAsync("/AccessGroups"));
+    }
+
+    [Fact]
     public async Task SignedInAdminSeesTheAgentsPageAndItsListGivesAPageOfRows()
     {
         var name = $"list-agent-{Guid.NewGuid():N}";
