@@ -96,12 +96,12 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
     }
 
     [Fact]
-    public async Task NugetPackageListLinksItsRowsPagesByThePackageName()
+    public async Task NugetPackageListLinksItsRowsPagesAndVersionsByThePackageName()
     {
         await SignInAsync();
         var package = await CreateNugetPackageAsync("Ann", "rpa");
 
-        Assert.Contains("key: 'name'", await ReadAsync("/NugetDependencies"));
+        Assert.Contains("new NugetDependenciesListDefinitions('nugetDependencies', { actions: [\"Edit\",\"Delete\"], key: 'name'", await ReadAsync("/NugetDependencies"));
         Assert.Contains(package, await ReadAsync($"/NugetDependencies/Edit/{package}"));
     }
 

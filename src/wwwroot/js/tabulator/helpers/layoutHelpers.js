@@ -730,6 +730,14 @@ class QueuesListDefinitions extends ListDefinitions {
     }
 }
 
+// A NuGet package's row also opens the package's versions page.
+class NugetDependenciesListDefinitions extends ListDefinitions {
+    links(row) {
+        const word = typeof translations !== 'undefined' ? translations.versionsLink : 'Versions';
+        return `<a href="/NugetDependencyVersions?id=${encodeURIComponent(row.name)}">${word}</a> ${super.links(row)}`;
+    }
+}
+
 // Audit lines are read only: no row links.
 class AuditListDefinitions {
     constructor() { return new ListDefinitions('audit', { actions: [] }); }
