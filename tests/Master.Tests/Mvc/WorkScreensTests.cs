@@ -72,9 +72,17 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
     [Fact]
     public async Task SchedulerListSwitchesASchedulerThroughChangeStatus()
     {
-        Assert.Contains("js/Scheduler/schedulerService.js", await Text("/Schedulers"));
+        var scheduler = await CreateSchedulerAsync();
+        await ScalarAsync("update \"Scheduler\" set \"IsActive\" = false where \"Id\" <> @id", scheduler);
 
-        Assert.Contains("fetch('/Schedulers/ChangeStatus'", await Text("/js/Scheduler/schedulerService.js"));
+        var off = await Screen("/Schedulers/ChangeStatus", new() { ["id"] = scheduler.ToString(), ["isActive"] = "false" }, "/Schedulers");
+
+        Assert.Contains("js/Scheduler/schedulerService.js", await Text("/Schedulers"));
+        var script = await Text("/js/Scheduler/schedulerService.js");
+        Assert.Contains("fetch('/Schedulers/ChangeStatus'", script);
+        // Switching off the last active scheduler answers without a body, which the switch takes as done.
+        Assert.Equal(HttpStatusCode.NoContent, off.StatusCode);
+        Assert.Contains("response.status === 204 ? null : response.json()", script);
     }
 
     [Fact]

@@ -27,7 +27,8 @@ const SchedulerService = {
             if (!response.ok) {
                 throw new Error(`ChangeStatus: ${response.status}`);
             }
-            return response.json();
+            // The answer is empty (204) when no scheduler has a next run left.
+            return response.status === 204 ? null : response.json();
         });
     }
 };
