@@ -58,6 +58,17 @@ public sealed class ListPagesTests : IDisposable
         Assert.Equal(name, json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("agent").GetProperty("name").GetString());
     }
 
+    [Fact]
+    public async Task TheWorkflowListsCreateLinkOpensTheDesignerForANewWorkflow()
+    {
+        await _session.AdminAsync();
+
+        var create = await _session.SendAsync(HttpMethod.Get, "/WorkflowSchemas/Create");
+
+        Assert.Contains("href=\"/WorkflowSchemas/Create\"", await _session.ReadAsync("/WorkflowSchemas"));
+        Assert.Equal("/WorkflowSchemas/Edit", create.Headers.Location?.OriginalString);
+    }
+
     /// <summary>
     /// The header of an export is drawn from the list's row type, its values from the controller's
     /// delegates: for a known row of each list, the title of a column names the value in it.
