@@ -43,8 +43,8 @@ public partial class WidgetComponentBase : ComponentBase, IDisposable
     protected virtual void Dispose(bool disposing)
     {
         if (!disposing) return;
+        // Cancelled, not disposed: a load still running when the page goes reads Cts.Token and stops.
         Cts.Cancel();
-        Cts.Dispose();
     }
 
     #region Events handling
