@@ -59,6 +59,15 @@ public sealed class ListPagesTests : IDisposable
     }
 
     [Fact]
+    public async Task TheAgentsListShowsWhetherAnAgentIsConnected()
+    {
+        await _session.AdminAsync();
+
+        Assert.Contains("js/agents/agentActions.js", await _session.ReadAsync("/Agents"));
+        Assert.Contains("agent.isConnect ? 'Connected'", await _session.ReadAsync("/js/agents/agentActions.js"));
+    }
+
+    [Fact]
     public async Task TheWorkflowListsCreateLinkOpensTheDesignerForANewWorkflow()
     {
         await _session.AdminAsync();

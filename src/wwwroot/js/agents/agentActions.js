@@ -3,6 +3,15 @@
 // (AgentsController), the start and stop of an agent on its host (HostsController). The lists show
 // their page again on the data event hub's status updates.
 class AgentActionListDefinitions extends ListDefinitions {
+    // An agent's cell tells beside its name whether it is connected (the row's agent.isConnect, isReconnecting).
+    columns(definitions) {
+        return super.columns(definitions).map(c => c.field !== 'agent' ? c : { ...c, formatter: cell => {
+            const agent = cell.getValue() ?? {};
+            const state = agent.isReconnecting ? 'Reconnecting' : agent.isConnect ? 'Connected' : 'Disconnected';
+            return `${AgentActionListDefinitions.text(agent.name)} <span class="badge ${agent.isConnect ? 'bg-success' : 'bg-secondary'}">${state}</span>`;
+        } });
+    }
+
     // The actions wrap within the service column.
     links(row) {
         return `<div class="text-wrap">${this.actionLinks(row)}</div>`;
