@@ -127,15 +127,14 @@ namespace Master.Pages.MonitoringWidgets
         }
 
         /// <summary>
-        /// Cancel comes before Dispose because cancelling a disposed source throws
-        /// ObjectDisposedException.
+        /// The source is cancelled, not disposed: the loads still running read _cts.Token between
+        /// their steps, and a disposed source throws ObjectDisposedException there.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (!disposing)
                 return;
             _cts.Cancel();
-            _cts.Dispose();
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Master.Pages.MonitoringWidgets;
 
 namespace Master.Tests.Pages;
@@ -17,9 +18,13 @@ public class MonitoringWidgetTests
     public void ADisposedWidgetHandsItsLoadsACancelledToken()
     {
         var widget = new Widget();
+        var combined = new CombinedInfoWidget();
 
         widget.Dispose();
+        combined.Dispose();
 
         Assert.True(widget.Token.IsCancellationRequested);
+        var source = (CancellationTokenSource)typeof(CombinedInfoWidget).GetField("_cts", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(combined)!;
+        Assert.True(source.Token.IsCancellationRequested);
     }
 }
