@@ -74,7 +74,10 @@ public sealed class ListPagesTests : IDisposable
 
         var create = await _session.SendAsync(HttpMethod.Get, "/WorkflowSchemas/Create");
 
-        Assert.Contains("href=\"/WorkflowSchemas/Create\"", await _session.ReadAsync("/WorkflowSchemas"));
+        var list = await _session.ReadAsync("/WorkflowSchemas");
+        Assert.Contains("href=\"/WorkflowSchemas/Create\"", list);
+        // The link loads the designer's page whole (its diagram script), not through Blazor's enhanced navigation.
+        Assert.Contains("<div class=\"d-flex min-vh-100\" data-enhance-nav=\"false\">", list);
         Assert.Equal("/WorkflowSchemas/Edit", create.Headers.Location?.OriginalString);
     }
 
