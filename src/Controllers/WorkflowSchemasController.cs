@@ -116,11 +116,6 @@ public class WorkflowSchemasController : AbstractTabulatorController
         return new EmptyResult();
     }
 
-    // The list's Create link: a new workflow is drawn and saved in the designer.
-    [PermissionAuthorize(PermissionEnum.WorkflowSchemaAdd)]
-    [HttpGet]
-    public IActionResult Create() => Redirect("/WorkflowSchemas/Edit");
-
     [PermissionAuthorize(PermissionEnum.WorkflowSchemaAdd)]
     [HttpPost]
     public async Task<ActionResult<long>> Create([FromBody] WorkflowSchemaCreateModel model)

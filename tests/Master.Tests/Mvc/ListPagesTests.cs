@@ -95,20 +95,6 @@ public sealed class ListPagesTests : IDisposable
         Assert.Contains("agent.isConnect ? 'Connected'", await _session.ReadAsync("/js/agents/agentActions.js"));
     }
 
-    [Fact]
-    public async Task TheWorkflowListsCreateLinkOpensTheDesignerForANewWorkflow()
-    {
-        await _session.AdminAsync();
-
-        var create = await _session.SendAsync(HttpMethod.Get, "/WorkflowSchemas/Create");
-
-        var list = await _session.ReadAsync("/WorkflowSchemas");
-        Assert.Contains("href=\"/WorkflowSchemas/Create\"", list);
-        // The link loads the designer's page whole (its diagram script), not through Blazor's enhanced navigation.
-        Assert.Contains("<div class=\"d-flex min-vh-100\" data-enhance-nav=\"false\">", list);
-        Assert.Equal("/WorkflowSchemas/Edit", create.Headers.Location?.OriginalString);
-    }
-
     /// <summary>
     /// The header of an export is drawn from the list's row type, its values from the controller's
     /// delegates: for a known row of each list, the title of a column names the value in it.
