@@ -42,8 +42,12 @@ public class ProjectService : IProjectService, IVersionedStoredEntityService<Rpa
     public Task<List<RpaProjectVersion>> GetVersionsAsync(long projectId) =>
         _factory.QueryAsync<RpaProjectVersion>(q => q.Where(v => v.ProjectId == projectId).OrderByDescending(v => v.CreatedOn).ToListAsync());
 
-    public Task<RpaProjectVersion?> FindVersionAsync(long projectId, string version) =>
-        _factory.QuerySingleAsync<RpaProjectVersion>(q => q.FirstOrDefaultAsync(v => v.ProjectId == projectId && v.Version == version),
+    /// <summary>
+    /// The project's version of that name, or its active version for null.
+    /// </summary>
+    public Task<RpaProjectVersion?> FindVersionAsync(long projectId, string? version) =>
+        _factory.QuerySingleAsync<RpaProjectVersion>(q => q.FirstOrDefaultAsync(v => v.ProjectId == projectId
+                && (version == null ? v.Project.ActiveVersionId == v.Id : v.Version == version)),
             q => q.Include(v => v.Project));
 
     public async Task<Stream> GetFileAsync(long projectId, string version)

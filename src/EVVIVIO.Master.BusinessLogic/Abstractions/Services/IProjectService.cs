@@ -19,7 +19,7 @@ public interface IProjectService : IVersionedStoredEntityService<RpaProject, Rpa
 
     Task<List<RpaProjectVersion>> GetVersionsAsync(long projectId);
 
-    Task<RpaProjectVersion?> FindVersionAsync(long projectId, string version);
+    Task<RpaProjectVersion?> FindVersionAsync(long projectId, string? version);
 
     Task<Stream> GetFileAsync(long projectId, string version);
 }

@@ -50,10 +50,11 @@ public class ZipService : IZipService
 
     /// <summary>
     /// The manifest of the package, or null when the stream is not a zip archive or has none. The
-    /// stream is left open.
+    /// stream is left open at the position it was found.
     /// </summary>
     internal static async Task<JsonDocument?> ReadManifestAsync(Stream stream)
     {
+        var start = stream.Position;
         try
         {
             using var archive = new ZipArchive(stream, ZipArchiveMode.Read, true);
@@ -69,6 +70,10 @@ public class ZipService : IZipService
         catch (Exception e) when (e is InvalidDataException or JsonException)
         {
             return null;
+        }
+        finally
+        {
+            stream.Position = start;
         }
     }
 }
