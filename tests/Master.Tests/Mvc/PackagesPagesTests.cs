@@ -96,13 +96,47 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
     }
 
     [Fact]
-    public async Task NugetPackageListLinksItsRowsPagesAndVersionsByThePackageName()
+    public async Task NugetPackageListLinksItsRowsPagesAndVersionsByThePackageNameAndItsEditIsReadOnly()
     {
         await SignInAsync();
         var package = await CreateNugetPackageAsync("Ann", "rpa");
 
         Assert.Contains("new NugetDependenciesListDefinitions('nugetDependencies', { actions: [\"Edit\",\"Delete\"], key: 'name'", await ReadAsync("/NugetDependencies"));
-        Assert.Contains(package, await ReadAsync($"/NugetDependencies/Edit/{package}"));
+        var edit = await ReadAsync($"/NugetDependencies/Edit/{package}");
+        Assert.Contains(package, edit);
+        Assert.Contains("<fieldset disabled=\"disabled\">", edit);
+    }
+
+    [Fact]
+    public async Task TheVersionFormsLeadBackToTheirVersionsPage()
+    {
+        var templateId = await CreateTemplateAsync();
+        var name = await UploadDependencyAsync("1.0.0");
+        var dependencyId = await ScalarAsync("select \"Id\" from \"Dependency\" where \"Name\" = @id", name);
+
+        foreach (var (form, back) in new[] { ($"/ProjectTemplateVersions/Create/{templateId}", $"/ProjectTemplateVersions/{templateId}"),
+                     ($"/DependencyVersions/Create?dependencyId={dependencyId}", $"/DependencyVersions?dependencyId={dependencyId}") })
+        {
+            Assert.Contains($"<a href=\"{back}\" class=\"element-form-button-back\">", await ReadAsync(form));
+            await ReadAsync(back);
+        }
+    }
+
+    [Fact]
+    public async Task V1UploadedProjectAndVersionDownloadByteForByte()
+    {
+        var (projectId, first, second) = await UploadProjectWithTwoVersionsAsync();
+
+        Assert.Equal(first, await DownloadProjectAsync(projectId, "&version=1.0.0"));
+        Assert.Equal(second, await DownloadProjectAsync(projectId, "&version=1.1.0"));
+    }
+
+    [Fact]
+    public async Task V1DownloadWithoutAVersionGivesTheActiveVersion()
+    {
+        var (projectId, first, _) = await UploadProjectWithTwoVersionsAsync();
+
+        Assert.Equal(first, await DownloadProjectAsync(projectId, ""));
     }
 
     [Fact]
@@ -141,6 +175,36 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
             ("FiltersSet.CustomFilters[1].FieldId", "TagsId"), ("FiltersSet.CustomFilters[1].Value", tagId)));
 
         Assert.Equal([tagged], JsonDocument.Parse(list).RootElement.GetProperty("data").EnumerateArray().Select(p => p.GetProperty("name").GetString()));
+    }
+
+    /// <summary>A project uploaded through V1 as version 1.0.0 and given 1.1.0, not made active; the ids and the two archives.</summary>
+    private async Task<(long ProjectId, byte[] First, byte[] Second)> UploadProjectWithTwoVersionsAsync()
+    {
+        var client = await ApiClientAsync();
+        var name = "v1-" + Guid.NewGuid().ToString("N")[..8];
+        var archives = new[] { "1.0.0", "1.1.0" }.Select(version =>
+        {
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            {
+                using (var manifest = new StreamWriter(archive.CreateEntry("project.json").Open())) manifest.Write($"{{\"main\":\"Main.evvivio\",\"version\":\"{version}\"}}");
+                using (var main = archive.CreateEntry("Main.evvivio").Open()) main.Write(ProjectFile);
+            }
+            return zip.ToArray();
+        }).ToArray();
+        MultipartFormDataContent File(byte[] archive) => new() { { new ByteArrayContent(archive), "file", name + ".zip" } };
+
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync($"/api/Projects/UploadProject?name={name}&version=1.0.0", File(archives[0]))).StatusCode);
+        var projectId = (long)(await ScalarAsync("select \"Id\" from \"RpaProject\" where \"Name\" = @id", name))!;
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync($"/api/Projects/UploadProjectVersion?projectId={projectId}&entryPoint=Main.evvivio&version=1.1.0", File(archives[1]))).StatusCode);
+        return (projectId, archives[0], archives[1]);
+    }
+
+    private async Task<byte[]> DownloadProjectAsync(long projectId, string version)
+    {
+        var response = await (await ApiClientAsync()).PostAsync($"/api/Projects/DownloadProject?projectId={projectId}{version}", null);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("value").GetBytesFromBase64();
     }
 
     private async Task<object> AddProjectAsync()
