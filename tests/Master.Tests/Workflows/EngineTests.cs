@@ -7,6 +7,8 @@ using EVVIVIO.Master.BusinessLogic.Cache;
 using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.BusinessLogic.Services.Presentation;
 using EVVIVIO.Master.Common.Infrastructure;
+using EVVIVIO.Master.Common.Models.Entities;
+using Master.Common;
 using EVVIVIO.Master.Infrastructure.Bootstrap;
 using EVVIVIO.Master.Workflows.Activities;
 using EVVIVIO.Master.Workflows.Contracts.Models;
@@ -20,6 +22,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Master.Tests.Workflows;
 
@@ -35,10 +38,14 @@ public class EngineTests(DatabaseFixture fixture)
             await scope.ServiceProvider.GetRequiredService<IDbInitializer>().InitializeAsync();
         }
 
+        var user = WorkTests.TestUser.Create(true);
         var provider = new ServiceCollection().AddLogging().AddSingleton(Factory)
+            .AddSingleton<IWorkService>(new WorkService(Factory, new WorkItemResourcesManager(Factory, new LocalAgentLocker(), new DateTimeProvider()),
+                new CompetitiveLicenseManager(Factory, user), new DateTimeProvider(), NullLogger<WorkService>.Instance))
             .AddElsaProcess(new ConfigurationBuilder().Build()).BuildServiceProvider();
+        provider.GetRequiredService<ActivityRegistry>().RegisterCustom();
         var cache = new MasterUserCacheService(new MemoryCacheService<MasterUserCache>(new MemoryCache(new MemoryCacheOptions())), Factory);
-        var service = new WorkflowListService(Factory, WorkTests.TestUser.Create(true), provider.GetRequiredService<ActivityRegistry>(),
+        var service = new WorkflowListService(Factory, user, provider.GetRequiredService<ActivityRegistry>(),
             provider.GetRequiredService<WorkflowRunner>(), cache);
         return (service, cache, provider.GetRequiredService<IWorkflowNotificationService>());
     }
@@ -111,6 +118,37 @@ public class EngineTests(DatabaseFixture fixture)
         Assert.Equal(WorkflowStatuses.Stopped, (await end).Status);
         var history = await Factory.QueryAsync<WorkflowHistory, WorkflowHistory>(q => q.SingleAsync(h => h.WorkflowSchemaId == id));
         Assert.Equal(WorkflowStatuses.Stopped, history.Status);
+    }
+
+    [Fact]
+    public async Task AParallelBlockRunsItsTasksAtOnceAndFailsWithThem()
+    {
+        var (service, cache, notifications) = await CreateAsync();
+        var definition = new WorkDefinition { Name = "parallel-work", Project = new RpaProject { Name = "parallel-project" }, WorkQueue = new WorkQueue { Name = "parallel-queue" } };
+        await Factory.RunInTransactionAsync(async db =>
+        {
+            db.Insert(definition);
+            await db.CommitAsync();
+        });
+        var start = Activity<StartActivity>();
+        var tasks = Enumerable.Range(0, 2).Select(_ => Activity<RunWorkActivity>(new ActivityParameter.SelectorParameter<SelectorData.LongData>(
+            "WorkDefinition", true, ParameterSourceTypes.NotInheritWorkParameter) { Value = new SelectorData.LongData { Value = definition.Id } })).ToList();
+        var parallel = Activity<ParallelExecutionActivity>([.. tasks.Select(t => new ActivityParameter.ChildRunWorkActivityParameter("ChildTask", false, false) { TargetActivityId = t.Id })]);
+        var id = (await service.CreateAsync(new WorkflowModelNew
+        {
+            Name = "engine-parallel",
+            ActivitySequence = new ActivitySequenceModel { Activities = [start, parallel, .. tasks], Connections = [Link(start, parallel, PortOutcomes.Undefined)] },
+        }))!.Value;
+
+        var end = EndOf(notifications, id);
+        var token = await cache.TryToAddWorkflowCancellationTokenAsync(id);
+        await service.RunWorkflowAsync(id, WorkflowStartTypes.Manual, [], token!.Token);
+
+        // No licence is valid, so both tasks are refused, and the block fails with them.
+        Assert.Equal(WorkflowStatuses.Failure, (await end).Status);
+        var logs = (await Factory.QueryAsync<WorkflowHistory, WorkflowHistory>(q => q.Include(h => h.Logs).SingleAsync(h => h.WorkflowSchemaId == id))).Logs;
+        Assert.All(tasks, t => Assert.Contains(logs, l => l.ActivityId == t.Id && l.Status == ActivityStatuses.Failed && l.Comment!.Contains("queued no work item")));
+        Assert.Equal(ActivityStatuses.Failed, logs.Single(l => l.ActivityId == parallel.Id).Status);
     }
 
     [Fact]

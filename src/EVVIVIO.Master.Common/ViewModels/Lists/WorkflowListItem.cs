@@ -1,3 +1,4 @@
+using System.Text.Json.Serialization;
 using EVVIVIO.Master.Workflows.Contracts.Models;
 
 namespace EVVIVIO.Master.Common.ViewModels.Lists;
@@ -29,6 +30,7 @@ public class WorkflowListItem
     public DateTime? ModifiedOn { get; set; }
 
     [ColumnDefinition]
+    [JsonConverter(typeof(JsonStringEnumConverter))]
     public WorkflowStatuses? LastStatus { get; set; }
 
     [ColumnDefinition]

@@ -178,56 +178,69 @@ public sealed class WorkflowRunner
             return;
         }
 
+        var (context, outcome, name) = await ExecuteAsync(run, activity, token);
+        var next = connections.Where(c => c.SourceId == activity.Id
+            && (context.Port == null ? Matches(c.SourcePort, outcome) : string.Equals(c.SourcePort, context.Port, StringComparison.OrdinalIgnoreCase))).ToList();
+        if (next.Count == 0 && outcome == PortOutcomes.Error)
+        {
+            run.Fail($"{name}: {context.Comment}");
+            branches.Cancel();
+            return;
+        }
+
+        var activities = run.Sequence.Activities;
+        await Task.WhenAll(next.Select(c => RunActivityAsync(run, activities.First(a => a.Id == c.TargetId), branches)));
+    }
+
+    /// <summary>
+    /// Runs the tasks of a block (activities that no link reaches) at once, each logged as an activity
+    /// of the run; their outcomes in the order of <paramref name="tasks"/>.
+    /// </summary>
+    public async Task<PortOutcomes[]> RunTasksAsync(WorkflowRun run, IEnumerable<ActivityModel> tasks, CancellationToken token) =>
+        (await Task.WhenAll(tasks.Select(t => ExecuteAsync(run, t, token)))).Select(r => r.Outcome).ToArray();
+
+    /// <summary>
+    /// Runs one activity in a scope of its own, logs it and reports its state.
+    /// </summary>
+    private async Task<(ActivityContext Context, PortOutcomes Outcome, string Name)> ExecuteAsync(WorkflowRun run, ActivityModel activity, CancellationToken token)
+    {
         var implementation = _registry.Find(activity.UniqueName);
         var name = string.IsNullOrEmpty(activity.Name) ? implementation?.Definition.Name ?? activity.UniqueName : activity.Name;
         Report(run, activity.Id, ActivityStatuses.InProgress, true);
         var log = new WorkflowLog { WorkflowInstanceId = run.InstanceId, ActivityId = activity.Id, ActivityName = name, StartTime = DateTime.UtcNow };
 
         PortOutcomes outcome;
-        List<ActivityConnectionModel> next;
-        using (var scope = _scopes.CreateScope())
+        using var scope = _scopes.CreateScope();
+        var context = new ActivityContext(run, activity, scope.ServiceProvider, token);
+        try
         {
-            var context = new ActivityContext(run, activity, scope.ServiceProvider, token);
-            try
+            if (implementation == null)
             {
-                if (implementation == null)
-                {
-                    context.Comment = ActivityRegistry.WhyNotRunnable(activity.UniqueName, name);
-                    outcome = PortOutcomes.Error;
-                }
-                else
-                {
-                    outcome = await implementation.ExecuteAsync(context);
-                }
-            }
-            catch (OperationCanceledException) when (token.IsCancellationRequested)
-            {
-                await WriteLogAsync(log, ActivityStatuses.Blocked, "Stopped");
-                Report(run, activity.Id, ActivityStatuses.Blocked, false);
-                throw;
-            }
-            catch (Exception e)
-            {
-                context.Comment = e.Message;
+                context.Comment = ActivityRegistry.WhyNotRunnable(activity.UniqueName, name);
                 outcome = PortOutcomes.Error;
             }
-
-            var status = outcome == PortOutcomes.Error ? ActivityStatuses.Failed : ActivityStatuses.Succeeded;
-            await WriteLogAsync(log, status, context.Comment);
-            Report(run, activity.Id, status, false);
-
-            next = connections.Where(c => c.SourceId == activity.Id
-                && (context.Port == null ? Matches(c.SourcePort, outcome) : string.Equals(c.SourcePort, context.Port, StringComparison.OrdinalIgnoreCase))).ToList();
-            if (next.Count == 0 && outcome == PortOutcomes.Error)
+            else
             {
-                run.Fail($"{name}: {context.Comment}");
-                branches.Cancel();
-                return;
+                outcome = await implementation.ExecuteAsync(context);
             }
         }
+        catch (OperationCanceledException) when (token.IsCancellationRequested)
+        {
+            await WriteLogAsync(log, ActivityStatuses.Blocked, "Stopped");
+            Report(run, activity.Id, ActivityStatuses.Blocked, false);
+            throw;
+        }
+        catch (Exception e)
+        {
+            context.Comment = e.Message;
+            outcome = PortOutcomes.Error;
+        }
 
-        var activities = run.Sequence.Activities;
-        await Task.WhenAll(next.Select(c => RunActivityAsync(run, activities.First(a => a.Id == c.TargetId), branches)));
+        var status = outcome == PortOutcomes.Error ? ActivityStatuses.Failed : ActivityStatuses.Succeeded;
+        await WriteLogAsync(log, status, context.Comment);
+        Report(run, activity.Id, status, false);
+
+        return (context, outcome, name);
     }
 
     /// <summary>

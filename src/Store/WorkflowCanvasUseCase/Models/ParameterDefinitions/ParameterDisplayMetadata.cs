@@ -8,7 +8,7 @@ namespace Master.Store.WorkflowCanvasUseCase.Models.ParameterDefinitions;
 /// </summary>
 public record ParameterDisplayMetadata
 {
-    public ParameterDisplayMetadata(Type stateType, string name, bool displayOnBlock = false, bool isRequired = false,
+    public ParameterDisplayMetadata(Type stateType, string name, bool displayOnBlock = true, bool isRequired = false,
         object? defaultValue = null, bool displayNameAsIs = false)
     {
         ParameterLocalizedKey = name;
