@@ -41,6 +41,21 @@ public sealed class ListPagesTests : IDisposable
 
         Assert.Contains("href=\"/WorkflowSchemas/Edit\"", page);
         Assert.Contains("{ actions: [\"Edit\",\"Delete\"],", page);
+
+        // A row names its last status.
+        var name = $"list-wf-{Guid.NewGuid():N}";
+        await using (var db = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync())
+        {
+            db.Add(new WorkflowSchema { Name = name, ActivitySequence = "{}", LastStatus = EVVIVIO.Master.Workflows.Contracts.Models.WorkflowStatuses.Failure, CreatedOn = DateTime.UtcNow });
+            await db.SaveChangesAsync();
+        }
+
+        var list = await _session.ReadAsync("/WorkflowSchemas/List", new()
+        {
+            ["Page"] = "1", ["Size"] = "5", ["FiltersSet.SearchTerm"] = name, ["__RequestVerificationToken"] = BrowserSession.TokenOf(page),
+        });
+        using var json = JsonDocument.Parse(list);
+        Assert.Equal("Failure", json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("lastStatus").GetString());
     }
 
     [Fact]
