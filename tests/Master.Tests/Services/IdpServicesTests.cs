@@ -38,7 +38,7 @@ public class IdpServicesTests(DatabaseFixture fixture) : IDisposable
     /// <summary>
     /// A PDF with one page per entry, each page showing its texts (Helvetica 12) at the given points.
     /// </summary>
-    private static byte[] Pdf(params (string Text, int X, int Y)[][] pages)
+    internal static byte[] Pdf(params (string Text, int X, int Y)[][] pages)
     {
         var objects = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>", "", "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>" };
         var kids = new List<string>();
