@@ -193,6 +193,10 @@ public class WorkflowSchemasController : AbstractTabulatorController
         {
             return NotFound();
         }
+        catch (EVVIVIO.Master.Workflows.Core.Exceptions.WorkflowEditRunningException e)
+        {
+            return RedirectToAction(nameof(Delete), new { id, message = e.Message });
+        }
 
         return RedirectToAction("Index");
     }

@@ -9,6 +9,8 @@ using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels.Lists;
+using EVVIVIO.Master.EventHandling.Abstractions.Enums;
+using EVVIVIO.Master.EventHandling.Core.Data.Models;
 using Microsoft.EntityFrameworkCore;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
@@ -104,13 +106,13 @@ public class WorkDefinitionListService : IWorkDefinitionListService
             .ToListAsync(), user: _user);
     }
 
-    public Task<WorkDefinition?> GetByIdAsync(long id, bool includeOperationTypes = true) =>
-        _database.QuerySingleAsync<WorkDefinition>(q => q.FirstOrDefaultAsync(w => w.Id == id && !w.IsDeleted),
+    public async Task<WorkDefinition?> GetByIdAsync(long id, bool includeOperationTypes = true) =>
+        await _database.QuerySingleAsync<WorkDefinition>(q => q.FirstOrDefaultAsync(w => w.Id == id && !w.IsDeleted),
             includeOperationTypes
                 ? q => q.Include(w => w.Project).Include(w => w.WorkQueue).Include(w => w.AccessGroup)
                     .Include(w => w.WorkDefinitionParams).ThenInclude(p => p.RpaParameter)
                 : q => q.Include(w => w.AccessGroup),
-            _user);
+            _user) ?? throw new ItemNotFoundException($"Work definition {id} was not found.");
 
     public Task<WorkDefinition?> GetDefinitionByIdAsync(long id) =>
         _database.QuerySingleAsync<WorkDefinition>(q => q.FirstOrDefaultAsync(w => w.Id == id && !w.IsDeleted), user: _user);
@@ -194,7 +196,7 @@ public class WorkDefinitionListService : IWorkDefinitionListService
     }
 
     /// <summary>
-    /// Deletes (marks deleted) the work definition unless schedulers start it.
+    /// Deletes (marks deleted) the work definition unless schedulers or event subscriptions use it.
     /// </summary>
     public async Task<WorkDefinitionDeleteResult> DeleteByIdAsync(long id)
     {
@@ -202,7 +204,10 @@ public class WorkDefinitionListService : IWorkDefinitionListService
             .Where(s => s.WorkDefinitionId == id)
             .Select(s => new { s.Id, s.ScheduleDefinition.Name })
             .ToDictionaryAsync(s => s.Id, s => s.Name));
-        var result = new WorkDefinitionDeleteResult { Schedulers = schedulers, HasAnyDependencies = schedulers.Count > 0 };
+        var subscriptions = await _database.QueryAsync<EventSubscription, Dictionary<long, string>>(q => q
+            .Where(s => s.InternalEventMessageName == "WorkStateChangedMessage" && s.ObservableEntityId == id || s.HandlerType == EventHandlerTypes.WorkItem && s.ActionEntityId == id)
+            .ToDictionaryAsync(s => s.Id, s => s.Name));
+        var result = new WorkDefinitionDeleteResult { Schedulers = schedulers, EventSubscriptions = subscriptions, HasAnyDependencies = schedulers.Count > 0 || subscriptions.Count > 0 };
         if (result.HasAnyDependencies)
         {
             return result;

@@ -125,7 +125,7 @@ public class WorkQueuesService : IWorkQueuesService
     {
         var current = await GetAsync(id) ?? throw new ItemNotFoundException($"Work queue {id} not found");
         await EnsureAccessAsync(current.AccessGroupId);
-        var users = await _database.QueryAsync<WorkDefinition, List<string>>(q => q.Where(d => d.WorkQueueId == id && !d.IsDeleted).Select(d => d.Name).ToListAsync());
+        var users = await _database.QueryAsync<WorkDefinition, Dictionary<long, string>>(q => q.Where(d => d.WorkQueueId == id && !d.IsDeleted).ToDictionaryAsync(d => d.Id, d => d.Name));
         if (users.Count > 0)
         {
             throw new ReferencesFoundException(ReferenceType.Queue, users);

@@ -114,8 +114,8 @@ public class EventSubscriptionService(
     /// </summary>
     public Task<Dictionary<long, string>> ListSubscriptionsByUsedEntityIdAsync(long entityId, string messageName, EventHandlerTypes? handlerType = null) =>
         databaseFactory.QueryAsync<EventSubscription, Dictionary<long, string>>(q => q
-            .Where(s => s.InternalEventMessageName == messageName && (handlerType == null || s.HandlerType == handlerType))
-            .Where(s => s.ObservableEntityId == entityId || (handlerType != null && s.ActionEntityId == entityId))
+            .Where(s => s.InternalEventMessageName == messageName && s.ObservableEntityId == entityId
+                        || handlerType != null && s.HandlerType == handlerType && s.ActionEntityId == entityId)
             .ToDictionaryAsync(s => s.Id, s => s.Name));
 
     private static Dictionary<string, object> Deserialize(string json) =>

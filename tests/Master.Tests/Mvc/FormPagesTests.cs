@@ -1,13 +1,21 @@
 using System.Net;
 using System.Text.RegularExpressions;
+using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.EventHandling.Abstractions.Enums;
+using EVVIVIO.Master.EventHandling.Core.Data.Models;
+using EVVIVIO.Master.Infrastructure.Database;
+using EVVIVIO.Master.Workflows.Core.Data.Models;
 using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 
 namespace Master.Tests.Mvc;
 
 /// <summary>
-/// The shared generic Create view: a signed-in administrator creates an agent group through its form.
+/// The shared generic Create view: a signed-in administrator creates an agent group through its form;
+/// the Delete views: a refused delete names what still uses the item.
 /// </summary>
 [Collection("Database")]
 public sealed class FormPagesTests : IDisposable
@@ -89,5 +97,45 @@ public sealed class FormPagesTests : IDisposable
         var script = Regex.Match(await _browser.ReadAsync("/Maintenance"), "<script src=\"(/lib/jqueryui/jquery-ui.min.js[^\"]*)\"");
         Assert.True(script.Success);
         Assert.Contains("ui.dialog", await _browser.ReadAsync(script.Groups[1].Value));
+    }
+
+    [Fact]
+    public async Task ARefusedAgentGroupDeleteNamesTheGroupsAgents()
+    {
+        var agent = $"bound-{Guid.NewGuid():N}";
+        var group = new AgentGroup { Name = $"group-{Guid.NewGuid():N}" };
+        await SaveAsync(new Agent { Name = agent, Key = Guid.NewGuid(), CreatedOn = DateTime.UtcNow, AgentGroups = { group } });
+        await _browser.AdminAsync();
+
+        var refused = await _browser.PostAsync($"/AgentGroups/Delete/{group.Id}", $"/AgentGroups/Delete/{group.Id}", new() { ["Id"] = group.Id.ToString() });
+
+        Assert.Equal(HttpStatusCode.Redirect, refused.StatusCode);
+        Assert.Contains($">{agent}</a>", await _browser.ReadAsync(refused.Headers.Location!.OriginalString));
+    }
+
+    [Fact]
+    public async Task AWorkflowAndAWorkDefinitionThatADataQueueSubscriptionStartsAreKeptAndNameIt()
+    {
+        var tag = Guid.NewGuid().ToString("N");
+        var workflow = new WorkflowSchema { Name = "wf-" + tag, ActivitySequence = "{}", CreatedOn = DateTime.UtcNow };
+        var definition = new WorkDefinition { Name = "wd-" + tag, Project = new RpaProject { Name = "project-" + tag } };
+        await SaveAsync(workflow, definition);
+        await SaveAsync(
+            new EventSubscription { Name = "starts-wf-" + tag, InternalEventMessageName = "DataQueueStateChangedMessage", ObservableEntityId = 1, HandlerType = EventHandlerTypes.Workflow, ActionEntityId = workflow.Id, CreatedOn = DateTime.UtcNow },
+            new EventSubscription { Name = "starts-wd-" + tag, InternalEventMessageName = "DataQueueStateChangedMessage", ObservableEntityId = 1, HandlerType = EventHandlerTypes.WorkItem, ActionEntityId = definition.Id, CreatedOn = DateTime.UtcNow });
+        await _browser.AdminAsync();
+
+        var workflowPage = await _browser.PostAsync($"/WorkflowSchemas/Delete/{workflow.Id}", $"/WorkflowSchemas/Delete/{workflow.Id}", new() { ["id"] = workflow.Id.ToString() });
+        var definitionPage = await _browser.PostAsync($"/WorkDefinitions/Delete/{definition.Id}", $"/WorkDefinitions/Delete/{definition.Id}", new() { ["Id"] = definition.Id.ToString() });
+
+        Assert.Contains($">starts-wf-{tag}</a>", await workflowPage.Content.ReadAsStringAsync());
+        Assert.Contains($">starts-wd-{tag}</a>", await definitionPage.Content.ReadAsStringAsync());
+    }
+
+    private async Task SaveAsync(params object[] entities)
+    {
+        await using var db = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync();
+        db.AddRange(entities);
+        await db.SaveChangesAsync();
     }
 }
