@@ -164,7 +164,7 @@ public class WorkflowsApiTests(DatabaseFixture fixture)
             var created = (EventSubscriptionDetailsResponse)((ObjectResult)await controller.Create(new EventSubscriptionCreateRequest
             {
                 Name = "kind " + kind, ObservableEntityType = ObservableEntityTypes.Workflow, ObservableEntityId = "3",
-                ObservableEntityStatus = 13, HandlerType = kind, ActionEntityId = "8",
+                ObservableEntityStatus = 13, HandlerType = kind, ActionEntityId = long.MaxValue.ToString(),
             }, null)).Value!;
             return ((EventSubscriptionDetailsResponse)((OkObjectResult)await controller.GetById(created.Id)).Value!).HandlerType;
         }
@@ -184,16 +184,16 @@ public class WorkflowsApiTests(DatabaseFixture fixture)
         var created = (EventSubscriptionDetailsResponse)((ObjectResult)await controller.Create(new EventSubscriptionCreateRequest
         {
             Name = "on new item", ObservableEntityType = ObservableEntityTypes.DataQueue, ObservableEntityId = queueId.ToString(),
-            ObservableEntityStatus = (int)DataQueueStatus.New, HandlerType = EventHandlerActionTypes.StartWorkItem, ActionEntityId = "12",
+            ObservableEntityStatus = (int)DataQueueStatus.New, HandlerType = EventHandlerActionTypes.StartWorkItem, ActionEntityId = queueId.ToString(),
         }, null)).Value!;
         var onWork = await controller.Create(new EventSubscriptionCreateRequest
         {
-            Name = "on failed work", ObservableEntityType = ObservableEntityTypes.WorkDefinition, ObservableEntityId = "4",
-            ObservableEntityStatus = (int)WorkStatus.Failed, HandlerType = EventHandlerActionTypes.StartWorkItem, ActionEntityId = "12",
+            Name = "on failed work", ObservableEntityType = ObservableEntityTypes.WorkDefinition, ObservableEntityId = queueId.ToString(),
+            ObservableEntityStatus = (int)WorkStatus.Failed, HandlerType = EventHandlerActionTypes.StartWorkItem, ActionEntityId = queueId.ToString(),
         }, null);
         var read = (EventSubscriptionDetailsResponse)((OkObjectResult)await controller.GetById(created.Id)).Value!;
 
-        Assert.Equal((ObservableEntityTypes.DataQueue, queueId.ToString(), (int?)0, "12"),
+        Assert.Equal((ObservableEntityTypes.DataQueue, queueId.ToString(), (int?)0, queueId.ToString()),
             (read.ObservableEntityType, read.ObservableEntityId, read.ObservableEntityStatus, read.ActionEntityId));
         Assert.IsAssignableFrom<ObjectResult>(onWork);
         Assert.Equal([created.Id], (await service.ListSubscriptionsByUsedEntityIdAsync(queueId, "DataQueueStateChangedMessage")).Keys);
