@@ -124,12 +124,19 @@ public class AccessGroupsService : IAccessGroupsService
     public async Task<AccessGroupDeleteResult> DeleteAsync(long id)
     {
         var check = typeof(AccessGroupsService).GetMethod(nameof(HasRecordsAsync), BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var refused = new AccessGroupDeleteResult();
         foreach (var type in RestrictedEntityTypes)
         {
             if (await (Task<bool>)check.MakeGenericMethod(type).Invoke(this, [id])!)
             {
-                return new AccessGroupDeleteResult { HasAnyDependencies = true };
+                refused.HasAnyDependencies = true;
+                refused.Dependencies.Add(type.Name);
             }
+        }
+
+        if (refused.HasAnyDependencies)
+        {
+            return refused;
         }
 
         var userIds = await UsersOfAccessGroupAsync(id);

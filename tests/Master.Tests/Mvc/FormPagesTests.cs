@@ -100,17 +100,20 @@ public sealed class FormPagesTests : IDisposable
     }
 
     [Fact]
-    public async Task ARefusedAgentGroupDeleteNamesTheGroupsAgents()
+    public async Task ARefusedAgentGroupOrAccessGroupDeleteNamesWhatUsesIt()
     {
         var agent = $"bound-{Guid.NewGuid():N}";
         var group = new AgentGroup { Name = $"group-{Guid.NewGuid():N}" };
-        await SaveAsync(new Agent { Name = agent, Key = Guid.NewGuid(), CreatedOn = DateTime.UtcNow, AgentGroups = { group } });
+        var accessGroup = new AccessGroup { Name = $"access-{Guid.NewGuid():N}" };
+        await SaveAsync(new Agent { Name = agent, Key = Guid.NewGuid(), CreatedOn = DateTime.UtcNow, AgentGroups = { group }, AccessGroup = accessGroup });
         await _browser.AdminAsync();
 
         var refused = await _browser.PostAsync($"/AgentGroups/Delete/{group.Id}", $"/AgentGroups/Delete/{group.Id}", new() { ["Id"] = group.Id.ToString() });
+        var refusedAccessGroup = await _browser.PostAsync($"/AccessGroups/Delete/{accessGroup.Id}", $"/AccessGroups/Delete/{accessGroup.Id}", new() { ["Id"] = accessGroup.Id.ToString() });
 
         Assert.Equal(HttpStatusCode.Redirect, refused.StatusCode);
         Assert.Contains($">{agent}</a>", await _browser.ReadAsync(refused.Headers.Location!.OriginalString));
+        Assert.Contains("<p>Agent</p>", await refusedAccessGroup.Content.ReadAsStringAsync());
     }
 
     [Fact]

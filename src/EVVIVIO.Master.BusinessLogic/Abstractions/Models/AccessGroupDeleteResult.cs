@@ -6,4 +6,9 @@ namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models;
 public class AccessGroupDeleteResult
 {
     public bool HasAnyDependencies { get; set; }
+
+    /// <summary>
+    /// The kinds of records (entity names) that still belong to the access group.
+    /// </summary>
+    public List<string> Dependencies { get; } = [];
 }
