@@ -71,8 +71,8 @@ public static class FormFieldsHtmlHelper
             }
             if (m.IsEnumerableType && type != typeof(string) && choices == null) continue;
             if (m.IsReadOnly && mode != Mode.Display) continue;
-            // Nothing to pick (a list the user may not use, a feature that is off): no field.
-            if (choices != null && !choices.Any() && mode == Mode.Edit) continue;
+            // Nothing to pick (a list the user may not use, a feature that is off, an enum without members): no field.
+            if ((choices != null && !choices.Any() || type.IsEnum && Enum.GetValues(type).Length == 0) && mode == Mode.Edit) continue;
             if (name.EndsWith("AccessGroupId") && html.ViewData["CanSetAccessGroups"] is false) continue;
             // An id with no choices to pick from (the item's own or its parent's) travels hidden.
             var fixedId = m.PropertyName == "Id" || choices == null && m.PropertyName!.EndsWith("Id") && (type == typeof(int) || type == typeof(long));

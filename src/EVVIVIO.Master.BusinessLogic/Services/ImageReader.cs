@@ -64,7 +64,7 @@ public static class ImageReader
     /// </summary>
     public static (byte[] Png, int Width, int Height) Process(byte[] file, ImageProcessingOptions? options)
     {
-        using var image = Image.Load<Rgba32>(file);
+        using var image = Load(file);
         image.Mutate(x => x.BackgroundColor(Color.White));
         if (options?.Grayscale == true)
         {
@@ -152,6 +152,22 @@ public static class ImageReader
                 .Select(cell => new IdpTableCell { Row = r, Column = cell.Key, Text = string.Join(" ", cell.OrderBy(w => w.X).Select(w => w.Text)) }))
             .OrderBy(c => c.Row).ThenBy(c => c.Column).ToList();
         return layout;
+    }
+
+    /// <summary>
+    /// The image of the file; a file that is no image of a known format is an IOException, as the IDP
+    /// screens and API take it.
+    /// </summary>
+    private static Image<Rgba32> Load(byte[] file)
+    {
+        try
+        {
+            return Image.Load<Rgba32>(file);
+        }
+        catch (ImageFormatException e)
+        {
+            throw new IOException(e.Message, e);
+        }
     }
 
     private static void ToGray(Image<Rgba32> image, float red, float green, float blue)

@@ -72,11 +72,13 @@ public class RpaParameterService : IRpaParameterService
     /// <summary>
     /// Changes the parameter found by <paramref name="match"/>, or creates it under
     /// <paramref name="newKey"/> (in <paramref name="accessGroupId"/>) when there is none and a key
-    /// is given; a secret value is encrypted.
+    /// is given; a secret value is encrypted. A null value, or one that does not parse as the
+    /// parameter's type, is refused (ArgumentNullException, FormatException).
     /// </summary>
     internal async Task SaveAsync(System.Linq.Expressions.Expression<Func<RpaParameter, bool>> match, string? newKey, string value,
         string? description, DataType? type, long? accessGroupId)
     {
+        ArgumentNullException.ThrowIfNull(value);
         var visibleId = await _databaseFactory.QueryAsync<RpaParameter, long?>(q => q.Where(match).Select(p => (long?)p.Id).FirstOrDefaultAsync(), user: _user);
         await _databaseFactory.RunInTransactionAsync(async db =>
         {
@@ -94,6 +96,11 @@ public class RpaParameterService : IRpaParameterService
 
             parameter.Type = type ?? parameter.Type;
             parameter.Description = description ?? parameter.Description;
+            if (parameter.Type == DataType.Integer && !int.TryParse(value, out _) || parameter.Type == DataType.Boolean && !bool.TryParse(value, out _))
+            {
+                throw new FormatException($"Value '{value}' is not a valid {parameter.Type}.");
+            }
+
             parameter.Value = IsSecret(parameter.Type) ? _credentialManager.EncryptData(value) : value;
             await db.CommitAsync();
         });

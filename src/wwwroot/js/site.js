@@ -30,3 +30,11 @@ function redirectToSourceUrl(controller) {
 function applyMultipleSelect(id) {
     $('#' + id).select2({ width: '100%', closeOnSelect: false });
 }
+
+// The forms' regex check (jquery validation unobtrusive) with the u flag, so that a pattern's Unicode
+// classes (\p{C}) mean in the browser what they mean on the server. Set once the page's validation
+// scripts are loaded.
+$(() => $.validator?.addMethod('regex', function (value, element, params) {
+    const match = new RegExp(params, 'u').exec(value);
+    return this.optional(element) || (match !== null && match.index === 0 && match[0].length === value.length);
+}));
