@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.Json;
 using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
+using Npgsql;
 
 namespace Master.Tests.Api;
 
@@ -14,7 +15,7 @@ namespace Master.Tests.Api;
 /// </summary>
 public sealed class ApiSmokeFixture : IDisposable
 {
-    public TestServer Server { get; } = ProgramFixture.Start("api_smoke");
+    public TestServer Server { get; } = ProgramFixture.Start("api_smoke", new() { ["FeatureManagement:Idp"] = "true" });
 
     public void Dispose() => Server.Dispose();
 }
@@ -58,5 +59,38 @@ public sealed class ApiSmokeTests(ApiSmokeFixture fixture) : IClassFixture<ApiSm
         var host = await client.GetFromJsonAsync<JsonElement>($"/api/v2/hosts/{created.GetProperty("id").GetInt64()}");
 
         Assert.NotEqual(Guid.Empty, host.GetProperty("key").GetGuid());
+    }
+
+    [Fact]
+    public async Task AValueThatIsNoIntegerIsRefusedForAnIntegerParameterAndNotStored()
+    {
+        var client = await AdminClientAsync();
+        var key = $"smoke-int-{Guid.NewGuid():N}";
+        Assert.Equal(HttpStatusCode.OK, (await client.PostAsync($"/api/Data/SetValueByKey?key={key}&value=5&type=Integer", null)).StatusCode);
+
+        var set = await client.PostAsync($"/api/Data/SetValueByKey?key={key}&value=abc", null);
+
+        Assert.Equal(HttpStatusCode.BadRequest, set.StatusCode);
+        Assert.Equal("5", await client.GetStringAsync($"/api/Data/GetValueByKey?key={key}"));
+    }
+
+    [Fact]
+    public async Task RecognizingATextFileAnswersThatItIsNoImage()
+    {
+        var client = await AdminClientAsync();
+        var template = $"smoke-idp-{Guid.NewGuid():N}";
+        await using (var db = new NpgsqlConnection(ProgramFixture.Connection("api_smoke")))
+        {
+            await db.OpenAsync();
+            await using var insert = new NpgsqlCommand("insert into \"IdpTemplate\" (\"Name\", \"CreatedOn\") values (@name, now())", db);
+            insert.Parameters.AddWithValue("name", template);
+            await insert.ExecuteNonQueryAsync();
+        }
+
+        var form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes("just some text")), "file", "notes.txt" } };
+        var response = await client.PostAsync($"/api/Idp/Recognize/{template}", form);
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Equal("Attached file is not image.", await response.Content.ReadAsStringAsync());
     }
 }

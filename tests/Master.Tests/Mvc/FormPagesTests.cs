@@ -55,6 +55,19 @@ public sealed class FormPagesTests : IDisposable
         Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
     }
 
+    [Fact]
+    public async Task AdministratorCreatesAWarehouseSettingFromTheFieldsOfItsCreatePage()
+    {
+        await _browser.AdminAsync();
+        var page = await _browser.ReadAsync("/WarehouseSettings/Create");
+
+        // The browser sends the form only when each required field holds a value: the hidden Id has its own, the user types Name and Path.
+        Assert.Equal(["Id", "Name", "Path"], Regex.Matches(page, "<(?:input|select|textarea)[^>]*data-val-required[^>]*name=\"([^\"]+)\"").Select(m => m.Groups[1].Value));
+        var saved = await _browser.PostAsync("/WarehouseSettings/Create", "/WarehouseSettings/Create", new() { ["Id"] = "0", ["Name"] = $"wh-{Guid.NewGuid():N}", ["Path"] = "/srv/rpa/one" });
+
+        Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
+    }
+
     [Theory]
     [InlineData("/Agents/Create", "AgentKey")]
     [InlineData("/Hosts/Create", "HostKey")]
