@@ -63,7 +63,7 @@ public sealed class FormPagesTests : IDisposable
 
         // The browser sends the form only when each required field holds a value: the hidden Id has its own, the user types Name and Path.
         Assert.Equal(["Id", "Name", "Path"], Regex.Matches(page, "<(?:input|select|textarea)[^>]*data-val-required[^>]*name=\"([^\"]+)\"").Select(m => m.Groups[1].Value));
-        var saved = await _browser.PostAsync("/WarehouseSettings/Create", "/WarehouseSettings/Create", new() { ["Id"] = "0", ["Name"] = $"wh-{Guid.NewGuid():N}", ["Path"] = "/srv/rpa/one" });
+        var saved = await _browser.PostAsync("/WarehouseSettings/Create", "/WarehouseSettings/Create", new() { ["Id"] = "0", ["Name"] = "warehouse", ["Path"] = $"/srv/rpa/{Guid.NewGuid():N}" });
 
         Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
     }
