@@ -26,15 +26,17 @@ public class UserWorksService : IUserWorksService
     private readonly IWorkService _workService;
     private readonly IAgentHubService _agentHubService;
     private readonly IDateTimeProvider _dateTimeProvider;
+    private readonly IDataEventHubService _dataEventHubService;
 
     public UserWorksService(IMasterDatabaseFactory databaseFactory, IMasterUser user, IWorkService workService,
-        IAgentHubService agentHubService, IDateTimeProvider dateTimeProvider)
+        IAgentHubService agentHubService, IDateTimeProvider dateTimeProvider, IDataEventHubService dataEventHubService)
     {
         _databaseFactory = databaseFactory;
         _user = user;
         _workService = workService;
         _agentHubService = agentHubService;
         _dateTimeProvider = dateTimeProvider;
+        _dataEventHubService = dataEventHubService;
     }
 
     public async Task<WorkStartResult> StartWorkAsync(WorkLaunchModel launchModel, CancellationToken cancellationToken = default)
@@ -99,13 +101,15 @@ public class UserWorksService : IUserWorksService
     /// <exception cref="TaskQueueItemNotFoundException">no queued work item has the id</exception>
     public async Task CancelWorkItemAsync(long workItemId)
     {
-        await GetItemAsync(workItemId);
+        var item = await GetItemAsync(workItemId);
+        var now = _dateTimeProvider.Now;
         await UpdateItemAsync(workItemId, i => i.WorkStatus == WorkStatus.New, i =>
         {
             i.WorkStatus = WorkStatus.Aborted;
-            i.ExecutionEndTime = _dateTimeProvider.Now;
+            i.ExecutionEndTime = now;
             i.ExecutionResult = $"Cancelled by {_user.Login}.";
         }, () => new TaskQueueItemNotFoundException(workItemId));
+        await WorkStatusEvents.SendAsync(_dataEventHubService, _databaseFactory, workItemId, item.WorkDefinitionId, WorkStatus.Aborted, now);
     }
 
     /// <exception cref="TaskQueueItemNotFoundException">no such work item</exception>

@@ -3,6 +3,7 @@ using EVVIVIO.Master.Common.Common;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.Services.Abstractions;
 using Master.Common;
 using Microsoft.EntityFrameworkCore;
 
@@ -17,12 +18,15 @@ public class WorkItemResourcesManager : IWorkItemResourcesManager
     private readonly IMasterDatabaseFactory _databaseFactory;
     private readonly IAgentLocker _agentLocker;
     private readonly IDateTimeProvider _dateTimeProvider;
+    private readonly IDataEventHubService _dataEventHubService;
 
-    public WorkItemResourcesManager(IMasterDatabaseFactory databaseFactory, IAgentLocker agentLocker, IDateTimeProvider dateTimeProvider)
+    public WorkItemResourcesManager(IMasterDatabaseFactory databaseFactory, IAgentLocker agentLocker, IDateTimeProvider dateTimeProvider,
+        IDataEventHubService dataEventHubService)
     {
         _databaseFactory = databaseFactory;
         _agentLocker = agentLocker;
         _dateTimeProvider = dateTimeProvider;
+        _dataEventHubService = dataEventHubService;
     }
 
     public async Task ReleaseAsync(WorkItem workItem)
@@ -72,6 +76,7 @@ public class WorkItemResourcesManager : IWorkItemResourcesManager
     /// </summary>
     public async Task<RobotLicense?> GetLockedLicenseAsync(Agent agent)
     {
+        WorkItem? inWork = null;
         await _databaseFactory.RunInTransactionAsync(async db =>
         {
             var item = await db.FindAsync<WorkItem>(i => i.AgentId == agent.Id && i.WorkStatus == WorkStatus.InDeploy);
@@ -79,8 +84,14 @@ public class WorkItemResourcesManager : IWorkItemResourcesManager
             {
                 item.WorkStatus = WorkStatus.InWork;
                 await db.CommitAsync();
+                inWork = item;
             }
         });
+        if (inWork != null)
+        {
+            await WorkStatusEvents.SendAsync(_dataEventHubService, _databaseFactory, inWork.Id, inWork.WorkDefinitionId, inWork.WorkStatus, _dateTimeProvider.Now);
+        }
+
         return await _databaseFactory.QueryAsync<LicenseUtilization, RobotLicense?>(q => q
             .Where(u => u.UtilizeEndTime == null && u.LicenseRequester == agent.Name && u.WorkDefinitionId != null)
             .OrderByDescending(u => u.UtilizeStartTime)

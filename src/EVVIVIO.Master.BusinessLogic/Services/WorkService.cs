@@ -7,6 +7,7 @@ using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Infrastructure.Exceptions;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.Services.Abstractions;
 using Master.Common;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -28,15 +29,18 @@ public class WorkService : IWorkService
     private readonly IWorkItemResourcesManager _resourcesManager;
     private readonly ICompetitiveLicenseManager _licenseManager;
     private readonly IDateTimeProvider _dateTimeProvider;
+    private readonly IDataEventHubService _dataEventHubService;
     private readonly ILogger<WorkService> _logger;
 
     public WorkService(IMasterDatabaseFactory databaseFactory, IWorkItemResourcesManager resourcesManager,
-        ICompetitiveLicenseManager licenseManager, IDateTimeProvider dateTimeProvider, ILogger<WorkService> logger)
+        ICompetitiveLicenseManager licenseManager, IDateTimeProvider dateTimeProvider, IDataEventHubService dataEventHubService,
+        ILogger<WorkService> logger)
     {
         _databaseFactory = databaseFactory;
         _resourcesManager = resourcesManager;
         _licenseManager = licenseManager;
         _dateTimeProvider = dateTimeProvider;
+        _dataEventHubService = dataEventHubService;
         _logger = logger;
     }
 
@@ -92,6 +96,7 @@ public class WorkService : IWorkService
             db.Insert(workItem);
             await db.CommitAsync(cancellationToken);
         }, cancellationToken);
+        await WorkStatusEvents.SendAsync(_dataEventHubService, _databaseFactory, workItem.Id, workDefinition.Id, workItem.WorkStatus, workItem.CreationTime);
         return new WorkStartResult { WorkItemStartStatus = WorkItemStartStatus.Queued, WorkItemId = workItem.Id };
     }
 
@@ -133,6 +138,10 @@ public class WorkService : IWorkService
 
             await db.CommitAsync();
         });
+        foreach (var item in items.Where(i => i.WorkStatus == WorkStatus.Aborted))
+        {
+            await WorkStatusEvents.SendAsync(_dataEventHubService, _databaseFactory, item.Id, workDefinitionId, item.WorkStatus, item.ExecutionEndTime!.Value);
+        }
     }
 
     /// <summary>
@@ -160,10 +169,12 @@ public class WorkService : IWorkService
             }
 
             item.ExecutionResult = string.Join(Environment.NewLine, new[] { model.Reason, model.ErrorDetails }.Where(t => !string.IsNullOrEmpty(t)));
+            finished.WorkStatus = item.WorkStatus;
             await db.CommitAsync();
         });
 
         await _resourcesManager.ReleaseAsync(finished!);
+        await WorkStatusEvents.SendAsync(_dataEventHubService, _databaseFactory, finished!.Id, finished.WorkDefinitionId, finished.WorkStatus, _dateTimeProvider.Now);
     }
 
     public async Task SetClientVersionAsync(long workItemId, string agentVersion)

@@ -101,7 +101,7 @@ public class WorkflowsApiTests(DatabaseFixture fixture)
         var definitions = Fake<IWorkDefinitionListService>.With(new() { ["GetDefinitionByIdAsync"] = _ => Task.FromResult<WorkDefinition?>(definition) });
         var authorization = Fake<IAuthorizationService>.With(new() { ["AuthorizeAsync"] = _ => Task.FromResult(AuthorizationResult.Success()) });
         var controller = WithContext(new WorkItemsApiController(new WorkItemsListService(Factory, user), definitions,
-            new UserWorksService(Factory, user, null!, null!, new Master.Common.DateTimeProvider()), Mapper, authorization, Fake<IAuditService>.With(new()), user,
+            new UserWorksService(Factory, user, null!, null!, new Master.Common.DateTimeProvider(), WorkTests.WorkEvents()), Mapper, authorization, Fake<IAuditService>.With(new()), user,
             Fake<IFeatureManager>.With(new()), Fake<IAccessGroupsService>.With(new()), NullLogger<WorkItemsApiController>.Instance));
 
         var listed = (WorkItemListResponse)((OkObjectResult)await controller.List(new WorkItemListRequest { WorkDefinitionId = definition.Id })).Value!;

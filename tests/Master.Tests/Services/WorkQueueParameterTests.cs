@@ -40,15 +40,16 @@ public class WorkQueueParameterTests(DatabaseFixture fixture)
     }
 
     [Fact]
-    public async Task StartingAWorkDefinitionQueuesAWorkItemAndASoftStopDropsIt()
+    public async Task StartingAWorkDefinitionQueuesAWorkItemAndTellsTheListAndASoftStopDropsIt()
     {
         await InitializeAsync();
         var definition = await InsertAsync(new WorkDefinition
         {
             Name = "start-me", Project = new RpaProject { Name = "start-project" }, WorkQueue = new WorkQueue { Name = "start-queue" },
         });
-        var service = new WorkService(Factory, new WorkItemResourcesManager(Factory, new LocalAgentLocker(), new DateTimeProvider()),
-            new NoValidLicenses(), new DateTimeProvider(), NullLogger<WorkService>.Instance);
+        var sent = new List<(string Name, object[] Args)>();
+        var service = new WorkService(Factory, new WorkItemResourcesManager(Factory, new LocalAgentLocker(), new DateTimeProvider(), WorkEvents()),
+            new NoValidLicenses(), new DateTimeProvider(), WorkEvents(sent), NullLogger<WorkService>.Instance);
 
         var refused = await service.StartAsync(new WorkLaunchModel { WorkDefinitionId = definition.Id, StartType = StartType.Manual, ValidateResources = true });
         var started = await service.StartAsync(new WorkLaunchModel { WorkDefinitionId = definition.Id, StartType = StartType.Scheduled, User = SystemMasterUser.Create() });
@@ -57,6 +58,8 @@ public class WorkQueueParameterTests(DatabaseFixture fixture)
         Assert.Equal(WorkItemStartStatus.Queued, started.WorkItemStartStatus);
         var item = (await Factory.GetByIdAsync<WorkItem>(started.WorkItemId!.Value))!;
         Assert.Equal((WorkStatus.New, definition.WorkQueueId!.Value, StartType.Scheduled, SystemMasterUser.SystemLogin), (item.WorkStatus, item.WorkQueueId, item.StartType, item.UserLaunchName));
+        Assert.Equal([$"WorkDefinitionStatusUpdate {item.Id} {definition.Id} New", $"WorkQueuesStatusUpdate {definition.Id} 1 0"],
+            sent.Select(s => $"{s.Name} {string.Join(" ", s.Args.Take(3))}"));
 
         await service.SoftStopWorkAsync(definition.Id);
 

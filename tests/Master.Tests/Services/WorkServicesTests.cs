@@ -27,7 +27,7 @@ public class WorkServicesTests(DatabaseFixture fixture)
 
     private UserWorksService Works() => new(Factory, TestUser.Create(true), Fake<IWorkService>.With(new()),
         Fake<IAgentHubService>.With(new() { ["StopRobotAsync"] = a => { _stopped.Add((string)a[0]); return Task.CompletedTask; } }),
-        new DateTimeProvider());
+        new DateTimeProvider(), WorkEvents());
 
     private async Task<T> InsertAsync<T>(T entity) where T : class
     {
@@ -72,7 +72,7 @@ public class WorkServicesTests(DatabaseFixture fixture)
         var works = Works();
         await Assert.ThrowsAsync<TaskHistoryNotFoundException>(() => works.StopWorkItemAsync(queued.Id));
 
-        await new WorkItemResourcesManager(Factory, new LocalAgentLocker(), new DateTimeProvider()).GetLockedLicenseAsync(agent);
+        await new WorkItemResourcesManager(Factory, new LocalAgentLocker(), new DateTimeProvider(), WorkEvents()).GetLockedLicenseAsync(agent);
         await works.StopWorkItemAsync(item.Id);
 
         Assert.True((await Factory.GetByIdAsync<WorkItem>(item.Id))!.InProgress);

@@ -11,6 +11,8 @@ using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Common.Services.Abstractions;
+using Master.Tests.Api;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Master.Tests.Services;
@@ -95,6 +97,15 @@ public class WorkTests(DatabaseFixture fixture)
         await Assert.ThrowsAsync<DataQueueItemReferenceIsNotUniqueException>(() => service.CloneQueueItemAsync(failed.Id));
         await Assert.ThrowsAsync<DataQueueItemStatusIsNotCloneableException>(() => service.CloneQueueItemAsync(waiting.Id));
     }
+
+    /// <summary>
+    /// The data event hub as the work services use it, noting the work state updates it is sent.
+    /// </summary>
+    public static IDataEventHubService WorkEvents(List<(string Name, object[] Args)>? sent = null) => Fake<IDataEventHubService>.With(new()
+    {
+        ["WorkDefinitionStatusUpdateAsync"] = a => { sent?.Add(("WorkDefinitionStatusUpdate", a)); return Task.CompletedTask; },
+        ["WorkQueuesStatusUpdateAsync"] = a => { sent?.Add(("WorkQueuesStatusUpdate", a)); return Task.CompletedTask; },
+    });
 
     /// <summary>
     /// The signed-in user as the services see it: administrator or member of the given access groups.

@@ -122,7 +122,7 @@ public class JobsTests(DatabaseFixture fixture)
         var (item, agent) = await QueuedWorkAsync("job-dispatch");
 
         await new RunWorkItemsFromQueuesJob(Factory, Licenses, Hub(), new LocalAgentLocker(), new ProjectService(Factory),
-            NullLogger<RunWorkItemsFromQueuesJob>.Instance, Clock).Execute(Context());
+            WorkEvents(), NullLogger<RunWorkItemsFromQueuesJob>.Instance, Clock).Execute(Context());
 
         Assert.Empty(_sent);
         Assert.Equal(WorkStatus.New, (await ReadAsync<WorkItem>(item.Id))!.WorkStatus);

@@ -3,6 +3,7 @@ using System.Text.Json;
 using EVVIVIO.Master.BusinessLogic.Abstractions.QuartzAbstractions;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services.License;
+using EVVIVIO.Master.BusinessLogic.Services;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
@@ -31,10 +32,11 @@ public class RunWorkItemsFromQueuesJob : MasterJob<RunWorkItemsFromQueuesJob>
     private readonly IAgentHubService _agentHubService;
     private readonly IAgentLocker _agentLocker;
     private readonly IProjectService _projectService;
+    private readonly IDataEventHubService _dataEventHubService;
 
     public RunWorkItemsFromQueuesJob(IMasterDatabaseFactory database, ICompetitiveLicenseManager licenseManager,
         IAgentHubService agentHubService, IAgentLocker agentLocker, IProjectService projectService,
-        ILogger<RunWorkItemsFromQueuesJob> logger, IDateTimeProvider dateTimeProvider)
+        IDataEventHubService dataEventHubService, ILogger<RunWorkItemsFromQueuesJob> logger, IDateTimeProvider dateTimeProvider)
         : base(Key, logger, dateTimeProvider)
     {
         _database = database;
@@ -42,6 +44,7 @@ public class RunWorkItemsFromQueuesJob : MasterJob<RunWorkItemsFromQueuesJob>
         _agentHubService = agentHubService;
         _agentLocker = agentLocker;
         _projectService = projectService;
+        _dataEventHubService = dataEventHubService;
     }
 
     public override async Task Execute(IJobExecutionContext context)
@@ -103,6 +106,7 @@ public class RunWorkItemsFromQueuesJob : MasterJob<RunWorkItemsFromQueuesJob>
 
                 freeAgents.Remove(agent);
                 takenLicenseIds.Add(license.Id);
+                await WorkStatusEvents.SendAsync(_dataEventHubService, _database, item.Id, item.WorkDefinitionId, WorkStatus.InDeploy, _dateTimeProvider.Now);
                 await SendAsync(item, agent, version, token);
             }
             finally
