@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
@@ -53,6 +54,30 @@ public sealed class FormPagesTests : IDisposable
         var saved = await _browser.PostAsync("/MailAccounts/Create", "/MailAccounts/Create", fields);
 
         Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
+    }
+
+    [Fact]
+    public async Task TheScheduleDefinitionCreatePageImportsAndExportsACalendarCsvAndSavesTheImportedDates()
+    {
+        await _browser.AdminAsync();
+        var name = $"calendar-{Guid.NewGuid():N}";
+        var page = await _browser.ReadAsync("/ScheduleTypes/Create");
+        var csv = new StringContent($"Year,Jan\r\n{DateTime.UtcNow.Year + 1},\"{string.Join(",", Enumerable.Range(1, 28))}\"");
+        var imported = await _browser.SendAsync(HttpMethod.Post, "/ScheduleTypes/ReadCsvCalendarFile", new MultipartFormDataContent { { csv, "csvCalendarData", "calendar.csv" } });
+        var dates = string.Join(";", (await imported.Content.ReadFromJsonAsync<List<string>>())!);
+
+        var saved = await _browser.PostAsync("/ScheduleTypes/Create", "/ScheduleTypes/Create",
+            new() { ["Id"] = "0", ["Name"] = name, ["ScheduleMode"] = "Calendar", ["CalendarData"] = dates, ["CalendarStartTimes"] = "09:00" });
+
+        Assert.Contains("/ScheduleTypes/ReadCsvCalendarFile", page);
+        Assert.Contains("action=\"/ScheduleTypes/ExportCalendarToCsv\"", page);
+        Assert.Equal(3, dates.Split(';').Length);
+        Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
+        await using var db = new NpgsqlConnection(ProgramFixture.Connection("form"));
+        await db.OpenAsync();
+        await using var query = new NpgsqlCommand("select \"CalendarData\" from \"ScheduleDefinition\" where \"Name\" = @name", db);
+        query.Parameters.AddWithValue("name", name);
+        Assert.Equal(dates, await query.ExecuteScalarAsync());
     }
 
     [Theory]
