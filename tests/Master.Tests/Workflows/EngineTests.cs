@@ -40,8 +40,8 @@ public class EngineTests(DatabaseFixture fixture)
 
         var user = WorkTests.TestUser.Create(true);
         var provider = new ServiceCollection().AddLogging().AddSingleton(Factory)
-            .AddSingleton<IWorkService>(new WorkService(Factory, new WorkItemResourcesManager(Factory, new LocalAgentLocker(), new DateTimeProvider()),
-                new CompetitiveLicenseManager(Factory, user), new DateTimeProvider(), NullLogger<WorkService>.Instance))
+            .AddSingleton<IWorkService>(new WorkService(Factory, new WorkItemResourcesManager(Factory, new LocalAgentLocker(), new DateTimeProvider(), WorkTests.WorkEvents()),
+                new CompetitiveLicenseManager(Factory, user), new DateTimeProvider(), WorkTests.WorkEvents(), NullLogger<WorkService>.Instance))
             .AddElsaProcess(new ConfigurationBuilder().Build()).BuildServiceProvider();
         provider.GetRequiredService<ActivityRegistry>().RegisterCustom();
         var cache = new MasterUserCacheService(new MemoryCacheService<MasterUserCache>(new MemoryCache(new MemoryCacheOptions())), Factory);
