@@ -34,6 +34,12 @@ public class AdminService : IAdminService
             .Where(l => l.LoginProvider == "Active Directory" || l.LoginProvider == "Kerberos").Select(l => l.UserId).ToListAsync())).ToHashSet();
         var cards = (await _databaseFactory.QueryAsync<EmployeeCard>(q => q.ToListAsync()))
             .GroupBy(c => c.IdentityUserId).ToDictionary(g => g.Key, g => g.First());
+        // The role filter chooses role ids; the rows hold the roles' names.
+        var roleNames = await _databaseFactory.QueryAsync<MasterAppRole, Dictionary<string, string>>(q => q.ToDictionaryAsync(r => r.Id, r => r.Name!));
+        foreach (var item in filter?.CustomFilters.Where(f => f.FieldId == nameof(AdminListItem.Roles) && f.Value != null) ?? [])
+        {
+            item.Value = string.Join(',', item.Value.Split(',').Select(id => roleNames.GetValueOrDefault(id.Trim(), id)));
+        }
 
         return await users
             .Select(u =>

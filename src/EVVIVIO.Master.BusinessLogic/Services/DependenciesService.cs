@@ -29,7 +29,13 @@ public class DependenciesService : IDependenciesService
     public async Task<ListItemsResult<DependencyListItem>> ListAsync(DependencyListFilter? filter, IEnumerable<ListSortingModel>? sorters, int skip, int take)
     {
         var dependencies = await _database.QueryAsync<Dependency>(q => q.ToListAsync(), WithRelations);
-        return await dependencies.Select(ToItem).AsQueryable().SearchAll(filter).Filter(filter)
+        // The author and tag filters choose by id: the authors of the last version, the dependency's tags.
+        var authorIds = filter.Ids("AuthorsId");
+        var tagIds = filter.Ids("TagsId");
+        return await dependencies
+            .Where(d => authorIds.Count == 0 || (LastVersion(d)?.DependencyVersionsAuthors.Any(a => authorIds.Contains(a.DependencyAuthorId)) ?? false))
+            .Where(d => tagIds.Count == 0 || d.DependenciesTags.Any(t => tagIds.Contains(t.DependencyTagId)))
+            .Select(ToItem).AsQueryable().SearchAll(filter).Filter(filter)
             .Sort(sorters, nameof(DependencyListItem.Name)).ToPageAsync(skip, take);
     }
 

@@ -50,7 +50,7 @@ public class LicenseUtilizationListService : ILicenseUtilizationListService
                 query = query.Where(u => u.RobotLicense.AccessGroupId == null || groupIds.Contains(u.RobotLicense.AccessGroupId.Value));
             }
 
-            var licenseIds = filter.FastIds(FilterElements.License);
+            var licenseIds = filter.FastIds(FilterElements.License).Concat(filter.Ids("RobotLicense")).ToList();
             if (licenseIds.Count > 0)
             {
                 query = query.Where(u => licenseIds.Contains(u.RobotLicenseId));

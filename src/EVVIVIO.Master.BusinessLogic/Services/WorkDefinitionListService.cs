@@ -230,7 +230,7 @@ public class WorkDefinitionListService : IWorkDefinitionListService
     private static IQueryable<WorkDefinitionUiListItem> Query(List<WorkDefinitionUiListItem> rows, ListFilterBase? filters, ListSortingModel[] sorters) =>
         rows.AsQueryable().SearchAll(filters).Filter(filters, new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
-            ["Project"] = "Project.Id", ["Queue"] = "Queue.Id", ["AccessGroup"] = "AccessGroup.Id",
+            ["Project"] = "Project.Id", ["Queue"] = "Queue.Id", ["AccessGroup"] = "AccessGroup.Id", ["Work"] = "Id", ["WorkQueue"] = "Queue.Id",
         }).Sort(sorters, UiColumns, "Name");
 
     /// <summary>

@@ -191,7 +191,7 @@ public class WorkflowListService : IWorkflowListService
                 ModifiedOn = s.ModifiedOn,
             })
             .SearchAll(filters)
-            .Filter(filters)
+            .Filter(filters, new Dictionary<string, string> { ["Name"] = "Id" })
             .Sort(sorters, nameof(WorkflowListItem.Name))
             .ToPageAsync(skip, take), user: _user);
 

@@ -252,8 +252,11 @@ class FilterPanel {
             const choices = lookup ? this.choices(field.element)
                 : Promise.resolve(enumValues ? enumValues.map(([id, title]) => ({ id, title }))
                     : [{ id: 'true', title: this.words.yes ?? 'Yes' }, { id: 'false', title: this.words.no ?? 'No' }]);
+            // A text field takes the chosen title (the rows hold names), a field of ids (...Id) the id.
+            const byTitle = lookup && /^(String|Text|TextArray|TextArrayWithAutoComplete)$/.test(type) && !/Id$/.test(field.fieldId);
             return choices.then(items => {
-                items.forEach(i => select.append(new Option(i.title, i.id, false, values.includes(String(i.id)))));
+                items.map(i => [i.title, String(byTitle ? i.title : i.id)])
+                    .forEach(([title, id]) => select.append(new Option(title, id, false, values.includes(id))));
             });
         } else if (/^Date/.test(type)) {
             container.dataset.kind = 'dates';
