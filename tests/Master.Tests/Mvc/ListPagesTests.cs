@@ -9,6 +9,7 @@ using EVVIVIO.Master.IDP.Core.Models.Entities;
 using EVVIVIO.Master.Infrastructure;
 using EVVIVIO.Master.Infrastructure.Database;
 using EVVIVIO.Master.Workflows.Core.Data.Models;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -227,6 +228,90 @@ public sealed class ListPagesTests : IDisposable
         });
         using var json = JsonDocument.Parse(list);
         Assert.Equal($"{name}-on", json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("agent").GetProperty("name").GetString());
+    }
+
+    /// <summary>
+    /// A condition of the filter panel with a choice of its lookup (an id, as Filters/List* give
+    /// them) keeps the rows that hold it: of two rows, the one chosen.
+    /// </summary>
+    [Fact]
+    public async Task AFilterByALookupValueGivesTheRowsThatHoldIt()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        var now = DateTime.UtcNow;
+        var role = new MasterAppRole { Name = "role-" + tag, NormalizedName = "ROLE-" + tag.ToUpperInvariant() };
+        var user = new MasterAppUser { UserName = "user-" + tag, NormalizedUserName = "USER-" + tag.ToUpperInvariant(), Email = tag + "@x", SecurityStamp = tag };
+        var project = new RpaProject { Name = "pr-" + tag, CreatedOn = now };
+        WorkDefinition Work(string name) => new() { Name = name, Project = project, WorkQueue = new WorkQueue { Name = name, CreatedOn = now } };
+        var (work, otherWork) = (Work("wd-" + tag), Work("wd2-" + tag));
+        var (flow, otherFlow) = (new WorkflowSchema { Name = "wf-" + tag, CreatedOn = now }, new WorkflowSchema { Name = "wf2-" + tag, CreatedOn = now });
+        Dependency Dependency(string name) => new()
+        {
+            Name = name, CreatedOn = now, DependenciesTags = [new() { DependencyTag = new DependencyTag { Name = name } }],
+            Versions = [new() { Version = "1.0.0", CreatedOn = now, DependencyVersionsAuthors = [new() { DependencyAuthor = new DependencyAuthor { Name = name } }] }],
+        };
+        var (dependency, otherDependency) = (Dependency("dep-" + tag), Dependency("dep2-" + tag));
+        RobotLicense License(string name) => new() { Name = name, LicenseUid = name, Utilizations = [new() { UtilizeStartTime = now }] };
+        var (license, otherLicense) = (License("lic-" + tag), License("lic2-" + tag));
+        await using (var db = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync())
+        {
+            db.AddRange(role, user, new MasterAppUser { UserName = "user2-" + tag, NormalizedUserName = "USER2-" + tag.ToUpperInvariant(), SecurityStamp = tag });
+            db.Add(new IdentityUserRole<string> { UserId = user.Id, RoleId = role.Id });
+            db.AddRange(work, otherWork, flow, otherFlow, dependency, otherDependency, license, otherLicense);
+            await db.SaveChangesAsync();
+        }
+
+        await _session.AdminAsync();
+
+        var token = BrowserSession.TokenOf(await _session.ReadAsync("/Hosts"));
+        var conditions = new (string List, string Field, string ValueType, string Value, string Column, string Name)[]
+        {
+            ("Admin", "Roles", "List", role.Id, "name", user.UserName),
+            ("WorkDefinitions", "Work", "MultiEnum", work.Id.ToString(), "name", work.Name),
+            ("WorkDefinitions", "WorkQueue", "MultiEnum", work.WorkQueueId.ToString()!, "name", work.Name),
+            ("WorkflowSchemas", "Name", "MultiEnum", flow.Id.ToString(), "name", flow.Name),
+            ("Dependencies", "AuthorsId", "TextArray", dependency.Versions.Single().DependencyVersionsAuthors.Single().DependencyAuthorId.ToString(), "name", dependency.Name),
+            ("Dependencies", "TagsId", "TextArray", dependency.DependenciesTags.Single().DependencyTagId.ToString(), "name", dependency.Name),
+            ("LicenseUtilization", "RobotLicense", "DateOrTime2", license.Id.ToString(), "licenseUID", license.LicenseUid),
+        };
+        foreach (var (list, field, valueType, value, column, name) in conditions)
+        {
+            using var json = JsonDocument.Parse(await _session.ReadAsync($"/{list}/List", new()
+            {
+                ["Page"] = "1", ["Size"] = "100", ["FiltersSet.ListName"] = list, ["FiltersSet.CustomFilters[0].FieldId"] = field,
+                ["FiltersSet.CustomFilters[0].ValueType"] = valueType, ["FiltersSet.CustomFilters[0].Value"] = value, ["__RequestVerificationToken"] = token,
+            }));
+            var rows = json.RootElement.GetProperty("data").EnumerateArray().Select(r => r.GetProperty(column).GetString()).ToList();
+            Assert.True(rows.SequenceEqual([name]), $"{list} {field}: {string.Join(", ", rows)}");
+        }
+
+        // The hosts' and the audit's text fields take the chosen title, which their lists match.
+        Assert.Contains("/^(String|Text|TextArray|TextArrayWithAutoComplete)$/.test(type) && !/Id$/.test(field.fieldId)",
+            await _session.ReadAsync("/js/tabulator/helpers/layoutHelpers.js"));
+    }
+
+    /// <summary>
+    /// The CSV export of one user's status history (/AdminHistory?userId=) keeps the page's query.
+    /// </summary>
+    [Fact]
+    public async Task TheHistoryOfOneUserExportsThatUsersRows()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        await using (var db = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync())
+        {
+            db.AddRange(new UserStatusHistory { UserId = "u-" + tag, UserName = "u-" + tag, ActionTime = DateTime.UtcNow, Comment = tag },
+                new UserStatusHistory { UserId = "u2-" + tag, UserName = "u2-" + tag, ActionTime = DateTime.UtcNow, Comment = tag });
+            await db.SaveChangesAsync();
+        }
+
+        await _session.AdminAsync();
+
+        var page = await _session.ReadAsync($"/AdminHistory?userId=u-{tag}");
+        var action = System.Text.RegularExpressions.Regex.Match(page, "action=\"([^\"]*ExportToCsv[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
+        var csv = await _session.ReadAsync(action, new() { ["FiltersSet.ListName"] = "AdminHistory", ["__RequestVerificationToken"] = BrowserSession.TokenOf(page) });
+
+        Assert.Contains("u-" + tag, csv);
+        Assert.DoesNotContain("u2-" + tag, csv);
     }
 
     public void Dispose() => _server.Dispose();
