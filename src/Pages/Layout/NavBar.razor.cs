@@ -332,6 +332,16 @@ public class NavBar : OwningComponentBase<IMasterUser>
         if (MasterFeatureManager.EventSubscriptions())
         {
             var eventSubscriptionMenuItems = new List<MenuItem>();
+            if (Rights[NavbarSections.CustomEventType])
+            {
+                eventSubscriptionMenuItems = [.. eventSubscriptionMenuItems, EventTypes];
+            }
+
+            if (Rights[NavbarSections.EventLog])
+            {
+                eventSubscriptionMenuItems = [.. eventSubscriptionMenuItems, EventLogs];
+            }
+
             if (Rights[NavbarSections.EventSubscription])
             {
                 EventSubscriptions.SubMenuItems = eventSubscriptionMenuItems;
@@ -512,6 +522,9 @@ public class NavBar : OwningComponentBase<IMasterUser>
 
     private readonly MenuItem EventSubscriptions =
         new("EventSubscriptions", "/EventSubscriptions", "/Images/MainMenu/EventSubscriptions.svg");
+
+    private readonly MenuItem EventTypes =
+        new("EventTypes", "/EventTypes", "/Images/MainMenu/EventSubscriptions.svg");
 
     private readonly MenuItem EventLogs =
         new("EventLogs", "/EventLogs", "/Images/MainMenu/EventLogs.svg");

@@ -1,5 +1,9 @@
 using System.Net;
+using System.Reflection;
+using System.Security.Claims;
 using System.Text.Json;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Cache;
+using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.Idp.Entities;
@@ -9,9 +13,14 @@ using EVVIVIO.Master.IDP.Core.Models.Entities;
 using EVVIVIO.Master.Infrastructure;
 using EVVIVIO.Master.Infrastructure.Database;
 using EVVIVIO.Master.Workflows.Core.Data.Models;
+using Master.Extensions;
+using Master.Models.Layout;
+using Master.Pages.Layout;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FeatureManagement;
 using Master.Tests.Startup;
 
 namespace Master.Tests.Mvc;
@@ -227,6 +236,51 @@ public sealed class ListPagesTests : IDisposable
         });
         using var json = JsonDocument.Parse(list);
         Assert.Equal($"{name}-on", json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("agent").GetProperty("name").GetString());
+    }
+
+    /// <summary>
+    /// The main menu holds the sections that the user's permissions open: the administrator's (the Admin role
+    /// gets every permission) Agents, Schedulers, the event screens, and the profile entry; a role without
+    /// AgentRead has no Agents entry.
+    /// </summary>
+    [Fact]
+    public async Task MenuShowsTheSectionsThatTheRolesPermissionsOpen()
+    {
+        using var scope = _server.Services.CreateScope();
+        var admin = await scope.ServiceProvider.GetRequiredService<UserManager<MasterAppUser>>().FindByNameAsync("admin");
+        var permissions = (await scope.ServiceProvider.GetRequiredService<IMasterUserCacheService>().GetOrCreateAsync(admin!.Id)).UserRolesPermissionList;
+
+        var menu = await MenuUrlsAsync(scope, permissions);
+
+        Assert.Contains("/AgentFacades", menu);
+        Assert.Contains("/Schedulers", menu);
+        Assert.Contains("/EventSubscriptions", menu);
+        Assert.Contains("/EventTypes", menu);
+        Assert.Contains("/EventLogs", menu);
+        Assert.True(new ClaimsPrincipal().GetNavBarSectionRights(permissions)[NavbarSections.UserProfile]);
+        Assert.DoesNotContain("/AgentFacades", await MenuUrlsAsync(scope, [.. permissions.Where(p => p != PermissionEnum.AgentRead)]));
+    }
+
+    /// <summary>The menu entries, with their sub-entries, that NavBar builds for the permissions.</summary>
+    private static async Task<List<string>> MenuUrlsAsync(IServiceScope scope, List<PermissionEnum> permissions)
+    {
+        var navBar = new NavBar();
+        typeof(NavBar).GetField("Rights", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(navBar, new ClaimsPrincipal().GetNavBarSectionRights(permissions));
+        typeof(NavBar).GetProperty("FeatureManager", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(navBar, scope.ServiceProvider.GetRequiredService<IFeatureManager>());
+        var items = await (Task<List<MenuItem>>)typeof(NavBar).GetMethod("GetMenuItemsAsync", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(navBar, null)!;
+        return [.. items.SelectMany(i => i.SubMenuItems.Prepend(i)).Select(i => i.Url)];
+    }
+
+    [Fact]
+    public async Task UsersPageShowsTheAdminSidebar()
+    {
+        await _session.AdminAsync();
+
+        var page = await _session.ReadAsync("/Admin");
+
+        Assert.Contains("class=\"admin-sidebar ", page);
+        Assert.Contains("href=\"/Roles\" class=\"admin-sidebar-link", page);
+        Assert.Contains("href=\"/Settings\" class=\"admin-sidebar-link", page);
     }
 
     public void Dispose() => _server.Dispose();
