@@ -69,14 +69,15 @@ public class AdminService : IAdminService
     }
 
     /// <summary>
-    /// A user whose lockout is switched off is blocked by an administrator.
+    /// A user whose lockout is switched off is blocked by an administrator; one whose lockout end is
+    /// ahead is locked by failed sign-ins until then.
     /// </summary>
     private static AdminListItem Row(MasterAppUser user) => new()
     {
         Id = user.Id,
         Name = user.UserName!,
         Email = user.Email!,
-        Status = (user.LockoutEnabled ? UserStatus.Active : UserStatus.Blocked).ToString(),
+        Status = (!user.LockoutEnabled ? UserStatus.Blocked : user.LockoutEnd > DateTimeOffset.Now ? UserStatus.Locked : UserStatus.Active).ToString(),
         Roles = [],
         Groups = [],
     };

@@ -12,8 +12,9 @@ namespace EVVIVIO.Master.UserAuthentication.Core;
 
 /// <summary>
 /// Checks the name and secret of the context with a strategy. A locked-out user is refused before
-/// the secret is checked; a wrong secret counts toward the lockout of <see cref="ILockOutManager"/>;
-/// a success resets the failure count. Users are read fresh on each attempt (the lockout is written
+/// the secret is checked; a wrong secret counts toward the lockout of <see cref="ILockOutManager"/>,
+/// once per sign-in attempt (its callers try each strategy with the same context); a success resets
+/// the failure count. Users are read fresh on each attempt (the lockout is written
 /// in other scopes); the user manager only checks local passwords.
 /// </summary>
 public sealed class AuthenticationManager(
@@ -24,6 +25,8 @@ public sealed class AuthenticationManager(
     IMasterDatabaseFactory databaseFactory,
     LdapProvider ldapProvider) : IAuthenticationManager
 {
+    private AuthenticationContext? _failedAttempt;
+
     public async Task<AuthenticationResult> TryAuthenticateAsync(IAuthenticationStrategy strategy, AuthenticationContext context)
     {
         var directory = strategy switch
@@ -48,6 +51,12 @@ public sealed class AuthenticationManager(
             : await userManager.CheckPasswordAsync(user, context.AuthenticationSecret);
         if (!valid)
         {
+            if (ReferenceEquals(_failedAttempt, context))
+            {
+                return new AuthenticationResult { State = AuthenticationState.Failed };
+            }
+
+            _failedAttempt = context;
             var failed = await lockOutManager.HandleFailedLoginAttemptAsync(user, SignInResult.Failed, directory, context);
             return new AuthenticationResult { State = failed.IsLockedOut ? AuthenticationState.Lockout : AuthenticationState.Failed };
         }

@@ -1,4 +1,6 @@
 using System.Net;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.UserAuth;
 using Master.Tests.Startup;
@@ -47,6 +49,35 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
         return (await scope.ServiceProvider.GetRequiredService<UserManager<MasterAppUser>>().FindByNameAsync(userName))!.Id;
     }
 
+    /// <summary>Switches the directory sign-in on through the directory settings screen, at the local port.</summary>
+    private static async Task DirectoryOnAsync(BrowserSession admin, int port) =>
+        Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/ActiveDirectorySettings", "/ActiveDirectorySettings", new()
+        {
+            ["LdapEnabled"] = "true", ["LdapController"] = "127.0.0.1", ["LdapPort"] = port.ToString(), ["LdapDomain"] = DirectoryServer.Domain,
+            ["LdapBindingId"] = DirectoryServer.BindingId, ["LdapBindingSecret"] = DirectoryServer.BindingSecret,
+        })).StatusCode);
+
+    /// <summary>A user made on the Create user screen, bound to the directory login <paramref name="name"/>.</summary>
+    private static async Task CreateDirectoryUserAsync(BrowserSession admin, string name) =>
+        Assert.Equal("/Admin", (await admin.PostAsync("/Admin/CreateUser", "/Admin/Create", new()
+        {
+            ["UserName"] = name, ["UserRoles"] = "Developer", ["Password"] = "Secret123!", ["ConfirmPassword"] = "Secret123!",
+            ["ActiveDirectoryAuthentication"] = "true", ["ActiveDirectoryUserSid"] = Guid.NewGuid().ToString(), ["ActiveDirectoryUserName"] = name,
+        })).Headers.Location?.OriginalString);
+
+    /// <summary>What the inputs of a page send with its form, name to value; a box only when checked.</summary>
+    private static Dictionary<string, string> InputsOf(string page)
+    {
+        var fields = new Dictionary<string, string>();
+        foreach (Match input in Regex.Matches(page, "<input [^>]*>"))
+        {
+            string? Attribute(string name) => Regex.Match(input.Value, $" {name}=\"([^\"]*)\"") is { Success: true } m ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
+            if (Attribute("name") is { } name && (Attribute("type") != "checkbox" || Attribute("checked") != null)) fields.TryAdd(name, Attribute("value") ?? "");
+        }
+
+        return fields;
+    }
+
     [Fact]
     public async Task UserToldToChangeThePasswordSetsANewOneAndGoesOn()
     {
@@ -81,6 +112,32 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
         using var scope = fixture.Server.Services.CreateScope();
         var history = await scope.ServiceProvider.GetRequiredService<IAdminHistoryListService>().ListAsync(null, [], 0, 10, user.Id);
         Assert.Single(history.Items);
+        var admin = await AdminAsync();
+        var list = await admin.ReadAsync("/Admin/List", new()
+        {
+            ["Page"] = "1", ["Size"] = "5", ["FiltersSet.ListName"] = "admin", ["FiltersSet.SearchTerm"] = user.UserName!,
+            ["__RequestVerificationToken"] = BrowserSession.TokenOf(await admin.ReadAsync("/Admin")),
+        });
+        using var json = JsonDocument.Parse(list);
+        Assert.Equal("Locked", json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("status").GetString());
+    }
+
+    [Fact]
+    public async Task ADirectoryUserIsLockedOutAtTheFifthWrongPasswordNotBefore()
+    {
+        using var directory = new DirectoryServer(("lucy", "Lucy123!"));
+        var admin = await AdminAsync();
+        await DirectoryOnAsync(admin, directory.Port);
+        await CreateDirectoryUserAsync(admin, "lucy");
+        Assert.Equal("/", (await new BrowserSession(fixture.Server).SignInAsync("lucy", "Lucy123!")).Headers.Location?.OriginalString);
+        var session = new BrowserSession(fixture.Server);
+
+        for (var i = 0; i < 4; i++)
+        {
+            Assert.Equal(HttpStatusCode.OK, (await session.SignInAsync("lucy", "Wrong123!")).StatusCode);
+        }
+
+        Assert.Equal("/Identity/Account/Lockout", (await session.SignInAsync("lucy", "Wrong123!")).Headers.Location?.OriginalString);
     }
 
     [Fact]
@@ -112,6 +169,27 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
         using var scope = fixture.Server.Services.CreateScope();
         var users = scope.ServiceProvider.GetRequiredService<UserManager<MasterAppUser>>();
         Assert.Equal(name, Assert.Single(await users.GetLoginsAsync((await users.FindByNameAsync(name))!)).ProviderDisplayName);
+    }
+
+    [Fact]
+    public async Task SavingADirectoryUsersEditPageWithANewRoleKeepsItsDirectoryLogin()
+    {
+        var admin = await AdminAsync();
+        await DirectoryOnAsync(admin, 389);
+        var name = $"d{Guid.NewGuid():N}"[..12];
+        await CreateDirectoryUserAsync(admin, name);
+        var id = await IdOfAsync(name);
+
+        var fields = InputsOf(await admin.ReadAsync($"/Admin/Edit/{id}"));
+        fields["UserRoles"] = "Business analyst";
+        var saved = await admin.SendAsync(HttpMethod.Post, $"/Admin/Edit/{id}", new FormUrlEncodedContent(fields));
+
+        Assert.Equal("/Admin", saved.Headers.Location?.OriginalString);
+        using var scope = fixture.Server.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserManager<MasterAppUser>>();
+        var user = (await users.FindByIdAsync(id))!;
+        Assert.Equal(["Business analyst"], await users.GetRolesAsync(user));
+        Assert.Equal(name, Assert.Single(await users.GetLoginsAsync(user)).ProviderDisplayName);
     }
 
     [Fact]
