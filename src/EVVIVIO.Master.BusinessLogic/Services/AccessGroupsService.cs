@@ -129,7 +129,6 @@ public class AccessGroupsService : IAccessGroupsService
         {
             if (await (Task<bool>)check.MakeGenericMethod(type).Invoke(this, [id])!)
             {
-                refused.HasAnyDependencies = true;
                 refused.Dependencies.Add(type.Name);
             }
         }

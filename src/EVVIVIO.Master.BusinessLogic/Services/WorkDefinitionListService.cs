@@ -11,6 +11,7 @@ using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels.Lists;
 using EVVIVIO.Master.EventHandling.Abstractions.Enums;
 using EVVIVIO.Master.EventHandling.Core.Data.Models;
+using EVVIVIO.Master.EventHandling.Services;
 using Microsoft.EntityFrameworkCore;
 
 namespace EVVIVIO.Master.BusinessLogic.Services;
@@ -205,7 +206,7 @@ public class WorkDefinitionListService : IWorkDefinitionListService
             .Select(s => new { s.Id, s.ScheduleDefinition.Name })
             .ToDictionaryAsync(s => s.Id, s => s.Name));
         var subscriptions = await _database.QueryAsync<EventSubscription, Dictionary<long, string>>(q => q
-            .Where(s => s.InternalEventMessageName == "WorkStateChangedMessage" && s.ObservableEntityId == id || s.HandlerType == EventHandlerTypes.WorkItem && s.ActionEntityId == id)
+            .Where(EventSubscriptionService.UsesEntity(id, "WorkStateChangedMessage", EventHandlerTypes.WorkItem))
             .ToDictionaryAsync(s => s.Id, s => s.Name));
         var result = new WorkDefinitionDeleteResult { Schedulers = schedulers, EventSubscriptions = subscriptions, HasAnyDependencies = schedulers.Count > 0 || subscriptions.Count > 0 };
         if (result.HasAnyDependencies)

@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using System.Text.Json;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
@@ -108,15 +109,18 @@ public class EventSubscriptionService(
         await eventBus.RefreshInternalSubscriptionsAsync(cancellationToken);
     }
 
+    public Task<Dictionary<long, string>> ListSubscriptionsByUsedEntityIdAsync(long entityId, string messageName, EventHandlerTypes? handlerType = null) =>
+        databaseFactory.QueryAsync<EventSubscription, Dictionary<long, string>>(q => q
+            .Where(UsesEntity(entityId, messageName, handlerType))
+            .ToDictionaryAsync(s => s.Id, s => s.Name));
+
     /// <summary>
     /// A subscription uses the entity when it observes it or, where a handler type is named, when
     /// its handler of that type starts it.
     /// </summary>
-    public Task<Dictionary<long, string>> ListSubscriptionsByUsedEntityIdAsync(long entityId, string messageName, EventHandlerTypes? handlerType = null) =>
-        databaseFactory.QueryAsync<EventSubscription, Dictionary<long, string>>(q => q
-            .Where(s => s.InternalEventMessageName == messageName && s.ObservableEntityId == entityId
-                        || handlerType != null && s.HandlerType == handlerType && s.ActionEntityId == entityId)
-            .ToDictionaryAsync(s => s.Id, s => s.Name));
+    public static Expression<Func<EventSubscription, bool>> UsesEntity(long entityId, string messageName, EventHandlerTypes? handlerType) =>
+        s => s.InternalEventMessageName == messageName && s.ObservableEntityId == entityId
+             || handlerType != null && s.HandlerType == handlerType && s.ActionEntityId == entityId;
 
     private static Dictionary<string, object> Deserialize(string json) =>
         string.IsNullOrWhiteSpace(json) ? new() : JsonSerializer.Deserialize<Dictionary<string, object>>(json) ?? new();

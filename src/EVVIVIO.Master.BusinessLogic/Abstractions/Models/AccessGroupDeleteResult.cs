@@ -5,7 +5,7 @@ namespace EVVIVIO.Master.BusinessLogic.Abstractions.Models;
 /// </summary>
 public class AccessGroupDeleteResult
 {
-    public bool HasAnyDependencies { get; set; }
+    public bool HasAnyDependencies => Dependencies.Count > 0;
 
     /// <summary>
     /// The kinds of records (entity names) that still belong to the access group.
