@@ -84,7 +84,8 @@ public static class FormFieldsHtmlHelper
             }
             if (mode == Mode.Display)
             {
-                if (m.PropertyName == "Id" || Secret(name)) continue;
+                // A delete model's ErrorMessage is the refusal that the Delete view shows as its alert.
+                if (m.PropertyName is "Id" or "ErrorMessage" || Secret(name)) continue;
                 var text = choices == null ? Convert.ToString(p.Model)
                     : string.Join(", ", choices.Where(c => Values(p.Model).Contains(c.Value)).Select(c => c.Text));
                 if (string.IsNullOrEmpty(text)) continue;

@@ -23,12 +23,12 @@ public sealed class RunWorkActivity : IActivity
 
     public ActivityDefinition Definition { get; } = ActivityDefinitions.Create<RunWorkActivity>("RunWork", "Runs a work definition on a robot and waits for its end",
         [ActivityDefinitions.In, ActivityDefinitions.Success, ActivityDefinitions.Error],
-        [new ActivityParameter.SelectorParameter<SelectorData.LongData>("WorkDefinition", true, ParameterSourceTypes.NotInheritWorkParameter) { DisplayOnBlock = true }],
+        [new ActivityParameter.SelectorParameter<SelectorData.LongData>("WorkId", true, ParameterSourceTypes.NotInheritWorkParameter) { DisplayOnBlock = true }],
         [new ActivityResult("WorkItemId", ActivityDataTypes.Number), new ActivityResult("Status", ActivityDataTypes.String), new ActivityResult("Result", ActivityDataTypes.Text)]);
 
     public async Task<PortOutcomes> ExecuteAsync(ActivityContext context)
     {
-        var workDefinitionId = await context.RequiredNumberAsync("WorkDefinition");
+        var workDefinitionId = await context.RequiredNumberAsync("WorkId");
         var database = context.Services.GetRequiredService<IMasterDatabaseFactory>();
         // The work service gives no id back: the item is the first one of the definition queued
         // after the start.

@@ -155,13 +155,15 @@ public sealed class FormPagesTests : IDisposable
     }
 
     [Fact]
-    public async Task AWorkflowAndAWorkDefinitionThatADataQueueSubscriptionStartsAreKeptAndNameIt()
+    public async Task AWorkflowAWorkDefinitionAndADataQueueThatASubscriptionUsesAreKeptAndNameIt()
     {
         var tag = Guid.NewGuid().ToString("N");
         var workflow = new WorkflowSchema { Name = "wf-" + tag, ActivitySequence = "{}", CreatedOn = DateTime.UtcNow };
         var definition = new WorkDefinition { Name = "wd-" + tag, Project = new RpaProject { Name = "project-" + tag } };
-        await SaveAsync(workflow, definition);
+        var queue = new DataQueue { Name = "queue-" + tag, CreatedOn = DateTime.UtcNow };
+        await SaveAsync(workflow, definition, queue);
         await SaveAsync(
+            new EventSubscription { Name = "watches-queue-" + tag, InternalEventMessageName = "DataQueueStateChangedMessage", ObservableEntityId = queue.Id, HandlerType = EventHandlerTypes.Http, CreatedOn = DateTime.UtcNow },
             new EventSubscription { Name = "starts-wf-" + tag, InternalEventMessageName = "DataQueueStateChangedMessage", ObservableEntityId = 1, HandlerType = EventHandlerTypes.Workflow, ActionEntityId = workflow.Id, CreatedOn = DateTime.UtcNow },
             new EventSubscription { Name = "starts-wd-" + tag, InternalEventMessageName = "DataQueueStateChangedMessage", ObservableEntityId = 1, HandlerType = EventHandlerTypes.WorkItem, ActionEntityId = definition.Id, CreatedOn = DateTime.UtcNow });
         await _browser.AdminAsync();
@@ -171,6 +173,9 @@ public sealed class FormPagesTests : IDisposable
 
         Assert.Contains($">starts-wf-{tag}</a>", await workflowPage.Content.ReadAsStringAsync());
         Assert.Contains($">starts-wd-{tag}</a>", await definitionPage.Content.ReadAsStringAsync());
+        var queuePage = await (await _browser.PostAsync($"/Queues/Delete/{queue.Id}", $"/Queues/Delete/{queue.Id}", new() { ["Id"] = queue.Id.ToString() })).Content.ReadAsStringAsync();
+        Assert.Matches($"(?s)alert-danger.*DependentEntitiesPresentErrorMessage.*>watches-queue-{tag}</a>", queuePage);
+        Assert.DoesNotContain("<dt class=\"col-sm-3\">ErrorMessage", queuePage);
     }
 
     private async Task SaveAsync(params object[] entities)

@@ -123,7 +123,7 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
     }
 
     [Fact]
-    public async Task ADirectoryUserIsLockedOutAtTheFifthWrongPasswordNotBefore()
+    public async Task ADirectoryUserIsLockedOutAtTheFifthWrongPasswordNotBeforeNorByItsLocalPassword()
     {
         using var directory = new DirectoryServer(("lucy", "Lucy123!"));
         var admin = await AdminAsync();
@@ -132,9 +132,11 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
         Assert.Equal("/", (await new BrowserSession(fixture.Server).SignInAsync("lucy", "Lucy123!")).Headers.Location?.OriginalString);
         var session = new BrowserSession(fixture.Server);
 
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < 8; i++)
         {
             Assert.Equal(HttpStatusCode.OK, (await session.SignInAsync("lucy", "Wrong123!")).StatusCode);
+            // After the fourth failure the user's right local password signs in: its failed directory try does not lock.
+            if (i == 3) Assert.Equal("/", (await new BrowserSession(fixture.Server).SignInAsync("lucy", "Secret123!")).Headers.Location?.OriginalString);
         }
 
         Assert.Equal("/Identity/Account/Lockout", (await session.SignInAsync("lucy", "Wrong123!")).Headers.Location?.OriginalString);
@@ -172,7 +174,7 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
     }
 
     [Fact]
-    public async Task SavingADirectoryUsersEditPageWithANewRoleKeepsItsDirectoryLogin()
+    public async Task SavingADirectoryUsersEditPageWithANewRoleKeepsItsDirectoryLoginWithTheDirectoryOnOrOff()
     {
         var admin = await AdminAsync();
         await DirectoryOnAsync(admin, 389);
@@ -189,6 +191,12 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
         var users = scope.ServiceProvider.GetRequiredService<UserManager<MasterAppUser>>();
         var user = (await users.FindByIdAsync(id))!;
         Assert.Equal(["Business analyst"], await users.GetRolesAsync(user));
+        Assert.Equal(name, Assert.Single(await users.GetLoginsAsync(user)).ProviderDisplayName);
+        // With the directory switched off the page carries the directory login unchanged.
+        Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/ActiveDirectorySettings", "/ActiveDirectorySettings", new() { ["LdapEnabled"] = "false" })).StatusCode);
+        fields = InputsOf(await admin.ReadAsync($"/Admin/Edit/{id}"));
+        fields["UserRoles"] = "Developer";
+        Assert.Equal("/Admin", (await admin.SendAsync(HttpMethod.Post, $"/Admin/Edit/{id}", new FormUrlEncodedContent(fields))).Headers.Location?.OriginalString);
         Assert.Equal(name, Assert.Single(await users.GetLoginsAsync(user)).ProviderDisplayName);
     }
 

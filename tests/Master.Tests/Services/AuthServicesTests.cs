@@ -45,9 +45,9 @@ public class AuthServicesTests(DatabaseFixture fixture)
         var security = new SecurityConfiguration { MaxFailedLoginAttempts = 2, UserLockoutMinutes = 30 };
         var lockOut = new LockOutManager(reader, writer, security, new DateTimeProvider(), quartz, history);
         using var scope = scopes.CreateScope();
-        var manager = new AuthenticationManager(scope.ServiceProvider.GetRequiredService<UserManager<MasterAppUser>>(), lockOut, reader, writer, factory,
-            new LdapProvider(new ActiveDirectorySettingsService(factory, new SecretCipher(configuration)), new MemoryCache(new MemoryCacheOptions())));
         var strategy = new PasswordAuthenticationStrategy(security);
+        var manager = new AuthenticationManager(scope.ServiceProvider.GetRequiredService<UserManager<MasterAppUser>>(), lockOut, reader, writer, factory,
+            new LdapProvider(new ActiveDirectorySettingsService(factory, new SecretCipher(configuration)), new MemoryCache(new MemoryCacheOptions())), strategy);
         Task<AuthenticationResult> SignIn(string password) =>
             manager.TryAuthenticateAsync(strategy, new AuthenticationContext(user.UserName, password, false, null, null));
 

@@ -132,7 +132,7 @@ public class EngineTests(DatabaseFixture fixture)
         });
         var start = Activity<StartActivity>();
         var tasks = Enumerable.Range(0, 2).Select(_ => Activity<RunWorkActivity>(new ActivityParameter.SelectorParameter<SelectorData.LongData>(
-            "WorkDefinition", true, ParameterSourceTypes.NotInheritWorkParameter) { Value = new SelectorData.LongData { Value = definition.Id } })).ToList();
+            "WorkId", true, ParameterSourceTypes.NotInheritWorkParameter) { Value = new SelectorData.LongData { Value = definition.Id } })).ToList();
         var parallel = Activity<ParallelExecutionActivity>([.. tasks.Select(t => new ActivityParameter.ChildRunWorkActivityParameter("ChildTask", false, false) { TargetActivityId = t.Id })]);
         var id = (await service.CreateAsync(new WorkflowModelNew
         {
