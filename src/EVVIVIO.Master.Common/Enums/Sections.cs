@@ -9,6 +9,7 @@ public enum Sections
     AccessGroups,
     ActiveDirectorySettings,
     AdminHistory,
+    AgentFacades,
     AgentGroup,
     AgentGroups,
     AgentRunners,

@@ -254,6 +254,38 @@ public sealed class ListPagesTests : IDisposable
     }
 
     /// <summary>
+    /// The main menu's Agents entry (/AgentFacades) lists the agents; a condition on the host, as the
+    /// filter panel sends it, keeps the agents of that host.
+    /// </summary>
+    [Fact]
+    public async Task TheAgentsMenuEntryListsTheAgentsAndAHostFilterNarrowsThem()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        var host = new Host { Name = "host-" + tag, Key = Guid.NewGuid(), CreatedOn = DateTime.UtcNow };
+        await using (var db = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync())
+        {
+            db.AddRange(host, new Agent { Name = "on-" + tag, Key = Guid.NewGuid(), CreatedOn = DateTime.UtcNow, Host = host },
+                new Agent { Name = "off-" + tag, Key = Guid.NewGuid(), CreatedOn = DateTime.UtcNow });
+            await db.SaveChangesAsync();
+        }
+
+        await _session.AdminAsync();
+        var page = await _session.ReadAsync("/AgentFacades");
+        Assert.Contains("id=\"agentFacades-table\"", page);
+
+        async Task<string[]> NamesAsync(params (string, string)[] filter)
+        {
+            var form = new Dictionary<string, string> { ["Page"] = "1", ["Size"] = "5", ["FiltersSet.SearchTerm"] = tag, ["__RequestVerificationToken"] = BrowserSession.TokenOf(page) };
+            foreach (var (key, value) in filter) form["FiltersSet.CustomFilters[0]." + key] = value;
+            using var json = JsonDocument.Parse(await _session.ReadAsync("/AgentFacades/List", form));
+            return [.. json.RootElement.GetProperty("data").EnumerateArray().Select(r => r.GetProperty("agent").GetProperty("name").GetString()!)];
+        }
+
+        Assert.Equal(["off-" + tag, "on-" + tag], await NamesAsync());
+        Assert.Equal(["on-" + tag], await NamesAsync(("FieldId", "Host"), ("ValueType", "List"), ("FilterElement", "Host"), ("Value", host.Id.ToString())));
+    }
+
+    /// <summary>
     /// A condition of the filter panel with a choice of its lookup (an id, as Filters/List* give
     /// them) keeps the rows that hold it: of two rows, the one chosen.
     /// </summary>

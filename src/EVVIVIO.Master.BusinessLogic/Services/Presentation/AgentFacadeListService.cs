@@ -1,6 +1,7 @@
 using EVVIVIO.Master.BusinessLogic.Abstractions.Models.Agent;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
 using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
@@ -11,6 +12,8 @@ namespace EVVIVIO.Master.BusinessLogic.Services.Presentation;
 
 public class AgentFacadeListService : IAgentFacadeListService
 {
+    private const int StreamBatch = 500;
+
     private readonly IMasterDatabaseFactory _database;
     private readonly IMasterUser _user;
     private readonly IAgentListService _agentListService;
@@ -22,19 +25,41 @@ public class AgentFacadeListService : IAgentFacadeListService
         _agentListService = agentListService;
     }
 
-    public Task<ListItemsResult<AgentFacadeListItem>> ListAsync(AgentFacadeListFilter filter) =>
+    public Task<ListItemsResult<AgentFacadeListItem>> ListAsync(AgentFacadeListFilter filter) => ListAsync(filter, null, 0, 0);
+
+    public Task<ListItemsResult<AgentFacadeListItem>> ListAsync(AgentFacadeListFilter? filter, IEnumerable<ListSortingModel>? sorters, int skip, int take) =>
         _database.QueryAsync<Agent, ListItemsResult<AgentFacadeListItem>>(async query =>
         {
-            var agents = await query.Filter(filter).OrderBy(a => a.Name).ThenBy(a => a.Id).WithRelations().AsSplitQuery().ToListAsync();
-            var items = agents.Select(a => new AgentFacadeListItem
-            {
-                Id = a.Id,
-                Agent = a.ToAgentItem(),
-                AccessGroup = a.AccessGroup == null ? null! : new IdNameItem(a.AccessGroup.Id, a.AccessGroup.Name),
-                AgentGroups = a.ToGroupInfos(),
-            }).ToList();
-            return new ListItemsResult<AgentFacadeListItem> { Items = items, Total = items.Count };
+            var filtered = query.Filter(filter);
+            var agents = await filtered.Sort(sorters, AgentQuery.Columns, "Name, Id").Page(skip, take).WithRelations().AsSplitQuery().ToListAsync();
+            return new ListItemsResult<AgentFacadeListItem> { Items = agents.Select(ToItem).ToList(), Total = await filtered.LongCountAsync() };
         }, user: _user);
 
+    public async IAsyncEnumerable<AgentFacadeListItem> StreamAsync(AgentFacadeListFilter? filter, IEnumerable<ListSortingModel>? sorters)
+    {
+        var sorting = sorters?.ToList();
+        for (var skip = 0; ; skip += StreamBatch)
+        {
+            var page = await ListAsync(filter, sorting, skip, StreamBatch);
+            foreach (var item in page.Items)
+            {
+                yield return item;
+            }
+
+            if (page.Items.Count < StreamBatch)
+            {
+                yield break;
+            }
+        }
+    }
+
     public Task<AgentModelEdit> GetByIdAsync(long id) => _agentListService.GetByIdAsync(id);
+
+    private static AgentFacadeListItem ToItem(Agent agent) => new()
+    {
+        Id = agent.Id,
+        Agent = agent.ToAgentItem(),
+        AccessGroup = agent.AccessGroup == null ? null! : new IdNameItem(agent.AccessGroup.Id, agent.AccessGroup.Name),
+        AgentGroups = agent.ToGroupInfos(),
+    };
 }
