@@ -380,10 +380,9 @@ public class ScheduleTypesController : AbstractTabulatorController
             csvText = Encoding.Default.GetString(memoryStream.ToArray());
         }
 
-        // Dates are returned as short date strings in the current culture, so the client must read
-        // them in that same format.
+        // Dates are returned as yyyy-MM-dd, the form CalendarData holds in every culture.
         var calendarStartDates = new WorkCalendarCsvReader().Read(csvText)
-            .Select(p => p.ToShortDateString())
+            .Select(p => p.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture))
             .ToList();
         return calendarStartDates;
     }

@@ -53,7 +53,7 @@ public class ProcessStartJob : MasterJob<ProcessStartJob>
 
         // Calendar schedules are rescheduled after each run even when the start failed, so the
         // calendar keeps going.
-        if (model.StartType == WorkflowStartTypes.ProcessStartJob && model.Schedule != null && model.Schedule.ScheduleMode == ScheduleMode.Calendar)
+        if (model.StartType == WorkflowStartTypes.SchedulerStart && model.Schedule != null && model.Schedule.ScheduleMode == ScheduleMode.Calendar)
         {
             await _schedulerService.ScheduleCalendarJobAsync(model.Schedule);
         }

@@ -50,7 +50,7 @@ public class WorkItemStartJob : MasterJob<WorkItemStartJob>
 
         // Reschedules only after HandleWorkStartAsync returns; an exception there skips booking
         // the next calendar run.
-        if (model.StartType == StartType.Scheduled && model.Schedule != null && model.Schedule.ScheduleMode == ScheduleMode.Calendar)
+        if (model.StartType == StartType.Calendar && model.Schedule != null && model.Schedule.ScheduleMode == ScheduleMode.Calendar)
         {
             await _schedulerService.ScheduleCalendarJobAsync(model.Schedule);
         }

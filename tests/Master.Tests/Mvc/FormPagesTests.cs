@@ -78,12 +78,14 @@ public sealed class FormPagesTests : IDisposable
     }
 
     [Fact]
-    public async Task TheScheduleDefinitionCreatePageImportsAndExportsACalendarCsvAndSavesTheImportedDates()
+    public async Task TheScheduleDefinitionCreatePageImportsAndExportsACalendarCsvAndSavesTheImportedDatesInRussian()
     {
         await _browser.AdminAsync();
+        await _browser.PostAsync("/ScheduleTypes/Create", "/Home/SetLanguage", new() { ["culture"] = "ru", ["returnUrl"] = "/" });
         var name = $"calendar-{Guid.NewGuid():N}";
+        var year = DateTime.UtcNow.Year + 1;
         var page = await _browser.ReadAsync("/ScheduleTypes/Create");
-        var csv = new StringContent($"Year,Jan\r\n{DateTime.UtcNow.Year + 1},\"{string.Join(",", Enumerable.Range(1, 28))}\"");
+        var csv = new StringContent($"Year,Jan\r\n{year},\"{string.Join(",", Enumerable.Range(1, 28))}\"");
         var imported = await _browser.SendAsync(HttpMethod.Post, "/ScheduleTypes/ReadCsvCalendarFile", new MultipartFormDataContent { { csv, "csvCalendarData", "calendar.csv" } });
         var dates = string.Join(";", (await imported.Content.ReadFromJsonAsync<List<string>>())!);
 
@@ -92,7 +94,8 @@ public sealed class FormPagesTests : IDisposable
 
         Assert.Contains("/ScheduleTypes/ReadCsvCalendarFile", page);
         Assert.Contains("action=\"/ScheduleTypes/ExportCalendarToCsv\"", page);
-        Assert.Equal(3, dates.Split(';').Length);
+        Assert.Contains("name=\"culture\" value=\"ru\"", page);
+        Assert.Equal($"{year}-01-29;{year}-01-30;{year}-01-31", dates);
         Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
         await using var db = new NpgsqlConnection(ProgramFixture.Connection("form"));
         await db.OpenAsync();

@@ -7,6 +7,7 @@ using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
+using Quartz;
 
 namespace Master.Tests.Mvc;
 
@@ -41,6 +42,25 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
         }
 
         Assert.NotNull(await NextExecutionTimeAsync(scheduler));
+    }
+
+    [Fact]
+    public async Task ACalendarSchedulerBooksItsNextDateAfterItsRun()
+    {
+        var next = DateTime.UtcNow.Date.AddDays(1).AddHours(12);
+        long[] schedulers = [await CreateSchedulerAsync(next, await CreateWorkDefinitionAsync()), await CreateSchedulerAsync(next)];
+        var quartz = await fixture.Server.Services.GetRequiredService<ISchedulerFactory>().GetScheduler();
+
+        // The booked date comes now: the trigger fires at once with its job and model.
+        foreach (var scheduler in schedulers)
+        {
+            var booked = (await quartz.GetTriggersOfJob(new JobKey($"scheduler_{scheduler}", "masterScheduler"))).Single();
+            await quartz.RescheduleJob(booked.Key, booked.GetTriggerBuilder().StartNow().Build());
+        }
+
+        var expected = $"{next:yyyy-MM-ddTHH:mm:ss}Z";
+        for (var i = 0; i < 50 && (await Task.WhenAll(schedulers.Select(NextExecutionTimeAsync))).Any(t => t != expected); i++) await Task.Delay(200);
+        Assert.Equal([expected, expected], await Task.WhenAll(schedulers.Select(NextExecutionTimeAsync)));
     }
 
     [Fact]
@@ -162,15 +182,21 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
         Assert.Equal("s3cret", secret.GetProperty("password").GetString());
     }
 
-    private async Task<long> CreateSchedulerAsync()
+    /// <summary>
+    /// A scheduler of a new workflow, or of <paramref name="workDefinitionId"/>, every minute or, with
+    /// <paramref name="calendar"/>, on that date and time (UTC).
+    /// </summary>
+    private async Task<long> CreateSchedulerAsync(DateTime? calendar = null, long? workDefinitionId = null)
     {
         var client = await ApiClientAsync();
         var name = $"every-minute-{Guid.NewGuid():N}";
         async Task<long> Create(string url, object body) =>
             (await (await client.PostAsJsonAsync(url, body)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt64();
-        var definition = await Create("/api/v2/scheduleDefinitions", new { name, scheduleMode = "Cron", cronExpression = "* * * * *" });
-        var workflow = await Create("/api/v2/workflows", new { name });
-        return await Create("/api/v2/schedulers", new { scheduleDefinitionId = definition, workflowSchemaId = workflow, authorTimeZoneOffset = 0, isActive = true });
+        var definition = await Create("/api/v2/scheduleDefinitions", calendar == null
+            ? new { name, scheduleMode = "Cron", cronExpression = "* * * * *" }
+            : new { name, scheduleMode = "Calendar", calendarData = $"{calendar:yyyy-MM-dd}", calendarStartTimes = $"{calendar:HH:mm}" });
+        var workflow = workDefinitionId == null ? await Create("/api/v2/workflows", new { name }) : (long?)null;
+        return await Create("/api/v2/schedulers", new { scheduleDefinitionId = definition, workDefinitionId, workflowSchemaId = workflow, authorTimeZoneOffset = 0, isActive = true });
     }
 
     private async Task<string?> NextExecutionTimeAsync(long scheduler)
