@@ -6,14 +6,11 @@ using EVVIVIO.Master.Common.Identity;
 using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.ViewModels.Lists;
-using Microsoft.EntityFrameworkCore;
 
 namespace EVVIVIO.Master.BusinessLogic.Services.Presentation;
 
 public class AgentFacadeListService : IAgentFacadeListService
 {
-    private const int StreamBatch = 500;
-
     private readonly IMasterDatabaseFactory _database;
     private readonly IMasterUser _user;
     private readonly IAgentListService _agentListService;
@@ -27,29 +24,17 @@ public class AgentFacadeListService : IAgentFacadeListService
 
     public Task<ListItemsResult<AgentFacadeListItem>> ListAsync(AgentFacadeListFilter filter) => ListAsync(filter, null, 0, 0);
 
-    public Task<ListItemsResult<AgentFacadeListItem>> ListAsync(AgentFacadeListFilter? filter, IEnumerable<ListSortingModel>? sorters, int skip, int take) =>
-        _database.QueryAsync<Agent, ListItemsResult<AgentFacadeListItem>>(async query =>
-        {
-            var filtered = query.Filter(filter);
-            var agents = await filtered.Sort(sorters, AgentQuery.Columns, "Name, Id").Page(skip, take).WithRelations().AsSplitQuery().ToListAsync();
-            return new ListItemsResult<AgentFacadeListItem> { Items = agents.Select(ToItem).ToList(), Total = await filtered.LongCountAsync() };
-        }, user: _user);
+    public async Task<ListItemsResult<AgentFacadeListItem>> ListAsync(AgentFacadeListFilter? filter, IEnumerable<ListSortingModel>? sorters, int skip, int take)
+    {
+        var (agents, total) = await AgentQuery.ListAsync(_database, _user, filter, sorters, skip, take);
+        return new ListItemsResult<AgentFacadeListItem> { Items = agents.Select(ToItem).ToList(), Total = total };
+    }
 
     public async IAsyncEnumerable<AgentFacadeListItem> StreamAsync(AgentFacadeListFilter? filter, IEnumerable<ListSortingModel>? sorters)
     {
-        var sorting = sorters?.ToList();
-        for (var skip = 0; ; skip += StreamBatch)
+        await foreach (var agent in AgentQuery.StreamAsync(_database, _user, filter, sorters))
         {
-            var page = await ListAsync(filter, sorting, skip, StreamBatch);
-            foreach (var item in page.Items)
-            {
-                yield return item;
-            }
-
-            if (page.Items.Count < StreamBatch)
-            {
-                yield break;
-            }
+            yield return ToItem(agent);
         }
     }
 

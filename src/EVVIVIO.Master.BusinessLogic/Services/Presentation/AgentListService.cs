@@ -17,8 +17,6 @@ namespace EVVIVIO.Master.BusinessLogic.Services.Presentation;
 /// </summary>
 public class AgentListService : IAgentListService
 {
-    private const int StreamBatch = 500;
-
     private readonly IMasterDatabaseFactory _database;
     private readonly IMasterUser _user;
 
@@ -28,29 +26,17 @@ public class AgentListService : IAgentListService
         _user = user;
     }
 
-    public Task<ListItemsResult<AgentListItem>> ListAsync(AgentListFilter? filter, IEnumerable<ListSortingModel>? sorters, int skip, int take) =>
-        _database.QueryAsync<Agent, ListItemsResult<AgentListItem>>(async query =>
-        {
-            var filtered = query.Filter(filter);
-            var agents = await filtered.Sort(sorters, AgentQuery.Columns, "Name, Id").Page(skip, take).WithRelations().AsSplitQuery().ToListAsync();
-            return new ListItemsResult<AgentListItem> { Items = agents.Select(ToItem).ToList(), Total = await filtered.LongCountAsync() };
-        }, user: _user);
+    public async Task<ListItemsResult<AgentListItem>> ListAsync(AgentListFilter? filter, IEnumerable<ListSortingModel>? sorters, int skip, int take)
+    {
+        var (agents, total) = await AgentQuery.ListAsync(_database, _user, filter, sorters, skip, take);
+        return new ListItemsResult<AgentListItem> { Items = agents.Select(ToItem).ToList(), Total = total };
+    }
 
     public async IAsyncEnumerable<AgentListItem> StreamAsync(AgentListFilter? filter, IEnumerable<ListSortingModel>? sorters)
     {
-        var sorting = sorters?.ToList();
-        for (var skip = 0; ; skip += StreamBatch)
+        await foreach (var agent in AgentQuery.StreamAsync(_database, _user, filter, sorters))
         {
-            var page = await ListAsync(filter, sorting, skip, StreamBatch);
-            foreach (var item in page.Items)
-            {
-                yield return item;
-            }
-
-            if (page.Items.Count < StreamBatch)
-            {
-                yield break;
-            }
+            yield return ToItem(agent);
         }
     }
 

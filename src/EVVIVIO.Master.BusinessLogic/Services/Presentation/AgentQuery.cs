@@ -1,4 +1,7 @@
 using EVVIVIO.Master.Common.Filters.Models.Filters;
+using EVVIVIO.Master.Common.Filters.Models.Paging;
+using EVVIVIO.Master.Common.Identity;
+using EVVIVIO.Master.Common.Infrastructure;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.ViewModels.Lists;
@@ -61,6 +64,35 @@ internal static class AgentQuery
         }
 
         return query;
+    }
+
+    public static Task<(List<Agent> Agents, long Total)> ListAsync(IMasterDatabaseFactory database, IMasterUser user,
+        ListFilterBase? filter, IEnumerable<ListSortingModel>? sorters, int skip, int take) =>
+        database.QueryAsync<Agent, (List<Agent>, long)>(async query =>
+        {
+            var filtered = query.Filter(filter);
+            var agents = await filtered.Sort(sorters, Columns, "Name, Id").Page(skip, take).WithRelations().AsSplitQuery().ToListAsync();
+            return (agents, await filtered.LongCountAsync());
+        }, user: user);
+
+    public static async IAsyncEnumerable<Agent> StreamAsync(IMasterDatabaseFactory database, IMasterUser user,
+        ListFilterBase? filter, IEnumerable<ListSortingModel>? sorters)
+    {
+        const int batch = 500;
+        var sorting = sorters?.ToList();
+        for (var skip = 0; ; skip += batch)
+        {
+            var (agents, _) = await ListAsync(database, user, filter, sorting, skip, batch);
+            foreach (var agent in agents)
+            {
+                yield return agent;
+            }
+
+            if (agents.Count < batch)
+            {
+                yield break;
+            }
+        }
     }
 
     public static IQueryable<Agent> WithRelations(this IQueryable<Agent> query) =>
