@@ -69,7 +69,13 @@ public static class FormFieldsHtmlHelper
                     Walk(html, p, name + ".", sources, mode, content, true);
                 continue;
             }
-            if (m.IsEnumerableType && type != typeof(string) && choices == null) continue;
+            if (m.IsEnumerableType && type != typeof(string) && choices == null)
+            {
+                // A list of strings the form was built with (a package's versions) travels back, one input an item.
+                if (mode == Mode.Hidden && p.Model is IEnumerable<string> values)
+                    foreach (var value in values) content.AppendHtml($"<input type=\"hidden\" name=\"{name}\" value=\"{html.Encode(value)}\" />");
+                continue;
+            }
             if (m.IsReadOnly && mode != Mode.Display) continue;
             // Nothing to pick (a list the user may not use, a feature that is off, an enum without members): no field.
             if ((choices != null && !choices.Any() || type.IsEnum && Enum.GetValues(type).Length == 0) && mode == Mode.Edit) continue;

@@ -209,7 +209,7 @@ namespace Master.Services
         {
             var schedulers = await _databaseFactory.QueryAsync<Scheduler, List<Scheduler>>(x => 
             x.Where(x => x.ScheduleDefinition.Id == scheduleTypeId && (!onlyActive || x.IsActive == true))
-            .ToListAsync());
+            .Include(x => x.ScheduleDefinition).ToListAsync());
 
             return _mapper.Map<List<SchedulerModelEdit>>(schedulers);
         }

@@ -57,7 +57,8 @@ public class ClaimService : IClaimService
             var removed = existing.Count > 1 ? await users.RemoveClaimsAsync(user, existing.Skip(1)) : IdentityResult.Success;
             return removed.Succeeded ? await users.ReplaceClaimAsync(user, existing[0], new Claim(claimType, value)) : removed;
         });
-        if (!result.Succeeded)
+        // A concurrency failure means a parallel request of the same user wrote the claim first; nothing is left to do.
+        if (!result.Succeeded && result.Errors.Any(e => e.Code != nameof(IdentityErrorDescriber.ConcurrencyFailure)))
         {
             throw new InvalidOperationException(string.Join("; ", result.Errors.Select(e => e.Description)));
         }

@@ -93,6 +93,15 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
         Assert.Contains("NugetDependencyVersions/Create?nugetDependencyName=", await ReadAsync($"/NugetDependencyVersions?id={package}"));
         var list = await ReadAsync("/DependencyVersions/List", Form(("Page", "1"), ("Size", "20"), ("BaseEntityId", dependencyId!)));
         Assert.Equal("1.0.0", JsonDocument.Parse(list).RootElement.GetProperty("data")[0].GetProperty("version").GetString());
+
+        // Deleting one of two versions through the Delete form leads back to the package's versions page.
+        await PostAsync($"/NugetDependencyVersions/Create?nugetDependencyName={package}", Form(("OriginalNugetName", package), ("Id", "0"), ("Name", package), ("Version.Version", "1.1.0")),
+            ("Version.File", package + ".nupkg", Nupkg(package, "1.1.0", "Ann", "rpa")));
+        var url = $"/NugetDependencyVersions/Delete/{package}?version=1.0.0";
+        var form = Regex.Match(await ReadAsync(url), "<form method=\"post\">.*?</form>", RegexOptions.Singleline).Value;
+        var fields = Regex.Matches(form, "name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"").Select(m => KeyValuePair.Create(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
+        var deleted = await _browser.SendAsync(HttpMethod.Post, url, new FormUrlEncodedContent(fields));
+        Assert.Equal($"/NugetDependencyVersions/Index/{package}", deleted.Headers.Location?.OriginalString);
     }
 
     [Fact]
@@ -227,15 +236,20 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
     private async Task<string> CreateNugetPackageAsync(string authors, string tags)
     {
         var id = "Pkg." + Guid.NewGuid().ToString("N")[..8];
+        await PostAsync("/NugetDependencies/Create", Form(("Name", id)), ("Version.File", id + ".nupkg", Nupkg(id, "1.0.0", authors, tags)));
+        return id;
+    }
+
+    private static byte[] Nupkg(string id, string version, string authors, string tags)
+    {
         var nupkg = new MemoryStream();
         using (var zip = new ZipArchive(nupkg, ZipArchiveMode.Create, true))
-        await using (var nuspec = new StreamWriter(zip.CreateEntry(id + ".nuspec").Open()))
+        using (var nuspec = new StreamWriter(zip.CreateEntry(id + ".nuspec").Open()))
         {
-            await nuspec.WriteAsync($"<package><metadata><id>{id}</id><version>1.0.0</version><authors>{authors}</authors><description>d</description><tags>{tags}</tags></metadata></package>");
+            nuspec.Write($"<package><metadata><id>{id}</id><version>{version}</version><authors>{authors}</authors><description>d</description><tags>{tags}</tags></metadata></package>");
         }
 
-        await PostAsync("/NugetDependencies/Create", Form(("Name", id)), ("Version.File", id + ".nupkg", nupkg.ToArray()));
-        return id;
+        return nupkg.ToArray();
     }
 
     private async Task<string> UploadDependencyAsync(string version, string? name = null, HttpStatusCode expected = HttpStatusCode.OK)

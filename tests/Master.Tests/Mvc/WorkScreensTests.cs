@@ -64,6 +64,21 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
     }
 
     [Fact]
+    public async Task EditingAScheduleTypeInUseSchedulesItsSchedulerFromTheEditedType()
+    {
+        var scheduler = await CreateSchedulerAsync();
+        var type = (long)(await ScalarAsync("select \"ScheduleDefinitionId\" from \"Scheduler\" where \"Id\" = @id", scheduler))!;
+
+        var saved = await Screen($"/ScheduleTypes/Edit/{type}", new()
+        {
+            ["Id"] = type.ToString(), ["Name"] = $"yearly-{type}", ["ScheduleMode"] = "Cron", ["CronExpression"] = "0 0 1 1 *",
+        }, $"/ScheduleTypes/Edit/{type}");
+
+        Assert.Equal("/ScheduleTypes", saved.Headers.Location?.OriginalString);
+        Assert.Equal($"{DateTime.UtcNow.Year + 1}-01-01T00:00:00Z", await NextExecutionTimeAsync(scheduler));
+    }
+
+    [Fact]
     public async Task SchedulerListsGiveTheNextExecutionTimeAndSortByIt()
     {
         var scheduler = await CreateSchedulerAsync();

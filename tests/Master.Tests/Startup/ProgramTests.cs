@@ -99,6 +99,25 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
     }
 
     [Fact]
+    public async Task ParallelPagesOfOneUserAfterTheActivityMarkAllAnswerAndTheClaimHoldsOneValue()
+    {
+        var browser = new BrowserSession(fixture.Server);
+        await browser.AdminAsync();
+        Assert.Equal(HttpStatusCode.OK, (await browser.SendAsync(HttpMethod.Get, "/ProjectTemplates")).StatusCode);
+        await using var db = new NpgsqlConnection(ProgramFixture.Connection("program"));
+        await db.OpenAsync();
+        const string adminClaim = "from \"AspNetUserClaims\" where \"ClaimType\" = 'LastActivityDate' and \"UserId\" = (select \"Id\" from \"AspNetUsers\" where \"UserName\" = 'admin')";
+        // The last activity a minute ago: the pages below all pass the 30-second mark together.
+        await new NpgsqlCommand($"update \"AspNetUserClaims\" set \"ClaimValue\" = @at where \"Id\" in (select \"Id\" {adminClaim})", db)
+            { Parameters = { new("at", DateTime.UtcNow.AddMinutes(-1).ToString("O")) } }.ExecuteNonQueryAsync();
+
+        var pages = await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => browser.SendAsync(HttpMethod.Get, "/ProjectTemplates")));
+
+        Assert.All(pages, page => Assert.Equal(HttpStatusCode.OK, page.StatusCode));
+        Assert.Equal(1L, await new NpgsqlCommand($"select count(*) {adminClaim}", db).ExecuteScalarAsync());
+    }
+
+    [Fact]
     public async Task DesktopSignInHandsOverACodeThatBuysOneTokenPair()
     {
         var client = fixture.Server.CreateClient();
