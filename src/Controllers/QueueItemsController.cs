@@ -100,7 +100,15 @@ namespace Master.Controllers
             var serializerOptions = new JsonSerializerOptions(JsonSerializerOptions.Default);
             serializerOptions.Converters.Add(new StringToNumberConverter());
 
-            var filterSet = !String.IsNullOrEmpty(filtersCookie) ? JsonSerializer.Deserialize<FilterSet>(filtersCookie, serializerOptions) : new();
+            var filterSet = new FilterSet();
+            // Malformed JSON in the FilterSet cookie is ignored and the default filter is kept.
+            try
+            {
+                filterSet = !String.IsNullOrEmpty(filtersCookie) ? JsonSerializer.Deserialize<FilterSet>(filtersCookie, serializerOptions) : new();
+            }
+            catch (JsonException)
+            {
+            }
             var fwss = filterSet.ControllerName == ControllerName ? filterSet : new FilterSet();
 
             var viewModel = new DataQueueItemIndexViewModel()

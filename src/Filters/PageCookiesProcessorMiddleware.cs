@@ -112,8 +112,14 @@ namespace Master.Filters
 
             if (cookies.TryGetValue("FilterSet", out string filterSetStr))
             {
-                // Malformed JSON in the FilterSet cookie throws here and fails the request.
-                requestSettings.FilterSet = JsonSerializer.Deserialize<FilterSet>(filterSetStr, JsonSerializerOptions);
+                // Malformed JSON in the FilterSet cookie is ignored and the default filter is kept.
+                try
+                {
+                    requestSettings.FilterSet = JsonSerializer.Deserialize<FilterSet>(filterSetStr, JsonSerializerOptions);
+                }
+                catch (JsonException)
+                {
+                }
             }
             if (cookies.TryGetValue("SortColumnName", out string sortColumnNameStr))
             {

@@ -108,6 +108,11 @@ public sealed class ListPagesTests : IDisposable
         using var json = JsonDocument.Parse(list);
         Assert.Equal(1, json.RootElement.GetProperty("last_page").GetInt32());
         Assert.Equal(name, json.RootElement.GetProperty("data").EnumerateArray().Single().GetProperty("agent").GetProperty("name").GetString());
+
+        // A saved FilterSet cookie of this page that does not read as JSON leaves the page its default filter.
+        _session.SetCookie("CurrentPage", "/Agents");
+        _session.SetCookie("FilterSet", "{bad");
+        Assert.Contains("id=\"agents-table\"", await _session.ReadAsync("/Agents"));
     }
 
     [Fact]

@@ -31,6 +31,10 @@ public sealed class QueueItemsPagesTests : IDisposable
         Assert.Matches("id=\"currentValuesNew\"[^>]*>\\s*<label[^>]*>[^<]*</label>\\s*<label[^>]*>1</label>", page);
         Assert.Contains("id=\"queueItems-table\"", page);
         Assert.Contains("var tabulatorColumnDefinitions = {\"queueItems\":", page);
+
+        // A FilterSet cookie that does not read as JSON leaves the page its default filter.
+        _browser.SetCookie("FilterSet", "{bad");
+        Assert.Contains("id=\"queueItems-table\"", await _browser.ReadAsync($"/QueueItems/Index/{item.DataQueueId}"));
     }
 
     [Fact]

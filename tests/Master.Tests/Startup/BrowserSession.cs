@@ -39,6 +39,9 @@ public sealed class BrowserSession(TestServer server, bool ajax = false)
         return await response.Content.ReadAsStringAsync();
     }
 
+    /// <summary>A cookie that the pages' scripts would set.</summary>
+    public void SetCookie(string name, string value) => _cookies[name] = value;
+
     public static string TokenOf(string page) => Token.Match(page).Groups[1].Value;
 
     public async Task<HttpResponseMessage> SendAsync(HttpMethod method, string url, HttpContent? content = null)
