@@ -182,6 +182,11 @@ public sealed class ProgramTests(ProgramFixture fixture) : IClassFixture<Program
 
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
         Assert.StartsWith("/Identity/Account/Login", response.Headers.Location!.PathAndQuery);
+
+        // An unknown page is sent to the root.
+        var unknown = await fixture.Server.CreateClient().GetAsync("/NoSuchPage");
+        Assert.Equal(HttpStatusCode.Redirect, unknown.StatusCode);
+        Assert.Equal("/", unknown.Headers.Location!.OriginalString);
     }
 
     [Fact]
