@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace Master.Pages.Layout.PageLayoutComponents;
 
-public class FeatureFlagComponent : ComponentBase
+public partial class FeatureFlagComponent : ComponentBase
 {
     private bool _featureIsEnabled = false;
     
