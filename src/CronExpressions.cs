@@ -76,7 +76,7 @@ namespace Master
             public string Every(int units)
             {
                 this.Validate(units);
-                return string.Format(this.Template, (object) units);
+                return string.Format(this.Template, units);
             }
         }
     }

@@ -134,7 +134,7 @@ public class NugetDependencyVersionsController : AbstractTabulatorController, IP
         var (file, fileName) = await _nugetDependencyListService.DownloadNugetDependencyAsync(id);
         // The audit entry is written before the file result is returned, so it is recorded even if
         // the transfer later fails.
-        await AddAuditRecord(LoggableAction.Download, (long?)id, "Dependency was downloaded successfully");
+        await AddAuditRecord(LoggableAction.Download, id, "Dependency was downloaded successfully");
         return File(file, "application/octet-stream", fileName);
     }
 

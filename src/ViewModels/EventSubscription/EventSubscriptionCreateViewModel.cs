@@ -59,7 +59,7 @@ public record EventSubscriptionCreateViewModel : EventSubscriptionViewModelBase<
         }
 
         builder.Append("Wizard = ");
-        builder.Append((object?)Wizard);
+        builder.Append(Wizard);
         return true;
     }
 }

@@ -63,7 +63,7 @@ public record HostFacadeViewModel : HostViewModel
         builder.Append((object?)Group);
         builder.Append(", DependentAgents = ");
         // Appending a Dictionary writes its type name, not its entries.
-        builder.Append((object?)DependentAgents);
+        builder.Append(DependentAgents);
         return true;
     }
 }

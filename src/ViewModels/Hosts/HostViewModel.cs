@@ -228,7 +228,7 @@ public record HostViewModel : IHasAccessGroupChoice
         builder.Append(AccessGroupId.ToString());
         builder.Append(", AccessGroupsList = ");
         // The list prints as its type name, not its items.
-        builder.Append((object?)AccessGroupsList);
+        builder.Append(AccessGroupsList);
         builder.Append(", IsDisabled = ");
         builder.Append(IsDisabled.ToString());
         return true;

@@ -39,7 +39,7 @@ public record HostViewModelEdit : HostViewModel
         }
 
         builder.Append("DependentAgents = ");
-        builder.Append((object?)DependentAgents);
+        builder.Append(DependentAgents);
         return true;
     }
 }

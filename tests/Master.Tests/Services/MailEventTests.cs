@@ -81,7 +81,7 @@ public class MailEventTests(DatabaseFixture fixture)
         AccessGroup mine = new() { Name = _prefix + "-mine" }, other = new() { Name = _prefix + "-other" };
         await Db.RunInTransactionAsync(async db =>
         {
-            foreach (var (name, group) in new[] { ("1", mine), ("2", (AccessGroup?)null), ("3", other), ("4", mine) })
+            foreach (var (name, group) in new[] { ("1", mine), ("2", null), ("3", other), ("4", mine) })
             {
                 db.Insert(new EventSubscription { Name = _prefix + "-" + name, AccessGroup = group, CreatedOn = DateTime.UtcNow });
             }
