@@ -160,6 +160,9 @@ public class MailAccountsApiController : AbstractApiController
     [ApiAudit(action: LoggableAction.Delete, changedObjectNameTemplate: "{Locals[\"objName\"]}")]
     public async Task<IActionResult> Delete([BindRequired] long id)
     {
+        var existing = await _mailAccountListService.GetByIdOrThrowAsync(id);
+        await BaseRequestValidationAsync(PermissionEnum.MailAccount_Delete, LoggableAction.Delete, existing.AccessGroupId);
+
         var dependentProcesses = await _mailAccountListService.ListDependentProcessesAsync(id);
         
         if (dependentProcesses.Count > 0)
