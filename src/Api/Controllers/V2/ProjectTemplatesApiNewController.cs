@@ -332,7 +332,7 @@ namespace Master.Api.Controllers.V2
         [PermissionAuthorize(PermissionEnum.ProjectTemplateDeleteVersion)]
         public async Task<IActionResult> DeleteVersion([BindRequired] long templateId, [BindRequired] long id)
         {
-            await CheckPermissionsAsync(templateId, PermissionEnum.ProjectTemplateDelete);
+            await CheckPermissionsAsync(templateId, PermissionEnum.ProjectTemplateDeleteVersion);
             await EnsureVersionBelongsToTemplateAsync(templateId, id);
 
             var result = await _templateListService.DeleteVersionByIdAsync(id);
