@@ -222,6 +222,8 @@ public class ProjectsApiNewController : AbstractApiController
     {
         await BaseRequestValidationAsync(PermissionEnum.ProjectsEdit, LoggableAction.Editing, request.AccessGroupId);
 
+        await CheckPermissionsAsync(id, PermissionEnum.ProjectsEdit);
+
         var projectEditModel = _mapper.Map<ProjectModelEdit>(request);
         projectEditModel.Id = id;
         projectEditModel.CreatedBy = (await _projectListService.GetByIdAsync(id)).CreatedBy;
