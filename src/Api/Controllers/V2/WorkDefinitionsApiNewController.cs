@@ -164,8 +164,10 @@ public class WorkDefinitionsApiNewController : AbstractApiController, IMasterTas
     [PermissionAuthorize(PermissionEnum.UpdateWorks)]
     public async Task<IActionResult> Update([BindRequired] long id, [FromBody] WorkDefinitionUpdateRequest request)
     {
-        // This uses the access group from the body, so the check covers the group being written,
-        // not the group stored under id.
+        // The access group stored under id and the one from the body are both checked, so the
+        // caller needs rights to the group being written and the group the definition belongs to.
+        var existing = await _workDefinitionListService.GetModelByIdAsync(id);
+        await BaseRequestValidationAsync(PermissionEnum.UpdateWorks, LoggableAction.Update, existing.AccessGroupId);
         await BaseRequestValidationAsync(PermissionEnum.UpdateWorks, LoggableAction.Update, request.AccessGroupId);
         
         if (request.ProjectId == 0)
