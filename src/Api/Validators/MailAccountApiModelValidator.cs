@@ -29,7 +29,7 @@ public sealed class MailAccountApiModelValidator : AbstractValidator<MailAccount
             .WithMessage(localizer["FieldHasInvalidValue", localizer["AuthenticationType"].Value]);
 
         RuleFor(x => x)
-            .Must(x => x.Protocols.Count == 0 || x.Protocols.GroupBy(p => p.Protocol).Any(p => p.Count() == 1) && x.AuthenticationType == MailAuthenticationTypes.Password)
+            .Must(x => x.Protocols.Count == 0 || x.Protocols.GroupBy(p => p.Protocol).All(p => p.Count() == 1) && x.AuthenticationType == MailAuthenticationTypes.Password)
             .WithMessage(localizer["FieldHasInvalidValue", localizer[nameof(MailAccountApiModel.Protocols)].Value]);
 
         RuleForEach(x => x.Protocols)
