@@ -94,10 +94,10 @@ public partial class WorkDefinitionValidator : AbstractValidator<WorkDefinitionA
             ? await _workQueuesService.GetAsync(workDefinitionModel.WorkQueueId.Value)
             : null;
         // Only parameters linked to an RpaParameter take part in the access group check.
-        var rpaParameterIds = workDefinitionModel.WorkParams
+        var rpaParameterIds = workDefinitionModel.WorkParams?
             .Where(s => s.RpaParameterId.HasValue).Select(s => s.RpaParameterId.Value).ToList();
         var rpaParameters = new List<RpaParameter>();
-        if (rpaParameterIds.Count > 0)
+        if (rpaParameterIds?.Count > 0)
         {
             rpaParameters = await _rpaParameterService.ListByIdsArrAsync(rpaParameterIds);
         }
