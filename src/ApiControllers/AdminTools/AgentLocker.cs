@@ -7,8 +7,8 @@ using EVVIVIO.Master.Common.Enums;
 namespace Master.ApiControllers.AdminTools;
 
 /// <summary>
-/// Requires a bearer token passing the "ApiTargetToken" policy plus the Read permission on each
-/// action.
+/// Requires a bearer token passing the "ApiTargetToken" policy plus the Read permission on read
+/// actions and the System_Management permission on actions that change state.
 /// </summary>
 [Route("api/system/[controller]/[action]")]
 [Authorize(AuthenticationSchemes = "Bearer", Policy = "ApiTargetToken")]
@@ -28,7 +28,7 @@ public sealed class AgentLocker(IAgentLocker agentLocker, IAgentsService agentsS
     }
 
     [HttpPost]
-    [PermissionAuthorize(PermissionEnum.Read)]
+    [PermissionAuthorize(PermissionEnum.System_Management)]
     public async Task<IActionResult> ManualRelease(long agentId)
     {
         // Zero and negative ids are rejected before any lookup.
