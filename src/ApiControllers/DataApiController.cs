@@ -424,9 +424,8 @@ namespace Master.ApiControllers
         }
 
         /// <summary>
-        /// This is the body-bound form of SetValueByKey. Only the FormatException and
-        /// general-failure paths write an audit record here. A successful write, a 403 and a
-        /// missing field leave no record.
+        /// This is the body-bound form of SetValueByKey. Only a missing field leaves no audit
+        /// record here.
         /// </summary>
         [PermissionAuthorize(PermissionEnum.RpaDataApiSet)]
         [HttpPost]
@@ -435,6 +434,7 @@ namespace Master.ApiControllers
             try
             {
                 await _rpaParameterService.UpdateOrCreateByKeyAsync(inputData.Key, inputData.Value, inputData.Description, inputData.Type);
+                await AddAuditRecord(LoggableAction.Write, null, "Data item set value by key successfully");
             }
             catch (ItemNotFoundException e)
             {
@@ -443,6 +443,7 @@ namespace Master.ApiControllers
             catch (NotAuthorizedException e)
             {
                 Response.StatusCode = 403;
+                await AddAuditRecord(LoggableAction.Write, null, e.Message);
                 return new ObjectResult(e.Message);
             }
             catch (ArgumentNullException e)
