@@ -130,9 +130,12 @@ public class DependenciesApiController : AbstractApiControllerBase
             return BadRequest(ModelState.GetErrorMessages());
 		}
 
-		// The file-type settings come from the type the caller sends, because a new dependency has
-		// no stored type yet; compare UploadVersion, which uses the stored type.
-		IFileTypeSettings settings = FileTypeSettingsProvider.Get(FileTypesConverter.Convert(dependency.FileType));
+		// An existing dependency keeps its stored file type, as in UploadVersion; only a new
+		// dependency takes the type the caller sends, because it has no stored type yet.
+		var existingDependency = await _dependenciesService.GetAsync(dependency.Name);
+		IFileTypeSettings settings = existingDependency != null
+			? FileTypeSettingsProvider.Get(existingDependency.FileType)
+			: FileTypeSettingsProvider.Get(FileTypesConverter.Convert(dependency.FileType));
 
 		// The receiver is disposed when the method returns, so its stream must be consumed by the
 		// service calls inside this method.
@@ -146,7 +149,6 @@ public class DependenciesApiController : AbstractApiControllerBase
 		{
 			// The name decides the branch: an unknown name creates the dependency with its first
 			// version, a known name adds a version to the existing one.
-			var existingDependency = await _dependenciesService.GetAsync(dependency.Name);
 			if (existingDependency == null)
 			{
 				DependencyModelNew newDependency = _mapper.Map<DependencyModelNew>(dependency);
