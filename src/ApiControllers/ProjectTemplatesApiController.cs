@@ -122,9 +122,10 @@ namespace Master.ApiControllers
 			}
 			catch (Exception ex)
 			{
-				// Any other failure is audited and then swallowed, so the client gets 200 with a
-				// null body rather than an error status.
+				// Any other failure is audited and then rethrown, so the exception filter on the
+				// controller produces the error response.
 				await AddAuditRecord(LoggableAction.Read, templateId, ex.Message);
+				throw;
 			}
 			
 
