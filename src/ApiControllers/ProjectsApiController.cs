@@ -93,15 +93,13 @@ public class ProjectsApiController(
         try
         {
             var project = await projectsService.GetByIdAsync(projectId);
-            // The audit record is written before the null check, so project.Name throws
-            // NullReferenceException on a null project; the general catch then turns that into a
-            // 400.
-            await AddAuditRecord(LoggableAction.Read, projectId, $"Project \"{project.Name}\" was read.",  project.Name);
             // Soft-deleted projects are reported as missing, the same as unknown ids.
             if (project == null || project.IsDeleted)
             {
                 return StatusCode(404, $"The project with id: {projectId} doesn't exist");
             }
+            // The audit record is written after the null check, once the project is known to exist.
+            await AddAuditRecord(LoggableAction.Read, projectId, $"Project \"{project.Name}\" was read.",  project.Name);
             var apiModel = mapper.Map<ProjectApiData>(project);
             return Ok(apiModel);
         }
@@ -463,12 +461,12 @@ public class ProjectsApiController(
         }
         catch (EntityNotFoundException e)
         {
-            // The message is written straight to the response and null is returned, so MVC adds no
-            // further body.
+            // The message is written straight to the response and an empty result is returned, so
+            // MVC adds no further body.
             HttpContext.Response.StatusCode = 404;
             await AddAuditRecord(LoggableAction.Read,  projectId, $"Project version {version} is not found");
             await Response.WriteAsync($"Project version {version} is not found");
-            return null;
+            return new EmptyResult();
         }
 
         await using var fileStream = await projectsService.GetFileAsync(projectVersion);
