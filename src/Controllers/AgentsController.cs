@@ -552,6 +552,7 @@ namespace Master.Controllers
             return await PrepareDiagnosticData(id);
         }
 
+        [PermissionAuthorize(PermissionEnum.ManageAgentDiagnostics)]
         [HttpGet]
         public async Task<IActionResult> RequestAgentDiagnosticData(int agentId, int processCount, int logCount)
         {
@@ -560,6 +561,7 @@ namespace Master.Controllers
             return Ok(result);
         }
         
+        [PermissionAuthorize(PermissionEnum.ManageAgentDiagnostics)]
         [HttpGet]
         public async Task<IActionResult> RequestAgentScreenshot(int agentId)
         {
