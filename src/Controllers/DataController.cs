@@ -303,16 +303,17 @@ namespace Master.Controllers
             {
                 try
                 {
+                    bool wasEncrypted = sourceData.Type == DataType.SecureData || sourceData.Type == DataType.AuthCredential;
                     sourceData.Key = data.Key;
                     sourceData.Description = data.Description;
                     sourceData.Type = data.Type;
 
-                    if (sourceData.Type == DataType.SecureData && data.Type == DataType.SecureData || sourceData.Type == DataType.AuthCredential && data.Type == DataType.AuthCredential)
+                    if (data.Type == DataType.SecureData || data.Type == DataType.AuthCredential)
                     {
-                        if (!string.IsNullOrEmpty(data.Value))
+                        if (!string.IsNullOrEmpty(data.Value) || !wasEncrypted)
                         {
                             CredentialInfo credentialInfo = await _db.CredentialInfos.FirstOrDefaultAsync();
-                            sourceData.Value = _credentialManager.EncryptCredential(data.Value, credentialInfo.SecretKey, credentialInfo.Salt);
+                            sourceData.Value = _credentialManager.EncryptCredential(data.Value ?? "", credentialInfo.SecretKey, credentialInfo.Salt);
                         }
                     }
                     else
