@@ -149,9 +149,15 @@ namespace Master.Controllers
         [HttpPost]
         public async Task<IActionResult> Create(DependencyVersionViewModelCreate model)
         {
-            // Only the first uploaded form file is read; a request with no files throws here
-            // before any check. The receiver is disposed when the action returns, so its stream
+            // Only the first uploaded form file is read; a request with no files returns the form
+            // with an error. The receiver is disposed when the action returns, so its stream
             // must be fully consumed by the upload below.
+            if (Request.Form.Files.Count == 0)
+            {
+                ModelState.AddModelError(string.Empty, Localizer["FileIsNotSpecifiedError"]);
+                return View(model);
+            }
+
             using var file = new FileReceiver(Request.Form.Files[0]);
 
             var dependency = await _dependenciesService.GetAsync(model.Dependency.Id);
