@@ -32,10 +32,9 @@ namespace Master.Controllers
         }
 
         /// <summary>
-        /// Saving needs the EmployeeCardAdd permission, while opening the page needs
-        /// EmployeeCardEdit.
+        /// Saving needs the EmployeeCardEdit permission, as does opening the page.
         /// </summary>
-        [PermissionAuthorize(PermissionEnum.EmployeeCardAdd)]
+        [PermissionAuthorize(PermissionEnum.EmployeeCardEdit)]
         [HttpPost]
         public async Task Edit(string id, EmployeeCardViewModelEdit employeeCard)
         {
