@@ -177,7 +177,13 @@ namespace Master.Controllers
         {
             if (!ModelState.IsValid)
             {
-                return View(model);
+                var viewModel = new EventSubscriptionCreateViewModel
+                {
+                    Data = model,
+                    Wizard = BuildWizardModel(),
+                };
+                viewModel.AccessGroupsList = await GetAvailableAccessGroupsAsync(PermissionEnum.EVENT_SUBSCRIPTIONS_CREATE, model.AccessGroupId);
+                return View(viewModel);
             }
 
             var newSubscription = Mapper.Map<EventSubscriptionModelNew>(model);
@@ -389,6 +395,7 @@ namespace Master.Controllers
             return new RazorComponentResult<Pages.EventSubscriptions.EventSubscriptionView>(form);
         }
 
+        [PermissionAuthorize(PermissionEnum.EVENT_SUBSCRIPTIONS_CREATE)]
         [HttpPost]
         public async Task<RazorComponentResult> WizardFinish(WizardNavigationRequest request, EventSubscriptionCreateViewModel form)
         {
