@@ -124,9 +124,11 @@ namespace Master.Controllers
 
         private async Task CreateNewFilterSet(FilterSet filterSet)
         {
-            // The Id is reset so the database assigns one, and the owner always comes from the
-            // signed-in user, never from the posted data.
+            // The Ids of the set and its items are reset so the database assigns them, and the
+            // owner always comes from the signed-in user, never from the posted data.
             filterSet.Id = 0;
+            filterSet.FilterSetItems?.ToList().ForEach(i => i.Id = 0);
+            filterSet.FilterSetFastItems?.ToList().ForEach(i => i.Id = 0);
             filterSet.User = User.Identity.Name;
             await _db.FilterSets.AddAsync(filterSet);
         }
