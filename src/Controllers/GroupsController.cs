@@ -166,6 +166,10 @@ namespace Master.Controllers
                 try
                 {
                     var groupFromDb = await _db.Groups.FindAsync(group.Id);
+                    if (groupFromDb == null)
+                    {
+                        return NotFound();
+                    }
                     string auditMessage = "Group has been edited";
                     // Only changed fields are added to the audit message, one per line, in HTML
                     // line-break form.
@@ -240,6 +244,10 @@ namespace Master.Controllers
         public async Task<IActionResult> DeleteConfirmed(int id)
         {
             var sourceData = await _db.Groups.FindAsync(id);
+            if (sourceData == null)
+            {
+                return NotFound();
+            }
             try
             {
                 // The removal is only staged here; it is saved after the claims loop, together
