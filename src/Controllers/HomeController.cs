@@ -1,5 +1,6 @@
 using Master.Models;
 using Master.UserAuth.Permissions;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.AspNetCore.Mvc;
@@ -37,7 +38,7 @@ namespace Master.Controllers
             return View();
         }
 
-        [PermissionAuthorize(PermissionEnum.ViewAppInfo)]
+        [Authorize]
         [HttpPost]
         public async Task<IActionResult> SetLanguage(string culture, string returnUrl)
         {
