@@ -174,6 +174,13 @@ namespace Master.Controllers
 
             if (ModelState.IsValid)
             {
+                var createAllowed = hostInput.AccessGroupId == null
+                                    || await _currentUser.CheckAccessGroupAsync(hostInput.AccessGroupId, PermissionEnum.HostsCreate);
+                if (!createAllowed)
+                {
+                    return Forbid();
+                }
+
                 var hostModel = Mapper.Map<HostModelNew>(hostInput);
                 var id = await _hostListService.CreateAsync(hostModel);
                 await AddAuditRecord(LoggableAction.Create, id, "Host was created successfully", hostInput.Name);
@@ -254,7 +261,16 @@ namespace Master.Controllers
                 {
                     // Same existence check as in the GET action, so a host removed meanwhile
                     // yields 404 before the update runs.
-                    await _hostFacadesService.GetByHostIdAsync(id);
+                    var hostFacade = await _hostFacadesService.GetByHostIdAsync(id);
+                    // Edit rights are needed both on the host's current group and on the posted one.
+                    var editAllowed = (!hostFacade.AccessGroupId.HasValue
+                                       || await _currentUser.CheckAccessGroupAsync(hostFacade.AccessGroupId, PermissionEnum.HostsEdit))
+                                      && (hostInput.AccessGroupId == null
+                                          || await _currentUser.CheckAccessGroupAsync(hostInput.AccessGroupId, PermissionEnum.HostsEdit));
+                    if (!editAllowed)
+                    {
+                        return Forbid();
+                    }
 
                     var hostModel = Mapper.Map<HostModelEdit>(hostInput);
                     var result = await _hostListService.UpdateAsync(hostModel);
