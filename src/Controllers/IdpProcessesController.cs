@@ -146,6 +146,7 @@ public class IdpProcessesController : AbstractTabulatorController
     {
         if (!ModelState.IsValid)
         {
+            model.Templates = await _idpProcessesService.GetTemplatesSelectList();
             ViewBag.Message = _stringLocalizer["IdpProcessEnteredValuesAreIncorrect"];
             return View(model);
         }
@@ -192,6 +193,7 @@ public class IdpProcessesController : AbstractTabulatorController
     {
         if (!ModelState.IsValid)
         {
+            model.Templates = await _idpProcessesService.GetTemplatesSelectList();
             ViewBag.Message = _stringLocalizer["IdpProcessEnteredValuesAreIncorrect"];
             return View(model);
         }
@@ -231,6 +233,7 @@ public class IdpProcessesController : AbstractTabulatorController
     {
         if (!ModelState.IsValid)
         {
+            model.Templates = await _idpProcessesService.GetTemplatesSelectList();
             ViewBag.Message = _stringLocalizer["IdpProcessEnteredValuesAreIncorrect"];
             return View(model);
         }
