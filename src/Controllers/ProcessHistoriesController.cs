@@ -104,13 +104,14 @@ namespace Master.Controllers
             if (processHistoryId != 0) filterSet = await SetFilterByProcessHistoryId(processHistoryId, processesHistoryList);
 
             // A saved filter set id wins over both the request and the history id. If no set has
-            // that id, filterSet becomes null and ApplyFastFilters reads from a null reference.
+            // that id, the default filters are used instead.
             if (filterSetId != 0)
             {
                 filterSet = await _db.FilterSets
                     .Include(f => f.FilterSetItems)
                     .Include(f => f.FilterSetFastItems)
                     .FirstOrDefaultAsync(f => f.Id == filterSetId);
+                if (filterSet == null) filterSet = SetDefaultFilters();
 
             }
 
