@@ -97,14 +97,14 @@ namespace Master.Controllers
             // With no filter set in the request, the list opens limited to the "Day" period.
             if (filterSet == null) filterSet = SetDefaultFilters();
             
-            // A saved set id replaces the request filters. An unknown id gives null, and the
-            // fast-filter call below then dereferences it.
+            // A saved set id replaces the request filters. An unknown id keeps the request
+            // filters.
             if (filterSetId != 0)
             {
                 filterSet = await _db.FilterSets
                     .Include(f => f.FilterSetItems)
                     .Include(f => f.FilterSetFastItems)
-                    .FirstOrDefaultAsync(f => f.Id == filterSetId);
+                    .FirstOrDefaultAsync(f => f.Id == filterSetId) ?? filterSet;
             }
 
             // Only the current user's saved sets for this controller are offered in the view.
