@@ -255,18 +255,19 @@ namespace Master.Controllers
             await ThrowExceptionIfAuthorizationIsfailed(template, PermissionEnum.ProjectTemplateUpdateVersions);
             
 			var versionModel = Mapper.Map<ProjectTemplateVersionModel>(templateVersionInput);
-            var templateVersion = await _templatesService.UpdateVersionAsync(versionModel);
 
 			if (ModelState.IsValid)
             {
-                await AddAuditRecord(LoggableAction.Edit, templateVersion.Id,
+                var updatedVersion = await _templatesService.UpdateVersionAsync(versionModel);
+                await AddAuditRecord(LoggableAction.Edit, updatedVersion.Id,
 			        $"Template version was edited successfully", 
-			        $"{templateVersion.ProjectTemplate.Name} v {templateVersion.Version}");
+			        $"{updatedVersion.ProjectTemplate.Name} v {updatedVersion.Version}");
             
-                return RedirectToAction(nameof(Index), new { templateId = templateVersion.ProjectTemplate.Id });
+                return RedirectToAction(nameof(Index), new { templateId = updatedVersion.ProjectTemplate.Id });
             }
 			
             await AddAuditRecord(LoggableAction.Edit, versionModel.Id, GetModelStateErrors(), $"{versionModel.TemplateName} v {versionModel.Version}");
+            var templateVersion = await _templatesService.GetVersionAsync((int)versionModel.Id);
 			ViewBag.IsDisabled = await IsDisableEditViewModelAsync(versionModel.AccessGroupId, PermissionEnum.ProjectTemplateUpdateVersions);
             // Same file-name list as the GET action, so the re-rendered form keeps its drop-down.
             if (templateVersion.ProjectTemplate.TemplateType == ProjectTemplateType.Unknown)
@@ -299,7 +300,7 @@ namespace Master.Controllers
             
             // The active version is never offered for deletion; the request is refused before the
             // confirmation page is shown.
-            if (template.ActiveVersion!.Id == templateVersion.Id)
+            if (template.ActiveVersion?.Id == templateVersion.Id)
             {
                 return Forbid();
             }
