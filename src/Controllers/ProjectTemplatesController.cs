@@ -400,6 +400,10 @@ namespace Master.Controllers
         public async Task<IActionResult> Download(int id)
         {
             var template = await _templatesService.GetByIdAsync(id);
+            if (template == null)
+            {
+                return NotFound();
+            }
             // The audit record is written before the file is fetched, so a download that later
             // fails is still recorded as successful.
             await AddAuditRecord(LoggableAction.Download, template.Id, "Template was downloaded successfully", template.Name);
