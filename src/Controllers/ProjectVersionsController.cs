@@ -388,6 +388,7 @@ public class ProjectVersionsController : AbstractTabulatorController, IPresentat
     [ApiExplorerSettings(IgnoreApi = true)]
     [PermissionAuthorize(PermissionEnum.Update)]
     [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<IActionResult> SetActiveVersion(long projectId, long selectedActiveVersionId)
     {
         try
