@@ -168,9 +168,10 @@ namespace Master.Controllers
 
                 // Any granted permission whose name starts with "Admin" and ends with "Read" also
                 // grants AdministrationOneWayRead, so that claim never has to be ticked by hand.
-                // It is added after the loop, so if the form also ticked AdministrationOneWayRead
-                // the role ends up with that claim twice.
-                var hasAnyAdministrationOneWayPermissions = permissions.Where(w => w.Value && w.Key.StartsWith("Admin") && w.Key.EndsWith("Read")).Any();
+                // It is added after the loop, and only when the form did not tick AdministrationOneWayRead
+                // itself, so the role holds that claim once.
+                var hasAnyAdministrationOneWayPermissions = !permissions.Where(p => p.Key == PermissionEnum.AdministrationOneWayRead.ToString() && p.Value == true).Any()
+                                                            && permissions.Where(w => w.Value && w.Key.StartsWith("Admin") && w.Key.EndsWith("Read")).Any();
                 if (hasAnyAdministrationOneWayPermissions)
                 {
                     await _roleWriteService.AddClaimAsync(role.Id, new Claim("RolePermission", PermissionEnum.AdministrationOneWayRead.ToString()));
@@ -240,11 +241,19 @@ namespace Master.Controllers
                 return View(roleInputModel);
             }
 
-            // The rename is applied before claims change. A failed UpdateAsync result is not
-            // checked, so claim edits still run.
+            // The rename is applied before claims change. A failed UpdateAsync result stops the
+            // edit before any claim changes.
             targetRole.Name = sourceRole.Name;
 
-            await _roleWriteService.UpdateAsync(targetRole);
+            var updateResult = await _roleWriteService.UpdateAsync(targetRole);
+            if (!updateResult.Succeeded)
+            {
+                foreach (var error in updateResult.Errors)
+                {
+                    ModelState.AddModelError(string.Empty, error.Description);
+                }
+                return View(roleInputModel);
+            }
 
             var claims = await _roleReadService.GetClaimsAsync(sourceRole.Id);
             var roleClaims = claims.Where(w => w.Type == "RolePermission").ToList();
@@ -299,8 +308,8 @@ namespace Master.Controllers
             {
                 return NotFound();
             }
-            // The admin role can never reach the delete confirmation page. Note that
-            // DeleteConfirmed does not repeat this check.
+            // The admin role can never reach the delete confirmation page. DeleteConfirmed
+            // repeats this check.
             if (role.NormalizedName == "ADMIN")
             {
                 return Forbid();
@@ -318,6 +327,11 @@ namespace Master.Controllers
             // An unknown id is silently treated as already deleted and redirects to the list.
             if (role != null)
             {
+                if (role.NormalizedName == "ADMIN")
+                {
+                    return Forbid();
+                }
+
                 // Check if role is assigned to any users
                 var relatedUsers = await _userReadService.GetUsersInRoleAsync(role.Name);
 
