@@ -256,19 +256,19 @@ public class RpaParametersController : AbstractTabulatorController
                 await _parameterListService.UpdateAsync(parameterModel);
 
                 await AddAuditRecord(LoggableAction.Update, dataInput.Id, auditMessage, dataInput.Key);
+
+                return RedirectToAction(nameof(Index));
             }
             catch (ConcurrentUpdateException e)
             {
-                // A concurrent update is only audited and the user is still redirected to Index as
-                // if the save succeeded; no error reaches the form.
+                // A concurrent update is audited and the form is shown again with the error.
                 await AddAuditRecord(LoggableAction.Update, dataInput.Id, e.Message, dataInput.Key);
+                ModelState.AddModelError(string.Empty, e.Message);
             }
-
-            return RedirectToAction(nameof(Index));
         }
 
         // The result is discarded; the call makes a missing id fail here, before the form is
-        // rebuilt for a failed validation.
+        // rebuilt for a failed validation or save.
         await _parameterListService.GetByIdAsync(dataInput.Id);
 
         var dependentTasksToDisplay = await _parameterListService.ListDependentWorksAsync(dataInput.Id);
