@@ -37,6 +37,8 @@ public class RpaParametersController(
 {
     #region Actions
 
+    [Authorize(Policy = PermissionNames.RpaParameters.View)]
+    [Authorize(Policy = PermissionNames.RpaParameters.Delete)]
     [ValidateAntiForgeryToken]
     [HttpPost]
     public async Task<IActionResult> Delete(long id)
