@@ -262,6 +262,7 @@ public class ScheduleTypesController : AbstractTabulatorController
             catch (Exception ex)
             {
                 await AddAuditRecord(LoggableAction.Modify, scheduleTypeInput.Id, ex.Message, "Schedule type: " + scheduleTypeInput.Name);
+                throw;
             }
 
             // Every scheduler that uses this definition, disabled ones included, has its job
