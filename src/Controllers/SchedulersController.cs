@@ -258,6 +258,7 @@ public class SchedulersController(IAuditService auditService,
             {
                 _logger.LogError(e, "An error occurred during the scheduler {SchedulerId} updating", model.Id);
                 await AddAuditRecord(LoggableAction.Modify, model.Id, e.Message, $"Scheduler: {model.Id}");
+                throw;
             }
 
             return RedirectToAction(nameof(Index));
