@@ -249,7 +249,7 @@ namespace Master.Controllers
 		/// Выставляет пользователям у которых не стоит флаг PasswordChangeRequired, этот флаг.
 		/// Соответственно сами пользователи, не смогут зайти без смены пароля.
 		/// </summary>
-		[HttpGet]
+		[HttpPost]
         public async Task RequestPasswordChangeFromAllUsers()
         {
             var users = await _userReadService.GetAllAsync();
