@@ -115,7 +115,11 @@ namespace Master.Controllers
             // A task history id overrides the request or default filters with one that picks out
             // that entry and its task.
             if (taskHistoryId != 0)
+            {
                 filterSet = await SetFilterByTaskHistoryId(taskHistoryId, taskHistories);
+                if (filterSet == null)
+                    return NotFound();
+            }
 
             // A saved filter set id takes priority over both the request and the id-based filter,
             // because it is applied last.
@@ -196,6 +200,8 @@ namespace Master.Controllers
         }
 
         [PermissionAuthorize(PermissionEnum.TaskHistoryDelete)]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> Delete(int? id)
         {
             var taskHistory = await _db.TasksHistory.FindAsync(id);
@@ -295,8 +301,10 @@ namespace Master.Controllers
         {
             taskHistories = taskHistories.Where(t => t.Id == taskHistoryId);
             // If the id matches nothing or is outside the user's groups, taskHistory is null and
-            // reading its Id throws.
+            // no filter set is returned.
             var taskHistory = await taskHistories.FirstOrDefaultAsync();
+            if (taskHistory == null)
+                return null;
 
             var filterSet = new FilterSet()
             {
