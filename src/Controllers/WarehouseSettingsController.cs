@@ -141,14 +141,13 @@ namespace Master.Controllers
             return View(model);
         }
 
-        [PermissionAuthorize(PermissionEnum.WarehouseSettingAdd)]
+        [PermissionAuthorize(PermissionEnum.WarehouseSettingModify)]
         [HttpGet]
         public async Task<IActionResult> Edit(int id)
         {
             try
             {
-                // Edit GET is guarded by the Add permission, while the POST needs Modify, so a
-                // user with only Add can open the form but not save it.
+                // Edit GET is guarded by the Modify permission, the same as the POST.
                 bool credentialsIsUpToDate = await _credentialManager.CredentialInfoIsUpToDate();
                 if (!credentialsIsUpToDate)
                 {
