@@ -186,6 +186,7 @@ public class WorkDefinitionsController : AbstractTabulatorController, IPresentat
 
     [PermissionAuthorize(PermissionEnum.TasksNew)]
     [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<IActionResult> Create(WorkDefinitionViewModelCreate model)
     {
         var validationResult = await _validator.ValidateAsync(model);
