@@ -238,6 +238,12 @@ namespace Master.Hubs
             var agentLock = this._masterLockProvider.CreateLock(string.Format(MasterLockNames.AgentConnectionLock, agent.Id));
             using (agentLock.Lock())
             {
+                if (this.Context.ConnectionId != _agentHubConnectionService.GetConnection(agent.Id))
+                {
+                    _logger.LogInformation("OnDisconnectedAsync AgentId {agentId} skipped", agent.Id);
+                    return;
+                }
+
                 _agentHubConnectionService.Remove(agent.Id);
 
                 // A busy agent is put into Reconnecting instead of being reset, so its running
@@ -278,6 +284,17 @@ namespace Master.Hubs
         /// </summary>
         public async Task ProcessAgentDisconnect(Agent agent, Exception? exception = null, bool isFailed = false)
         {
+            if (Context != null)
+            {
+                if (agent.Id != GetAgentId().Id)
+                {
+                    _logger.LogWarning("ProcessAgentDisconnect AgentId {agentId} does not match the connection", agent.Id);
+                    return;
+                }
+
+                agent = await GetAgent(true);
+            }
+
             try
             {
                 if (agent.CurrentWorkItemId.HasValue)
@@ -703,7 +720,7 @@ namespace Master.Hubs
             var queue = await GetQueueAsync(queueName);
 
             return await _dataQueueHubService.GetByFiltersAsync(
-                new QueueItemsModelFilters(queue.Id, statuses, creationStartDate, creationEndDate, null), GetAgentId().Id!.Value);
+                new QueueItemsModelFilters(queue.Id, statuses, creationStartDate, creationEndDate, null, maxItems: maxItems), GetAgentId().Id!.Value);
         }
 
         public async Task<List<QueueItemApiData>> GetQueueItemsByFiltersExtended(string queueName, int maxItems, string statuses,
