@@ -90,8 +90,9 @@ public class HostHub : Hub, IHostHub
             await _hostsService.UpdateConnectedHostPingAsync(connectedHost);
         }
 
-        // connectedHost is still null on a first connect, so the notification receives the state
-        // from before AddConnectedHost ran.
+        // connectedHost is read again on a first connect, so the notification receives the state
+        // after AddConnectedHost ran.
+        connectedHost ??= await _hostsService.GetConnectedHost(host);
         await _hostsService.NotifyHostStatusChangedAsync(host, connectedHost);
         await base.OnConnectedAsync();
     }
