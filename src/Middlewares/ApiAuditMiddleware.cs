@@ -82,6 +82,7 @@ public class ApiAuditMiddleware
             await writer.FlushAsync();
 
             responseStream.Seek(0, SeekOrigin.Begin);
+            context.Response.ContentLength = responseStream.Length;
             await responseStream.CopyToAsync(originalResponseBody);
 
             context.Response.Body = originalResponseBody;
