@@ -52,7 +52,7 @@ public class PasswordChangeRequiredMiddleware
             {
                 // returnUrl brings the user back to the page they asked for after changing the
                 // password.
-                RedirectOrBlock(context, $"/Identity/Account/ChangePassword?returnUrl={context.Request.GetEncodedPathAndQuery()}");
+                RedirectOrBlock(context, $"/Identity/Account/ChangePassword?returnUrl={Uri.EscapeDataString(context.Request.GetEncodedPathAndQuery())}");
                 return;
             }
         }

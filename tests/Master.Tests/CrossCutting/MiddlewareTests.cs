@@ -58,7 +58,7 @@ public class MiddlewareTests
 
         var page = Context("/Agents");
         await middleware.InvokeAsync(page, claims);
-        Assert.Equal("/Identity/Account/ChangePassword?returnUrl=/Agents?page=2", page.Response.Headers.Location);
+        Assert.Equal("/Identity/Account/ChangePassword?returnUrl=%2FAgents%3Fpage%3D2", page.Response.Headers.Location);
 
         var api = Context("/api/Agents/List");
         await middleware.InvokeAsync(api, claims);
