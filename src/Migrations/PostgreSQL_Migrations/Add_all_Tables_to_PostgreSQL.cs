@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Master.Migrations.PostgreSQL_Migrations
 {
-    [DbContext(typeof(PostgreSQL_RobotizationDBContext))]
-    [Migration("20200924150445_Add_all_Tables_to_PostgreSQL")]
     public partial class Add_all_Tables_to_PostgreSQL : Migration
     {
         /// <summary>
