@@ -104,10 +104,10 @@ public partial class WorkDefinitionViewModelValidator<T>: AbstractValidator<T>
             workDefinitionModel.ProjectId, false);
 
         // Only parameters linked to a stored parameter take part in the access check.
-        var rpaParametersId = workDefinitionModel.WorkDefinitionParams
+        var rpaParametersId = workDefinitionModel.WorkDefinitionParams?
             .Where(s => s.RpaParameterId.HasValue)
             .Select(s => s.RpaParameterId!.Value)
-            .ToList();
+            .ToList() ?? new();
 
         var rpaParameters = new List<RpaParameter>();
 
