@@ -169,7 +169,17 @@ public class CustomKeyboardShortcutsBehavior : Behavior
             .Where(p => p is not null)
             .ToList()!;
 
-        return new CopiedActivityData(activity, parameters!, results!, ports!);
+        var children = new Dictionary<Guid, CopiedActivityData>();
+        foreach (var childTaskInfo in parameters.OfType<ActivityParameterState.ChildTaskInfo>())
+        {
+            var childData = GetDataForCopy(childTaskInfo.ChildTaskGuid);
+            if (childData is not null)
+            {
+                children[childTaskInfo.ChildTaskGuid] = childData;
+            }
+        }
+
+        return new CopiedActivityData(activity, parameters!, results!, ports!) { Children = children };
     }
 
     /// <summary>
@@ -196,9 +206,7 @@ public class CustomKeyboardShortcutsBehavior : Behavior
             if (parameter is ActivityParameterState.ChildTaskInfo childTaskInfo)
             {
                 var originalChildTaskGuid = childTaskInfo.ChildTaskGuid;
-                var originalChildTask = GetDataForCopy(originalChildTaskGuid);
-
-                if (originalChildTask != null)
+                if (copied.Children.TryGetValue(originalChildTaskGuid, out var originalChildTask))
                 {
                     // A child that is missing or is a start activity is dropped without any
                     // notice.
@@ -330,5 +338,8 @@ public class CustomKeyboardShortcutsBehavior : Behavior
         }
     }
 
-    private sealed record CopiedActivityData(ActivityState Activity, List<ActivityParameterState> Parameters, List<ActivityResultState> Results, List<ActivityPortState> Ports);
+    private sealed record CopiedActivityData(ActivityState Activity, List<ActivityParameterState> Parameters, List<ActivityResultState> Results, List<ActivityPortState> Ports)
+    {
+        public Dictionary<Guid, CopiedActivityData> Children { get; init; } = new();
+    }
 }
