@@ -102,7 +102,7 @@ namespace Master.Pages.Common.Combobox
             builder.AddAttribute(4, "placeholder", DefaultValue);
             builder.AddAttribute(5, "onkeyup", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleEscape));
             builder.AddAttribute(6, "value", BindConverter.FormatValue(Value));
-            builder.AddAttribute(7, "oninput", EventCallback.Factory.CreateBinder(this, newValue => Value = newValue, Value));
+            builder.AddAttribute(7, "oninput", EventCallback.Factory.CreateBinder(this, newValue => CurrentValueAsString = newValue, Value));
             // Marks value as the attribute the browser updates, so diffing tracks the typed text.
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
