@@ -177,7 +177,8 @@ public class EventSubscriptionConfigurationFieldset : OobSwappableComponent
         builder.OpenElement(0, "input");
         builder.AddAttribute(1, "type", "hidden");
         builder.AddAttribute(2, "name", name);
-        builder.AddAttribute(3, "value", value);
+        builder.AddAttribute(3, "id", name);
+        builder.AddAttribute(4, "value", value);
         builder.CloseElement();
         builder.CloseRegion();
     }
