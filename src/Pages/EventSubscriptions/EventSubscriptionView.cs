@@ -103,7 +103,7 @@ public class EventSubscriptionView : ComponentBase
         builder.AddComponentParameter(1, "AccessGroupsList", AccessGroupsList);
         builder.AddComponentParameter(2, "Data", Data);
         builder.AddComponentParameter(3, "Wizard", Wizard);
-        builder.AddComponentParameter(4, "IsDisabled", false);
+        builder.AddComponentParameter(4, "IsDisabled", IsDisabled);
         builder.AddComponentParameter(5, "ShowValidation", ShowValidation);
         builder.CloseComponent();
     }
