@@ -133,6 +133,10 @@ namespace Master.Pages
 
         private Task SaveNew()
         {
+            if (Data == null)
+            {
+                return Task.CompletedTask;
+            }
             UpdateQueueItem();
             UpdateInputData();
             _queueItem.Status = QueueItemStatus.New; ;
@@ -141,7 +145,10 @@ namespace Master.Pages
 
         void UpdateQueueItem()
         {
-            _queueItem.Data = JsonSerializer.Serialize(Data);
+            if (Data != null)
+            {
+                _queueItem.Data = JsonSerializer.Serialize(Data);
+            }
         }
 
         void UpdateInputData()
