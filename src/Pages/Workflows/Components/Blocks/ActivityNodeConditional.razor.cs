@@ -65,7 +65,7 @@ public class ActivityNodeConditional : ActivityNodeBase
             var isNameEqualType = string.Equals(NodeState.Value.Name, NodeState.Value.UniqueName.Replace(typeof(StartActivity).Namespace + ".", ""), StringComparison.CurrentCultureIgnoreCase);
             // Names over 20 characters keep their first 19 plus "...". A 25-character name becomes
             // 22 characters.
-            var renderedName = NodeState.Value.Name.Length > 20 ? NodeState.Value.Name[..19] + "..." : NodeState.Value.Name;
+            var renderedName = NodeState.Value.Name?.Length > 20 ? NodeState.Value.Name[..19] + "..." : NodeState.Value.Name;
             builder.OpenElement(22, "p");
             builder.AddAttribute(23, "class", "activity-header__block-name");
             builder.AddAttribute(24, "b-6uovs7chat");
