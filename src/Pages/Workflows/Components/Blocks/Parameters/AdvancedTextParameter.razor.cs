@@ -14,7 +14,7 @@ using EVVIVIO.Master.Workflows.Contracts.Models;
 
 namespace Master.Pages.Workflows.Components.Blocks.Parameters;
 
-public class AdvancedTextParameter : ParameterComponentBase
+public class AdvancedTextParameter : ParameterComponentBase, IDisposable
 {
     [Parameter]
     public AdvancedText ParameterState { get; set; }
@@ -35,6 +35,7 @@ public class AdvancedTextParameter : ParameterComponentBase
     private string _textToValidate = string.Empty;
     private ValidationMessageStore _messageStore;
     private FieldIdentifier _fieldIdentifier;
+    private EventHandler<ValidationRequestedEventArgs> _validationRequestedHandler;
 
     [CascadingParameter] private EditContext EditContext { get; set; }
 
@@ -51,7 +52,16 @@ public class AdvancedTextParameter : ParameterComponentBase
         _fieldIdentifier = new FieldIdentifier(ParameterState, nameof(ParameterState.Value));
         // Validation runs on form submit, not on every keystroke. Without a cascading EditContext,
         // nothing is validated and the store stays null.
-        EditContext.OnValidationRequested += (_, _) => ValidateField();
+        _validationRequestedHandler = (_, _) => ValidateField();
+        EditContext.OnValidationRequested += _validationRequestedHandler;
+    }
+
+    public void Dispose()
+    {
+        if (EditContext != null && _validationRequestedHandler != null)
+        {
+            EditContext.OnValidationRequested -= _validationRequestedHandler;
+        }
     }
 
     private async Task ValueChanged(QuillTextEditor.QuillTextEditor.QuillEditorContent editorContent)
