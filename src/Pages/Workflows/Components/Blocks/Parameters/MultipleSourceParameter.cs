@@ -95,7 +95,10 @@ public class MultipleSourceParameter : ParameterComponentBase
         UpdateValue(newValue, null);
         
         // Fetch the data as well
-        ParameterState.EntriesCache = await LoadDataAsync();
+        var entries = await LoadDataAsync();
+        if (ParameterState.MultiSourceValue.SourceType != value)
+            return;
+        ParameterState.EntriesCache = entries;
         Data = ParameterState.EntriesCache;
         
         // The new value is freshly created and empty, so this usually finds nothing, and the combo
