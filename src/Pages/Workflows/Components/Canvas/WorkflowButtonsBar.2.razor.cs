@@ -144,6 +144,7 @@ public class WorkflowButtonsBar : FluxorComponent
             // into limits before it is dispatched.
             ZoomValue = savedZoom.Value;
             Dispatcher.Dispatch(new WorkflowCanvasActions.UpdateWorkflowZoomAction(ZoomValue));
+            await InvokeAsync(StateHasChanged);
         }
     }
 
