@@ -142,6 +142,7 @@ public class WorkflowButtonsBar : FluxorComponent
             // written back.
             ZoomValue = savedZoom.Value;
             Dispatcher.Dispatch(new WorkflowCanvasActions.UpdateWorkflowZoomAction(ZoomValue));
+            await InvokeAsync(StateHasChanged);
         }
     }
 
