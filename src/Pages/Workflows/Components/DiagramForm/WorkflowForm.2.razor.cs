@@ -473,7 +473,7 @@ public sealed partial class WorkflowForm : FluxorComponent
 	private async Task ModalDialogForSavingAsync(LocationChangingContext context)
 	{
 		// The flag is set before the dialog opens, so navigations that arrive while it is showing,
-		// or after it closes, do not open a second save prompt.
+		// or after it is answered, do not open a second save prompt.
 		FirstCallOnLocationChanging = true;
 		var parametrs = new ModalDialogParameters()
 		{
@@ -496,6 +496,7 @@ public sealed partial class WorkflowForm : FluxorComponent
 		else if (result.ClickedButton == default)
 		{
 			context.PreventNavigation();
+			FirstCallOnLocationChanging = false;
 			await JSRuntime.InvokeVoidAsync("updateState", SequenceState.Value.HasChanges, true);
 		}
 	}
