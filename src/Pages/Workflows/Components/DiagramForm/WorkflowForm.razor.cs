@@ -351,6 +351,7 @@ namespace Master.Pages.Workflows.Components.DiagramForm {
                 OnSaveSchemaClick();
             } else if (result.ClickedButton == default) {
                 context.PreventNavigation();
+                FirstCallOnLocationChanging = false;
 				await JSRuntime.InvokeVoidAsync("updateState", SequenceState.Value.HasChanges, true);
             }
         }
