@@ -50,6 +50,10 @@ public class WorkflowModal : FluxorComponent
     /// </summary>
     private string? _taskChangeBlockedMessage;
     private EditContext? _editContext;
+    /// <summary>
+    /// Outputs added to the store by task picks in the open dialog and not yet saved.
+    /// </summary>
+    private List<ActivityResultState>? _pendingTaskResults;
 
     [SupplyParameterFromForm]
     public ActivityModel? Model
@@ -356,6 +360,8 @@ public class WorkflowModal : FluxorComponent
 
         Dispatcher.Dispatch(updateActivityAction);
 
+        _pendingTaskResults = null;
+
         Close();
     }
     
@@ -424,7 +430,9 @@ public class WorkflowModal : FluxorComponent
         // Cancels the token handed to combobox parameters before Close tears down the form.
         await CancellationTokenSource.CancelAsync();
 
-        // Nothing is dispatched here, and the edited copy is dropped with Model.
+        // Only outputs added by task picks in this dialog are removed here, and the edited copy is
+        // dropped with Model.
+        RemovePendingTaskResults();
         Close();
     }
 
@@ -466,7 +474,14 @@ public class WorkflowModal : FluxorComponent
                 return;
             }
 
+            var model = Model;
             var taskParameters = await WorkParameterListService.ListByIdAsync(taskParam.Value);
+
+            // The dialog may have closed or opened another activity during the await.
+            if (!ReferenceEquals(Model, model))
+            {
+                return;
+            }
 
             // This replaces the whole parameter list: the task combobox first, then one picker per
             // parameter of the chosen task. Every other parameter is dropped. A task parameter of
@@ -482,13 +497,14 @@ public class WorkflowModal : FluxorComponent
             
             // Outputs for the new pickers are dispatched now, named and typed after each picker,
             // not at Submit.
+            RemovePendingTaskResults();
             if (State.Value.ActivitiesContainer.ById.TryGetValue(Model.Id, out var activity) && activity != null)
             {
-                Dispatcher.Dispatch(new BulkAddResultsAction(activity, 
-                    Model.Parameters.OfType<MultipleSourcesPicker>()
+                _pendingTaskResults = Model.Parameters.OfType<MultipleSourcesPicker>()
                         .Where(p => p != null)
                         .Select(p => new ActivityResultState(p.Name, p.Type, p.Value))
-                        .ToList()));
+                        .ToList();
+                Dispatcher.Dispatch(new BulkAddResultsAction(activity, _pendingTaskResults));
             }
         }
         
@@ -507,6 +523,19 @@ public class WorkflowModal : FluxorComponent
         }
     }
     
+    private void RemovePendingTaskResults()
+    {
+        if (_pendingTaskResults is { Count: > 0 }
+            && Model != null
+            && State.Value.ActivitiesContainer.ById.TryGetValue(Model.Id, out var activity)
+            && activity != null)
+        {
+            Dispatcher.Dispatch(new BulkRemoveResultsAction(activity, _pendingTaskResults));
+        }
+
+        _pendingTaskResults = null;
+    }
+
     private void RefreshDependentMailFolderParameter<TValue>(
         Combobox<TValue> mailAccountParam,
         Combobox<StringData> postServerFolder) where TValue : SelectorData, new()
