@@ -364,11 +364,11 @@ public sealed class QuillTextEditor : ComponentBase, IAsyncDisposable
                 {
                     IdResult = itnum
                 },
-                DropdownEntry.GuidQualifiedTitle emplcas => new QuillInteropParameterDto(ParameterValueSourceType.GotFromListByIdProperty)
+                DropdownEntry.GuidQualifiedTitle emplcas => new QuillInteropParameterDto(ParameterValueSourceType.GotFromListByQualifiedBusinessEntityId)
                 {
                     GuidResult = emplcas
                 },
-                DropdownEntry.GuidTitle emplcbr => new QuillInteropParameterDto(ParameterValueSourceType.GotFromListByQualifiedBusinessEntityId)
+                DropdownEntry.GuidTitle emplcbr => new QuillInteropParameterDto(ParameterValueSourceType.GotFromListByIdProperty)
                 {
                     GuidTitleResult = emplcbr
                 },
