@@ -42,7 +42,8 @@ public partial class Index : FluxorComponent
         // the grid is rendered, which means not while loading.
         SubscribeToAction<FetchWorkflowsResult>(async _ =>
         {
-            await Datagrid.RefreshDataAsync();
+            if (Datagrid is not null)
+                await Datagrid.RefreshDataAsync();
         });
     }
 
