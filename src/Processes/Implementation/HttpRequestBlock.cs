@@ -197,6 +197,9 @@ public class HttpRequestBlock : AbstractBlock
     {
         // Lists the other blocks' outputs this block reads, so they are placed in
         // RequestedParameters before Execute.
+        if (RequestParameters == null)
+            return new List<BlockParameter>();
+
         return RequestParameters.Where(w => w.Source == HttpRequestParameterSource.Block)
             .Select(s => new BlockParameter
             {
