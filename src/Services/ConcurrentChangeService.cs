@@ -73,8 +73,17 @@ namespace Master.Services
 
         private string GetQuery<TValue>(string table, string field, TValue fieldValue, string idField, string idValue, TValue oldFieldValue)
         {
-            // string.Format renders bools as True/False, which become 1/0 for SQL.
-            return string.Format(QueryTemplate, table, field, fieldValue, idField, idValue, oldFieldValue).Replace("True", "1").Replace("False", "0");
+            // Bools are written as 1/0 and null as NULL for SQL.
+            var template = oldFieldValue == null ? QueryTemplate.Replace("= {5}", "IS NULL") : QueryTemplate;
+            return string.Format(template, table, field, ToSqlValue(fieldValue), idField, idValue, ToSqlValue(oldFieldValue));
+        }
+        private static object ToSqlValue(object value)
+        {
+            if (value == null)
+            {
+                return "NULL";
+            }
+            return value is bool b ? (b ? "1" : "0") : value;
         }
         private string GetId(TModel model)
         {
