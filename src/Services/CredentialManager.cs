@@ -43,7 +43,7 @@ public class CredentialManager
         catch (Exception ex)
         {
             _logger.LogError(ex, "Attempt to encrypt credential has failed");
-            return ex.Message;
+            throw;
         }
     }
 
@@ -60,7 +60,7 @@ public class CredentialManager
         catch (Exception ex)
         {
             _logger.LogError(ex, "Attempt to decrypt credential has failed");
-            return ex.Message;
+            throw;
         }
     }
 
