@@ -99,14 +99,14 @@ namespace Master.Services
         {
             // Calls IsAgentConnected for each agent and blocks on it, so this filter can only run
             // in memory and not be translated to SQL; each call blocks on a task.
-            var agents = _db.Agents.Where(agent => agent.IsDeleted == false && agent.HostId == id && _agentsService.IsAgentConnected(agent.Name).Result).ToList();
+            var agents = _db.Agents.Where(agent => agent.IsDeleted == false && agent.HostId == id).AsEnumerable().Where(agent => _agentsService.IsAgentConnected(agent.Name).Result).ToList();
             return agents;
         }
 
         public List<Agent> GetConnectedAgentsByHost(string hostName)
         {
             var hostId = _db.Hosts.FirstOrDefault(host => host.Name == hostName)?.Id;
-            var agents = _db.Agents.Where(agent => agent.IsDeleted == false && agent.HostId == hostId && _agentsService.IsAgentConnected(agent.Name).Result).ToList();
+            var agents = _db.Agents.Where(agent => agent.IsDeleted == false && agent.HostId == hostId).AsEnumerable().Where(agent => _agentsService.IsAgentConnected(agent.Name).Result).ToList();
             return agents;
         }
     }
