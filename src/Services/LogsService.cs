@@ -50,7 +50,12 @@ namespace Master.Services
                 return;
             }
 
-            // Throws InvalidOperationException if the connected agent has no RunningTaskId.
+            if (!connectedAgent.RunningTaskId.HasValue)
+            {
+                Console.WriteLine(DateTime.UtcNow.ToLongTimeString() + " WriteLog -> RunningTaskId not set.");
+                return;
+            }
+
             var taskId = connectedAgent.RunningTaskId.Value;
             var task = await _db.Tasks.FindAsync(taskId);
 
