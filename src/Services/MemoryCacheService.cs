@@ -82,6 +82,7 @@ namespace Master.Services
             try
             {
                 newItem = existingData.func().Result;
+                cacheEntryOptions = GetCacheOptions(existingData.lifeTime);
             }
             catch
             {
@@ -89,8 +90,8 @@ namespace Master.Services
                 cacheEntryOptions = GetCacheOptions(TimeSpan.FromSeconds(15));
             }
             (Func<Task<T>> func, T value, TimeSpan lifeTime) newData = (existingData.func, newItem, existingData.lifeTime);
-            // After a successful reload cacheEntryOptions is null, so the new entry has no expiry
-            // and no callback.
+            // After a successful reload the new entry keeps its original lifetime and its reload
+            // callback.
             _memoryCache.Set(key.ToString(), newData, cacheEntryOptions);
         }
     }
