@@ -452,6 +452,10 @@ public class ProcessesService
                 new ProcessSchemeConverter());
 
         ProcessHistory processHistory = await GetActualProcessHistory(processId);
+        if (processHistory == null)
+        {
+            return;
+        }
         // The history is marked Canceled before the token fires, so the status clients see does
         // not depend on how quickly the running loop notices the stop.
         await FinishProcessHistory(processHistory, Status.Canceled, null);
