@@ -248,7 +248,10 @@ public class QueuesService
                 UpdateQueueItem(queueItem);
                 return queueItem;
             }
-            catch { }
+            catch (DbUpdateConcurrencyException)
+            {
+                _db.Entry(queueItem).State = EntityState.Detached;
+            }
         }
     }
 
