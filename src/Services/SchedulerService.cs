@@ -152,9 +152,9 @@ namespace Master.Services
                 var calendarStartTimesData = scheduler.CalendarStartTimes;
                 var calendarStartTimes = calendarStartTimesData.Split(",").Select(TimeSpan.Parse).OrderBy(o => o).ToList();
                 var authorNow = _dateTimeProvider.Now.AddHours(scheduler.AuthorTimeZoneOffset);
-                // This checks against today's date, not currentCalendarDate, so on a later
-                // calendar date times that have already passed today are treated as gone.
-                var nextTime = calendarStartTimes.Find(f => authorCurrentDate.Add(f) > authorNow);
+                // This checks against currentCalendarDate, so on a later calendar date every
+                // start time is still ahead.
+                var nextTime = calendarStartTimes.Find(f => currentCalendarDate.Date.Add(f) > authorNow);
                 DateTime? nextTriggerTime = null;
 
                 // A start time of 00:00 equals default(TimeSpan), so it is never chosen here.
