@@ -223,8 +223,17 @@ namespace Master.Services
                     bool lockedAgent = _agentsService.ConnectedAgentTrySetBusy(agent, true).Result;
                     if (lockedAgent)
                     {
-                        var taskStartStatus = await StartAsync(task, startType, agent, processId,
-                            blockId, sentParameters);
+                        TaskStartStatus taskStartStatus;
+                        try
+                        {
+                            taskStartStatus = await StartAsync(task, startType, agent, processId,
+                                blockId, sentParameters);
+                        }
+                        catch
+                        {
+                            _agentsService.ConnectedAgentTrySetBusy(agent, false).Wait();
+                            throw;
+                        }
                         if (taskStartStatus != TaskStartStatus.Success)
                         {
                             _agentsService.ConnectedAgentTrySetBusy(agent, false).Wait();
@@ -344,6 +353,7 @@ namespace Master.Services
             }
             catch
             {
+                _db.Entry(taskHistory).State = EntityState.Detached;
                 return TaskStartStatus.AgentIsBusy;
             }
 
