@@ -274,6 +274,11 @@ namespace Master.Services
                 }
 
                 // currentUser is still null here when neither the id nor the name matched a user.
+                if (currentUser == null)
+                {
+                    return claims;
+                }
+
                 var roleStrings = await _userManager.GetRolesAsync(currentUser);
 
                 // Roles are loaded into memory before filtering, so the Contains check runs
