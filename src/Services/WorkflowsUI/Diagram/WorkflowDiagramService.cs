@@ -232,6 +232,8 @@ public sealed class WorkflowDiagramService : IWorkflowDiagramService, IDisposabl
         if (link is not LinkModel model)
             throw new ArgumentException("Provided link could not be found", nameof(actionLinkState));
 
+        model.SourceChanged -= LinkModel_SourceChanged;
+        model.TargetChanged -= LinkModel_TargetChanged;
         model.SourceChanged += LinkModel_SourceChanged;
         model.TargetChanged += LinkModel_TargetChanged;
         model.PathGenerator = new StraightPathGenerator();
@@ -268,8 +270,8 @@ public sealed class WorkflowDiagramService : IWorkflowDiagramService, IDisposabl
         createdLink.TargetMarker = new LinkMarker(TARGET_LINK_MARKER, TARGET_LINK_MARKER_WIDTH);
 
         // The link was just added under this id, so the lookup succeeds; the overload then
-        // re-subscribes SourceChanged/TargetChanged and re-assigns the generator, router and
-        // marker, leaving each handler attached twice to this link.
+        // detaches and re-subscribes SourceChanged/TargetChanged and re-assigns the generator,
+        // router and marker, leaving each handler attached once to this link.
         var linkModel = AddNewLinkToDiagram(actionLinkState);
         linkModel.Refresh();
 
