@@ -193,6 +193,7 @@ public abstract record ActivityParameterState(
                 DropdownDataLookupSource.AccessGroups => ParameterSourceTypes.RolesPermission,
 
                 DropdownDataLookupSource.BlockResults => ParameterSourceTypes.ResultOfPreviousBlock,
+                DropdownDataLookupSource.Schedulers => ParameterSourceTypes.SchedulerWorkItem,
                 DropdownDataLookupSource.ScheduleDefinitions => ParameterSourceTypes.ScheduleDefinition,
                 DropdownDataLookupSource.Activities => ParameterSourceTypes.Activities,
                 DropdownDataLookupSource.DataQueues => ParameterSourceTypes.DataQueues,
