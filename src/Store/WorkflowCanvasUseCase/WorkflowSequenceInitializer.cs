@@ -85,8 +85,7 @@ public class WorkflowSequenceInitializer(IWorkflowListService workflowListServic
                 // Saved values are kept, but editor settings (max length, pattern, limits,
                 // defaults, display-name flag) always come from the definition matched by name and
                 // exact runtime type. With no match, the nullable settings become null and
-                // DisplayNameAsIs becomes false, except PlainNumber, whose DefaultValue read uses
-                // a null-forgiving cast on the definition.
+                // DisplayNameAsIs becomes false.
                 ActivityParameterState parameterState = parameter switch
                 {
                     ActivityParameter.ActivityResultPropParameter p => new ActivityParameterState.ResultProp(p with { DisplayNameAsIs = parameterDefinition?.DisplayNameAsIs ?? false }),
@@ -115,7 +114,7 @@ public class WorkflowSequenceInitializer(IWorkflowListService workflowListServic
                     {
                         Min = (parameterDefinition as ActivityParameter.PlainNumberParameter)?.Min,
                         Max = (parameterDefinition as ActivityParameter.PlainNumberParameter)?.Max,
-                        DefaultValue = (parameterDefinition as ActivityParameter.PlainNumberParameter)!.DefaultValue,
+                        DefaultValue = (parameterDefinition as ActivityParameter.PlainNumberParameter)?.DefaultValue,
                         DisplayNameAsIs = parameterDefinition?.DisplayNameAsIs ?? false
                     }),
                     ActivityParameter.PlainTextParameter p => new ActivityParameterState.PlainText(p with
