@@ -118,6 +118,7 @@ public class HostsApiNewController : AbstractApiController
         }
 
         var existingHost = await _hostFacadeService.GetByIdAsync(id);
+        await CheckPermissionAsync(existingHost.AccessGroupId, PermissionEnum.Edit, LoggableAction.Edit);
         var model = _mapper.Map<EVVIVIO.Master.BusinessLogic.Abstractions.Models.Host.HostModelEdit>(request);
         model.Id = id;
         await _hostService.UpdateAsync(model);

@@ -145,6 +145,8 @@ public class MailAccountsApiController : AbstractApiController
         }
 
         await BaseRequestValidationAsync(PermissionEnum.MailAccount_Edit, LoggableAction.Edit, request.AccessGroupId);
+        var existing = await _mailAccountListService.GetByIdOrThrowAsync(id);
+        await CheckPermissionAsync(existing.AccessGroupId, PermissionEnum.MailAccount_Edit, LoggableAction.Edit);
 
         var model = _mapper.Map<MailAccountSettings>(request);
         model.Id = id;

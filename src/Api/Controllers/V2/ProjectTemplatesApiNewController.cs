@@ -165,6 +165,7 @@ namespace Master.Api.Controllers.V2
         public async Task<IActionResult> Update([BindRequired] long id, [FromBody] ProjectTemplateUpdateRequest request)
         {
             await BaseRequestValidationAsync(PermissionEnum.ProjectTemplateUpdate, LoggableAction.ProjectTemplateUpdateApi, request.AccessGroupId);
+            await CheckPermissionsAsync(id, PermissionEnum.ProjectTemplateUpdate);
             if (!Enum.TryParse<ProjectTemplateType>(request.TemplateType, out var templateType))
             {
                 return await ReturnBadRequestAuditAsync(LoggableAction.ProjectTemplateUpdateApi, "TemplateType is invalid");
@@ -183,6 +184,7 @@ namespace Master.Api.Controllers.V2
         public async Task<IActionResult> Delete([BindRequired] long id)
         {
             AuditVar(await GetObjectNameByIdAsync(id.ToString()), "objName");
+            await CheckPermissionsAsync(id, PermissionEnum.ProjectTemplateDelete);
             await _templateListService.DeleteByIdAsync(id);
             return Ok();
         }

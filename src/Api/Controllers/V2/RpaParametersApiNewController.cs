@@ -139,6 +139,9 @@ public class RpaParametersApiNewController : AbstractApiController
                 string.Join(", ", validationResult.Errors.Select(x => x.ErrorMessage)));
         }
 
+        var existing = await _parameterService.GetByIdAsync(id);
+        await CheckPermissionAsync(existing.AccessGroupId, PermissionEnum.ApiV2RpaParameterEdit, LoggableAction.Edit);
+
         var parameter = _mapper.Map<EVVIVIO.Master.BusinessLogic.Abstractions.Models.RpaParameters.RpaParameterModelEdit>(request);
         // The route id always wins over anything the mapper copied from the body, so the update
         // cannot be aimed at a different record.
@@ -156,6 +159,8 @@ public class RpaParametersApiNewController : AbstractApiController
         // The name is looked up before deletion because the record can no longer be found
         // afterwards. The "objName" key feeds the ObjectName template on this action.
         this.AuditVar(await GetObjectNameByIdAsync(id.ToString()), "objName");
+        var existing = await _parameterService.GetByIdAsync(id);
+        await CheckPermissionAsync(existing.AccessGroupId, PermissionEnum.ApiV2RpaParameterDelete, LoggableAction.Delete);
         await _parameterService.DeleteAsync(id);
         return Ok();
     }

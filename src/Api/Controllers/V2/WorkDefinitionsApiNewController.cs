@@ -201,6 +201,8 @@ public class WorkDefinitionsApiNewController : AbstractApiController, IMasterTas
         // The name is read and stored before the delete runs, because after deletion the lookup
         // would no longer find it for the audit name template.
         AuditVar(await GetObjectNameByIdAsync(id.ToString()), "objName");
+        var existing = await _workDefinitionListService.GetModelByIdAsync(id);
+        await CheckPermissionAsync(existing.AccessGroupId, PermissionEnum.DeleteWorks, LoggableAction.Delete);
 
         var res = await _workDefinitionListService.DeleteByIdAsync(id);
         // A delete blocked by references still reaches the service and is reported by throwing,
