@@ -42,6 +42,7 @@ namespace Master.Pages.Workflows.Components.Modal
         private ActivityModel? _model;
         private IJSObjectReference? _module;
         private string? _taskChangeBlockedMessage;
+        private List<ActivityResultState>? _pendingTaskResults;
         
         public record ActivityModel
         {
@@ -310,6 +311,7 @@ namespace Master.Pages.Workflows.Components.Modal
                     ResultIds = resultIds.ToArray().ToImmutableList()
                 }, true));
                 
+                _pendingTaskResults = null;
                 Close();
             }
         }
@@ -365,6 +367,7 @@ namespace Master.Pages.Workflows.Components.Modal
                 await _module.InvokeVoidAsync("popoverDispose");
             
             await CancellationTokenSource.CancelAsync();
+            RemovePendingTaskResults();
             Close();
         }
         
@@ -402,7 +405,11 @@ namespace Master.Pages.Workflows.Components.Modal
                 if (cb.ComboboxValue is not LongData paramValue)
                     return;
                 
+                var model = Model;
                 var parametersData = await WorkParameterListService.ListByIdAsync(paramValue.Value);
+                // The dialog may have closed or opened another activity during the await.
+                if (!ReferenceEquals(Model, model))
+                    return;
                 // This projection is lazy and is enumerated twice, once for the parameter list and
                 // once for the results. Each pass creates new parameter objects with their own
                 // ids. Any parameter type other than user-input or data throws when enumerated.
@@ -422,6 +429,7 @@ namespace Master.Pages.Workflows.Components.Modal
                 Model.Parameters.AddRange(recreatedParametersFromTask); // add user input parameters
                 
                 // also recreate results for dropdowns
+                RemovePendingTaskResults();
                 State.Value.ActivitiesContainer.ById.TryGetValue(Model.Id, out var currentActivity);
 
                 // The results are dispatched to state straight away, so result dropdowns in other
@@ -429,7 +437,8 @@ namespace Master.Pages.Workflows.Components.Modal
                 if (currentActivity != null)
                 {
                     // update State with results immediately
-                    Dispatcher.Dispatch(new BulkAddResultsAction(currentActivity, recreatedParametersFromTask.Where(p => p != null).Select(p => new ActivityResultState(p.Name, p.Type, p.Value)).ToList()));
+                    _pendingTaskResults = recreatedParametersFromTask.Where(p => p != null).Select(p => new ActivityResultState(p.Name, p.Type, p.Value)).ToList();
+                    Dispatcher.Dispatch(new BulkAddResultsAction(currentActivity, _pendingTaskResults));
                 }
             }
             
@@ -475,6 +484,14 @@ namespace Master.Pages.Workflows.Components.Modal
 
             if (index >= 0)
                 Model.Parameters[index] = value;
+        }
+        
+        void RemovePendingTaskResults()
+        {
+            if (_pendingTaskResults is { Count: > 0 } && Model != null
+                && State.Value.ActivitiesContainer.ById.TryGetValue(Model.Id, out var activity) && activity != null)
+                Dispatcher.Dispatch(new BulkRemoveResultsAction(activity, _pendingTaskResults));
+            _pendingTaskResults = null;
         }
         
         List<Guid> AdjustRunWorkActivityResults(ActivityState activityState, Dictionary<ParameterOperation, List<ActivityParameterState>> ops)
