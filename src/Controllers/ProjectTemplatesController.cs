@@ -421,6 +421,10 @@ namespace Master.Controllers
         public async Task<IActionResult> DownloadVersion(int id)
         {
             var version = await _templatesService.GetVersionAsync(id);
+            if (version == null)
+            {
+                return NotFound();
+            }
             // The audit item name is built as "<template name> v <version>", e.g. "Invoice v
             // 1.2.0".
             await AddAuditRecord(LoggableAction.Download, id, "Template version was downloaded successfully", version.ProjectTemplate.Name + " v " + version.Version);

@@ -425,6 +425,10 @@ public class ProjectVersionsController : AbstractTabulatorController, IPresentat
         try
         {
             var version = await _projectService.GetVersionAsync(id);
+            if (version == null)
+            {
+                return NotFound();
+            }
             var project = await _projectService.GetByIdAsync(version.ProjectId);
             await ThrowExceptionIfAuthorizationIsfailed(project, PermissionEnum.Download);
 
