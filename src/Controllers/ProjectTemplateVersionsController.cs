@@ -381,6 +381,7 @@ namespace Master.Controllers
 
         [PermissionAuthorize(PermissionEnum.ProjectTemplateUpdateVersions)]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> SetActiveVersion(long templateId, long selectedActiveVersionId)
         {
             var template = await _templatesService.GetByIdAsync(templateId);
