@@ -82,6 +82,7 @@ public class EventSubscriptionConfigurationFieldset : OobSwappableComponent
 			builder.OpenElement(9, "input");
 			builder.AddAttribute(10, "type", "hidden");
 			builder.AddAttribute(11, "name", "Data.ObservableEntityId");
+			builder.AddAttribute(11, "id", "Data.ObservableEntityId");
 			builder.AddAttribute(12, "value", Data.ObservableEntityId);
 			builder.CloseElement();
 			builder.AddMarkupContent(13, "\r\n\t\t\t");
@@ -89,6 +90,7 @@ public class EventSubscriptionConfigurationFieldset : OobSwappableComponent
 			builder.OpenElement(14, "input");
 			builder.AddAttribute(15, "type", "hidden");
 			builder.AddAttribute(16, "name", "Data.ObservableEntityStatus");
+			builder.AddAttribute(16, "id", "Data.ObservableEntityStatus");
 			builder.AddAttribute(17, "value", (object?)Data.ObservableEntityStatus);
 			builder.CloseElement();
 			builder.AddMarkupContent(18, "\r\n\t\t\t");
@@ -103,6 +105,7 @@ public class EventSubscriptionConfigurationFieldset : OobSwappableComponent
 			builder.OpenElement(24, "input");
 			builder.AddAttribute(25, "type", "hidden");
 			builder.AddAttribute(26, "name", "Data.ActionEntityId");
+			builder.AddAttribute(26, "id", "Data.ActionEntityId");
 			builder.AddAttribute(27, "value", Data.ActionEntityId);
 			builder.CloseElement();
 		}

@@ -29,7 +29,7 @@ public partial class EventSubscriptionView
 	public WizardModel Wizard { get; set; } = null!;
 
 	/// <summary>
-	/// Not passed to any step: the first step always receives IsDisabled false.
+	/// Passed to the first step.
 	/// </summary>
 	[Parameter]
 	public bool IsDisabled { get; set; } = false;
