@@ -137,7 +137,6 @@ namespace Master.Pages.MonitoringWidgets
 
             // case normal dispose
             _cts.Cancel();
-            _cts.Dispose();
         }
     }
 }

@@ -56,8 +56,6 @@ public class ActivityNodeConditional : ActivityNodeBase
             __builder.AddAttribute(20, "b-ff5sogurw5");
             __builder.AddContent(21, ((object)Localizer[base.NodeState.Value.LocalizedTypeKey]));
             __builder.CloseElement();
-            // The name is read without a null check on the next lines, so Name must not be null
-            // here even though IsNullOrEmpty tolerates it.
             var isNameEmpty = string.IsNullOrEmpty(base.NodeState.Value.Name);
             // The default name is the unique name with the StartActivity namespace prefix removed,
             // so a type in that namespace named "Foo" has the default name "Foo". A name in any
@@ -65,7 +63,7 @@ public class ActivityNodeConditional : ActivityNodeBase
             var isDefaultName = string.Equals(a: base.NodeState.Value.Name, b: base.NodeState.Value.UniqueName.Replace(typeof(StartActivity).Namespace + ".", ""), comparisonType: StringComparison.CurrentCultureIgnoreCase);
             // Names longer than 20 characters are cut to 19 plus "...": a 25-character name shows
             // as its first 19 characters followed by "...".
-            var value = base.NodeState.Value.Name.Length > 20 ? base.NodeState.Value.Name.Substring(0, 19) + "..." : base.NodeState.Value.Name;
+            var value = base.NodeState.Value.Name?.Length > 20 ? base.NodeState.Value.Name.Substring(0, 19) + "..." : base.NodeState.Value.Name;
             __builder.OpenElement(22, "p");
             __builder.AddAttribute(23, "class", "activity-header__block-name");
             __builder.AddAttribute(24, "b-ff5sogurw5");
