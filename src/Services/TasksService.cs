@@ -1065,9 +1065,18 @@ namespace Master.Services
                     }
                     else
                     {
-                        var startResult = await StartAsync(task2, StartType.TaskQueue, agent, item.ProcessId,
-                            item.ProcessBlockId, sentParameters,
-                            item.Id);
+                        TaskStartStatus startResult;
+                        try
+                        {
+                            startResult = await StartAsync(task2, StartType.TaskQueue, agent, item.ProcessId,
+                                item.ProcessBlockId, sentParameters,
+                                item.Id);
+                        }
+                        catch
+                        {
+                            _agentsService.ConnectedAgentTrySetBusy(agent, false).Wait();
+                            throw;
+                        }
                         if (startResult == TaskStartStatus.Success)
                         {
                             item.Status = TaskQueueItemStatus.Processing;
