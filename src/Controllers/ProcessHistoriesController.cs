@@ -101,7 +101,12 @@ namespace Master.Controllers
 
             // A link to one history entry replaces any incoming or default filter set with fast
             // filters for that entry's id and process.
-            if (processHistoryId != 0) filterSet = await SetFilterByProcessHistoryId(processHistoryId, processesHistoryList);
+            if (processHistoryId != 0)
+            {
+                filterSet = await SetFilterByProcessHistoryId(processHistoryId, processesHistoryList);
+                if (filterSet == null)
+                    return NotFound();
+            }
 
             // A saved filter set id wins over both the request and the history id. If no set has
             // that id, the default filters are used instead.
@@ -285,6 +290,8 @@ namespace Master.Controllers
         {
             processesHistoryList = processesHistoryList.Where(t => t.Id == processHistoryId);
             ProcessHistory processHistory = await processesHistoryList.FirstOrDefaultAsync();
+            if (processHistory == null)
+                return null;
 
             // The fast-filter names must match the keys read by ApplyFastFilters, or the filter is
             // silently ignored.
