@@ -159,6 +159,12 @@ namespace Master.Controllers
                 ModelState.AddModelError(string.Empty, Localizer["NewVersionMustBeHigherError"]);
             }
             
+            if (inputVersion.FormFile == null)
+            {
+                ModelState.AddModelError(string.Empty, Localizer["FileIsNotSpecifiedError"]);
+                return View(inputVersion);
+            }
+
             // The received stream is disposed when this block ends, so the upload and every other
             // read of it must finish inside.
             using (var fileReceiver = new FileReceiver(inputVersion.FormFile))
