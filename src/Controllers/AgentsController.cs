@@ -242,6 +242,11 @@ namespace Master.Controllers
 
             if (ModelState.IsValid)
             {
+                if (agentInput.AccessGroupId is { } && !await _currentUser.CheckAccessGroupAsync(agentInput.AccessGroupId, PermissionEnum.AgentsCreate))
+                {
+                    return Forbid();
+                }
+
                 var agentModel = Mapper.Map<AgentModelNew>(agentInput);
                 try
                 {
@@ -391,7 +396,13 @@ namespace Master.Controllers
             {
                 try
                 {
-                    await _agentFacadesService.GetByAgentIdAsync(id);
+                    var agentFacade = await _agentFacadesService.GetByAgentIdAsync(id);
+                    if ((agentFacade.AccessGroupId is { } && !await _currentUser.CheckAccessGroupAsync(agentFacade.AccessGroupId, PermissionEnum.AgentsUpdate))
+                        || (agentInput.AccessGroupId is { } && !await _currentUser.CheckAccessGroupAsync(agentInput.AccessGroupId, PermissionEnum.AgentsUpdate)))
+                    {
+                        return Forbid();
+                    }
+
                     var agent = await _agentListService.GetByIdAsync(id);
                     var auditMessage = await PrepareAuditData(agent, agentInput, 
                     entity => agent.AccessGroupId,
