@@ -15,7 +15,7 @@ namespace Master.Tests.Api;
 /// </summary>
 public sealed class ApiSmokeFixture : IDisposable
 {
-    public TestServer Server { get; } = ProgramFixture.Start("api_smoke", new() { ["FeatureManagement:Idp"] = "true" });
+    public TestServer Server { get; } = ProgramFixture.Start("api_smoke", new() { ["FeatureManagement:Idp"] = "true", ["FeatureManagement:AuditAPI"] = "true" });
 
     public void Dispose() => Server.Dispose();
 }
@@ -72,6 +72,28 @@ public sealed class ApiSmokeTests(ApiSmokeFixture fixture) : IClassFixture<ApiSm
 
         Assert.Equal(HttpStatusCode.BadRequest, set.StatusCode);
         Assert.Equal("5", await client.GetStringAsync($"/api/Data/GetValueByKey?key={key}"));
+    }
+
+    [Fact]
+    public async Task AValueSetThroughTheBodyIsStoredAndAudited()
+    {
+        var client = await AdminClientAsync();
+        var key = $"smoke-ext-{Guid.NewGuid():N}";
+        async Task<long> AuditedSetsAsync()
+        {
+            await using var db = new NpgsqlConnection(ProgramFixture.Connection("api_smoke"));
+            await db.OpenAsync();
+            await using var count = new NpgsqlCommand("select count(*) from \"AuditLogLine\" where \"Comment\" = @comment", db);
+            count.Parameters.AddWithValue("comment", "Data item set value by key successfully");
+            return (long)(await count.ExecuteScalarAsync())!;
+        }
+        var before = await AuditedSetsAsync();
+
+        var set = await client.PostAsJsonAsync("/api/Data/SetValueByKeyExt", new { key, value = "6" });
+
+        Assert.Equal(HttpStatusCode.OK, set.StatusCode);
+        Assert.Equal("6", await client.GetStringAsync($"/api/Data/GetValueByKey?key={key}"));
+        Assert.Equal(before + 1, await AuditedSetsAsync());
     }
 
     [Fact]

@@ -1,4 +1,11 @@
+using EVVIVIO.Master.BusinessLogic.Abstractions.Models.RpaProjects;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
+using EVVIVIO.Master.Contracts.Models;
+using EVVIVIO.Master.Contracts.Models.Enums;
+using EVVIVIO.Master.Workflows.Contracts.Models.Enums;
+using Master.Api.Validators;
 using Master.Models.Validators;
+using Master.Tests.Api;
 using Master.Shared;
 using Master.ViewModels;
 using Microsoft.Extensions.Localization;
@@ -45,5 +52,31 @@ public class ValidatorTests
         var model = new ProjectVersionViewModelCreate { Version = version, EntryPoint = entryPoint };
 
         Assert.Equal(errors, new ProjectVersionViewModelCreateValidator(Localizer).Validate(model).Errors.Count);
+    }
+
+    [Fact]
+    public void AMailAccountListingAProtocolTwiceIsRefused()
+    {
+        var mail = new MailValidator(Localizer);
+        var validator = new MailAccountApiModelValidator(new MailAccountSettingsProtocolValidator(Localizer), new MailProtocolApiModelCredentialsValidator(mail, Localizer),
+            new MailAccountApiModelCredentialsValidator(mail, Localizer), new ExtendedSettingsApiModelValidator(mail, Localizer), Localizer);
+        MailAccountApiModel Account(params MailProtocols[] protocols) => new()
+        {
+            Name = "robot mail", Login = "robot", Password = "secret", AuthenticationType = MailAuthenticationTypes.Password,
+            Protocols = [.. protocols.Select(p => new MailProtocolApiModel { Protocol = p, Host = "mail.example.com", Port = 993 })],
+        };
+
+        Assert.True(validator.Validate(Account(MailProtocols.Smtp, MailProtocols.Imap)).IsValid);
+        Assert.False(validator.Validate(Account(MailProtocols.Smtp, MailProtocols.Smtp, MailProtocols.Imap)).IsValid);
+    }
+
+    [Fact]
+    public async Task AWorkDefinitionSentWithoutParametersIsValidated()
+    {
+        var projects = Fake<IProjectListService>.With(new() { ["GetByIdAsync"] = _ => Task.FromResult(new ProjectModelEdit()) });
+
+        var result = await new WorkDefinitionValidator(null!, projects, null!, null!).ValidateAsync(new WorkDefinitionApiModel { Name = "no parameters", ProjectId = 1, WorkParams = null });
+
+        Assert.True(result.IsValid);
     }
 }

@@ -40,6 +40,11 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
 
         var download = await _browser.SendAsync(HttpMethod.Get, $"/ProjectVersions/Download?id={await ScalarAsync("select \"ActiveVersionId\" from \"RpaProject\" where \"Id\" = @id", projectId)}");
         Assert.EndsWith(".evvivio", download.Content.Headers.ContentDisposition?.FileName);
+        // An unknown version is not found, and the page is sent home.
+        foreach (var unknown in new[] { "/ProjectVersions/Download?id=999999", "/ProjectTemplates/Download?id=999999", "/ProjectTemplates/DownloadVersion?id=999999" })
+        {
+            Assert.Equal("/", (await _browser.SendAsync(HttpMethod.Get, unknown)).Headers.Location?.OriginalString);
+        }
     }
 
     [Fact]
@@ -123,10 +128,12 @@ public sealed class PackagesPagesTests(PackagesFixture fixture) : IClassFixture<
         var name = await UploadDependencyAsync("1.0.0");
         var dependencyId = await ScalarAsync("select \"Id\" from \"Dependency\" where \"Name\" = @id", name);
 
-        foreach (var (form, back) in new[] { ($"/ProjectTemplateVersions/Create/{templateId}", $"/ProjectTemplateVersions/{templateId}"),
-                     ($"/DependencyVersions/Create?dependencyId={dependencyId}", $"/DependencyVersions?dependencyId={dependencyId}") })
+        foreach (var (form, back, fields) in new[] { ($"/ProjectTemplateVersions/Create/{templateId}", $"/ProjectTemplateVersions/{templateId}", Form(("TemplateId", templateId), ("Version", "9.0.0"))),
+                     ($"/DependencyVersions/Create?dependencyId={dependencyId}", $"/DependencyVersions?dependencyId={dependencyId}", Form(("Dependency.Id", dependencyId!), ("Version", "9.0.0"))) })
         {
             Assert.Contains($"<a href=\"{back}\" class=\"element-form-button-back\">", await ReadAsync(form));
+            // Sent without a file, the form comes back with the error.
+            Assert.Contains("FileIsNotSpecifiedError", await ReadAsync(form, fields));
             await ReadAsync(back);
         }
     }

@@ -245,6 +245,36 @@ public sealed class PeoplePagesTests(PeoplePagesFixture fixture) : IClassFixture
     }
 
     [Fact]
+    public async Task RenamingARoleToATakenNameShowsTheErrorAndKeepsTheRole()
+    {
+        var session = await AdminAsync();
+        var role = $"r{Guid.NewGuid():N}"[..12];
+        using var scope = fixture.Server.Services.CreateScope();
+        var roles = scope.ServiceProvider.GetRequiredService<RoleManager<MasterAppRole>>();
+        Assert.True((await roles.CreateAsync(new MasterAppRole(role))).Succeeded);
+        var id = (await roles.FindByNameAsync(role))!.Id;
+
+        var refused = await session.PostAsync($"/Roles/Edit/{id}", $"/Roles/Edit/{id}", new() { ["Role.Id"] = id, ["Role.Name"] = "Developer" });
+
+        Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
+        Assert.NotNull(await roles.FindByNameAsync(role));
+    }
+
+    [Fact]
+    public async Task AUserWithoutPermissionsPicksALanguageButGetsNoAgentScreenshot()
+    {
+        var user = await fixture.CreateUserAsync("Secret123!");
+        var session = new BrowserSession(fixture.Server);
+        await session.SignInAsync(user.UserName!, "Secret123!");
+
+        var language = await session.PostAsync("/Home/Privacy", "/Home/SetLanguage", new() { ["culture"] = "ru", ["returnUrl"] = "/" });
+        var screenshot = await session.SendAsync(HttpMethod.Get, "/Agents/RequestAgentScreenshot?agentId=1");
+
+        Assert.Equal("/", language.Headers.Location?.OriginalString);
+        Assert.Equal("/Identity/Account/AccessDenied", screenshot.Headers.Location?.AbsolutePath);
+    }
+
+    [Fact]
     public async Task UserGroupFormsOfferTheirUsers()
     {
         var session = await AdminAsync();

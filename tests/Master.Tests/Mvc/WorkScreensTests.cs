@@ -61,6 +61,9 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
         var expected = $"{next:yyyy-MM-ddTHH:mm:ss}Z";
         for (var i = 0; i < 50 && (await Task.WhenAll(schedulers.Select(NextExecutionTimeAsync))).Any(t => t != expected); i++) await Task.Delay(200);
         Assert.Equal([expected, expected], await Task.WhenAll(schedulers.Select(NextExecutionTimeAsync)));
+
+        // On a later calendar date every start time is still ahead, so the earliest is booked.
+        Assert.Equal($"{next:yyyy-MM-dd}T00:01:00Z", await NextExecutionTimeAsync(await CreateSchedulerAsync(next, times: "00:01,23:59")));
     }
 
     [Fact]
@@ -201,7 +204,7 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
     /// A scheduler of a new workflow, or of <paramref name="workDefinitionId"/>, every minute or, with
     /// <paramref name="calendar"/>, on that date and time (UTC).
     /// </summary>
-    private async Task<long> CreateSchedulerAsync(DateTime? calendar = null, long? workDefinitionId = null)
+    private async Task<long> CreateSchedulerAsync(DateTime? calendar = null, long? workDefinitionId = null, string? times = null)
     {
         var client = await ApiClientAsync();
         var name = $"every-minute-{Guid.NewGuid():N}";
@@ -209,7 +212,7 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
             (await (await client.PostAsJsonAsync(url, body)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt64();
         var definition = await Create("/api/v2/scheduleDefinitions", calendar == null
             ? new { name, scheduleMode = "Cron", cronExpression = "* * * * *" }
-            : new { name, scheduleMode = "Calendar", calendarData = $"{calendar:yyyy-MM-dd}", calendarStartTimes = $"{calendar:HH:mm}" });
+            : new { name, scheduleMode = "Calendar", calendarData = $"{calendar:yyyy-MM-dd}", calendarStartTimes = times ?? $"{calendar:HH:mm}" });
         var workflow = workDefinitionId == null ? await Create("/api/v2/workflows", new { name }) : (long?)null;
         return await Create("/api/v2/schedulers", new { scheduleDefinitionId = definition, workDefinitionId, workflowSchemaId = workflow, authorTimeZoneOffset = 0, isActive = true });
     }

@@ -166,6 +166,27 @@ public sealed class RobotHubsTests : IDisposable
         Assert.False(await Factory.HasAnyAsync<LicenseUtilization>(u => u.LicenseRequester == agent.Name && u.UtilizeEndTime == null));
     }
 
+    [Fact]
+    public async Task AnAgentReadsAtMostTheItemsItAsksForFromAQueue()
+    {
+        var (_, agent) = await HostedAgentAsync();
+        var queue = $"hub-queue-{Guid.NewGuid():N}";
+        await Factory.RunInTransactionAsync(async db =>
+        {
+            db.Insert(new DataQueue { Name = queue, CreatedOn = DateTime.UtcNow });
+            await db.CommitAsync();
+        });
+        var hub = await ConnectAsync("/agentHub", "/token", "machineKey", agent.Key);
+        for (var i = 0; i < 3; i++)
+        {
+            await hub.InvokeAsync<JsonElement>("PushElementToQueue", queue, "{}");
+        }
+
+        var items = await hub.InvokeAsync<List<JsonElement>>("GetQueueItemsByFilters", queue, 2, "", null, null);
+
+        Assert.Equal(2, items.Count);
+    }
+
     private async Task<(Host Host, Agent Agent)> HostedAgentAsync()
     {
         var name = $"hub-{Guid.NewGuid():N}"[..20];
