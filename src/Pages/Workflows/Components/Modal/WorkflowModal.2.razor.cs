@@ -515,9 +515,8 @@ namespace Master.Pages.Workflows.Components.Modal
             if (newResults.Count > 0)
                 Dispatcher.Dispatch(new BulkAddResultsAction(activityState, newResults));
 
-            // Old results whose name matches no created or updated picker are removed. A picker
-            // that was not changed in this edit is absent from the diff, so its result is also
-            // removed here.
+            // Old results whose name matches no created or updated picker are removed. A kept
+            // picker is in the update bucket even when it was not changed, so it keeps its result.
             var removedResults = oldResults.Where(w => userInputParameters.Any(a => a.Name == w.Name) == false).ToList();
 
             if (removedResults.Count > 0)
