@@ -1,5 +1,4 @@
 using Master.Models;
-using Master.UserAuth.Permissions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Localization;
