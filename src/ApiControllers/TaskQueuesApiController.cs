@@ -120,9 +120,8 @@ namespace Master.ApiControllers
                     taskQueueId,
                     new[] { TaskQueueItemStatus.Pending, TaskQueueItemStatus.Processing });
 
-                // Same single-enumeration reuse as in GetUnfinishedTaskQueueItems.
-                var itemArray = items as TaskQueueItemModelApiProjection[]
-                    ?? items.ToArray();
+                // Only the items of the requested task.
+                var itemArray = items.Where(i => i.TaskId == taskId).ToArray();
                 if (itemArray.Length == 0)
                 {
                     // An empty match gives 200 with an empty array.

@@ -782,7 +782,7 @@ namespace Master.Controllers
             var hasAdminUpdatePermission = await _user.HasPermissionAsync(PermissionEnum.UpdateAdminList);
             return redirectAction switch
             {
-                "Profile" => user.Id == _user.Id | hasChangePasswordUpdatePermission,
+                "Profile" => user.Id == _user.Id & hasChangePasswordUpdatePermission,
                 "Edit" => user.Id == _user.Id | hasAdminUpdatePermission,
                 _ => false,
             };

@@ -148,9 +148,9 @@ public class EventLogsController : AbstractTabulatorController
     }
 
     /// <summary>
-    /// Retry changes state but is gated by the same view permission as reading.
+    /// Retry runs the event's subscriptions again, so it needs the right to edit them.
     /// </summary>
-    [PermissionAuthorize(PermissionEnum.ViewEvents)]
+    [PermissionAuthorize(PermissionEnum.EditEventSubscriptions)]
     [HttpPost]
     public async Task<IActionResult> Retry(long id)
     {

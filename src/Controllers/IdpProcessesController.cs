@@ -265,7 +265,8 @@ public class IdpProcessesController : AbstractTabulatorController
     }
 
     [PermissionAuthorize(PermissionEnum.ActionIdpProcessesUpdate)]
-    [HttpGet]
+    [HttpPost]
+    [ValidateAntiForgeryToken]
     public async Task<IActionResult> SetStatus(long processId, IdpProcessStatus newStatus)
     {
         if (!await HasProcessAccessAsync(processId, PermissionEnum.ActionIdpProcessesUpdate))
@@ -280,7 +281,7 @@ public class IdpProcessesController : AbstractTabulatorController
     public async Task<IdpTemplateResultSimple?> GetQueueItemResult(Guid queueItemId, CancellationToken token)
     {
         IdpQueueItem? queueItem = await _idpQueueService.GetItem(queueItemId, token);
-        if (queueItem?.ResultJson is null)
+        if (queueItem?.ResultJson is null || !await HasProcessAccessAsync(queueItem.ProcessId, PermissionEnum.AccessIdpProcessesView))
         {
             return null;
         }

@@ -454,6 +454,11 @@ namespace Master.Controllers
                     return BadRequest();
                 }
 
+                if (IsAuthorizedForEdit(GetCurrentUser(), projectVersion.ProjectId) != true)
+                {
+                    return Json(new { success = false, message = _sharedLocalizer["ErroradministratorDeleteOrEdit"], id = projectVersionId });
+                }
+
                 var result = _coreService.DeleteProjectVersion(projectVersionId);
                 if(result == true)
                 {

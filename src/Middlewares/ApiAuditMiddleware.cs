@@ -58,8 +58,8 @@ public class ApiAuditMiddleware
         // Error handling since we are in the middleware
         catch (Exception ex)
         {
-            // Any failure, inside the pipeline or while wrapping, is answered with a 500 and the
-            // exception message.
+            // Any failure, inside the pipeline or while wrapping, is answered with a 500 and a
+            // general error, without the exception's message.
             await HandleExceptionAsync(context, ex, originalResponseBody);
         }
     }
@@ -100,8 +100,7 @@ public class ApiAuditMiddleware
     {
         var errorResponse = new
         {
-            Error = "Внутренняя ошибка сервера",
-            Details = exception.Message
+            Error = "Внутренняя ошибка сервера"
         };
 
         var errorResponseJson = JsonConvert.SerializeObject(errorResponse);

@@ -35,7 +35,7 @@ public class DataQueueItemResources(IMcpRepository mcpRepository, IMasterUser ma
         // The token scope is checked before any permission lookup. A token issued without the MCP
         // scope is refused even when its user holds every permission, and the async permission
         // query never runs for it.
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             // Refusals come back as a serialized {"Error": ...} object rather than an exception,
             // so the agent still receives a readable JSON result.
@@ -67,7 +67,7 @@ public class DataQueueItemResources(IMcpRepository mcpRepository, IMasterUser ma
     {
         // This uses the same scope-then-permission order as the list method. Keep both methods in
         // step when changing either check.
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             return JsonSerializer.Serialize(new { Error = "Provided token is not authorized to access MCP scope." });
         }

@@ -32,7 +32,7 @@ public class DataQueueResources(IMcpRepository mcpRepository, IMasterUser master
     {
         // Scope is checked first. A token lacking the MCP scope is refused whatever the user's
         // permissions, before the permission lookup runs.
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             return JsonSerializer.Serialize(new { Error = "Provided token is not authorized to access MCP scope." });
         }
@@ -60,7 +60,7 @@ public class DataQueueResources(IMcpRepository mcpRepository, IMasterUser master
     [Description("Returns detailed information about a specific data queue by its ID,\r\nincluding name, description, processing time limits, retry policy, SLA, and access group.")]
     public async Task<string> GetDataQueueById([Description("The ID of the data queue to retrieve")] long id)
     {
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             return JsonSerializer.Serialize(new { Error = "Provided token is not authorized to access MCP scope." });
         }

@@ -26,7 +26,7 @@ public class RpaParameterResources(IMcpRepository mcpRepository, IRpaParameterSe
     {
         // Scope is checked before the permission lookup. A token without the MCP scope is refused
         // regardless of what the user may read.
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             return JsonSerializer.Serialize(new { Error = "Provided token is not authorized to access MCP scope." });
         }
@@ -53,7 +53,7 @@ public class RpaParameterResources(IMcpRepository mcpRepository, IRpaParameterSe
     [Description("Returns the plain-text value of a specific Data (RPA parameter) by its unique key.\r\nDoes not return values for SecureData or AuthCredential parameter types.")]
     public async Task<string> GetParameterByKey([Description("The unique key of the RPA parameter to retrieve")] string key)
     {
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             return JsonSerializer.Serialize(new { Error = "Provided token is not authorized to access MCP scope." });
         }

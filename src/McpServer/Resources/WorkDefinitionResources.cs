@@ -27,7 +27,7 @@ public class WorkDefinitionResources(IMcpRepository mcpRepository, IMasterUser m
     {
         // The scope check runs first. A token without the MCP scope is refused even if the user
         // holds WorkDefinitionRead, and the permission lookup is skipped.
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             return JsonSerializer.Serialize(new { Error = "Provided token is not authorized to access MCP scope." });
         }
@@ -56,7 +56,7 @@ public class WorkDefinitionResources(IMcpRepository mcpRepository, IMasterUser m
     {
         // This uses the same scope-then-permission order as ListWorkDefinitions. Keep the two
         // methods in step.
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             return JsonSerializer.Serialize(new { Error = "Provided token is not authorized to access MCP scope." });
         }

@@ -27,7 +27,7 @@ public class WorkflowResources(IMcpRepository mcpRepository, IMasterUser masterU
     {
         // Scope comes before permission. A token without the MCP scope is refused regardless of
         // the user's rights, and no permission query is made.
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             return JsonSerializer.Serialize(new { Error = "Provided token is not authorized to access MCP scope." });
         }
@@ -53,7 +53,7 @@ public class WorkflowResources(IMcpRepository mcpRepository, IMasterUser masterU
     public async Task<string> GetWorkflowById([Description("The ID of the workflow schema to retrieve")] long id)
     {
         // This uses the same scope-then-permission order as ListWorkflows.
-        if (!masterUser.GetUserTokenScopes().Contains(PatScope.McpService))
+        if (!masterUser.GetUserTokenScopes().Contains(PatScope.Mcp))
         {
             return JsonSerializer.Serialize(new { Error = "Provided token is not authorized to access MCP scope." });
         }

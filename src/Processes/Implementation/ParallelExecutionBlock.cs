@@ -61,6 +61,11 @@ public class ParallelExecutionBlock:AbstractBlock
                 // Opens a log entry for each inner block before starting it, so the block has its
                 // own history record.
                 await BlockConfiguration.processesService.StartBlockLog(BlockConfiguration.processId, actualProcessHistory.Id, task.Id, task.Type);
+
+                // The completion source is keyed by block Id in a shared static map. It is set
+                // before the start call, so a completion signalled while the task starts is not
+                // lost. A fresh source also replaces one from an earlier pass.
+                BlocksHelper.TaskCompletionSources[task.Id] = new TaskCompletionSource<bool>();
                 
                 var taskStartStatus = await blocksHelper.StartBlockTask(task.Id, task.TaskId, BlockConfiguration.processId, task.TaskParameters, Id);
                 // Tasks that failed to start are not awaited, so they cannot hold the block
@@ -68,11 +73,6 @@ public class ParallelExecutionBlock:AbstractBlock
                 if (taskStartStatus == TaskStartStatus.Successed || taskStartStatus == TaskStartStatus.AddedToQueue)
                 {
                     innerTaskBlockAwaitingCompletionIds.Add(task.Id);
-                    
-                    // The completion source is keyed by block Id in a shared static map. It is set
-                    // after the start call, so a completion signalled before this line replaces
-                    // nothing. A fresh source also replaces one from an earlier pass.
-                    BlocksHelper.TaskCompletionSources[task.Id] = new TaskCompletionSource<bool>();
                 }
             }
 

@@ -3,8 +3,13 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using EVVIVIO.Master.Common.Models.Entities;
+using EVVIVIO.Master.Common.Models.Enums;
+using EVVIVIO.Master.Infrastructure.Database;
 using Master.Tests.Startup;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 
 namespace Master.Tests.Api;
@@ -15,7 +20,10 @@ namespace Master.Tests.Api;
 /// </summary>
 public sealed class ApiSmokeFixture : IDisposable
 {
-    public TestServer Server { get; } = ProgramFixture.Start("api_smoke", new() { ["FeatureManagement:Idp"] = "true", ["FeatureManagement:AuditAPI"] = "true" });
+    public TestServer Server { get; } = ProgramFixture.Start("api_smoke", new()
+    {
+        ["FeatureManagement:Idp"] = "true", ["FeatureManagement:AuditAPI"] = "true", ["FeatureManagement:UseNewMethodForCloningDataQueueItem"] = "true",
+    });
 
     public void Dispose() => Server.Dispose();
 }
@@ -114,5 +122,44 @@ public sealed class ApiSmokeTests(ApiSmokeFixture fixture) : IClassFixture<ApiSm
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Equal("Attached file is not image.", await response.Content.ReadAsStringAsync());
+    }
+
+    private async Task SaveAsync(params object[] entities)
+    {
+        await using var db = await fixture.Server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync();
+        db.AddRange(entities);
+        await db.SaveChangesAsync();
+    }
+
+    [Fact]
+    public async Task AQueueItemIsClonedThroughItsOwnQueueOnly()
+    {
+        var now = DateTime.UtcNow;
+        DataQueue queue = new() { Name = $"clone-{Guid.NewGuid():N}", CreatedOn = now }, other = new() { Name = $"other-{Guid.NewGuid():N}", CreatedOn = now };
+        var item = new DataQueueItem { Queue = queue, Status = QueueItemStatus.Failed, Data = "{}", CreationTime = now };
+        await SaveAsync(queue, other, item);
+        var client = await AdminClientAsync();
+
+        var refused = await client.PostAsJsonAsync($"/api/v2/dataQueues/{other.Id}/items/{item.Id}/clone", new { });
+        var cloned = await client.PostAsJsonAsync($"/api/v2/dataQueues/{queue.Id}/items/{item.Id}/clone", new { });
+
+        Assert.Equal(HttpStatusCode.NotFound, refused.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, cloned.StatusCode);
+    }
+
+    [Fact]
+    public async Task TheTaskInfoOfAWorkQueueListsOnlyTheAskedWorksItems()
+    {
+        var now = DateTime.UtcNow;
+        var queue = new WorkQueue { Name = $"info-{Guid.NewGuid():N}", CreatedOn = now };
+        var project = new RpaProject { Name = queue.Name, CreatedOn = now };
+        WorkDefinition asked = new() { Name = "asked", Project = project, WorkQueue = queue }, other = new() { Name = "other", Project = project, WorkQueue = queue };
+        await SaveAsync(new WorkItem { WorkDefinition = asked, WorkQueue = queue, WorkStatus = WorkStatus.New, CreationTime = now },
+            new WorkItem { WorkDefinition = other, WorkQueue = queue, WorkStatus = WorkStatus.New, CreationTime = now });
+        var client = await AdminClientAsync();
+
+        var info = await client.GetFromJsonAsync<JsonElement>($"/api/TaskQueues/GetTaskInfo?taskQueueId={queue.Id}&taskId={asked.Id}");
+
+        Assert.Equal(1, info.GetArrayLength());
     }
 }

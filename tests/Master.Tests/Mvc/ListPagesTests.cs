@@ -3,11 +3,13 @@ using System.Reflection;
 using System.Security.Claims;
 using System.Text.Json;
 using EVVIVIO.Master.BusinessLogic.Abstractions.Cache;
+using EVVIVIO.Master.BusinessLogic.Abstractions.Services;
 using EVVIVIO.Master.Common.Enums;
 using EVVIVIO.Master.Common.Models.Entities;
 using EVVIVIO.Master.Common.Models.Enums;
 using EVVIVIO.Master.Common.Models.Idp.Entities;
 using EVVIVIO.Master.Common.UserAuth;
+using EVVIVIO.Master.EventHandling.Abstractions.Enums;
 using EVVIVIO.Master.EventHandling.Core.Data.Models;
 using EVVIVIO.Master.IDP.Core.Models.Entities;
 using EVVIVIO.Master.Infrastructure;
@@ -36,6 +38,7 @@ public sealed class ListPagesTests : IDisposable
     {
         ["FeatureManagement:EventSubscriptions"] = "true",
         ["FeatureManagement:Idp"] = "true",
+        ["FeatureManagement:UserGroupToAccessGroupPermissions"] = "true",
     });
     private readonly BrowserSession _session;
 
@@ -417,6 +420,96 @@ public sealed class ListPagesTests : IDisposable
         Assert.Contains("class=\"admin-sidebar ", page);
         Assert.Contains("href=\"/Roles\" class=\"admin-sidebar-link", page);
         Assert.Contains("href=\"/Settings\" class=\"admin-sidebar-link", page);
+    }
+
+    /// <summary>
+    /// The directory flag of the user groups list is filtered by yes or no, not by a group's name.
+    /// </summary>
+    [Fact]
+    public async Task TheUserGroupsListIsFilteredByTheDirectoryFlag()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        await using (var db = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync())
+        {
+            db.AddRange(new UserGroup { Name = "ad-" + tag, IsActiveDirectoryGroup = true }, new UserGroup { Name = "local-" + tag });
+            await db.SaveChangesAsync();
+        }
+        await _session.AdminAsync();
+
+        using var fields = JsonDocument.Parse(await _session.ReadAsync("/Filters/ListCustomFilterFields?listName=UserGroups"));
+        using var list = JsonDocument.Parse(await _session.ReadAsync("/UserGroups/List", new()
+        {
+            ["Page"] = "1", ["Size"] = "5", ["FiltersSet.ListName"] = "UserGroups", ["FiltersSet.SearchTerm"] = tag,
+            ["FiltersSet.CustomFilters[0].FieldId"] = "IsActiveDirectoryGroup", ["FiltersSet.CustomFilters[0].ValueType"] = "Boolean",
+            ["FiltersSet.CustomFilters[0].Value"] = "true", ["__RequestVerificationToken"] = BrowserSession.TokenOf(await _session.ReadAsync("/UserGroups")),
+        }));
+
+        var flag = fields.RootElement.EnumerateArray().Single(f => f.GetProperty("fieldId").GetString() == "IsActiveDirectoryGroup");
+        Assert.Equal(0, flag.GetProperty("filterElement").GetInt32());
+        Assert.Equal(["ad-" + tag], list.RootElement.GetProperty("data").EnumerateArray().Select(r => r.GetProperty("name").GetString()));
+    }
+
+    /// <summary>
+    /// A user who may look at events and IDP processes and change passwords from its own profile
+    /// changes nothing beyond that: no event retried, no result of a process outside its access
+    /// groups, no process status through a plain link, no other user's password, and no version of a
+    /// project that its access group lets it read but not edit.
+    /// </summary>
+    [Fact]
+    public async Task AUserWhoMayOnlyLookChangesNothingElse()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        var now = DateTime.UtcNow;
+        var role = new MasterAppRole { Name = "viewer-" + tag, NormalizedName = "VIEWER-" + tag.ToUpperInvariant() };
+        var hidden = new IdpQueueItem { Guid = Guid.NewGuid(), Status = IdpQueueItemStatus.Complete, ResultJson = "{}", File = new IdpFile { FileName = "f" }, CreatedDate = now };
+        var grouped = new IdpProcess
+        {
+            Name = "idp-g-" + tag, CreatedOn = now, QueueItems = [hidden],
+            Template = new IdpTemplate { Name = "idpt-g-" + tag, CreatedOn = now, AccessGroup = new AccessGroup { Name = "ag-" + tag, CreatedOn = now } },
+        };
+        var open = new IdpProcess { Name = "idp-o-" + tag, CreatedOn = now, Template = new IdpTemplate { Name = "idpt-o-" + tag, CreatedOn = now } };
+        var failed = new EventLog { SystemEventTypeName = "WorkStateChangedMessage", Status = EventStatus.Failed, CreatedOn = now };
+        MasterAppUser viewer = new() { UserName = "viewer-" + tag }, other = new() { UserName = "other-" + tag };
+        using (var scope = _server.Services.CreateScope())
+        {
+            var writer = scope.ServiceProvider.GetRequiredService<IUserWriteService>();
+            foreach (var user in new[] { viewer, other }) Assert.True((await writer.CreateAsync(user, "Secret123!", false)).Succeeded);
+        }
+        var reader = new MasterAppRole { Name = "reader-" + tag, NormalizedName = "READER-" + tag.ToUpperInvariant() };
+        var version = new RpaProjectVersion { Version = "1.0.0", FileId = Guid.NewGuid(), CreatedOn = now };
+        var projectGroup = new AccessGroup { Name = "pg-" + tag, CreatedOn = now };
+        var readers = new UserGroup { Name = "ug-" + tag, UserGroupUsers = [new() { UserId = Guid.Parse(viewer.Id) }] };
+        await using (var db = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync())
+        {
+            db.AddRange(role, reader, grouped, open, failed, readers, new IdentityUserRole<string> { UserId = viewer.Id, RoleId = role.Id });
+            db.AddRange(new[] { "ViewEvents", "AccessIdpProcessesView", "ActionIdpProcessesUpdate", "UpdateDataProtectionAdmin" }
+                .Select(p => new IdentityRoleClaim<string> { RoleId = role.Id, ClaimType = "RolePermission", ClaimValue = p }));
+            db.Add(new IdentityRoleClaim<string> { RoleId = reader.Id, ClaimType = "RolePermission", ClaimValue = "ProjectsGet" });
+            db.Add(new RpaProject { Name = "pr-" + tag, CreatedOn = now, AccessGroup = projectGroup, ProjectVersions = [version] });
+            db.Add(new AccessGroupToUserGroup { AccessGroup = projectGroup, UserGroup = readers, RoleId = Guid.Parse(reader.Id) });
+            await db.SaveChangesAsync();
+        }
+        var session = new BrowserSession(_server);
+        Assert.Equal(HttpStatusCode.Redirect, (await session.SignInAsync(viewer.UserName, "Secret123!")).StatusCode);
+        session.SetCookie("UserEditPage", "Profile");
+
+        await session.SendAsync(HttpMethod.Post, $"/EventLogs/Retry/{failed.Id}");
+        var result = await (await session.SendAsync(HttpMethod.Get, $"/IdpProcesses/GetQueueItemResult?queueItemId={hidden.Guid}")).Content.ReadAsStringAsync();
+        await session.SendAsync(HttpMethod.Get, $"/IdpProcesses/SetStatus?processId={open.Id}&newStatus=0");
+        var ajax = new BrowserSession(_server, ajax: true);
+        await ajax.SignInAsync(viewer.UserName, "Secret123!");
+        await ajax.SendAsync(HttpMethod.Get, $"/Projects/DeleteVersionAjax?projectVersionId={version.Id}&projectId={version.ProjectId}");
+        await session.SendAsync(HttpMethod.Post, "/Admin/ChangePassword", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["Id"] = other.Id, ["Password"] = "Changed123!", ["ConfirmPassword"] = "Changed123!",
+        }));
+
+        Assert.DoesNotContain("textElements", result);
+        await using var check = await _server.Services.GetRequiredService<IDbContextFactory<MasterDbContext>>().CreateDbContextAsync();
+        Assert.Equal(EventStatus.Failed, (await check.Set<EventLog>().SingleAsync(l => l.Id == failed.Id)).Status);
+        Assert.Null((await check.Set<IdpProcess>().SingleAsync(p => p.Id == open.Id)).ModifiedOn);
+        Assert.True(await check.Set<RpaProjectVersion>().AnyAsync(v => v.Id == version.Id));
+        Assert.Equal(HttpStatusCode.Redirect, (await new BrowserSession(_server).SignInAsync(other.UserName, "Secret123!")).StatusCode);
     }
 
     public void Dispose() => _server.Dispose();

@@ -80,6 +80,10 @@ public class DataQueueApiNewController : AbstractApiController
         // permission therefore throws even when the request is also invalid, and the exception
         // filter turns the throw into a response.
         await CheckPermissionsAsync(queueId, PermissionEnum.CreateDataQueue);
+        if ((await _dataQueueItemsService.GetQueueItemAsync(id))?.DataQueueId != queueId)
+        {
+            throw new ItemNotFoundException($"Could not find any dataQueue item by Id: {id} in dataQueue {queueId}");
+        }
 
         // FluentValidation runs synchronously here. Errors return 400 as a plain list of messages,
         // without property names.
@@ -91,7 +95,7 @@ public class DataQueueApiNewController : AbstractApiController
 
         // The item id comes from the route and is set after mapping, so it always wins over any
         // value the mapper might set from the request. The queueId is used only for the permission
-        // check and is not passed to the clone.
+        // check and to refuse an item of another queue, and is not passed to the clone.
         var cloneModel = _mapper.Map<DataQueueItemModelCloneV2>(request);
         cloneModel.OriginalDataQueueItemId = id;
 

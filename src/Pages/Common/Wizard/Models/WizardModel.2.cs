@@ -194,12 +194,13 @@ public record WizardModel
     /// <summary>Finaliza el wizard</summary>
     public bool Finish()
     {
+        // The update sets the flags from position alone, so the last step is marked after it.
+        UpdateStepStates();
+
         if (CurrentStep != null)
         {
             CurrentStep.IsCompleted = true;
         }
-
-        UpdateStepStates();
 
         return true;
     }

@@ -141,12 +141,13 @@ public record WizardModel
 
     public bool Finish()
     {
-        // Finish always returns true and leaves CurrentStepIndex unchanged.
+        // Finish always returns true and leaves CurrentStepIndex unchanged. The last step is marked
+        // completed after the update, which sets the flags from position alone.
+        UpdateStepStates();
         if (CurrentStep != null)
         {
             CurrentStep.IsCompleted = true;
         }
-        UpdateStepStates();
         return true;
     }
 

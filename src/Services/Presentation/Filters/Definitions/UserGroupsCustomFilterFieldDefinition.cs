@@ -30,6 +30,6 @@ public sealed class UserGroupsCustomFilterFieldDefinition : ICustomFilterFieldDe
     public List<FilterFieldDefinitionModel> GetCustomFilterFields() =>
     [
         new FilterFieldDefinitionModel(_localizer["Name"], "Name", FilterValueTypes.String, FilterElements.UserGroups),
-        new FilterFieldDefinitionModel(_localizer["IsActiveDirectoryGroup"], "IsActiveDirectoryGroup", FilterValueTypes.Boolean, FilterElements.UserGroups),
+        new FilterFieldDefinitionModel(_localizer["IsActiveDirectoryGroup"], "IsActiveDirectoryGroup", FilterValueTypes.Boolean),
     ];
 }
