@@ -497,7 +497,7 @@ public sealed class ListPagesTests : IDisposable
         var result = await (await session.SendAsync(HttpMethod.Get, $"/IdpProcesses/GetQueueItemResult?queueItemId={hidden.Guid}")).Content.ReadAsStringAsync();
         await session.SendAsync(HttpMethod.Get, $"/IdpProcesses/SetStatus?processId={open.Id}&newStatus=0");
         var ajax = new BrowserSession(_server, ajax: true);
-        await ajax.SignInAsync(viewer.UserName, "Secret123!");
+        Assert.Equal(HttpStatusCode.Redirect, (await ajax.SignInAsync(viewer.UserName, "Secret123!")).StatusCode);
         await ajax.SendAsync(HttpMethod.Get, $"/Projects/DeleteVersionAjax?projectVersionId={version.Id}&projectId={version.ProjectId}");
         await session.SendAsync(HttpMethod.Post, "/Admin/ChangePassword", new FormUrlEncodedContent(new Dictionary<string, string>
         {
