@@ -140,6 +140,14 @@ public sealed class WorkScreensTests(WorkScreensFixture fixture) : IClassFixture
 
         Assert.Contains("hx-post=\"/WorkDefinitions/LoadProjectParameters\"", page);
         Assert.Matches("name=\"WorkDefinitionParams\\[0\\]\\.Name\"[^>]*value=\"Greeting\"|value=\"Greeting\"[^>]*name=\"WorkDefinitionParams\\[0\\]\\.Name\"", page);
+
+        // A change of the access group draws the rows again, under the form's names.
+        var swapped = await (await Screen("/WorkDefinitions/UpdateAccessGroup", new()
+        {
+            ["WorkDefinitionParams[0].Name"] = "Greeting", ["WorkDefinitionParams[0].Type"] = "custom", ["WorkDefinitionParams[0].ParameterValue"] = "hello",
+        })).Content.ReadAsStringAsync();
+        Assert.Contains("name=\"WorkDefinitionParams[0].Name\"", swapped);
+        Assert.Contains("hx-post=\"/WorkDefinitions/UpdateParameter?parameterIndex=0\"", swapped);
     }
 
     [Fact]

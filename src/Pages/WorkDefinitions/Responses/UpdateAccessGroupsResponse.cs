@@ -194,7 +194,7 @@ true));
     // fragments.
     foreach (var item in ParameterPayloads)
     {
-      // The sequence numbers 17 to 22 repeat on each pass, which is the loop form the render tree
+      // The sequence numbers 17 to 24 repeat on each pass, which is the loop form the render tree
       // expects for repeated content.
       __builder.OpenElement(17, "template");
       __builder.OpenComponent<Parameter>(18);
@@ -206,6 +206,8 @@ item.ViewModel));
 item.Index));
       __builder.AddComponentParameter(22, "SwapOob", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(
 true));
+      __builder.AddComponentParameter(23, "ControllerName", "WorkDefinitions");
+      __builder.AddComponentParameter(24, "ParametersFormName", "WorkDefinitionParams");
       __builder.CloseComponent();
       __builder.CloseElement();
     }

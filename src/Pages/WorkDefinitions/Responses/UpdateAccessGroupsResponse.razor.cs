@@ -75,7 +75,7 @@ public class UpdateAccessGroupsResponse : ComponentBase
         foreach (var payload in ParameterPayloads)
         {
             // Each row is wrapped in a template element so that its markup still parses when it is
-            // an element valid only inside a table or list. Sequence numbers 17 to 22 stay literal
+            // an element valid only inside a table or list. Sequence numbers 17 to 24 stay literal
             // constants across iterations, as Blazor diffing expects, rather than following the
             // loop index.
             builder.OpenElement(17, "template");
@@ -84,6 +84,8 @@ public class UpdateAccessGroupsResponse : ComponentBase
             builder.AddComponentParameter(20, "ParameterViewModel", payload.ViewModel);
             builder.AddComponentParameter(21, "Index", payload.Index);
             builder.AddComponentParameter(22, "SwapOob", true);
+            builder.AddComponentParameter(23, "ControllerName", "WorkDefinitions");
+            builder.AddComponentParameter(24, "ParametersFormName", "WorkDefinitionParams");
             builder.CloseComponent();
             builder.CloseElement();
         }
